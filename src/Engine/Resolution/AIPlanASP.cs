@@ -1,0 +1,429 @@
+#region Using Statements
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using WPPXNA.Disp;
+using WPPXNA.Elements;
+using WPPXNA;
+using WPPXNA.AI;
+using WPPXNA.Elements.GameNodeData;
+
+#endregion
+
+namespace WPPXNA.Engine.Resolution
+{
+    /// <summary>
+    /// A one-time step in which the AI decides how to act at a location and sets up air-to-air
+    /// resolution for its day of action.
+    /// </summary>
+    public class AIPlanASP :
+        ResolutionStep
+    {
+        protected uint _uPlayerStrikeAC = 0;
+        protected uint _uAIStrikeAC = 0;
+        protected uint _uPlayerGunnery = 0;
+        protected uint _uAIGunnery = 0;
+        private double _SurfaceOdds = 0;
+        private double _ScreenFactor = 0;
+        private bool _AIHasShipsToScreen;
+        private bool _PlayerHasShipsToScreen;
+
+        public AIPlanASP()
+            : base("AIPlanASP")
+        {
+        }
+
+        public AIPlanASP(GameNode gameNode, Location loc, uint dayOfAction)
+            : base( "AIPlanASP", gameNode, loc, dayOfAction )
+        {
+        }
+
+        /// <summary>
+        /// UpdatePhysics is called when the game has determined that game logic
+        /// needs to be processed.  Since this is the only place where the 
+        /// game's logic is processed, it is the only place where we need to 
+        /// check to see if the game should be exited.
+        /// </summary>
+        /// <param name="gameTime">Time passed since the last call to ProcessInput</param>
+        public override void Update(GameTime gameTime)
+        {
+            TimerUpdate();
+            if (bFirstUpdate)
+            {
+                // the ASP naval/air combat display is constant (no changes from location to location)
+                // so I made it a single object on the location, so the AI can plan air allocation
+                // no code for this at present, but we need to do it before we start spawning any child
+                // resolution steps which will depend on this ASP to do their own jobs
+                _location.EnsureASP(_gameNode.theApp);
+                ShowBattleBoard(false);
+                FreezeBattleBoardInput();
+                if (!IsNetGame)
+                {
+                    // Both decisions must happen before UpdateDistanceOfAction and air planning,
+                    // because they can change which forces are present.
+                    AIMakeActionDecision();      // make sure AI is in control
+                    AIMakeReactionDecision();
+                }
+                _location.UpdateDistanceOfAction();
+                if (!IsNetGame)
+                    PlanAirAllocation();
+                // The step pushed last probably runs first if the step list is a stack, so the
+                // attacker's air-to-air step would resolve before the defender's.
+                ResolveAirtoAir ra2aDefender = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, true);
+                _gameNode.PushResolutionStep(ra2aDefender);
+                ResolveAirtoAir ra2aAttacker = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, false);
+                _gameNode.PushResolutionStep(ra2aAttacker);
+                ASP.ValidateStrikeRanges();
+                ASP.UpdateLocationInfoBox();    // help the player see tactical info (not counted in CPU savings)
+                UnfreezeBattleBoardInput();
+                bFirstUpdate = false;           // next update is the final one
+                MarkComplete();                 // quit after second update
+            }
+        }
+
+        /// <summary>
+        /// Gives the probability that the AI keeps a fighter home. This is used in
+        /// PlanAirAllocation.
+        /// </summary>
+        private double CapOdds(bool bDefending, bool bPlayerCarriersPresent)
+        {
+            double retVal;
+            if (bDefending)
+            {
+                if (bPlayerCarriersPresent)
+                    retVal = 0.5;   // AI default actions are limited since AI is at a disadvantage with limited aircraft range
+                else
+                    retVal = 1;   // allow bigger withdraw/hold range
+            }
+            else
+            {
+                if (bPlayerCarriersPresent)
+                    retVal = 0.75;
+                else
+                    retVal = 0.5;
+            }
+            return retVal;
+        }
+
+        private void SortExistingSquadrons(List<AirSquadron> fighters, List<AirSquadron> bombers, IList<AirSquadron> toSort)
+        {
+            foreach (AirSquadron sq in toSort)
+            {
+                if (sq.IsFighter)
+                    fighters.Add(sq);
+                else
+                    bombers.Add(sq);
+            }
+            // The source list is emptied, because every squadron is added back to either the base
+            // list or the strike list.
+            toSort.Clear();
+        }
+
+        protected virtual void PlanAirAllocation( )
+        {
+            bool bIsDefenderStep = (_location.side == _gameNode.PlayingSide) ? false : true;
+            SortedShipList AIShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
+            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
+            bool bPlayerCarriersPresent = AIShips.NumCarriers > 0;
+            double capAt = CapOdds(bIsDefenderStep, bPlayerCarriersPresent);
+            List<AirSquadron> defFighters = new List<AirSquadron>();
+            List<AirSquadron> defBombers = new List<AirSquadron>();
+            SortExistingSquadrons(defFighters, defBombers, ASP.UpperBase.SquadronList);
+            SortExistingSquadrons(defFighters, defBombers, ASP.UpperStrike.SquadronList);
+            bool bAnyOutofRange = false;
+            foreach (AirSquadron sq in defBombers)
+            {
+                // Bombers that can reach the attackers strike; the rest stay at base.
+                if (sq._maxRange >= _location.CurrentDistanceOfAttackers) // we add it if we have safe strike ranges, otherwise send it for home defense.
+                {
+                    bAnyOutofRange = true;
+                    ASP.UpperStrike.AddSquadron(sq);
+                }
+                else
+                    ASP.UpperBase.AddSquadron(sq);
+            }
+            foreach (AirSquadron sq in defFighters)
+            {
+                // Fighters escort only when some bomber strikes and they can reach the attackers.
+                // Even then, with probability capAt they stay home.
+                if (!bAnyOutofRange || sq._maxRange < _location.CurrentDistanceOfAttackers || _gameNode.rand.NextDouble() < capAt)
+                    ASP.UpperBase.AddSquadron(sq);
+                else 
+                    ASP.UpperStrike.AddSquadron(sq);
+            }
+            ASP.UpperBase.RecalcList();
+            ASP.UpperStrike.RecalcList();
+        }
+
+        protected bool IsCriticalForAI()
+        {
+            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
+
+            foreach (Ship s in defShips)
+            {
+                if (s.currentGroup != null && s.currentGroup.IsMissionCritical())
+                    return true;
+            }
+            // Above 0.5 criticality, the chance is 2*(c-0.3). For example, c=0.6 gives 0.6, and
+            // c≥0.8 always counts as critical.
+            if (_location.dCriticallityForAI > 0.5 && _gameNode.rand.NextDouble() < 2 * (_location.dCriticallityForAI - 0.3))
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// CalcFactors wants to look at the ships that are present at this location by side,
+        /// count their surface combat value, # aircraft, find out the way they can withdraw,
+        /// gather screen values and other factors so that we can later determine odds and thresholds.
+        /// </summary>
+        protected void CalcFactors()
+        {
+            // we're gonna need to calculate a bunch of stuff, load all this APS stuff into member variables
+            _uPlayerStrikeAC = 0;
+            _uAIStrikeAC = 0;
+            _uPlayerGunnery = 0;
+            _uAIGunnery = 0;
+            uint uPlayerLOBsCount = 0;
+            uint uAILOBsCount = 0;
+            _PlayerHasShipsToScreen = false;
+            _AIHasShipsToScreen = false;
+
+            SortedShipList AIShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
+            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
+            foreach (Ship s in AIShips)
+            {
+                if (s.IsCarrier && !s.IsSunk)
+                    _uPlayerStrikeAC += s.NumDiveBombers + s.NumTorpBombers;     // AI should be able to figure out VERYCLOSE air odds and AC Ready
+                if (s.IsLineOfBattleType && !s.IsSunk)
+                {
+                    uPlayerLOBsCount++;
+                    // Gunnery is scaled by the ship's remaining health. For example, a value of 40
+                    // at 25% damage gives 30.
+                    _uPlayerGunnery += (uint)(s.SurfaceCombatValue * (1 - s.DamagePct));
+                }
+                else
+                    if (!s.IsSunk)
+                        _PlayerHasShipsToScreen = true;
+            }
+            foreach (Ship s in defShips)
+            {
+                if (s.IsCarrier && !s.IsSunk)
+                    _uAIStrikeAC += s.NumDiveBombers + s.NumTorpBombers;      // AI should be able to figure out VERYCLOSE air odds and AC Ready
+                if (s.IsLineOfBattleType && !s.IsSunk)
+                {
+                    uAILOBsCount++;
+                    _uAIGunnery += (uint)(s.SurfaceCombatValue * (1 - s.DamagePct));
+                }
+                else
+                    if (!s.IsSunk)
+                        _AIHasShipsToScreen = true;
+            }
+            if (_location.side == _gameNode.PlayingSide)
+                _uPlayerStrikeAC += _location.Airplanes / 2;
+            else
+                _uAIStrikeAC += _location.Airplanes / 2;
+
+            // The ratio of AI to player line-of-battle ships. 99 stands in for a player side with
+            // none.
+            if (uPlayerLOBsCount > 0)
+                _ScreenFactor = uAILOBsCount / (double)uPlayerLOBsCount;
+            else
+                _ScreenFactor = 99;
+        }
+
+        protected double AirOdds()
+        {
+            double retVal = 1;
+            // 9999 stands in for infinite odds when the player has no strike aircraft.
+            if (_uPlayerStrikeAC != 0)
+                retVal = _uAIStrikeAC / (double)_uPlayerStrikeAC;
+            else
+                retVal = 9999;
+            return retVal;
+        }
+
+        protected double AirThreat()
+        {
+            double retVal = 0;
+            // Strike aircraft divided by twelve times the defending gunnery. With no AI gunnery
+            // the threat is 0.
+            if (_uAIGunnery >0)
+                retVal = _uPlayerStrikeAC / ((double)_uAIGunnery * 12 );
+            return retVal;
+        }
+
+        protected double SurfaceOdds()
+        {
+            double retVal = 1;
+            if (_uPlayerGunnery != 0)
+                retVal = _uAIGunnery / (double)_uPlayerGunnery;
+            else
+                retVal = 9999;
+            _SurfaceOdds = retVal;
+            return retVal;
+        }
+
+        private Location.ActionDecision MakeActionDecision(Location.ActionOptions options, bool bAttacking)
+        {
+            if (options == Location.ActionOptions.mustWithdraw)
+                return Location.ActionDecision.withdraw;
+
+            Location.ForcesPresent fp = _location.DefenderForcesPresent();
+            if (fp == Location.ForcesPresent.noShips)
+                return Location.ActionDecision.close;
+
+            bool bCritical = IsCriticalForAI();
+            if (_location.InvasionFailedThisTurn && _location.side == _gameNode.PlayingSide)
+                return Location.ActionDecision.withdraw;
+
+            // The strategy bias is never below 0.5, and it scales both sets of odds.
+            double stratBias = Math.Max(0.5, Math.Sqrt(_gameNode._stratAI.OffenseDefenseBalance));
+            CalcFactors();
+            Location.ActionDecision retVal;
+            double airOdds = AirOdds() * stratBias;
+            double surfaceOdds = SurfaceOdds() * stratBias;
+
+            double airOverSurface = 1;  // start out at failing thresholds
+            if (options == Location.ActionOptions.hold)
+            {
+                double airOdds2 = 0 ;
+                if (surfaceOdds > 5 && airOdds > 0.8)
+                    retVal = Location.ActionDecision.close;
+                else if (surfaceOdds < 0.5)
+                {
+                    if (bCritical || _location._AIOptionValue1 + 0.6 < airOdds)
+                        retVal = Location.ActionDecision.hold;
+                    else
+                        retVal = Location.ActionDecision.withdraw;
+                }
+                else
+                {
+                    if (surfaceOdds > 0)
+                        airOdds2 = airOdds / surfaceOdds;
+                    else
+                        airOdds2 = 9.9;
+                    double mult = 1;
+                    if (_location.InvadingTFPresent()) mult = 2;
+                    // When the AI is outnumbered in line ships but has screens, the multiplier
+                    // drops and even goes negative below a factor of 0.3, which makes a hold or
+                    // withdraw through air odds more likely.
+                    if (_ScreenFactor < 1 && _AIHasShipsToScreen) // AI needs to consider screening
+                        mult *= _ScreenFactor - 0.3;
+                    else if (_ScreenFactor > 1 && _PlayerHasShipsToScreen)
+                        mult *= _ScreenFactor;
+
+                    if (bCritical)
+                    {
+                        if (bAttacking && _location.InvadingTFPresent())
+                        {
+                            if (_location.DaysOfAction > 2)
+                            {
+                                airOdds2 = 0;
+                                mult = 1000;
+                            }
+                            else if (_location.DaysOfAction > 2)
+                                mult *= 10;
+                        }
+                    }
+                    if (_location._AIOptionValue1 * mult < airOdds2)
+                    {
+                        // surface odds are poor, but air odds are very good
+                        // this is a calculated risk!
+                        if ((_location._AIOptionValue2 +0.4>airOdds) && !bCritical)		// poor air odds
+                            retVal = Location.ActionDecision.withdraw;
+                        else
+                            retVal = Location.ActionDecision.hold;
+                    }
+                    else if (airOdds < 0.5)
+                    {
+                        // air odds are very poor, but surface combat is at least 50%...
+                        double threat = AirThreat();
+                        if (_location._AIOptionValue2 < threat && !bCritical)
+                            retVal = Location.ActionDecision.withdraw;
+                        else
+                            retVal = Location.ActionDecision.close;
+                    }
+                    else if (_location._AIOptionValue2 + 0.4 > surfaceOdds && !bCritical)
+                        retVal = Location.ActionDecision.withdraw;
+                    else
+                        retVal = Location.ActionDecision.close;
+                }
+            }
+            else if (airOdds < 0.5)
+            {   // no match, air odds are below 50% and we can't get away
+                double threat = AirThreat();
+                if (_location._AIOptionValue2 < threat && !bCritical)
+                    retVal = Location.ActionDecision.withdraw;
+                else
+                    retVal = Location.ActionDecision.close;
+            }
+            else
+            {   // so fight it out!
+                // When the AI cannot withdraw freely, it fights if its better set of odds clears
+                // the threshold.
+                airOverSurface = Math.Max(airOdds, surfaceOdds);
+                if (bCritical || _location._AIOptionValue2 + 0.4 < airOverSurface)
+                    retVal = Location.ActionDecision.close;
+                else
+                    retVal = Location.ActionDecision.withdraw;
+            }
+            return retVal;
+        }
+
+        private Location.ActionDecision MakeAttackerActionDecision()
+        {
+            return MakeActionDecision(_location.AttackerActionOptions, true);
+        }
+
+        private Location.ActionDecision MakeDefenderActionDecision()
+        {
+            return MakeActionDecision(_location.DefenderActionOptions, false);
+        }
+
+        private void AIMakeActionDecision()
+        {
+            if (!IsNetGame)
+            {
+                if (_location.side == _gameNode.PlayingSide)
+                    _location.AttackerActionDecision = MakeAttackerActionDecision();
+                else
+                    _location.DefenderActionDecision = MakeDefenderActionDecision();
+                _battleBoard.UpdateShipGrids();
+            }
+        }
+
+        private void AIMakeReactionDecision()
+        {
+            if (_location.side != _gameNode.theApp.PlayAs && _location.ReactionPossible())
+            {
+                CalcFactors();
+                double AirToAirOddsAIHomePlayerIntruding = AirOdds();
+                double surfaceOdds = SurfaceOdds();
+                double higherOdds = AirToAirOddsAIHomePlayerIntruding > surfaceOdds ?
+                    AirToAirOddsAIHomePlayerIntruding : surfaceOdds;
+                // A floor of 0.1 avoids dividing by zero in dBias.
+                if (higherOdds == 0) higherOdds = 0.1;
+                double myScore = _location.AIScoreForSide(_gameNode.theApp.OtherSide);
+                foreach( ShipGroup sg in _location._reactionChioces )
+                {
+                    if(sg.destination != null )
+                    {
+                        // The other score is at least 1, which avoids division by zero.
+                        double otherScore = Math.Max(1, sg.destination.AIScoreForSide(_gameNode.theApp.OtherSide));
+                        double dBias = 0.5 / higherOdds * (myScore / otherScore);
+                        // Better local odds and a stronger score at the destination make a
+                        // reaction more likely. The chance is 1 - dBias, and it is 0 when dBias is
+                        // 1 or more.
+                        if (_gameNode.rand.NextDouble() > dBias)
+                        {
+                            sg.ReactionDestination = _location;     // arriving TF reacts to us by coming here
+                            sg.DoReactionMove();
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

@@ -421,13 +421,10 @@ namespace WPPXNA
 
         private void CheckDevCaps()
         {
-            GraphicsAdapter adpater = GraphicsAdapter.DefaultAdapter;
-            GraphicsDeviceCapabilities devCaps = adpater.GetCapabilities(DeviceType.Hardware);
-
-            _maxTextureHeight = devCaps.MaxTextureHeight;
-            _maxTextureWidth = devCaps.MaxTextureWidth;
-            _maxTextureAspectRatio = devCaps.MaxTextureAspectRatio;
-            _maxPrimitiveCount = devCaps.MaxPrimitiveCount;
+            _maxTextureHeight = 4096;
+            _maxTextureWidth = 4096;
+            _maxTextureAspectRatio = 2048;
+            _maxPrimitiveCount = 1048575;
 
             CalcAvailDisplaySizes();
 
@@ -436,47 +433,14 @@ namespace WPPXNA
             LogErrorWriteAttribute("MaxTextureWidth", _maxTextureWidth.ToString());
             LogErrorWriteAttribute("MaxTextureAspectRatio", _maxTextureAspectRatio.ToString());
             LogErrorWriteAttribute("MaxPrimitiveCount", _maxPrimitiveCount.ToString());
-            LogErrorWriteAttribute("PixelShaderVersion", devCaps.PixelShaderVersion.ToString());
             LogErrorCloseNode();
         }
         /// <summary>
-        /// Tries depth/stencil formats from most to least stencil precision against the current
-        /// desktop format and returns the first one the hardware accepts. It throws when none
-        /// match, and the constructor does not catch that.
+        /// MonoGame offers Depth24Stencil8 as its only stencil format.
         /// </summary>
         private DepthFormat SelectStencilMode()
         {
-            GraphicsAdapter adpater = GraphicsAdapter.DefaultAdapter;
-            SurfaceFormat curFormat = adpater.CurrentDisplayMode.Format;
-            if( adpater.CheckDepthStencilMatch(DeviceType.Hardware,
-                curFormat,
-                curFormat,
-                DepthFormat.Depth24Stencil8 ))
-            {
-                return DepthFormat.Depth24Stencil8;
-            }
-            else if( adpater.CheckDepthStencilMatch(DeviceType.Hardware,
-                curFormat,
-                curFormat,
-                DepthFormat.Depth24Stencil8Single ))
-            {
-                return DepthFormat.Depth24Stencil8Single;
-            }
-            else if( adpater.CheckDepthStencilMatch(DeviceType.Hardware,
-                curFormat,
-                curFormat,
-                DepthFormat.Depth24Stencil4 ))
-            {
-                return DepthFormat.Depth24Stencil4;
-            }
-            else if( adpater.CheckDepthStencilMatch(DeviceType.Hardware,
-                curFormat,
-                curFormat,
-                DepthFormat.Depth15Stencil1 ))
-            {
-                return DepthFormat.Depth15Stencil1;
-            }
-            throw new System.ApplicationException("Could Not Find Stencil Buffer for Default Adapter");
+            return DepthFormat.Depth24Stencil8;
         }
         public float ScreenAspectRatio
         {
@@ -1030,7 +994,9 @@ namespace WPPXNA
         /// content. Shared fonts, colors and textures load only on a full load; the current state
         /// is told either way.
         /// </summary>
-        protected override void LoadGraphicsContent(bool loadAllContent)
+        protected override void LoadContent() => LoadGraphicsContent(true);
+
+        protected void LoadGraphicsContent(bool loadAllContent)
         {
             try
             {
@@ -1073,7 +1039,9 @@ namespace WPPXNA
         /// content.Unload frees every asset loaded through this manager, including the cached
         /// map-text and aircraft textures. The hashtables still hold references to them afterwards.
         /// </summary>
-        protected override void UnloadGraphicsContent(bool unloadAllContent)
+        protected override void UnloadContent() => UnloadGraphicsContent(true);
+
+        protected void UnloadGraphicsContent(bool unloadAllContent)
         {
             if (unloadAllContent)
             {
@@ -1168,7 +1136,7 @@ namespace WPPXNA
         {
             // Only one startup, storage or intro-music branch runs per frame, and startup comes
             // first.
-            LastRealTime = gameTime.TotalRealTime;
+            LastRealTime = gameTime.TotalGameTime;
 
             KeyboardState ks = Keyboard.GetState();
             MouseState ms = Mouse.GetState();
@@ -1212,7 +1180,7 @@ namespace WPPXNA
                 // frame plays it and clears both the intro and the target.
                 if (System.TimeSpan.Zero == timeToPlayIntro)
                 {
-                    timeToPlayIntro = gameTime.TotalRealTime;
+                    timeToPlayIntro = gameTime.TotalGameTime;
                     timeToPlayIntro = timeToPlayIntro.Add(new System.TimeSpan(0, 0, 0, 0, 250));
                 }
                 else if (gameTime.TotalGameTime > timeToPlayIntro)
@@ -1354,7 +1322,7 @@ namespace WPPXNA
         // This is called when the game should draw itself.
         protected override void Draw(GameTime gameTime)
         {
-            LastRealTime = gameTime.TotalRealTime;
+            LastRealTime = gameTime.TotalGameTime;
             Color bgColor = Color.CornflowerBlue;
             // Clears every frame, so a frame with no state shows plain background.
             graphics.GraphicsDevice.Clear(bgColor);
@@ -1511,7 +1479,7 @@ namespace WPPXNA
                 Parser.TagFactory tf = new Parser.TagFactory();
                 // The standard scenario is parsed from content only when no scenario is given. It
                 // must parse to a GameNode, because the cast result is used at once.
-                Elements.Element elem = tf.Parse("content\\Scenarios\\standard.xml");
+                Elements.Element elem = tf.Parse("Content/Scenarios/standard.xml");
                 if (null != elem)
                 {
                     _activeGame = elem as Elements.GameNode;
@@ -1993,15 +1961,15 @@ namespace WPPXNA
                 if (!Directory.Exists(fullPath))
                 {
                     Directory.CreateDirectory(fullPath);
-                    string orgFilePath = @"content\Scenarios\standard.xml";
+                    string orgFilePath = "Content/Scenarios/standard.xml";
                     string newFilePath = Path.Combine(fullPath, "standard.xml");
                     System.IO.File.Copy(orgFilePath, newFilePath);
 
-                    orgFilePath = @"content\Scenarios\AfterInfamy.xml";
+                    orgFilePath = "Content/Scenarios/AfterInfamy.xml";
                     newFilePath = Path.Combine(fullPath, "AfterInfamy.xml");
                     System.IO.File.Copy(orgFilePath, newFilePath);
 
-                    orgFilePath = @"content\Scenarios\NoSleep.xml";
+                    orgFilePath = "Content/Scenarios/NoSleep.xml";
                     newFilePath = Path.Combine(fullPath, "NoSleep.xml");
                     System.IO.File.Copy(orgFilePath, newFilePath);
                 }

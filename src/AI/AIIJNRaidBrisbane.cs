@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using WPPXNA.Elements;
 using WPPXNA.AI.AStar;
-using WPPXNA.App;
 
 namespace WPPXNA.AI
 {
@@ -140,6 +139,7 @@ namespace WPPXNA.AI
 
         public override void ScoreLocations()
         {
+            base.ScoreLocations(); // counts the active turns that IsAppropriate limits
             if (_locList != null) {
                 ClearLocScores();
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using WPPXNA.Elements;
-using WPPXNA.Game.GameStates;
 
 namespace WPPXNA.AI
 {
@@ -183,6 +182,7 @@ namespace WPPXNA.AI
 
         public override void ScoreLocations()
         {
+            base.ScoreLocations(); // counts the active turns that IsAppropriate limits
             if (this._locList != null)
             {
                 this.ClearLocScores();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using WPPXNA.Elements;
 using WPPXNA.AI.AStar;
-using WPPXNA.App;
 
 namespace WPPXNA.AI
 {

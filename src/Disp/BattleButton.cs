@@ -95,7 +95,7 @@ namespace WPPXNA.Disp
             _IJNTransports.TextAlign = Alignment.Center;
             // The transport icons are fixed. RefreshDisplay only switches them on or off, while
             // the ship icons are chosen per battle.
-            _IJNTransports.Picture = theApp.Content.Load<Texture2D>("Content\\graphics\\IJNTT");
+            _IJNTransports.Picture = theApp.Content.Load<Texture2D>("Content\\Graphics\\IJNTT");
             _IJNTransports.IsVisible = false;
             AddChild(_IJNTransports);
 
@@ -105,7 +105,7 @@ namespace WPPXNA.Disp
             _AlliedTransports.DispRect = new Rectangle(150, 55, 45, 17);
             _AlliedTransports.Font = theApp.NormalFont;
             _AlliedTransports.TextAlign = Alignment.Center;
-            _AlliedTransports.Picture = theApp.Content.Load<Texture2D>("Content\\graphics\\USNTT");
+            _AlliedTransports.Picture = theApp.Content.Load<Texture2D>("Content\\Graphics\\USNTT");
             _AlliedTransports.IsVisible = false;
             AddChild(_AlliedTransports);
         }
@@ -146,17 +146,17 @@ namespace WPPXNA.Disp
                 // battleship, then cruiser.
                 if (_battle.bIJNCV)
                 {
-                    _IJNShips.Picture = theApp.Content.Load<Texture2D>("Content\\graphics\\IJNCV");
+                    _IJNShips.Picture = theApp.Content.Load<Texture2D>("Content\\Graphics\\IJNCV");
                     _IJNShips.IsVisible = true;
                 }
                 else if (_battle.bIJNBB)
                 {
-                    _IJNShips.Picture = theApp.Content.Load<Texture2D>("Content\\graphics\\IJNBB");
+                    _IJNShips.Picture = theApp.Content.Load<Texture2D>("Content\\Graphics\\IJNBB");
                     _IJNShips.IsVisible = true;
                 }
                 else if (_battle.bIJNCA)
                 {
-                    _IJNShips.Picture = theApp.Content.Load<Texture2D>("Content\\graphics\\IJNCA");
+                    _IJNShips.Picture = theApp.Content.Load<Texture2D>("Content\\Graphics\\IJNCA");
                     _IJNShips.IsVisible = true;
                 }
                 else
@@ -166,17 +166,17 @@ namespace WPPXNA.Disp
 
                 if (_battle.bAlliedCV)
                 {
-                    _AlliedShips.Picture = theApp.Content.Load<Texture2D>("Content\\graphics\\USNCV");
+                    _AlliedShips.Picture = theApp.Content.Load<Texture2D>("Content\\Graphics\\USNCV");
                     _AlliedShips.IsVisible = true;
                 }
                 else if (_battle.bAlliedBB)
                 {
-                    _AlliedShips.Picture = theApp.Content.Load<Texture2D>("Content\\graphics\\USNBB");
+                    _AlliedShips.Picture = theApp.Content.Load<Texture2D>("Content\\Graphics\\USNBB");
                     _AlliedShips.IsVisible = true;
                 }
                 else if (_battle.bAlliedCA)
                 {
-                    _AlliedShips.Picture = theApp.Content.Load<Texture2D>("Content\\graphics\\USNCA");
+                    _AlliedShips.Picture = theApp.Content.Load<Texture2D>("Content\\Graphics\\USNCA");
                     _AlliedShips.IsVisible = true;
                 }
                 else

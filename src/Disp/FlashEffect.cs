@@ -37,13 +37,13 @@ namespace WPPXNA.Disp
                 if (this.bIsActive) {
                     // Phase comes from total real time, so every flash with the same duration
                     // pulses in step, e.g. a 2 s duration repeats every 2 s.
-                    Single alphaPercent = (Single)Math.Sin(2 * Math.PI * ((Single)gameTime.TotalRealTime.TotalSeconds / (Single)_effectDuration.TotalSeconds));
+                    Single alphaPercent = (Single)Math.Sin(2 * Math.PI * ((Single)gameTime.TotalGameTime.TotalSeconds / (Single)_effectDuration.TotalSeconds));
                     // Sine -1..1 is mapped to 0..1, so alpha runs from start to end; end below
                     // start gives a negative range and dims.
                     alphaPercent = (alphaPercent + 1.0f) / 2.0f;
 
                     // Before the start time the node keeps whatever alpha it had.
-                    if (gameTime.TotalRealTime.Ticks > _effectStartTime.Ticks)  {
+                    if (gameTime.TotalGameTime.Ticks > _effectStartTime.Ticks)  {
                         this.dispNode.Alpha = (byte)(_startAlpha + (alphaPercent * alphaRange));
                     }
                 }

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using WPPXNA;
 using WPPXNA.Elements;
 using WPPXNA.AI;
-using WPPXNA.Elements.GameNodeData;
 
 namespace WPPXNA.Disp
 {
@@ -39,11 +38,11 @@ namespace WPPXNA.Disp
             if (dispNode != null && _effectDuration.Ticks != 0)
             {
                 float ratioComplete;
-                ratioComplete = (float)(gameTime.TotalRealTime.Ticks - _effectStartTime.Ticks) /
+                ratioComplete = (float)(gameTime.TotalGameTime.Ticks - _effectStartTime.Ticks) /
                     (float)_effectDuration.Ticks;
                 // Before the start time nothing changes, so the node keeps its current alpha until
                 // the effect begins.
-                if (gameTime.TotalRealTime.Ticks > _effectStartTime.Ticks)
+                if (gameTime.TotalGameTime.Ticks > _effectStartTime.Ticks)
                 {
                     if (ratioComplete > 1)
                     {

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using WPPXNA;
 using WPPXNA.Elements;
 using WPPXNA.AI;
-using WPPXNA.Elements.GameNodeData;
 
 namespace WPPXNA.Elements
 {

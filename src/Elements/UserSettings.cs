@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Microsoft.Xna.Framework;
-using WPP;
+using static WPPXNA.WPP;
 using System.Net;
 
 namespace WPPXNA.Elements

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 
 using WPPXNA.Disp;
 using WPPXNA.Elements;
-using WPP;
 
 namespace WPPXNA.Engine
 {
@@ -14,7 +13,7 @@ namespace WPPXNA.Engine
     /// </summary>
     public class ActiveShipReportList : ShipReportList
     {
-        public ActiveShipReportList(WPP.WPP app)
+        public ActiveShipReportList(WPP app)
             : base(app)
         {
         }

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using WPPXNA.Elements;
 using WPPXNA.Disp;
-using WPPXNA.App;
 
 namespace WPPXNA.Engine
 {
@@ -60,8 +59,8 @@ namespace WPPXNA.Engine
             _NumberDispNode.Font = theApp.PanelHeading;
             AddChild(_NumberDispNode);
 
-            cmdID = WPPXNA.App.WPP.CommandID.SelectSquadron;
-            hoverCmdID = WPPXNA.App.WPP.CommandID.SquadronInfo;
+            cmdID = WPP.CommandID.SelectSquadron;
+            hoverCmdID = WPP.CommandID.SquadronInfo;
         }
 
         public override void Disconnect()

@@ -175,7 +175,7 @@ namespace WPPXNA.Engine
                 _titleDisplay = new DispNode();
                 _titleDisplay.DispRect = new Rectangle(0, 0, 45, 530);
                 _titleDisplay.Font = theApp.PanelHeading;
-                _titleDisplay.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+                _titleDisplay.TextColor = Color.White;
                 _titleDisplay.VerticalText = true;
                 _titleDisplay.Text = "Battles Of The War";
 
@@ -184,7 +184,7 @@ namespace WPPXNA.Engine
             }
 
             _rootDispNode.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\FrostedBack");
-            _rootDispNode.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+            _rootDispNode.TextColor = Color.White;
 
             resumeButton = new DispButton();
 
@@ -194,7 +194,7 @@ namespace WPPXNA.Engine
 			resumeButton.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\NewButtonBack");
 
 
-            resumeButton.PictureColor = Microsoft.Xna.Framework.Graphics.Color.White;
+            resumeButton.PictureColor = Color.White;
             resumeButton.AlwaysUseNormalColorForPicture = true;
 
             resumeButton.NormalColor = theApp.MenuNormalColor;

@@ -132,7 +132,7 @@ namespace WPPXNA.Engine
         {
             // This opens the store page in the default browser, then goes straight back to the
             // main menu.
-            System.Diagnostics.Process.Start("http://www.games-publisher.example/studio/WPP/WPP_page.html");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.games-publisher.example/studio/WPP/WPP_page.html") { UseShellExecute = true });
             ReturnToMainMenu();
         }
 

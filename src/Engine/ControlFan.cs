@@ -26,6 +26,7 @@ namespace WPPXNA.Engine
         protected FloatPoint[] mapPointList;
         protected VertexPositionNormalTexture[] vertexList;
         public short[] TriangleIndices;
+        protected short[] FanListIndices;
         protected short[] LineList;
         #endregion
 
@@ -67,7 +68,6 @@ namespace WPPXNA.Engine
         public void WritePointsToStencilBuffer(GraphicsDevice device)
         {
             // PointList draws one primitive per vertex, so the primitive count is iNumVertecies.
-            device.RenderState.PointSize = 30;
             device.DrawUserIndexedPrimitives(PrimitiveType.PointList, vertexList, 0, iNumVertecies, TriangleIndices, 0, iNumVertecies);
         }
 
@@ -99,7 +99,7 @@ namespace WPPXNA.Engine
         //draw the control fan
         public void WriteFanToStencilBuffer(GraphicsDevice device)
         {
-            device.DrawUserIndexedPrimitives(PrimitiveType.TriangleFan, vertexList, 0, iNumVertecies, TriangleIndices, 0, iNumTriangles);
+            device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertexList, 0, iNumVertecies, FanListIndices, 0, iNumTriangles);
         }
 
 
@@ -149,6 +149,14 @@ namespace WPPXNA.Engine
                 for (short j = 0; j < iNumVertecies; j++)
                 {
                     TriangleIndices[j] = j;
+                }
+
+                // MonoGame has no fans: the same fan as a list, triangle j = (0, j+1, j+2).
+                FanListIndices = new short[3 * iNumTriangles];
+                for (short j = 0; j < iNumTriangles; j++)
+                {
+                    FanListIndices[3 * j + 1] = (short)(j + 1);
+                    FanListIndices[3 * j + 2] = (short)(j + 2);
                 }
             }
         }

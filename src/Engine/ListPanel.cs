@@ -176,7 +176,7 @@ namespace WPPXNA.Engine
                     // The 5 pixels taken off the height leave a gap between rows.
                     nextButton.DispRect = new Rectangle(ButtonXMargin + titleXOff, ypos, ButtonWidth, ButtonHeight - 5);
                     nextButton.IsVisible = false;
-                    nextButton.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+                    nextButton.TextColor = Color.White;
                     nextButton.Font = theApp.MenuFont;
                     nextButton.SetStandardColors(theApp);
                     nextButton.cmdTarget = this;
@@ -197,11 +197,11 @@ namespace WPPXNA.Engine
                 _scrollUp.IsVisible = false;
 
                 _scrollUp.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\ScrollUp");
-                    _scrollUp.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
-                    _scrollUp.NormalColor = Microsoft.Xna.Framework.Graphics.Color.White;
-                    _scrollUp.HighlightColor = Microsoft.Xna.Framework.Graphics.Color.Yellow;
-                    _scrollUp.SelectedColor = Microsoft.Xna.Framework.Graphics.Color.Red;
-                    _scrollUp.DisabledColor = Microsoft.Xna.Framework.Graphics.Color.Gray;
+                    _scrollUp.TextColor = Color.White;
+                    _scrollUp.NormalColor = Color.White;
+                    _scrollUp.HighlightColor = Color.Yellow;
+                    _scrollUp.SelectedColor = Color.Red;
+                    _scrollUp.DisabledColor = Color.Gray;
 
                 _scrollUp.cmdID = WPP.CommandID.ScrollUp;
                 _scrollUp.cmdTarget = this;
@@ -218,11 +218,11 @@ namespace WPPXNA.Engine
                 _scrollDown.DispRect = new Rectangle(ButtonXMargin + titleXOff, PanelBottom - (ButtonHeight / 2), ButtonWidth, ButtonHeight / 2 - 5);
                 _scrollDown.IsVisible = false;
                 _scrollDown.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\ScrollDown");
-                    _scrollDown.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
-                    _scrollDown.NormalColor = Microsoft.Xna.Framework.Graphics.Color.White;
-                    _scrollDown.HighlightColor = Microsoft.Xna.Framework.Graphics.Color.Yellow;
-                    _scrollDown.SelectedColor = Microsoft.Xna.Framework.Graphics.Color.Red;
-                    _scrollDown.DisabledColor = Microsoft.Xna.Framework.Graphics.Color.Gray;
+                    _scrollDown.TextColor = Color.White;
+                    _scrollDown.NormalColor = Color.White;
+                    _scrollDown.HighlightColor = Color.Yellow;
+                    _scrollDown.SelectedColor = Color.Red;
+                    _scrollDown.DisabledColor = Color.Gray;
 
                 _scrollDown.cmdID = WPP.CommandID.ScrollDown;
                 _scrollDown.cmdTarget = this;
@@ -445,7 +445,7 @@ namespace WPPXNA.Engine
             if (_isStandalone)
             {
                 _menuBack.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\TFListBackground");
-                _menuBack.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+                _menuBack.TextColor = Color.White;
             }
 
             
@@ -455,7 +455,7 @@ namespace WPPXNA.Engine
             _titleDispNode.Font = theApp.PanelHeading;
              
             _titleDispNode.DispRect = new Rectangle(ButtonXMargin, 0, ButtonWidth, 40);
-            _titleDispNode.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+            _titleDispNode.TextColor = Color.White;
             _titleDispNode.IsVisible = _showTitle;
 
             _menuBack.AddChild(_titleDispNode);
@@ -722,7 +722,7 @@ namespace WPPXNA.Engine
                 _titleDisplay = new DispNode();
                 _titleDisplay.DispRect = new Rectangle(0, 0, 45, 530);
                 _titleDisplay.Font = theApp.PanelHeading;
-                _titleDisplay.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+                _titleDisplay.TextColor = Color.White;
                 _titleDisplay.VerticalText = true;
                 _titleDisplay.Text = _title;
 
@@ -730,7 +730,7 @@ namespace WPPXNA.Engine
             }
 
             _rootDispNode.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\FrostedBack");
-            _rootDispNode.TextColor = Microsoft.Xna.Framework.Graphics.Color.White;
+            _rootDispNode.TextColor = Color.White;
 
             resumeButton = new DispButton();
 
@@ -742,7 +742,7 @@ namespace WPPXNA.Engine
 
 
 
-            resumeButton.PictureColor = Microsoft.Xna.Framework.Graphics.Color.White;
+            resumeButton.PictureColor = Color.White;
             resumeButton.AlwaysUseNormalColorForPicture = true;
 
             resumeButton.NormalColor = theApp.MenuNormalColor;

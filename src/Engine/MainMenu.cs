@@ -173,7 +173,7 @@ namespace WPPXNA.Engine
 
         protected void HandleShowCredits()
         {
-             System.Diagnostics.Process.Start("ReadMe.htm");
+             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ReadMe.htm") { UseShellExecute = true });
         }
 
         protected void HandleExitGame()
@@ -193,7 +193,7 @@ namespace WPPXNA.Engine
         protected void HandleBuyGame()
         {
             string BrowserURL = @"http://www.game-publisher.example/store/game_page.html";
-            System.Diagnostics.Process.Start(BrowserURL);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(BrowserURL) { UseShellExecute = true });
         }
 
 

@@ -646,7 +646,7 @@ namespace WPPXNA.Engine {
         /// </summary>
         protected void FlashTargetNode(GameTime curTime) {
             if (_flashTargetNode != null) {
-                TimeSpan tsDuration = curTime.TotalRealTime - _flashStartTime;
+                TimeSpan tsDuration = curTime.TotalGameTime - _flashStartTime;
                 double dAbsMilli = tsDuration.TotalMilliseconds;
                 if (dAbsMilli < 250) {
                     _flashTargetNode.IsVisible = false;
@@ -1017,11 +1017,11 @@ namespace WPPXNA.Engine {
             }
 
             if (IJNFlag == null) {
-                IJNFlag = theApp.GameContent.Load<Texture2D>("Content\\graphics\\IJNFlag");
+                IJNFlag = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\IJNFlag");
                 // The animated flag is optional content. If it fails to load, the overlay falls
                 // back to the static flag.
                 try {
-                    IJNAnimatedFlag = theApp.GameContent.Load<Texture2D>("Content\\graphics\\IJNAnimatedFlag");
+                    IJNAnimatedFlag = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\IJNAnimatedFlag");
                     if (ControlOverlay != null) {
                         ControlOverlay.OverlayImage = IJNAnimatedFlag;
                     }
@@ -1034,16 +1034,16 @@ namespace WPPXNA.Engine {
             }
 
             if (AlliedFlag == null) {
-                AlliedFlag = theApp.GameContent.Load<Texture2D>("Content\\graphics\\USNFlag");
+                AlliedFlag = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\USNFlag");
             }
 
             if (IJNCarrierTF == null) {
-                IJNCarrierTF = theApp.GameContent.Load<Texture2D>("Content\\graphics\\IJNCarrierTF");
-                IJNSurfaceTF = theApp.GameContent.Load<Texture2D>("Content\\graphics\\IJNSurfaceTF");
-                IJNTT = theApp.GameContent.Load<Texture2D>("Content\\graphics\\IJNTT");
-                AlliedCarrierTF = theApp.GameContent.Load<Texture2D>("Content\\graphics\\USNCV");
-                AlliedSurfaceTF = theApp.GameContent.Load<Texture2D>("Content\\graphics\\USNBB");
-                AlliedTT = theApp.GameContent.Load<Texture2D>("Content\\graphics\\USNTT");
+                IJNCarrierTF = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\IJNCarrierTF");
+                IJNSurfaceTF = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\IJNSurfaceTF");
+                IJNTT = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\IJNTT");
+                AlliedCarrierTF = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\USNCV");
+                AlliedSurfaceTF = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\USNBB");
+                AlliedTT = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\USNTT");
             }
         }
 
@@ -1086,7 +1086,7 @@ namespace WPPXNA.Engine {
             Refresh();
 
             if (_countdownMode && executePanel != null) {
-                TimeSpan tsDuration = gameTime.TotalRealTime;
+                TimeSpan tsDuration = gameTime.TotalGameTime;
                 double dSeconds = tsDuration.TotalSeconds;
                 // The countdown ticks once per real second. countdownNextTock advances by exactly
                 // one each tick, so after a long stall the missed ticks are caught up one per
@@ -1721,7 +1721,7 @@ namespace WPPXNA.Engine {
                 _countdownMode = true;
                 // A three-second countdown. The first tick lands one second after the last update
                 // time, and Update drives the rest.
-                countdownNextTock = _lastUpdateTime.TotalRealTime.TotalSeconds + 1;
+                countdownNextTock = _lastUpdateTime.TotalGameTime.TotalSeconds + 1;
                 countdownTimer = 3;
                 executePanel.bPlaySound = true;
                 theApp.HaltMusic();

@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Misc;
 using WPPXNA.Disp;
 
 namespace WPPXNA.Engine

@@ -62,9 +62,9 @@ namespace WPPXNA.Engine
 
             mapPointList = new FloatPoint[iNumTriangles + 1];
             vertexList = new VertexPositionNormalTexture[iNumTriangles + 1];
-            // Twenty indices: the centre, rim points 1..18, and then 1 again so that the last
-            // slice closes the circle. These values are fixed for 18 triangles.
-            TriangleIndices = new short[]{0,1,2,3,4,5,6,7,8,9,10,11,12,13,14,15,16,17,18,1,};
+            // The fan as a triangle list: (centre, rim i, rim i+1) per slice, and the last slice
+            // closes on rim point 1. These values are fixed for 18 triangles.
+            TriangleIndices = new short[]{0,1,2,0,2,3,0,3,4,0,4,5,0,5,6,0,6,7,0,7,8,0,8,9,0,9,10,0,10,11,0,11,12,0,12,13,0,13,14,0,14,15,0,15,16,0,16,17,0,17,18,0,18,1};
 
 
 
@@ -84,7 +84,7 @@ namespace WPPXNA.Engine
         }
         public void WriteFanToStencilBuffer(GraphicsDevice device)
         {
-            device.DrawUserIndexedPrimitives(PrimitiveType.TriangleFan, vertexList, 0, iNumTriangles + 1, TriangleIndices, 0, iNumTriangles);
+            device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertexList, 0, iNumTriangles + 1, TriangleIndices, 0, iNumTriangles);
         }
 
     }

@@ -5,7 +5,7 @@ namespace WPPXNA.AI.AStar
     /// Japanese-side plan that fits when Formosa is still held and oil is short or the Allies hold
     /// key islands. It builds a randomized target list once per activation.
     /// </summary>
-    public class AIIJNOilDrive : WPPXNA.AI.AStar.AIScript
+    public class AIIJNOilDrive : WPPXNA.AI.AIScript
     {
         // private variables
         private WPPXNA.Elements.Location locFormosa;
@@ -53,6 +53,7 @@ namespace WPPXNA.AI.AStar
             // reads _isOilCritical and the location fields.
             UpdateSituationFlags();
             GetLocs();
+            if (locFormosa == null || locLuzon == null || locLeyte == null || locBorneo == null || locSingapore == null) return false;
             // Formosa must be Japanese in every case. The turn thresholds differ by trigger:
             // oil-critical after turn 6, Luzon and Leyte both Allied after turn 2, Borneo and
             // Singapore both Allied after turn 4. The single & evaluates both sides, so every

@@ -8,7 +8,6 @@ using WPPXNA.Disp;
 using WPPXNA.Elements;
 using WPPXNA;
 using WPPXNA.AI;
-using WPPXNA.Elements.GameNodeData;
 
 #endregion
 

@@ -114,9 +114,7 @@ namespace WPPXNA.Engine.Resolution
                     _milliEnd = gameTime.TotalGameTime.TotalMilliseconds + 1000;
                     _SAB.AddDispEffect(splash);
 
-                    // Damage is applied before the sunk check, so a ship sunk by this hit marks
-                    // the round.
-                    _battle.ApplyDamageToShip();
+                    // The damage itself is applied once, by ExitStep (StSTorpedoAttack has no guard).
                     if (_battle.TargetShip != null && _battle.TargetShip.IsSunk && _parentStep != null)
                     {
                         _parentStep._location.ShipsSunkThisRound = true;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using WPPXNA.Elements;
-using WPPXNA.Signal;
 
 namespace WPPXNA.Engine.Resolution
 {

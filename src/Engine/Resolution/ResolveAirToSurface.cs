@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using WPPXNA.Elements;
 using WPPXNA.Disp;
-using WPP;
 
 
 namespace WPPXNA.Engine.Resolution

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using System.Xml;
 using System.IO;
 using WPPXNA.Engine;
-using WPP;
+using static WPPXNA.WPP;
 using WPPXNA.Disp;
 using WPPXNA.Elements;
 

@@ -90,12 +90,12 @@ namespace WPPXNA.Engine.Resolution
             {
                 _gameNode.theApp.ShowMainMap(false);               
             }
-            _dNextMSCycle = gameTime.TotalRealTime.TotalMilliseconds + 250; 
+            _dNextMSCycle = gameTime.TotalGameTime.TotalMilliseconds + 250; 
         }
 
         protected void CycleBaseNameFlash(GameTime gameTime)
         {
-            if (_dNextMSCycle < gameTime.TotalRealTime.TotalMilliseconds)
+            if (_dNextMSCycle < gameTime.TotalGameTime.TotalMilliseconds)
             {
                 // Flashes the name every 250 ms. Cycles 0, 2 and 4 show it and cycles 1 and 3 hide
                 // it, so it is shown three times before the state changes.
@@ -110,7 +110,7 @@ namespace WPPXNA.Engine.Resolution
                         _location.SetMapText(false);
                     }
                     _flashBaseNameCycle++;
-                    _dNextMSCycle = gameTime.TotalRealTime.TotalMilliseconds + 250;
+                    _dNextMSCycle = gameTime.TotalGameTime.TotalMilliseconds + 250;
                 }
                 else
                 {

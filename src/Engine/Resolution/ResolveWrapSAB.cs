@@ -308,7 +308,7 @@ namespace WPPXNA.Engine.Resolution
 
                     // Steps are pushed, so the last pushed runs first: torpedo attack, then its
                     // wrap step, then the next surface round.
-                    _gameNode.PushResolutionStep(newStep);
+                    bool bTorpsFiredBefore = _IJNTorpedoesFired;
 
                     // maybe fire IJN TP's if haven't as yet
                     if (!_IJNTorpedoesFired && _location.SAB!=null) {
@@ -328,17 +328,19 @@ namespace WPPXNA.Engine.Resolution
                             _gameNode.PushResolutionStep(torpStep);
                         }
                     }
+                    if (_IJNTorpedoesFired == bTorpsFiredBefore) // the torpedo wrap step queues the next round itself
+                        _gameNode.PushResolutionStep(newStep);
                 }
 
                 // clear out hit flags on all ships
-                if (_location.SAB._AlliedShips != null) {
+                if (_location.SAB != null && _location.SAB._AlliedShips != null) {
                     foreach (Ship s in _location.SAB._AlliedShips) {
                          s.ResetHits();
                          s.ShowDamageRecap = false;
                     }
 
                 }
-                if (_location.SAB._JapaneseShips != null) {
+                if (_location.SAB != null && _location.SAB._JapaneseShips != null) {
                     foreach (Ship s in _location.SAB._JapaneseShips) {
                         s.ResetHits();
                         s.ShowDamageRecap = false;

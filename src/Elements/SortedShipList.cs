@@ -1,0 +1,47 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace WPPXNA.Elements
+{
+    /// <summary>
+    /// A plain list of ships kept sorted by Ship.Type, heaviest first; ships of one type keep the
+    /// order they were added in. Unlike ShipGroup it never touches a ship's currentGroup, so it
+    /// can hold ships for reports and battle lines without taking them out of their groups.
+    /// </summary>
+    public class SortedShipList : IList<Ship>
+    {
+        private List<Ship> _ships = new List<Ship>();
+
+        /// <summary>Ships afloat.</summary>
+        public uint NumShips { get { return (uint)_ships.FindAll(s => !s.IsSunk).Count; } }
+
+        /// <summary>Carriers (CV and CVL) afloat.</summary>
+        public uint NumCarriers { get { return (uint)_ships.FindAll(s => !s.IsSunk && s.IsCarrier).Count; } }
+
+        /// <summary>Null for an index out of range, as ShipGroup does.</summary>
+        public Ship this[int index]
+        {
+            get { return index >= 0 && index < _ships.Count ? _ships[index] : null; }
+            set { _ships[index] = value; }
+        }
+
+        /// <summary>Inserts before the first ship of a higher type.</summary>
+        public void Add(Ship item)
+        {
+            int i = _ships.FindIndex(s => s.Type > item.Type);
+            _ships.Insert(i < 0 ? _ships.Count : i, item);
+        }
+
+        public int Count { get { return _ships.Count; } }
+        public bool IsReadOnly { get { return false; } }
+        public int IndexOf(Ship item) { return _ships.IndexOf(item); }
+        public void Insert(int index, Ship item) { _ships.Insert(index, item); }
+        public void RemoveAt(int index) { _ships.RemoveAt(index); }
+        public void Clear() { _ships.Clear(); }
+        public bool Contains(Ship item) { return _ships.Contains(item); }
+        public void CopyTo(Ship[] array, int arrayIndex) { _ships.CopyTo(array, arrayIndex); }
+        public bool Remove(Ship item) { return _ships.Remove(item); }
+        public IEnumerator<Ship> GetEnumerator() { return _ships.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return _ships.GetEnumerator(); }
+    }
+}

@@ -1,0 +1,276 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using Microsoft.Xna.Framework;
+using WPPXNA.Elements;
+
+namespace WPPXNA.Engine.Resolution
+{
+    /// <summary>
+    /// Base of every turn-resolution step. GameNode keeps the pending steps on a stack and polls
+    /// the current one every frame until IsComplete is set.
+    /// </summary>
+    public class ResolutionStep : Element
+    {
+        protected GameNode _gameNode;
+        /// <summary>The location the step resolves; null for WrapTurn.</summary>
+        public Location _location;
+        protected uint _dayOfAction;
+        protected bool bFirstUpdate = true;
+        protected bool _setDistanceOfAttackers;
+        protected bool bBattleListSet;
+        /// <summary>Animation sub-steps, played in the order they are queued.</summary>
+        protected Queue<Incremental> _subStepQueue = new Queue<Incremental>();
+        protected Incremental _curSubStep;
+        private string _locName;
+        private Stopwatch _stopwatch;
+
+        public ResolutionStep(string tagType) : base(tagType)
+        {
+            AnimationOn = true;
+        }
+
+        public ResolutionStep(string tagType, GameNode gameNode, Location loc, uint dayOfAction) : base(tagType)
+        {
+            AnimationOn = true;
+            _gameNode = gameNode;
+            _location = loc;
+            _dayOfAction = dayOfAction;
+        }
+
+        /// <summary>Set once the step has finished; GameNode then moves on to the next step.</summary>
+        public bool IsComplete { get; protected set; }
+        /// <summary>A waiting step is not updated (net pause).</summary>
+        public bool IsWaiting { get; set; }
+        /// <summary>Sequence id of a step sent to a net client.</summary>
+        public uint NetSeqID { get; protected set; }
+        /// <summary>Turning animation off affects the sub-steps still to come.</summary>
+        public bool AnimationOn { get; set; }
+
+        protected bool IsNetGame { get { return _gameNode.theApp != null && _gameNode.theApp.IsNetGame; } }
+        protected bool IsNetHost { get { return _gameNode.theApp != null && _gameNode.theApp.IsNetHost; } }
+        protected bool IsNetClient { get { return _gameNode.theApp != null && _gameNode.theApp.IsNetClient; } }
+
+        /// <summary>The location's board as air strike panel, or null.</summary>
+        public AirStrikePanel ASP { get { return _location == null ? null : _location._battleBoard as AirStrikePanel; } }
+        /// <summary>The location's board as surface action board, or null.</summary>
+        public SurfaceActionBoard SAB { get { return _location == null ? null : _location.SAB; } }
+        protected BattleBoard _battleBoard { get { return _location == null ? null : _location._battleBoard; } }
+
+        /// <summary>
+        /// Base step does nothing and finishes at once.
+        /// </summary>
+        public virtual void Update(GameTime gameTime)
+        {
+            TimerUpdate();
+            MarkComplete();
+        }
+
+        /// <summary>
+        /// Starts the step's stopwatch on the first call; MarkComplete adds the time to the
+        /// counters of its kind.
+        /// </summary>
+        protected void TimerUpdate()
+        {
+            if (_stopwatch == null)
+                _stopwatch = Stopwatch.StartNew();
+        }
+
+        /// <summary>
+        /// Finishes the step. Queued animations are ended early first, so that skipped sub-steps
+        /// still apply their damage.
+        /// </summary>
+        public virtual void MarkComplete()
+        {
+            if (_curSubStep != null && !_curSubStep.IsComplete)
+                _curSubStep.EarlyExit();
+            while (_subStepQueue.Count > 0)
+                _subStepQueue.Dequeue().EarlyExit();
+            _curSubStep = null;
+            IsComplete = true;
+            WPP app = _gameNode.theApp;
+            if (app == null)
+                return;
+            long ms = _stopwatch == null ? 0 : _stopwatch.ElapsedMilliseconds;
+            if (this is PrepDay) { app.numPrepDays++; app.lPrepDaysTotalMS += ms; }
+            else if (this is ResolveAirtoAir) { app.numResolveAirToAir++; app.lResolveAirToAirTotalMS += ms; }
+            else if (this is WrapDay) { app.numWrapDays++; app.lWrapDaysTotalMS += ms; }
+            else if (this is ResolveAirToShip) { app.numResolveAirToShip++; app.lResolveAirToshipTotalMS += ms; }
+            else if (this is ResolveInvasion) { app.numResolveInvasion++; app.lResolveInvastionTotalMS += ms; }
+            else { app.numOther++; app.lOtherTotalMS += ms; }
+            if (IsNetHost)
+                app.numResolutionStepCompleteSent++;
+        }
+
+        /// <summary>
+        /// Puts the location's battle board on screen. With bInitialize (battle start) the board
+        /// is (re)initialized even when it is already current.
+        /// </summary>
+        protected void ShowBattleBoard(bool bInitialize)
+        {
+            BattleBoard board = _battleBoard;
+            WPP app = _gameNode.theApp;
+            if (board == null || app == null)
+                return;
+            if (app.CurrentState() != board)
+                app.SetCurrentState(board);
+            else if (!bInitialize)
+                return;
+            board.Initialize();
+        }
+
+        /// <summary>Blocks player input on the board while the step resolves by itself.</summary>
+        protected void FreezeBattleBoardInput()
+        {
+            if (_battleBoard != null)
+                _battleBoard.FreezeInput();
+        }
+
+        protected void UnfreezeBattleBoardInput()
+        {
+            if (_battleBoard != null)
+                _battleBoard.UnfreezeInput();
+        }
+
+        /// <summary>
+        /// Takes the sunk ships of one side out of the location's present list, plays the sunk
+        /// sound when any went down, and clears the location's sunk flag.
+        /// </summary>
+        protected void CheckForSunkenShips(sides side)
+        {
+            IList<Ship> present = side == sides.Allies ? _location.AlliedShipsPresent : _location.JapaneseShipsPresent;
+            List<Ship> sunk = new List<Ship>();
+            foreach (Ship s in present)
+                if (s.IsSunk)
+                    sunk.Add(s);
+            foreach (Ship s in sunk)
+                present.Remove(s);
+            if ((sunk.Count > 0 || _location.ShipsSunkThisRound) && _gameNode.theApp != null)
+                _gameNode.theApp.PlayCue(WPP.AudioCues.Sunk);
+            _location.ShipsSunkThisRound = false;
+            if (sunk.Count > 0 && _battleBoard != null)
+                _battleBoard.UpdateShipGrids();
+        }
+
+        /// <summary>
+        /// True while the location's action goes on tomorrow: days remain, and attackers are still
+        /// present, have not withdrawn and have not finished their raid. Called before WrapDay
+        /// advances DaysOfAction; has no side effects.
+        /// </summary>
+        public virtual bool MoreCombatTomorrow()
+        {
+            return _location.DaysOfAction < _location.MaxDaysOfAction
+                && _location.AttackerForcesPresent() != Location.ForcesPresent.none
+                && _location.AttackerActionDecision != Location.ActionDecision.withdraw
+                && !_location.RaidComplete;
+        }
+
+        public virtual void SetMoreCombatTomorrow(bool bMore)
+        {
+        }
+
+        public virtual void SetNetworkActionDecision(Location.ActionDecision ad)
+        {
+        }
+
+        public virtual void ClientGotoNextUpdateState()
+        {
+        }
+
+        public virtual void SkipAnimation()
+        {
+        }
+
+        public bool SetClientBattleList(BattleList battleList, uint seqID)
+        {
+            return battleList != null && InternalSetClientBattleList(battleList);
+        }
+
+        protected virtual bool InternalSetClientBattleList(BattleList battleList)
+        {
+            return false;
+        }
+
+        public virtual void ClearBattleList()
+        {
+        }
+
+        protected virtual IList<Battle> GetBattleList()
+        {
+            return null;
+        }
+
+        public virtual void AddBattle(Battle battle)
+        {
+        }
+
+        public virtual void FlipSides()
+        {
+        }
+
+        /// <summary>
+        /// The sub-step now running, or the next queued one once it is complete; null when none
+        /// is left.
+        /// </summary>
+        protected Incremental GetSubStep()
+        {
+            if (_curSubStep == null || _curSubStep.IsComplete)
+                _curSubStep = _subStepQueue.Count > 0 ? _subStepQueue.Dequeue() : null;
+            return _curSubStep;
+        }
+
+        public override void SetAttribute(string AttrName, string AttrValue)
+        {
+            base.SetAttribute(AttrName, AttrValue);
+            if (ciCompare.Compare(AttrName, "location") == 0)
+                _locName = AttrValue;
+            else if (ciCompare.Compare(AttrName, "_dayOfAction") == 0)
+                _dayOfAction = uint.Parse(AttrValue);
+            else if (ciCompare.Compare(AttrName, "NetSeqID") == 0)
+                NetSeqID = uint.Parse(AttrValue);
+        }
+
+        protected override void WriteAttributes(XmlWriter writer)
+        {
+            base.WriteAttributes(writer);
+            if (_location != null)
+                WriteAttributeNameValue(writer, "location", _location.name);
+            WriteAttributeNameValue(writer, "_dayOfAction", _dayOfAction.ToString());
+            WriteAttributeNameValue(writer, "NetSeqID", NetSeqID.ToString());
+        }
+
+        protected override void WriteAttributes(BinaryWriter writer)
+        {
+            base.WriteAttributes(writer);
+            writer.Write(_location == null ? "" : _location.name);
+            writer.Write(_dayOfAction);
+            writer.Write(NetSeqID);
+            writer.Write(_setDistanceOfAttackers);
+        }
+
+        protected override void ReadAttributes(BinaryReader reader)
+        {
+            base.ReadAttributes(reader);
+            _locName = reader.ReadString();
+            _dayOfAction = reader.ReadUInt32();
+            NetSeqID = reader.ReadUInt32();
+            _setDistanceOfAttackers = reader.ReadBoolean();
+        }
+
+        /// <summary>
+        /// After a load: links the step to its game and resolves the saved location name.
+        /// </summary>
+        public override void PostProcess()
+        {
+            base.PostProcess();
+            GameNode root = GetRootAsGameNode();
+            if (root != null)
+            {
+                _gameNode = root;
+                if (!string.IsNullOrEmpty(_locName))
+                    _location = root.GetLocationList().GetLocationByName(_locName);
+            }
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using WPPXNA.Elements;
+
+namespace WPPXNA.Engine.Resolution
+{
+    /// <summary>
+    /// Ends one day of action at a location. With more combat tomorrow it queues the next day's
+    /// PrepDay; otherwise the location's action ends and play goes back to the map. The rest of the
+    /// action state is cleared when the turn wraps (Location.AddAllRemainingArrivals).
+    /// </summary>
+    public class WrapDay : ResolutionStep
+    {
+        private bool _bNetSetMoreCombat;
+        private bool _hasNetSetMoreCombat;
+
+        public WrapDay() : base("WrapDay")
+        {
+        }
+
+        public WrapDay(GameNode gameNode, Location loc, uint dayOfAction)
+            : base("WrapDay", gameNode, loc, dayOfAction)
+        {
+        }
+
+        /// <summary>A net client takes the host's answer; otherwise the base rule.</summary>
+        public override bool MoreCombatTomorrow()
+        {
+            return IsNetClient ? _bNetSetMoreCombat : base.MoreCombatTomorrow();
+        }
+
+        public override void SetMoreCombatTomorrow(bool bMore)
+        {
+            _bNetSetMoreCombat = bMore;
+            _hasNetSetMoreCombat = true;
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            TimerUpdate();
+            if (!bFirstUpdate || (IsNetClient && !_hasNetSetMoreCombat))
+                return;
+            bFirstUpdate = false;
+            foreach (Ship s in _location.AlliedShipsPresent)
+                s.ApplyAllPendingDamage();
+            foreach (Ship s in _location.JapaneseShipsPresent)
+                s.ApplyAllPendingDamage();
+            CheckForSunkenShips(sides.Allies);
+            CheckForSunkenShips(sides.Japan);
+            // Forces that fought no battle today still sail on; attackers without orders close in.
+            if (!_location._bUpdatedDistanceThisDay && _location.AttackerActionDecision == Location.ActionDecision.none)
+                _location.AttackerActionDecision = Location.ActionDecision.close;
+            _location.UpdateDistanceOfAction();
+            bool bMore = MoreCombatTomorrow();
+            _location.DaysOfAction++;
+            if (bMore)
+                _gameNode.PushResolutionStep(new PrepDay(_gameNode, _location, _dayOfAction + 1));
+            else
+                EndAction();
+            MarkComplete();
+        }
+
+        /// <summary>
+        /// The location's action is over: raid and battle-star records (every ship still afloat
+        /// here took part), the board released, the day counters reset, and the map shown again.
+        /// </summary>
+        private void EndAction()
+        {
+            if (_location.DaysOfRaiding > 0 || _location.RaidComplete)
+                _location.RaidedThisTurn = true;
+            foreach (IList<Ship> list in new IList<Ship>[] { _location.AlliedShipsPresent, _location.JapaneseShipsPresent })
+                foreach (Ship s in list)
+                    if (!s.IsSunk)
+                        s._battleStarAwardedThisTurn = true;
+            _location._battleBoard = null;
+            _location.CurrentDayOfAction = 0;
+            _location.DaysOfAction = 0;
+            if (_gameNode.theApp != null)
+                _gameNode.theApp.ShowMainMap(false);
+        }
+    }
+}

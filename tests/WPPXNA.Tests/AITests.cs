@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework;
+using WPPXNA.AI;
+using WPPXNA.AI.AStar;
+using WPPXNA.Elements;
+using WPPXNA.Parser;
+using Xunit;
+
+namespace WPPXNA.Tests
+{
+    public class AITests
+    {
+        private static GameNode StartScenario(string file, sides playAs)
+        {
+            GameNode gn;
+            using (Stream stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Content", "Scenarios", file)))
+                gn = new TagFactory().Parse(stream) as GameNode;
+            gn.PostProcess();
+            gn.AssignIDsToElmentTree();
+            gn._scenarioFile = false;
+            gn.PlayingSide = playAs;
+            gn._playType = GameNode.PlayType.local;
+            gn.PrepForPlay();
+            gn.IniializeLSTs();
+            return gn;
+        }
+
+        private static Location Loc(string name, sides side, int x, int y)
+        {
+            return new Location { name = name, side = side, MapPoint = new Point(x, y) };
+        }
+
+        private static void Route(Location a, Location b, uint nm)
+        {
+            a.AddSeaRoute(b, nm);
+            b.AddSeaRoute(a, nm);
+        }
+
+        [Fact]
+        public void AStarTakesTheCheapestRouteAndAvoidsEnemyBases()
+        {
+            Location a = Loc("A", sides.Japan, 0, 0), b = Loc("B", sides.Allies, 100, 0);
+            Location c = Loc("C", sides.Japan, 200, 0), d = Loc("D", sides.Japan, 100, 300);
+            Route(a, b, 1000);
+            Route(b, c, 1000);
+            Route(a, d, 1500);
+            Route(d, c, 1500);
+            AStar astar = new AStar();
+            Assert.Equal(new IPathable[] { a, b, c }, astar.FindPath(a, c, null));
+            // the enemy base B may not be crossed, so the longer way round is taken
+            PathChecker check = new PathChecker(sides.Japan, a, 4600);
+            Assert.Equal(new IPathable[] { a, d, c }, astar.FindPath(a, c, check));
+            // an enemy destination may be entered
+            Assert.Equal(new IPathable[] { a, b }, astar.FindPath(a, b, check));
+            Assert.Equal(new IPathable[] { a }, astar.FindPath(a, a, check));
+            // with D lost too, C cannot be reached: the nearest path ends next to it
+            d.side = sides.Allies;
+            Location e = Loc("E", sides.Japan, 150, 0);
+            Route(a, e, 300);
+            Assert.Null(astar.FindPath(a, c, check));
+            Assert.Equal(new IPathable[] { a, e }, astar.NearestPath());
+            check.SetAllowTravelThroughEnemyBase(true);
+            Assert.Equal(new IPathable[] { a, b, c }, astar.FindPath(a, c, check));
+        }
+
+        [Fact]
+        public void PathCheckRanksRangeAndBlocking()
+        {
+            Location a = Loc("A", sides.Japan, 0, 0), b = Loc("B", sides.Japan, 100, 0);
+            Location c = Loc("C", sides.Allies, 200, 0), d = Loc("D", sides.Allies, 300, 0);
+            Route(a, b, 2000);
+            Route(b, c, 1000);
+            Route(c, d, 2000);
+            PathChecker check = new PathChecker(sides.Japan, a, 4600);
+            Assert.Equal(PathStepType.Ok, check.CheckEntirePath(new List<IPathable> { a }, a));
+            Assert.Equal(PathStepType.Ok, check.CheckEntirePath(new List<IPathable> { a, b }, b));
+            Assert.Equal(PathStepType.NoReturn, check.CheckEntirePath(new List<IPathable> { a, b, c }, c));
+            Assert.Equal(PathStepType.Blocked, check.CheckEntirePath(new List<IPathable> { a, b, c, d }, d));
+            check.SetAllowTravelThroughEnemyBase(true);
+            Assert.Equal(PathStepType.BeyondRange, check.CheckEntirePath(new List<IPathable> { a, b, c, d }, d));
+            // no path, a path from elsewhere, a path that stops short
+            Assert.Equal(PathStepType.Null, check.CheckEntirePath(null, b));
+            Assert.Equal(PathStepType.Null, check.CheckEntirePath(new List<IPathable> { b, c }, c));
+            Assert.Equal(PathStepType.Null, check.CheckEntirePath(new List<IPathable> { a, b }, c));
+            // step by step, as the map draws a path
+            check.SetAllowTravelThroughEnemyBase(false);
+            check.StartPathCheck(new List<IPathable> { a, b, c, d });
+            Assert.Equal(new[] { PathStepType.Ok, PathStepType.Blocked, PathStepType.BeyondRange, PathStepType.Null },
+                new[] { check.NextStep(), check.NextStep(), check.NextStep(), check.NextStep() });
+        }
+
+        [Fact]
+        public void ScriptsFitTheirSituations()
+        {
+            GameNode gn = StartScenario("Japan41.xml", sides.Allies);
+            LocationList locs = gn.GetLocationList();
+            AIScript pearl = new AIIJNGetPearlScript(gn), brisbane = new AIIJNRaidBrisbane(gn);
+            AIScript oil = new WPPXNA.AI.AStar.AIIJNOilDrive(gn);
+            Assert.True(pearl.IsAppropriate());
+            Assert.True(brisbane.IsAppropriate());
+            // Luzon and Leyte are Allied, but the oil drive waits until after turn 2
+            gn.turn = 2;
+            Assert.False(oil.IsAppropriate());
+            gn.turn = 3;
+            Assert.True(oil.IsAppropriate());
+            locs.GetLocationByName("Formosa").side = sides.Allies;
+            Assert.False(oil.IsAppropriate());
+            // Hawaii needs Okinawa; Brisbane needs Truk or Java
+            locs.GetLocationByName("Okinawa").side = sides.Allies;
+            Assert.False(pearl.IsAppropriate());
+            locs.GetLocationByName("Truk").side = sides.Allies;
+            Assert.False(brisbane.IsAppropriate());
+            // a Japanese-held sea lane makes sea lanes critical, which rules the raids out
+            locs.GetLocationByName("Okinawa").side = sides.Japan;
+            locs.GetLocationByName("Guadalcanal").side = sides.Japan;
+            Assert.False(pearl.IsAppropriate());
+        }
+
+        [Theory]
+        [InlineData(5)]
+        [InlineData(6)]
+        public void RaidScriptsEndAfterTheirTurnLimit(int limit)
+        {
+            GameNode gn = StartScenario("Japan41.xml", sides.Allies);
+            AIScript raid = limit == 5 ? new AIIJNRaidUS(gn) : new AIIJNRaidBrisbane(gn);
+            for (int turn = 0; turn < limit; turn++)
+            {
+                Assert.True(raid.IsAppropriate());
+                raid.ScoreLocations();
+            }
+            Assert.False(raid.IsAppropriate());
+            raid.Deactivate();
+            Assert.True(raid.IsAppropriate());
+        }
+
+        [Theory]
+        [InlineData("Japan41.xml", sides.Allies)]
+        [InlineData("Japan41.xml", sides.Japan)]
+        [InlineData("Allied42.xml", sides.Allies)]
+        [InlineData("Allied42.xml", sides.Japan)]
+        public void PlanTurnGivesMissionsToTheComputerSide(string file, sides playAs)
+        {
+            GameNode gn = StartScenario(file, playAs);
+            gn._stratAI.PlanTurn();
+            OOB oob = gn.GetOOB(gn.OtherSide);
+            int missions = 0, offensive = 0;
+            foreach (TaskForce tf in oob.taskForces)
+            {
+                if (tf.Mission == ShipGroup.MissionType.None)
+                    continue;
+                missions++;
+                if (tf.Mission != ShipGroup.MissionType.Patrol)
+                    offensive++;
+                PathStepType check = tf.CheckEntirePath(tf.MissionPath, tf.destination);
+                Assert.True(check == PathStepType.Ok || check == PathStepType.NoReturn);
+            }
+            Assert.True(missions > 0);
+            if (gn.OtherSide == sides.Japan)
+                Assert.True(offensive > 0);
+            // the player's side is left alone
+            foreach (TaskForce tf in gn.GetOOB(playAs).taskForces)
+                Assert.False(tf._playerAssignedMissionThisTurn);
+            Assert.True(gn._stratAI.OffenseDefenseBalance >= 0);
+        }
+    }
+}

@@ -1,0 +1,342 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using WPPXNA.Disp;
+using WPPXNA.Elements;
+using WPPXNA.Engine;
+using Xunit;
+
+namespace WPPXNA.Tests
+{
+    /// <summary>Input rules of the display framework, on screens built without a game.</summary>
+    public class DisplayTests
+    {
+        class TestPanel : Panel
+        {
+            public List<WPP.CommandID> Commands = new List<WPP.CommandID>();
+            public TestPanel(bool modal) : base(null)
+            {
+                bModal = modal;
+                CreateRootDispNode();
+            }
+            public DispNode Root { get { return _rootDispNode; } }
+            public override void OnCommand(Point mousePt, WPP.CommandID CommandID, Element eSubject, Element eObject)
+            {
+                Commands.Add(CommandID);
+            }
+            public void Close() { TellOwnerToCloseUs(); }
+        }
+
+        class TestState : State
+        {
+            public List<WPP.CommandID> Commands = new List<WPP.CommandID>();
+            public TestState() : base(null)
+            {
+                CreateRootDispNode();
+                _rootDispNode.DispRect = new Rectangle(0, 0, 800, 600);
+            }
+            public DispNode Root { get { return _rootDispNode; } }
+            public override void OnCommand(Point mousePt, WPP.CommandID CommandID, Element eSubject, Element eObject)
+            {
+                Commands.Add(CommandID);
+            }
+        }
+
+        static DispButton Button(Screen target, WPP.CommandID id, Rectangle rect)
+        {
+            DispButton b = new DispButton();
+            b.cmdTarget = target;
+            b.cmdID = id;
+            b.DispRect = rect;
+            return b;
+        }
+
+        internal static void Click(State s, Point pt)
+        {
+            GameTime gt = new GameTime();
+            s.Update(gt, new KeyboardState(), Mouse(pt, ButtonState.Pressed), new GamePadState());
+            s.Update(gt, new KeyboardState(), Mouse(pt, ButtonState.Released), new GamePadState());
+        }
+
+        internal static void Press(State s, Keys key)
+        {
+            GameTime gt = new GameTime();
+            s.Update(gt, new KeyboardState(key), Mouse(Point.Zero, ButtonState.Released), new GamePadState());
+            s.Update(gt, new KeyboardState(), Mouse(Point.Zero, ButtonState.Released), new GamePadState());
+        }
+
+        internal static MouseState Mouse(Point pt, ButtonState left)
+        {
+            return new MouseState(pt.X, pt.Y, 0, left, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+        }
+
+        [Fact]
+        public void ModalPanelTakesClicksMeantForWhatLiesBelow()
+        {
+            TestState state = new TestState();
+            state.Root.AddChild(Button(state, WPP.CommandID.Exit, new Rectangle(0, 0, 200, 200)));
+            TestPanel panel = new TestPanel(true);
+            panel.Root.AddChild(Button(panel, WPP.CommandID.Back, new Rectangle(300, 300, 100, 30)));
+            state.OpenStackedPanel(panel);
+
+            Click(state, new Point(50, 50));
+            Assert.Empty(state.Commands);
+
+            panel.bModal = false;
+            Click(state, new Point(50, 50));
+            Assert.Equal(new[] { WPP.CommandID.Exit }, state.Commands);
+        }
+
+        [Fact]
+        public void DisabledButtonSwallowsItsClick()
+        {
+            TestState state = new TestState();
+            DispButton below = Button(state, WPP.CommandID.Exit, new Rectangle(0, 0, 200, 200));
+            DispButton disabled = Button(state, WPP.CommandID.Back, new Rectangle(10, 10, 50, 50));
+            disabled.Enabled = false;
+            state.Root.AddChild(below);
+            below.AddChild(disabled);
+
+            Click(state, new Point(20, 20));
+            Assert.Empty(state.Commands);
+        }
+
+        [Fact]
+        public void TabOrderSkipsDisabledButtons()
+        {
+            TestState state = new TestState();
+            TestPanel menu = new TestPanel(true);
+            DispButton a = Button(menu, WPP.CommandID.NewGame, new Rectangle(0, 0, 100, 30));
+            DispButton b = Button(menu, WPP.CommandID.Resume, new Rectangle(0, 40, 100, 30));
+            DispButton c = Button(menu, WPP.CommandID.Options, new Rectangle(0, 80, 100, 30));
+            b.Enabled = false;
+            foreach (DispButton x in new[] { a, b, c })
+            {
+                menu.Root.AddChild(x);
+                menu.AddButtonToTabOrderList(x);
+            }
+            state.OpenStackedPanel(menu);
+
+            Press(state, Keys.Tab);
+            Press(state, Keys.Tab);
+            Assert.True(c.HasFocus);
+            Press(state, Keys.Enter);
+            Assert.Equal(new[] { WPP.CommandID.Options }, menu.Commands);
+        }
+
+        [Fact]
+        public void ClosingStackedPanelReturnsToTheOneBelow()
+        {
+            TestState state = new TestState();
+            TestPanel first = new TestPanel(true);
+            first.Root.AddChild(Button(first, WPP.CommandID.Resume, new Rectangle(0, 0, 100, 30)));
+            TestPanel second = new TestPanel(true);
+            state.OpenStackedPanel(first);
+            state.OpenStackedPanel(second);
+
+            Click(state, new Point(10, 10));
+            Assert.Empty(first.Commands);
+
+            second.Close();
+            Assert.Null(second.OwningScreen);
+            Assert.Same(state, first.OwningScreen);
+            Click(state, new Point(10, 10));
+            Assert.Equal(new[] { WPP.CommandID.Resume }, first.Commands);
+        }
+
+        [Fact]
+        public void HitTestReturnsTheDeepestNode()
+        {
+            DispNode root = new DispNode { DispRect = new Rectangle(100, 100, 100, 100) };
+            DispNode child = new DispNode { DispRect = new Rectangle(10, 10, 50, 50) };
+            DispNode grandChild = new DispNode { DispRect = new Rectangle(5, 5, 10, 10) };
+            root.AddChild(child);
+            child.AddChild(grandChild);
+
+            Assert.Equal(new Point(115, 115), grandChild.ScreenPos);
+            Assert.Same(grandChild, root.HitTest(new Point(118, 118), null));
+            Assert.Same(child, root.HitTest(new Point(112, 112), null));
+            Assert.Same(root, root.HitTest(new Point(190, 190), null));
+            Assert.Null(root.HitTest(new Point(118, 118), root));
+        }
+    }
+
+    /// <summary>
+    /// One started game, shared by the tests that go through the real menus. It lives on a thread
+    /// of its own, because the graphics context belongs to the thread that made it.
+    /// </summary>
+    public class GameFixture : IDisposable
+    {
+        readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+        public WPP Game;
+
+        public GameFixture()
+        {
+            new Thread(() =>
+            {
+                foreach (Action a in _work.GetConsumingEnumerable())
+                {
+                    a();
+                }
+            }) { IsBackground = true }.Start();
+            Run(() =>
+            {
+                Game = new WPP();
+                Game.RunOneFrame();
+            });
+        }
+
+        /// <summary>Runs an action on the game's thread and rethrows what it throws.</summary>
+        public void Run(Action action)
+        {
+            ExceptionDispatchInfo error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                _work.Add(() =>
+                {
+                    try { action(); }
+                    catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            if (error != null)
+            {
+                error.Throw();
+            }
+        }
+
+        public void Dispose()
+        {
+            Run(() => Game.Dispose());
+            _work.CompleteAdding();
+        }
+    }
+
+    [CollectionDefinition("WPP game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+
+    /// <summary>The start-to-main-menu jobs, on the started game (run under Xvfb).</summary>
+    [Collection("WPP game")]
+    public class MainMenuJobTests
+    {
+        readonly GameFixture _fixture;
+
+        public MainMenuJobTests(GameFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (f != null)
+                {
+                    return (T)f.GetValue(o);
+                }
+            }
+            throw new MissingFieldException(name);
+        }
+
+        static Panel Top(Screen s)
+        {
+            Stack<Panel> stack = Field<Stack<Panel>>(s, "_MenuStack");
+            return stack.Count > 0 ? stack.Peek() : null;
+        }
+
+        static Point Center(DispButton b)
+        {
+            return b.ScreenRect.Center;
+        }
+
+        /// <summary>The splash, after its seconds are up, with the main menu on top.</summary>
+        State SplashWithMainMenu()
+        {
+            SplashScreen splash = _fixture.Game.CurrentState() as SplashScreen;
+            Assert.NotNull(splash);
+            splash.ClosePanelStack();
+            splash.bShowMainMenu = true;
+            foreach (TimeSpan t in new[] { TimeSpan.Zero, TimeSpan.FromHours(1) })
+            {
+                splash.Update(new GameTime(t, TimeSpan.Zero), new KeyboardState(),
+                    DisplayTests.Mouse(Point.Zero, ButtonState.Released), new GamePadState());
+            }
+            Assert.IsType<MainMenu>(Top(splash));
+            return splash;
+        }
+
+        [Fact]
+        public void StartShowsMainMenuWithSixButtonsAndResumeDisabled()
+        {
+            _fixture.Run(() =>
+            {
+                State splash = SplashWithMainMenu();
+                MainMenu menu = (MainMenu)Top(splash);
+                List<DispButton> buttons = Field<List<DispButton>>(menu, "_tabOrder");
+                Assert.Equal(6, buttons.Count);
+                Assert.Equal("Resume", buttons[0].Text);
+                Assert.False(buttons[0].Enabled);
+
+                // The mouse highlights the button under it; Tab skips the disabled Resume.
+                splash.Update(new GameTime(), new KeyboardState(),
+                    DisplayTests.Mouse(Center(buttons[2]), ButtonState.Released), new GamePadState());
+                Assert.True(buttons[2].IsHighlighted);
+                DisplayTests.Press(splash, Keys.Tab);
+                Assert.True(buttons[1].HasFocus);
+
+                // Without a game, Escape leaves the main menu open.
+                DisplayTests.Press(splash, Keys.Escape);
+                Assert.Same(menu, Top(splash));
+                splash.Draw(new GameTime());
+            });
+        }
+
+        [Fact]
+        public void NewGameOpensNewGameMenuAndBackReturns()
+        {
+            _fixture.Run(() =>
+            {
+                State splash = SplashWithMainMenu();
+                MainMenu menu = (MainMenu)Top(splash);
+                DisplayTests.Click(splash, Center(Field<DispButton>(menu, "newGameButton")));
+                NewGameMenu newGame = Assert.IsType<NewGameMenu>(Top(splash));
+                splash.Draw(new GameTime());
+
+                DisplayTests.Click(splash, Center(Field<DispButton>(newGame, "backButton")));
+                Assert.Same(menu, Top(splash));
+            });
+        }
+
+        [Fact]
+        public void OptionsShowNoDeviceLabelsAndSetSizeResizes()
+        {
+            _fixture.Run(() =>
+            {
+                State splash = SplashWithMainMenu();
+                MainMenu menu = (MainMenu)Top(splash);
+                DisplayTests.Click(splash, Center(Field<DispButton>(menu, "optionsMenuButton")));
+                OptionsMenu options = Assert.IsType<OptionsMenu>(Top(splash));
+                DispButton sound = Field<DispButton>(options, "SoundToggleButton");
+                Assert.Equal("(no sound device)", sound.Text);
+                Assert.False(sound.Enabled);
+
+                DisplayTests.Click(splash, Center(Field<DispButton>(options, "SetScreenResolutionButton")));
+                SetScreenSizeMenu sizes = Assert.IsType<SetScreenSizeMenu>(Top(splash));
+                DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "Set1280x960")));
+                Assert.Equal(new Rectangle(0, 0, 1280, 960), _fixture.Game.ScreenRect);
+
+                DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "backButton")));
+                Assert.Same(options, Top(splash));
+            });
+        }
+    }
+}

@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using WPPXNA.Elements;
+using WPPXNA.Parser;
+using Xunit;
+
+namespace WPPXNA.Tests
+{
+    public class ElementTests
+    {
+        [Fact]
+        public void UserSettingsRoundTripThroughXml()
+        {
+            UserSettings us = new UserSettings();
+            us.PersistedDisplaySize = WPP.DisplaySize.m1280x720;
+            us.IsFullScreen = true;
+            us.MusicVolume = 0.25f;
+            us.SoundVolume = 0.5f;
+            us.NetGamePort = 2042;
+            us.IPAToUse = IPAddress.Parse("10.0.0.7");
+            us._ipaToIgnore.Add(IPAddress.Parse("192.168.1.1"));
+            MemoryStream stream = new MemoryStream();
+            Assert.True(us.WriteSettingsToStream(stream));
+
+            stream.Position = 0;
+            UserSettings back = new TagFactory().Parse(stream) as UserSettings;
+
+            Assert.NotNull(back);
+            Assert.Equal(WPP.DisplaySize.m1280x720, back.PersistedDisplaySize);
+            Assert.True(back.IsFullScreen);
+            Assert.Equal(0.25f, back.MusicVolume);
+            Assert.Equal(0.5f, back.SoundVolume);
+            Assert.Equal((short)2042, back.NetGamePort);
+            Assert.Equal(IPAddress.Parse("10.0.0.7"), back.IPAToUse);
+            Assert.Equal(new[] { IPAddress.Parse("192.168.1.1") }, back._ipaToIgnore);
+        }
+
+        private static Route MakeRoute(string from, string to, string distance)
+        {
+            Route r = new Route();
+            r.SetAttribute("from", from);
+            r.SetAttribute("to", to);
+            r.SetAttribute("distance", distance);
+            return r;
+        }
+
+        [Fact]
+        public void ElementTreeRoundTripThroughBinary()
+        {
+            LocationList root = new LocationList();
+            root.name = "Pacific";
+            root.side = sides.Japan;
+            root.Nationality = nationality.IJN;
+            RouteList routes = new RouteList();
+            routes.AddChild(MakeRoute("Truk", "Rabaul", "695"));
+            routes.AddChild(MakeRoute("Pearl", "Midway", "1135"));
+            root.AddChild(routes);
+            root.AddChild(new BattleList());
+            root.AssignIDsToElmentTree();
+
+            MemoryStream stream = new MemoryStream();
+            root.WriteToBinaryStream(stream);
+            stream.Position = 0;
+            Element back = new TagFactory().ParseBinaryStream(stream);
+
+            AssertSameTree(root, back);
+            Assert.Equal(stream.Length, stream.Position);
+            Route r = (Route)back.children[0].children[1];
+            Assert.Equal("Pearl", r.From());
+            Assert.Equal("Midway", r.To());
+            Assert.Equal(1135u, r.nmDistance);
+        }
+
+        private static void AssertSameTree(Element expected, Element actual)
+        {
+            Assert.Equal(expected.GetType(), actual.GetType());
+            Assert.Equal(expected.tag, actual.tag);
+            Assert.Equal(expected.ID, actual.ID);
+            Assert.Equal(expected.name, actual.name);
+            Assert.Equal(expected.side, actual.side);
+            Assert.Equal(expected.Nationality, actual.Nationality);
+            Assert.Equal(expected.children.Count, actual.children.Count);
+            for (int i = 0; i < expected.children.Count; i++)
+            {
+                Assert.Same(actual, actual.children[i].Parent);
+                AssertSameTree(expected.children[i], actual.children[i]);
+            }
+        }
+
+        [Fact]
+        public void ChildWithoutBinaryCodeIsLeftOutAndStreamStaysInStep()
+        {
+            RouteList routes = new RouteList();
+            routes.AddChild(new Element("shipgroup"));
+            routes.AddChild(MakeRoute("A", "B", "5"));
+
+            MemoryStream stream = new MemoryStream();
+            routes.WriteToBinaryStream(stream);
+            stream.Position = 0;
+            Element back = new TagFactory().ParseBinaryStream(stream);
+
+            Assert.Single(back.children);
+            Assert.Equal("B", ((Route)back.children[0]).To());
+        }
+
+        [Fact]
+        public void EndTagClosesOnlyItsOwnElement()
+        {
+            string xml = "<LocationList name=\"Map\" side=\"allies\"><RouteList><route from=\"A\" to=\"B\" distance=\"1\"/></RouteList><routelist/></LocationList>";
+            Element root = new TagFactory().Parse(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+
+            Assert.IsType<LocationList>(root);
+            Assert.Equal("Map", root.name);
+            Assert.Equal(sides.Allies, root.side);
+            Assert.Equal(2, root.children.Count);
+            Assert.Single(root.children[0].children);
+            Assert.Empty(root.children[1].children);
+        }
+
+        [Fact]
+        public void IDsStartAtOneInPreOrder()
+        {
+            RouteList routes = new RouteList();
+            routes.AddChild(MakeRoute("A", "B", "1"));
+            routes.AddChild(MakeRoute("B", "C", "2"));
+            routes.AssignIDsToElmentTree();
+
+            Assert.Equal(1u, routes.ID);
+            Assert.Equal(2u, routes.children[0].ID);
+            Assert.Equal(3u, routes.children[1].ID);
+        }
+
+        [Fact]
+        public void EveryBinaryTagBuildsAnElementWhoseTagMapsBack()
+        {
+            Assert.Equal(binaryTag.none, Element.LookupTag("shipgroup"));
+            Assert.Null(new TagFactory().MakeElement(binaryTag.none.ToString()));
+            foreach (binaryTag t in Enum.GetValues(typeof(binaryTag)))
+            {
+                if (t == binaryTag.none)
+                {
+                    continue;
+                }
+                Element e = new TagFactory().MakeElement(t.ToString());
+                Assert.NotNull(e);
+                Assert.Equal(t, Element.LookupTag(e.tag));
+            }
+        }
+    }
+}

@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using WPPXNA.Elements;
+using WPPXNA.Parser;
+using Xunit;
+
+namespace WPPXNA.Tests
+{
+    public class ModelTests
+    {
+        private static readonly string[] NamedLocations =
+        {
+            "Home Islands", "West Coast", "Ceylon", "Brisbane", "Hawaiian Is", "Iwo Jima", "Okinawa", "Aleutian Is",
+            "Marianas Is", "Tarawa", "Kwajalein", "Truk", "Palmyra", "Midway", "Rabaul", "Guadalcanal", "Port Moresby",
+            "Java", "Hollandia", "Port Darwin", "Formosa", "Luzon", "Leyte", "Borneo", "Singapore"
+        };
+
+        /// <summary>
+        /// The path WPP.LoadGameFromStream and StartNewLocalGame take for a scenario file: parse,
+        /// PostProcess, (scenario: no prep), AssignIDs; then the side is chosen and the game prepared.
+        /// </summary>
+        private static GameNode StartScenario(string file, sides playAs)
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, "Content", "Scenarios", file);
+            GameNode gn;
+            using (Stream stream = File.OpenRead(path))
+                gn = new TagFactory().Parse(stream) as GameNode;
+            Assert.NotNull(gn);
+            gn.PostProcess();
+            Assert.True(gn._scenarioFile);
+            gn.AssignIDsToElmentTree();
+            gn._scenarioFile = false;
+            gn.PlayingSide = playAs;
+            gn._playType = GameNode.PlayType.local;
+            gn.PrepForPlay();
+            gn.IniializeLSTs();
+            return gn;
+        }
+
+        private static IEnumerable<Ship> Ships(GameNode gn)
+        {
+            return gn.GetOOB(sides.Japan).children.Concat(gn.GetOOB(sides.Allies).children).OfType<Ship>();
+        }
+
+        [Theory]
+        [InlineData("Japan41.xml", sides.Japan, 1u)]
+        [InlineData("Allied42.xml", sides.Allies, 9u)]
+        public void ScenarioLoadsAndIsPreparedForPlay(string file, sides playAs, uint turn)
+        {
+            GameNode gn = StartScenario(file, playAs);
+            Assert.Equal(turn, gn.turn);
+            Assert.NotNull(gn._stratAI);
+            LocationList ll = gn.GetLocationList();
+            foreach (string name in NamedLocations)
+            {
+                Location loc = ll.GetLocationByName(name);
+                Assert.NotNull(loc);
+                Assert.NotEqual(sides.None, loc.side);
+                Assert.NotEmpty(loc.ConnectedBases);
+                Assert.True(loc.PortValue > 0);
+            }
+            foreach (sides s in new[] { sides.Japan, sides.Allies })
+            {
+                OOB oob = gn.GetOOB(s);
+                Assert.NotEmpty(oob.taskForces);
+                Assert.All(oob.taskForces, tf => Assert.True(tf.NumShips > 0 && tf.location != null));
+                IEnumerable<Ship> ships = oob.children.OfType<Ship>();
+                foreach (Ship.type t in Enum.GetValues(typeof(Ship.type)))
+                    Assert.Contains(ships, sh => sh.Type == t);
+                Assert.Contains(ships, sh => sh.IsInPort);
+            }
+            // every ship that has arrived sits in a port or a task force; later ones wait for their turn
+            foreach (Ship ship in Ships(gn))
+            {
+                Assert.NotNull(ship.currentGroup);
+                if (ship.Arrives > gn.turn)
+                    Assert.Contains(ship, (IList<Ship>)gn.reinforcementsByTurn[ship.Arrives]);
+                else
+                    Assert.NotNull(ship.currentGroup.location);
+            }
+            Assert.Contains(ll.Cast<Location>(), l => l.Airplanes > 0 && l.side == sides.Japan);
+            Assert.Contains(ll.Cast<Location>(), l => l.Airplanes > 0 && l.side == sides.Allies);
+            gn.CalcIJNControlVectors();
+            Assert.True(gn.IJNControlVectorSequenceNum > 0 && gn.IJNControlRect.Width > 0);
+        }
+
+        [Fact]
+        public void BinaryRoundTripGivesBackTheSameGame()
+        {
+            GameNode gn = StartScenario("Japan41.xml", sides.Japan);
+            MemoryStream ms = new MemoryStream();
+            gn.WriteToBinaryStream(ms);
+            ms.Seek(0, SeekOrigin.Begin);
+            GameNode copy = new TagFactory().ParseBinaryStream(ms) as GameNode;
+            Assert.NotNull(copy);
+            copy.PostProcess();
+            copy.PrepForPlay();
+            Assert.Equal(gn.turn, copy.turn);
+            Assert.Equal(gn.name, copy.name);
+            Assert.Equal(gn.PlayingSide, copy.PlayingSide);
+            Dictionary<string, Ship> copies = Ships(copy).ToDictionary(s => s.name);
+            Assert.Equal(Ships(gn).Count(), copies.Count);
+            foreach (Ship s in Ships(gn))
+            {
+                Ship c = copies[s.name];
+                Assert.Equal(s.ID, c.ID);
+                Assert.Equal(s.currentGroup.name, c.currentGroup.name);
+            }
+            foreach (Location l in gn.GetLocationList())
+            {
+                Location c = copy.GetLocationList().GetLocationByName(l.name);
+                Assert.Equal(l.side, c.side);
+                Assert.Equal(l.PortValue, c.PortValue);
+                Assert.Equal(l.Airplanes, c.Airplanes);
+                Assert.Equal(l.MapPoint, c.MapPoint);
+                Assert.Equal(l.ConnectedBases.Count, c.ConnectedBases.Count);
+            }
+        }
+
+        [Fact]
+        public void VictoryCheck()
+        {
+            GameNode gn = StartScenario("Japan41.xml", sides.Japan);
+            Assert.Equal(sides.None, gn.CheckForVictory());
+            gn.OilScore = 0;
+            Assert.Equal(sides.Allies, gn.CheckForVictory());
+            gn.OilScore = 10;
+            gn.GetLocationList().GetLocationByName("Home Islands").side = sides.Allies;
+            Assert.Equal(sides.Allies, gn.CheckForVictory());
+            gn.GetLocationList().GetLocationByName("Home Islands").side = sides.Japan;
+            gn.StrategicBombingScore = gn._BombingScoreNeeded;
+            Assert.Equal(sides.Allies, gn.CheckForVictory());
+            gn.StrategicBombingScore = 0;
+            gn.turn = gn.MaxTurnNumber;
+            Assert.Equal(sides.Japan, gn.CheckForVictory());
+        }
+
+        [Fact]
+        public void ScoresFollowControlOfOilSeaLaneAndBomberBases()
+        {
+            GameNode gn = StartScenario("Japan41.xml", sides.Japan);
+            LocationList ll = gn.GetLocationList();
+            // December 1941: Japan holds no oil base, so the reserve only burns
+            Assert.Equal(-1, gn.OilSupplyChange(false));
+            gn.UpdateScores();
+            Assert.Equal(23u, gn.OilScore);
+            Assert.True(gn.AreSeaLanesOpen(false));
+            Assert.Equal(0u, gn.SeaLanesScore);
+            // Japan takes the oil: Borneo, Java, Singapore add 3; Allied Luzon, Port Darwin and Ceylon interdict 3
+            foreach (string n in new[] { "Borneo", "Java", "Singapore" })
+                ll.GetLocationByName(n).side = sides.Japan;
+            Assert.Equal(-1, gn.OilSupplyChange(false));
+            ll.GetLocationByName("Luzon").side = sides.Japan;
+            Assert.Equal(0, gn.OilSupplyChange(false));
+            // a planned Allied invasion of Java counts as lost in the planned view only
+            ll.GetLocationByName("Java").InvasionTarget = 1;
+            Assert.Equal(-1, gn.OilSupplyChange(true));
+            // Japan cuts the sea lanes
+            ll.GetLocationByName("Fiji").side = sides.Japan;
+            Assert.False(gn.AreSeaLanesOpen(false));
+            gn.UpdateScores();
+            gn.UpdateScores();
+            Assert.Equal(2u, gn.SeaLanesScore);
+            Assert.Equal(23u, gn.OilScore);
+            // B-29 bases count only from turn 24
+            ll.GetLocationByName("Marianas Is").side = sides.Allies;
+            Assert.Equal(0u, gn.CurrentBomberBases(false));
+            gn.turn = 24;
+            Assert.Equal(1u, gn.CurrentBomberBases(false));
+            gn.UpdateScores();
+            Assert.Equal(1u, gn.StrategicBombingScore);
+        }
+
+        [Fact]
+        public void ReinforcementsWaitForTheirTurnAndNewShipsJoinTheList()
+        {
+            GameNode gn = StartScenario("Japan41.xml", sides.Japan);
+            Ship yamato = Ships(gn).First(s => s.name == "Yamato");
+            Assert.Equal(2u, yamato.Arrives);
+            Assert.False(yamato.IsInPort);
+            Assert.Contains(yamato, (IList<Ship>)gn.reinforcementsByTurn[2]);
+            OOB allied = gn.GetOOB(sides.Allies);
+            allied.AddAK(3);
+            allied.AddEmergencyLST("", 3);
+            List<Ship> turn3 = new List<Ship>();
+            foreach (Ship s in (IList<Ship>)gn.reinforcementsByTurn[3])
+                turn3.Add(s);
+            Assert.Contains(turn3, s => s.Type == Ship.type.AK && s.side == sides.Allies && s.ID > 0);
+            Assert.Contains(turn3, s => s.Type == Ship.type.LST && s.TroopStrength == 100);
+            Assert.Equal(turn3.Count, turn3.Select(s => s.ID).Distinct().Count());
+            // a new task force gets a free name and ID and sits at its base
+            Location pearl = gn.GetLocationList().GetLocationByName("Hawaiian Is");
+            TaskForce tf = allied.CreateTF(pearl, null);
+            Assert.Contains(tf, allied.taskForces);
+            Assert.Contains(tf, pearl.shipGroupsForces);
+            Assert.DoesNotContain(allied.taskForces, t => t != tf && t.name == tf.name);
+        }
+
+        [Fact]
+        public void PortsRepairShipsAndThemselves()
+        {
+            GameNode gn = StartScenario("Japan41.xml", sides.Japan);
+            Location pearl = gn.GetLocationList().GetLocationByName("Hawaiian Is");
+            Ship arizona = ((IList<Ship>)pearl.ShipsInPort).First(s => s.name == "Arizona");
+            arizona.ApplyDamage(arizona.DamageCapacity / 2);
+            double before = arizona.DamagePct;
+            pearl.RepairShipsInPort();
+            Assert.True(arizona.DamagePct < before);
+            uint max = pearl.PortValue;
+            pearl.TakeBombardment(300);
+            Assert.Equal(max - 30, pearl.PortValue);
+            pearl.RepairPort(gn);
+            Assert.Equal(max - 22, pearl.PortValue);
+            for (int i = 0; i < 10; i++)
+                pearl.RepairPort(gn);
+            Assert.Equal(max, pearl.PortValue);
+        }
+
+        [Fact]
+        public void DiceStayInBoundsWithMeanOneHalf()
+        {
+            GameNode gn = new GameNode();
+            gn.rand = new Random(7);
+            double sum2 = 0, sum3 = 0;
+            for (int i = 0; i < 20000; i++)
+            {
+                double d2 = gn.BellCurve2Dice(), d3 = gn.BellCurve3Dice();
+                Assert.InRange(d2, 0.0, 0.999999);
+                Assert.InRange(d3, 0.0, 0.999999);
+                // the patrol-requirement roll of WrapTurn gives 1..5
+                Assert.InRange((uint)(1 + d2 * 4.9), 1u, 5u);
+                sum2 += d2;
+                sum3 += d3;
+            }
+            Assert.InRange(sum2 / 20000, 0.48, 0.52);
+            Assert.InRange(sum3 / 20000, 0.48, 0.52);
+        }
+
+        [Fact]
+        public void AttackersAndDefendersAtABaseDuringAnAction()
+        {
+            GameNode gn = StartScenario("Japan41.xml", sides.Japan);
+            Location pearl = gn.GetLocationList().GetLocationByName("Hawaiian Is");
+            TaskForce kido = gn.GetOOB(sides.Japan).taskForces.First(t => t.name == "Kido Butai");
+            pearl.AddTFToArrivalsForDay(kido, 2);
+            Assert.Equal(2u, pearl.DayOfFirstAction);
+            Assert.True(pearl.HasActionThisTurn());
+            pearl.AddArrivals(1);
+            Assert.Equal(Location.ForcesPresent.none, pearl.AttackerForcesPresent());
+            // TF 8 is based at Pearl with no other orders: it defends
+            Assert.Equal(Location.ForcesPresent.CBA, pearl.DefenderForcesPresent());
+            pearl.AddArrivals(2);
+            Assert.Equal(Location.ForcesPresent.CBA, pearl.AttackerForcesPresent());
+            Assert.True(pearl.Odds(sides.Japan) > 1.0);
+            // the attackers close from 400 nm: one day's move brings them within strike range
+            pearl.AttackerActionDecision = Location.ActionDecision.close;
+            pearl.UpdateDistanceOfAction();
+            Assert.Equal(200u, pearl.ProjectedDistanceOfActionFromBase);
+            pearl.UpdateDistanceOfAction();
+            Assert.Equal(200u, pearl.CurrentDistanceOfAttackers);
+            pearl.ChangeSidesAfterRound();
+            Assert.Equal(sides.Allies, pearl.side);
+            Assert.Equal(sides.Japan, pearl.NewSide);
+            pearl.AddAllRemainingArrivals();
+            Assert.Empty(pearl.JapaneseShipsPresent);
+            Assert.False(pearl.HasActionThisTurn());
+        }
+    }
+}

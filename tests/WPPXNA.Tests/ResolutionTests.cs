@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Microsoft.Xna.Framework;
+using WPPXNA.Elements;
+using WPPXNA.Engine;
+using WPPXNA.Engine.Resolution;
+using WPPXNA.Parser;
+using Xunit;
+
+namespace WPPXNA.Tests
+{
+    /// <summary>
+    /// Turn resolution: the rules of the step stack and of damage, on a game that is never drawn
+    /// (an unconstructed WPP with sound off).
+    /// </summary>
+    public class ResolutionTests
+    {
+        // Japan's Wake sends four loaded LSTs and a cruiser, on an invasion, to Allied Midway (1200 nm).
+        internal static string Scenario(bool majorBase)
+        {
+            return "<game name='t' turn='3' MaxTurnNumber='40'>" +
+                "<locationlist>" +
+                "<location name='Midway' side='Allies' PortValue='5' IsMajorBase='" + majorBase.ToString().ToLower() + "' MapPoint='400,300'/>" +
+                "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/>" +
+                "</locationlist>" +
+                "<routelist><route from='Midway' to='Wake' distance='1200'/></routelist>" +
+                "<oob side='Allies'/>" +
+                "<oob side='Japan'>" +
+                "<ship name='Aoba' type='CA' nationality='IJN' port='Wake'/>" +
+                "<ship name='LST 1' type='LST' nationality='IJN' port='Wake' troops='100'/>" +
+                "<ship name='LST 2' type='LST' nationality='IJN' port='Wake' troops='100'/>" +
+                "<ship name='LST 3' type='LST' nationality='IJN' port='Wake' troops='100'/>" +
+                "<ship name='LST 4' type='LST' nationality='IJN' port='Wake' troops='100'/>" +
+                "<taskforce name='Invasion' side='Japan' location='Wake' destination='Midway' mission='Invade' ships='Aoba;LST 1;LST 2;LST 3;LST 4'/>" +
+                "</oob>" +
+                "</game>";
+        }
+
+        static GameNode Load(string xml)
+        {
+            GameNode g = new TagFactory().Parse(new MemoryStream(Encoding.UTF8.GetBytes(xml))) as GameNode;
+            g.PostProcess();
+            g.AssignIDsToElmentTree();
+            g.theApp = (WPP)RuntimeHelpers.GetUninitializedObject(typeof(WPP));
+            g.PlayingSide = sides.Japan;
+            return g;
+        }
+
+        static GameTime At(int ms)
+        {
+            return new GameTime(TimeSpan.FromMilliseconds(ms), TimeSpan.FromMilliseconds(100));
+        }
+
+        [Fact]
+        public void StepsRunLastPushedFirstWithWrapDayAfterTheDaysCombatAndWrapTurnLast()
+        {
+            GameNode g = Load(Scenario(false));
+            Location midway = g.GetLocationList().GetLocationByName("Midway");
+            TaskForce tf = g.GetOOB(sides.Japan).taskForces[0];
+            midway.AddTFToArrivalsForDay(tf, 1);
+            midway.CurrentDistanceOfAttackers = 0;          // the invaders are at the base
+            g.PushResolutionStep(new WrapTurn(g));
+            g.PushResolutionStep(new PrepDay(g, midway, 1));
+
+            ResolutionStep prep = g.CurStep;
+            Assert.IsType<PrepDay>(prep);
+            prep.Update(At(0));                              // queues WrapDay, then the day's combat
+            Assert.Same(prep, g.CurStep);                    // pushes do not replace the running step
+            prep.Update(At(100));
+            Assert.IsType<ResolveInvasion>(g.CurStep);
+            Assert.IsType<WrapDay>(g.PeekNextStep());        // Peek is the step after the current one
+            g.CurStep.MarkComplete();
+            Assert.IsType<WrapDay>(g.CurStep);
+            Assert.IsType<WrapTurn>(g.PeekNextStep());
+            g.CurStep.MarkComplete();
+            Assert.IsType<WrapTurn>(g.CurStep);
+            Assert.Null(g.PeekNextStep());
+        }
+
+        [Fact]
+        public void AirDamageIsAppliedOnceAndTheSunkShipLeavesTheBattle()
+        {
+            GameNode g = Load(Scenario(false));
+            Location wake = g.GetLocationList().GetLocationByName("Wake");
+            Ship aoba = null;
+            foreach (Element e in g.GetOOB(sides.Japan).children)
+                if (e.name == "Aoba")
+                    aoba = (Ship)e;
+            ((IList<Ship>)wake.JapaneseShipsPresent).Add(aoba);
+            wake._battleBoard = new BattleBoard(g.theApp) { location = wake };
+            ResolveAirToShip strike = new ResolveAirToShip(g, wake, 1, false);
+            strike.AnimationOn = false;
+            AirSquadron sq = new AirSquadron(g, sides.Allies, nationality.USN, 3, AirSquadron.type.DiveBomber, 10);
+            AtSBattle hit = new AtSBattle { Attacker = new AirSquadronElement(sq, 10), TargetShip = aoba, BombHits = 3, DefenderDamage = aoba.DamageCapacity };
+            IncAirToShip run = new IncAirToShip(hit, strike, g);
+
+            run.Update(At(0));
+            run.EarlyExit();                                 // skipping again must not hit again
+            Assert.True(run.IsComplete);
+            Assert.True(aoba.IsSunk);
+            Assert.Equal(3u, aoba.BombHits);
+            Assert.True(wake.ShipsSunkThisRound);
+
+            ResolveWrapASP wrap = new ResolveWrapASP(g, wake, 1);
+            wrap.Update(At(100));
+            Assert.True(wrap.IsComplete);
+            Assert.DoesNotContain(aoba, (IList<Ship>)wake.JapaneseShipsPresent);
+            Assert.False(wake.ShipsSunkThisRound);
+            Assert.Null(wake._battleBoard);                  // squadrons returned, board let go
+        }
+    }
+
+    /// <summary>Whole turns through the real steps, on the started game.</summary>
+    [Collection("WPP game")]
+    public class ResolutionJobTests
+    {
+        readonly GameFixture _fixture;
+
+        public ResolutionJobTests(GameFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        GameNode Start(string xml)
+        {
+            WPP app = _fixture.Game;
+            GameNode g = app.LoadGameFromStream(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+            app.StartNewLocalGame(sides.Japan, g);
+            return app.ActiveGame;
+        }
+
+        /// <summary>
+        /// Ends the orders phase and runs every step as WPP does each frame; a board that waits
+        /// for the player (after its base-name flash) gets Launch, or Continue on a wrap step.
+        /// Returns the kinds of step that ran, in order.
+        /// </summary>
+        List<Type> PlayTurn(GameNode g)
+        {
+            List<Type> ran = new List<Type>();
+            g.ResolveTurn();
+            Dictionary<ResolutionStep, int> seen = new Dictionary<ResolutionStep, int>();
+            for (int ms = 0; ms < 3000000; ms += 100)
+            {
+                ResolutionStep step = g.CurStep;
+                if (step == null)
+                    return ran;
+                if (!seen.ContainsKey(step))
+                {
+                    seen[step] = ms;
+                    ran.Add(step.GetType());
+                }
+                step.Update(new GameTime(TimeSpan.FromMilliseconds(ms), TimeSpan.FromMilliseconds(100)));
+                BattleBoard board = _fixture.Game.CurrentState() as BattleBoard;
+                if (board != null && board.InvokingStep == step && !step.IsComplete && ms - seen[step] > 2000)
+                    board.OnCommand(Point.Zero, step is ResolveASPBattle || step is ResolveSurfaceAction
+                        ? WPP.CommandID.Launch : WPP.CommandID.ExecuteMissions, null, null);
+            }
+            Assert.Fail("the turn did not finish");
+            return ran;
+        }
+
+        [Fact]
+        public void CarrierRaidOnADefendedBaseFightsAirAndSurfaceBattles()
+        {
+            _fixture.Run(() =>
+            {
+                GameNode g = Start("<game name='t' turn='3' MaxTurnNumber='40'><locationlist>" +
+                    "<location name='Midway' side='Allies' PortValue='20' Airplanes='30' MapPoint='400,300'/>" +
+                    "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist>" +
+                    "<routelist><route from='Midway' to='Wake' distance='1200'/></routelist>" +
+                    "<oob side='Allies'><ship name='Astoria' type='CA' nationality='USN' port='Midway' mainguns='9' secguns='8'/>" +
+                    "<taskforce name='TF 1' side='Allies' location='Midway' ships='Astoria'/></oob>" +
+                    "<oob side='Japan'><ship name='Akagi' type='CV' nationality='IJN' port='Wake' fighters='21' divebombers='18' torpbombers='18'/>" +
+                    "<ship name='Tone' type='CA' nationality='IJN' port='Wake' mainguns='8' secguns='8'/>" +
+                    "<taskforce name='Kido Butai' side='Japan' location='Wake' destination='Midway' mission='Raid' ships='Akagi;Tone'/></oob></game>");
+                List<Type> ran = PlayTurn(g);
+                Assert.Contains(typeof(ResolveASPBattle), ran);
+                Assert.Contains(typeof(ResolveAirtoAir), ran);
+                Assert.Contains(typeof(ResolveWrapASP), ran);
+                Assert.True(g._CombatThisTurn);
+                Assert.Equal(typeof(WrapTurn), ran[ran.Count - 1]);
+            });
+        }
+
+        [Fact]
+        public void SurfaceForcesMeetInASurfaceAction()
+        {
+            _fixture.Run(() =>
+            {
+                GameNode g = Start("<game name='t' turn='3' MaxTurnNumber='40'><locationlist>" +
+                    "<location name='Midway' side='Allies' PortValue='20' MapPoint='400,300'/>" +
+                    "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist>" +
+                    "<routelist><route from='Midway' to='Wake' distance='1200'/></routelist>" +
+                    "<navalgun name='8in' rof='2' damage='6' penat5k='8' penat15k='6' penat25k='4'/>" +
+                    "<oob side='Allies'><ship name='Astoria' type='CA' nationality='USN' port='Midway' maingun='8in' mainguns='9'/>" +
+                    "<taskforce name='TF 1' side='Allies' location='Midway' ships='Astoria'/></oob>" +
+                    "<oob side='Japan'><ship name='Tone' type='CA' nationality='IJN' port='Wake' maingun='8in' mainguns='8'/>" +
+                    "<ship name='Aoba' type='CA' nationality='IJN' port='Wake' maingun='8in' mainguns='6'/>" +
+                    "<taskforce name='CruDiv' side='Japan' location='Wake' destination='Midway' mission='Raid' ships='Tone;Aoba'/></oob></game>");
+                List<Type> ran = PlayTurn(g);
+                Assert.Contains(typeof(ResolveSurfaceAction), ran);
+                Assert.Contains(typeof(ResolveShipToShip), ran);
+                Assert.Contains(typeof(ResolveWrapSAB), ran);
+            });
+        }
+
+        [Fact]
+        public void InvasionTakesTheBaseWhenTheTurnWraps()
+        {
+            _fixture.Run(() =>
+            {
+                GameNode g = Start(ResolutionTests.Scenario(false));
+                Location midway = g.GetLocationList().GetLocationByName("Midway");
+                PlayTurn(g);
+                Assert.Equal(sides.Japan, midway.side);
+                Assert.Contains(midway, g._basesChangedHands);
+                Assert.Equal(4u, g.turn);
+                Assert.True(g._CombatThisTurn);
+            });
+        }
+
+        [Fact]
+        public void FailedInvasionLeavesTheBaseAndTurnsIntoARaid()
+        {
+            _fixture.Run(() =>
+            {
+                GameNode g = Start(ResolutionTests.Scenario(true));   // a major base cannot be taken
+                Location midway = g.GetLocationList().GetLocationByName("Midway");
+                PlayTurn(g);
+                Assert.Equal(sides.Allies, midway.side);
+                Assert.True(midway.InvasionFailedThisTurn);
+                Assert.Equal(ShipGroup.MissionType.Raid, g.GetOOB(sides.Japan).taskForces[0].Mission);
+            });
+        }
+
+        [Fact]
+        public void DemoShowsBuyFullGameInsteadOfAFifthTurn()
+        {
+            _fixture.Run(() =>
+            {
+                GameNode g = Start("<game name='t' turn='1' MaxTurnNumber='40'><locationlist/><routelist/>" +
+                    "<oob side='Allies'/><oob side='Japan'/></game>");
+                for (int i = 0; i < 4; i++)
+                    PlayTurn(g);
+                Assert.Equal(4u, g.turn);
+                Stack<Panel> panels = (Stack<Panel>)typeof(Screen)
+                    .GetField("_MenuStack", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_fixture.Game.CurrentState());
+                BuyFullGame buy = Assert.IsType<BuyFullGame>(panels.Peek());
+
+                buy.OnCommand(Point.Zero, WPP.CommandID.ConfirmNo, null, null);     // Main Menu
+                Assert.Null(_fixture.Game.ActiveGame);
+            });
+        }
+    }
+}

@@ -1,0 +1,235 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using WPPXNA.AI.AStar;
+using WPPXNA.Elements;
+using WPPXNA.Engine.Resolution;
+using WPPXNA.Parser;
+using Xunit;
+
+namespace WPPXNA.Tests
+{
+    public class UnitsTests
+    {
+        // Pearl (major, Allied) - Midway (Allied, 1135 nm) - Wake (Japanese, 1200 nm) - Truk (Japanese, 2500 nm)
+        private const string Scenario =
+            "<game name='t' turn='3' MaxTurnNumber='10'>" +
+            "<locationlist>" +
+            "<location name='Pearl' side='Allies' PortValue='100' IsMajorBase='true' MapPoint='1,1'/>" +
+            "<location name='Midway' side='Allies' PortValue='20' MapPoint='2,2'/>" +
+            "<location name='Wake' side='Japan' PortValue='20' MapPoint='3,3'/>" +
+            "<location name='Truk' side='Japan' PortValue='60' MapPoint='4,4'/>" +
+            "</locationlist>" +
+            "<routelist><route from='Pearl' to='Midway' distance='1135'/><route from='Midway' to='Wake' distance='1200'/>" +
+            "<route from='Wake' to='Truk' distance='2500'/></routelist>" +
+            "<navalgun name='8in' rof='2' damage='6' penat5k='8' penat15k='6' penat25k='4'/>" +
+            "<oob side='Allies'>" +
+            "<ship name='Enterprise' type='CV' nationality='USN' port='Pearl' fighters='27' divebombers='36' torpbombers='18'/>" +
+            "<ship name='Northampton' type='CA' nationality='USN' port='Pearl' speed='32' maingun='8in' mainguns='9'/>" +
+            "<ship name='Tanker' type='AK' nationality='USN' port='Pearl' speed='12'/>" +
+            "<taskforce name='TF 8' side='Allies' location='Pearl' ships='Enterprise;Northampton'/>" +
+            "</oob>" +
+            "</game>";
+
+        private static GameNode LoadGame()
+        {
+            GameNode game = new TagFactory().Parse(new MemoryStream(Encoding.UTF8.GetBytes(Scenario))) as GameNode;
+            game.PostProcess();
+            game.AssignIDsToElmentTree();
+            return game;
+        }
+
+        private static Location Loc(GameNode g, string name)
+        {
+            return g.GetLocationList().GetLocationByName(name);
+        }
+
+        private static List<IPathable> PathOf(GameNode g, params string[] names)
+        {
+            List<IPathable> path = new List<IPathable>();
+            foreach (string n in names)
+                path.Add(Loc(g, n));
+            return path;
+        }
+
+        private static Ship MakeShip(string type)
+        {
+            Ship s = new Ship();
+            s.SetAttribute("type", type);
+            return s;
+        }
+
+        [Fact]
+        public void DamageCripplesThenPendingDamageSinks()
+        {
+            Ship ca = MakeShip("CA");
+            uint cap = ca.DamageCapacity;
+            ca.ApplyDamage(cap * 6 / 10);
+            Assert.True(ca.IsCrippled);
+            Assert.True(ca.FunctionalSpeed < ca.MaxSpeed);
+            ca.AddPendingDamage(cap);
+            Assert.False(ca.IsSunk);
+            Assert.True(ca.WillBeSunk);
+            ca.ApplyAllPendingDamage();
+            Assert.True(ca.IsSunk);
+            Assert.False(ca.IsCrippled);
+            Assert.Equal(1.0, ca.DamagePct);
+            Assert.Equal(0u, ca.SurfaceTargetWeight);
+            Assert.Equal(0u, ca.FunctionalMainGuns);
+        }
+
+        [Fact]
+        public void RepairDependsOnPortSize()
+        {
+            Ship bb = MakeShip("BB");
+            bb.ApplyDamage(bb.DamageCapacity * 3 / 4);
+            bb.Repair(20);
+            Assert.Equal(0.6, bb.CombatEfficiency, 3);
+            Assert.Equal(bb.DamageCapacity * 3 / 4 - bb.DamageCapacity / 10, bb.Damage);
+            bb.Repair(100);
+            Assert.Equal(1.0, bb.CombatEfficiency, 3);
+            Assert.Equal(0.15, bb.DamagePct, 2);
+            Ship sunk = MakeShip("CL");
+            sunk.ApplyDamage(sunk.DamageCapacity);
+            sunk.Repair(100);
+            Assert.True(sunk.IsSunk);
+        }
+
+        [Fact]
+        public void SortedShipListOrdersByTypeAndLeavesGroupsAlone()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            SortedShipList list = new SortedShipList();
+            IList<Ship> ships = list;
+            Ship ak = MakeShip("AK"), ca = MakeShip("CA"), cv2 = MakeShip("CV");
+            ships.Add(ak);
+            foreach (Ship s in tf)
+                ships.Add(s);
+            ships.Add(ca);
+            ships.Add(cv2);
+            Assert.Equal(new[] { "CV", "CV", "CA", "CA", "AK" }, new List<Ship>(list).ConvertAll(s => s.Type.ToString()));
+            Assert.Equal("Enterprise", list[0].name);
+            Assert.Null(list[9]);
+            Assert.Equal(2u, list.NumCarriers);
+            Assert.All(tf, s => Assert.Same(tf, s.currentGroup));
+        }
+
+        [Fact]
+        public void TaskForceLoadsWithShipsAndMovesAtSlowestSpeed()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            Assert.Equal(2u, tf.NumShips);
+            Assert.Same(Loc(g, "Pearl"), tf.location);
+            Assert.Contains(tf, Loc(g, "Pearl").shipGroupsForces);
+            Assert.Equal(32u, tf.CruiseSpeed());
+            Assert.Equal(2u, tf.DaysToTravelDistance(1135));
+            Ship ca = null;
+            foreach (Ship s in tf)
+                if (s.Type == Ship.type.CA)
+                    ca = s;
+            Assert.Equal(108.0, ca.SurfaceCombatValue);
+            ca.ApplyDamage(ca.DamageCapacity / 2);
+            Assert.Equal(24u, tf.CruiseSpeed());
+        }
+
+        [Fact]
+        public void TaskForcePathCheckRangeAndEnemyBases()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            Assert.Equal(PathStepType.Ok, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway"), Loc(g, "Midway")));
+            Assert.Equal(PathStepType.Ok, tf.CheckEntirePath(PathOf(g, "Pearl"), Loc(g, "Pearl")));
+            Assert.Equal(PathStepType.NoReturn, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway", "Wake"), Loc(g, "Wake")));
+            Assert.Equal(PathStepType.Blocked, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway", "Wake", "Truk"), Loc(g, "Truk")));
+            Assert.Equal(PathStepType.Null, tf.CheckEntirePath(PathOf(g, "Midway", "Wake"), Loc(g, "Wake")));
+            // leave to pass enemy bases holds only on the way to a friendly base
+            tf.SetAllowTravelThroughEnemyBase(true);
+            Assert.Equal(PathStepType.Blocked, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway", "Wake", "Truk"), Loc(g, "Truk")));
+            Loc(g, "Truk").side = sides.Allies;
+            Assert.Equal(PathStepType.BeyondRange, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway", "Wake", "Truk"), Loc(g, "Truk")));
+        }
+
+        [Fact]
+        public void CombatEfficiencyComesFromBaseSizeAndVoyage()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            List<IPathable> path = PathOf(g, "Pearl", "Midway", "Wake");
+            double ce = tf.CalcCombatEfficiency(3, path);
+            Assert.Equal(1 - 0.25 * 2335 / 4600.0, ce, 6);
+            tf.destination = Loc(g, "Wake");
+            tf.Mission = ShipGroup.MissionType.Raid;
+            tf.MissionPath = path;
+            Assert.All(tf, s => Assert.Equal(ce, s.CombatEfficiency, 6));
+            tf.destination = Loc(g, "Midway");
+            tf.Mission = ShipGroup.MissionType.Patrol;
+            tf.ReturnToBase();
+            Assert.Same(Loc(g, "Midway"), tf.location);
+            Assert.All(tf, s => Assert.Equal(0.6, s.CombatEfficiency, 6));
+        }
+
+        [Fact]
+        public void CripplesGoToNearestPortAndEmptyForceDisbands()
+        {
+            GameNode g = LoadGame();
+            OOB oob = g.GetOOB(sides.Allies);
+            TaskForce tf = oob.taskForces[0];
+            tf.location = Loc(g, "Midway");
+            foreach (Ship s in tf)
+                s.ApplyDamage(s.DamageCapacity / 2);
+            tf.ReturnToNearestFriendlyPort();
+            Assert.Equal(0u, tf.NumShips);
+            // the CV may only base at the major port, the CA takes the nearest
+            Assert.Contains(((IList<Ship>)Loc(g, "Pearl").ShipsInPort), s => s.name == "Enterprise");
+            Assert.Contains(((IList<Ship>)Loc(g, "Midway").ShipsInPort), s => s.name == "Northampton");
+            tf.Disband();
+            Assert.Empty(oob.taskForces);
+            Assert.DoesNotContain(tf, Loc(g, "Midway").shipGroupsForces);
+        }
+
+        [Fact]
+        public void TaskForceSurvivesBinaryRoundTrip()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            tf.destination = Loc(g, "Wake");
+            tf.Mission = ShipGroup.MissionType.Raid;
+            MemoryStream stream = new MemoryStream();
+            g.WriteToBinaryStream(stream);
+            stream.Position = 0;
+            GameNode back = new TagFactory().ParseBinaryStream(stream) as GameNode;
+            back.PostProcess();
+            TaskForce tf2 = back.GetOOB(sides.Allies).taskForces[0];
+            Assert.Equal(2u, tf2.NumShips);
+            Assert.Equal(ShipGroup.MissionType.Raid, tf2.Mission);
+            Assert.Same(Loc(back, "Wake"), tf2.destination);
+            Assert.Same(Loc(back, "Pearl"), tf2.location);
+            Ship ca = back.GetOOB(sides.Allies).children.Find(e => e.name == "Northampton") as Ship;
+            Assert.Equal(6u, ca.MainGunType.Damage);
+        }
+
+        [Fact]
+        public void SquadronLossesAreClampedAndPassedToParent()
+        {
+            AirSquadron sq = new AirSquadron(new GameNode(), sides.Japan, nationality.IJN, 1, AirSquadron.type.DiveBomber, 12);
+            Assert.Equal("Val", sq._Name);
+            sq._strikeRange = sq._maxRange;
+            sq.CalcDropOut();
+            Assert.Equal(9u, sq.NumEffectivePlanes);
+            AirSquadronElement element = new AirSquadronElement(sq, 9);
+            element.PendingLosses += 4;
+            element.PendingLosses += 7;
+            element.TakeLosses();
+            element.ApplyLosesToParent();
+            Assert.Equal(0u, element._numPlanes);
+            Assert.Equal(3u, sq._numPlanes);
+            sq.PendingLosses += 5;
+            Assert.Equal(0u, sq.NumDisplayPlanes);
+            sq.TakeLosses();
+            Assert.Equal(0u, sq._numPlanes);
+            Assert.Equal(0u, sq.PendingLosses);
+        }
+    }
+}

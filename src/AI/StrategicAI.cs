@@ -218,8 +218,9 @@ namespace WPPXNA.AI
         }
 
         /// <summary>
-        /// Keeps the active script while it fits, else activates one of the other fitting scripts at random; the
-        /// script scores first (it clears the scores), then the goals and their transient goals.
+        /// Keeps the active script while it fits, else activates one of the other fitting scripts
+        /// at random. The script scores first (it clears the scores), then the goals and their
+        /// transient goals.
         /// </summary>
         private void ScoreLocations(LocationList locs)
         {
@@ -333,7 +334,7 @@ namespace WPPXNA.AI
         /// the location with the largest unmet share that it may reach by a path its check accepts
         /// and that allows a mission. Invasion forces go only to invasion targets that warships
         /// already sail for, or else to a base fetching transports. A task force with nothing to do
-        /// patrols its own base.
+        /// patrols its own base; one that already has a mission keeps it.
         /// </summary>
         private void AssignMissions(LocationList locs, OOB oob)
         {
@@ -356,6 +357,14 @@ namespace WPPXNA.AI
             double forces = PotentialForcesForSide(_sideToPlanFor);
             _assigned.Clear();
 
+            // Orders the side already has (the scenario's opening moves) stand.
+            foreach (TaskForce tf in tfs.FindAll(delegate (TaskForce t) { return t.Mission != ShipGroup.MissionType.None && t.destination != null; }))
+            {
+                if (tf.MissionPath == null && tf.destination != tf.location)
+                    tf.MissionPath = astar.FindPath(tf.location, tf.destination, tf);
+                AddAssigned(tf.destination, tf);
+                tfs.Remove(tf);
+            }
             foreach (TaskForce tf in tfs)
             {
                 List<KeyValuePair<double, Location>> choices = new List<KeyValuePair<double, Location>>();
@@ -424,11 +433,16 @@ namespace WPPXNA.AI
             tf.MissionPath = path;
             if (tf.Mission != mission)
                 return false;
+            AddAssigned(dest, tf);
+            logAIWriteEvent(tf.name + " " + mission + " " + dest.name);
+            return true;
+        }
+
+        private void AddAssigned(Location dest, TaskForce tf)
+        {
             double assigned;
             _assigned.TryGetValue(dest, out assigned);
             _assigned[dest] = assigned + tf.AIShipValue();
-            logAIWriteEvent(tf.name + " " + mission + " " + dest.name);
-            return true;
         }
     }
 }

@@ -631,17 +631,17 @@ namespace WPPXNA.Elements
 
         /// <summary>
         /// Builds a fan from its rim controls sorted by angle, closing the loop. Gaps wider than
-        /// a quarter turn, and a fan with fewer than three controls, are filled with points at
+        /// an eighth of a turn, and a fan with fewer than three controls, are filled with points at
         /// the margin distance so the region stays round its origin.
         /// </summary>
         private void BuildFan(ControlFan fan, Point origin, List<RadialControl> rim)
         {
-            for (int k = 0; k < 8; k++)
+            for (int k = 0; k < 16; k++)
             {
-                float a = (float)(-Math.PI + k * Math.PI / 4);
+                float a = (float)(-Math.PI + k * Math.PI / 8);
                 bool covered = false;
                 foreach (RadialControl rc in rim)
-                    if (Math.Abs(Math.IEEERemainder(rc._angleFromOrigin - a, 2 * Math.PI)) < Math.PI / 8)
+                    if (Math.Abs(Math.IEEERemainder(rc._angleFromOrigin - a, 2 * Math.PI)) < Math.PI / 16)
                         covered = true;
                 if (!covered)
                     rim.Add(new RadialControl(a, ControlMargin * 2));

@@ -10,7 +10,7 @@ namespace WPPXNA.Elements
     public partial class GameNode
     {
         /// <summary>Turns this demo plays; wrapping the last one shows BuyFullGame instead of the next.</summary>
-        public const uint DemoTurns = 4;
+        private const uint DemoTurns = 4;
 
         /// <summary>Set when a battle starts; the next turn's message reports a month without combat.</summary>
         public bool _CombatThisTurn;

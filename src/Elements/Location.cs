@@ -105,6 +105,13 @@ namespace WPPXNA.Elements
         protected Texture2D _mapTextTexture;
         #endregion
 
+        /// <summary>The owner; setting it directly also settles NewSide (a capture sets only NewSide, until the turn wraps).</summary>
+        public override sides side
+        {
+            get { return base.side; }
+            set { base.side = value; NewSide = value; }
+        }
+
         public Location()
             : base("location")
         {
@@ -710,7 +717,7 @@ namespace WPPXNA.Elements
         /// <summary>True when the base's land-based bombers can reach attackers that have arrived by day.</summary>
         public bool LBAStrike(uint day)
         {
-            if (AttackingShipsPresent().Count == 0 || DayOfFirstAction > day && DayOfFirstAction != 0)
+            if (AttackingShipsPresent().Count == 0)
                 return false;
             return LBARange() >= ProjectedDistanceOfActionFromBase;
         }

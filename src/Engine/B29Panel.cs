@@ -39,8 +39,7 @@ namespace WPPXNA.Engine
                 }
             }
             string overview = "From " + gameNode.DateDisplay(FirstB29Turn) + " B-29s can bomb Japan from " + ReportsMenu.JoinNames(names) + ". \n ";
-            overview += "\nEach bomber base the Allies hold adds to the bombing score every month.  Japan surrenders when the score reaches " + gameNode._BombingScoreNeeded + ". \n ";
-            overview += "\nThe base must be functional to contribute.";
+            overview += "\nEach bomber base the Allies hold adds one to the bombing score every month.  Japan surrenders when the score reaches " + gameNode._BombingScoreNeeded + ".";
             return overview;
         }
 

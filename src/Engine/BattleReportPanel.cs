@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using WPPXNA.Disp;
@@ -86,8 +85,8 @@ namespace WPPXNA.Engine
             // The player's side goes below, as on the battle boards.
             sides lower = (theApp.PlayAs == sides.Japan) ? sides.Japan : sides.Allies;
             sides upper = (lower == sides.Japan) ? sides.Allies : sides.Japan;
-            _upperGrid = CreateGrid(_position.Y + 80, width, _battleReport.ShipsForSide(upper));
-            _lowerGrid = CreateGrid(_position.Y + 85 + GridHeight, width, _battleReport.ShipsForSide(lower));
+            _upperGrid = CreateGrid(_position.Y + 80, width, upper);
+            _lowerGrid = CreateGrid(_position.Y + 85 + GridHeight, width, lower);
 
             DispButton resume = new DispButton();
             resume.DispRect = new Rectangle((width - 200) / 2, 2 * GridHeight + 135, 200, 35);
@@ -114,14 +113,16 @@ namespace WPPXNA.Engine
             parent.AddChild(node);
         }
 
-        protected ShipGridBattleReport CreateGrid(int y, int width, IList<Ship> ships)
+        /// <summary>A grid of the ships of one side that took part, headed with the side's name.</summary>
+        protected ShipGridBattleReport CreateGrid(int y, int width, sides side)
         {
             ShipGridBattleReport grid = new ShipGridBattleReport(theApp);
+            grid.Caption = (side == sides.Japan) ? "Japanese ships" : "Allied ships";
             grid.Position = new Point(_position.X, y);
             grid.Initialize();
             grid.SetWidthAndColumns(width);
             grid.OwningScreen = this;
-            grid.ShipList = ships;
+            grid.ShipList = _battleReport.ShipsForSide(side);
             return grid;
         }
 

@@ -23,9 +23,9 @@ namespace WPPXNA.Engine
             overview += "\nIf Japan has not surrendered by " + gameNode.DateDisplay(gameNode._JapaneseSurvivalVictoryTurn) + ", Japan may win by surviving. \n ";
             if (gameNode.AdjustedIJNSurvivalPct > 0)
             {
-                overview += "\nThe chance of a Japanese survival victory is now " + gameNode.AdjustedIJNSurvivalPct + "%. \n ";
+                overview += "\nThe chance of a Japanese survival victory is now " + gameNode.AdjustedIJNSurvivalPct + "% a month. \n ";
             }
-            overview += "\nThe war ends in " + gameNode.DateDisplay(gameNode.MaxTurnNumber) + ".";
+            overview += "\nIf Japan still holds out in " + gameNode.DateDisplay(gameNode.MaxTurnNumber) + ", Japan wins.";
             return overview;
         }
 

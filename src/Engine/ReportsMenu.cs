@@ -48,6 +48,7 @@ namespace WPPXNA.Engine
             Height = 520;
             TitleFont = theApp.PanelHeading;
             ButtonFont = theApp.MenuFont;
+            MenuFontColor = Color.White;
             bModal = true;
 
             base.Initialize();

@@ -43,7 +43,7 @@ namespace WPPXNA.Engine
         protected override string OverviewText()
         {
             string overview = "The Allied sea lanes run past " + SeaLaneBaseText() + ". \n ";
-            overview += "\nWhile Japan holds any of these bases the sea lanes are cut, and each month they stay cut counts against the Allies. \n ";
+            overview += "\nWhile Japan holds any of these bases the sea lanes are cut.  Each month they stay cut adds to Japan's chance of a survival victory, and the count starts over when they open. \n ";
             overview += "\nCut sea lanes cost the Allies landing ships: one a month, and three once they have been cut for more than three months.";
             return overview;
         }

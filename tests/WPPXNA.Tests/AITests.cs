@@ -143,12 +143,19 @@ namespace WPPXNA.Tests
         public void PlanTurnGivesMissionsToTheComputerSide(string file, sides playAs)
         {
             GameNode gn = StartScenario(file, playAs);
-            gn._stratAI.PlanTurn();
             OOB oob = gn.GetOOB(gn.OtherSide);
+            // the scenario's opening orders stand
+            Dictionary<TaskForce, Location> opening = new Dictionary<TaskForce, Location>();
+            foreach (TaskForce tf in oob.taskForces)
+                if (tf.Mission != ShipGroup.MissionType.None)
+                    opening[tf] = tf.destination;
+            gn._stratAI.PlanTurn();
             int missions = 0, offensive = 0;
             foreach (TaskForce tf in oob.taskForces)
             {
-                if (tf.Mission == ShipGroup.MissionType.None)
+                if (opening.ContainsKey(tf))
+                    Assert.Same(opening[tf], tf.destination);
+                if (tf.Mission == ShipGroup.MissionType.None || opening.ContainsKey(tf))
                     continue;
                 missions++;
                 if (tf.Mission != ShipGroup.MissionType.Patrol)

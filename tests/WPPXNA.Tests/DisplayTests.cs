@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Text;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -261,8 +263,9 @@ namespace WPPXNA.Tests
         /// <summary>The splash, after its seconds are up, with the main menu on top.</summary>
         State SplashWithMainMenu()
         {
-            SplashScreen splash = _fixture.Game.CurrentState() as SplashScreen;
-            Assert.NotNull(splash);
+            // Other tests on this game may have left it on the map: go back as BuyFullGame does.
+            _fixture.Game.GotoSplashScreen();
+            SplashScreen splash = Assert.IsType<SplashScreen>(_fixture.Game.CurrentState());
             splash.ClosePanelStack();
             splash.bShowMainMenu = true;
             foreach (TimeSpan t in new[] { TimeSpan.Zero, TimeSpan.FromHours(1) })
@@ -336,6 +339,35 @@ namespace WPPXNA.Tests
 
                 DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "backButton")));
                 Assert.Same(options, Top(splash));
+            });
+        }
+
+        [Fact]
+        public void ExitAsksFirstWithAnUnsavedGameAndEscapeClosesTheMenuWithAGame()
+        {
+            _fixture.Run(() =>
+            {
+                WPP app = _fixture.Game;
+                app.StartNewLocalGame(sides.Japan, app.LoadGameFromStream(new MemoryStream(Encoding.UTF8.GetBytes(
+                    "<game name='t' turn='3' MaxTurnNumber='40'><locationlist>" +
+                    "<location name='Midway' side='Allies' PortValue='20' MapPoint='400,300'/>" +
+                    "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist>" +
+                    "<routelist><route from='Midway' to='Wake' distance='1200'/></routelist></game>"))));
+                State map = app.CurrentState();
+                app.ActiveGame.unsaved = true;
+                Panel below = Top(map);
+
+                DisplayTests.Press(map, Keys.M);
+                MainMenu menu = Assert.IsType<MainMenu>(Top(map));
+                Assert.True(Field<DispButton>(menu, "resumeButton").Enabled);
+                DisplayTests.Click(map, Center(Field<DispButton>(menu, "exitButton")));
+                AbandonGamePanel ask = Assert.IsType<AbandonGamePanel>(Top(map));
+                DisplayTests.Click(map, Center(Field<DispButton>(ask, "noButton")));
+                Assert.Same(menu, Top(map));
+
+                DisplayTests.Press(map, Keys.Escape);
+                Assert.Same(below, Top(map));
+                map.Draw(new GameTime());
             });
         }
     }

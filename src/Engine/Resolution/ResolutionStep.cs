@@ -28,12 +28,10 @@ namespace WPPXNA.Engine.Resolution
 
         public ResolutionStep(string tagType) : base(tagType)
         {
-            AnimationOn = true;
         }
 
         public ResolutionStep(string tagType, GameNode gameNode, Location loc, uint dayOfAction) : base(tagType)
         {
-            AnimationOn = true;
             _gameNode = gameNode;
             _location = loc;
             _dayOfAction = dayOfAction;
@@ -46,7 +44,7 @@ namespace WPPXNA.Engine.Resolution
         /// <summary>Sequence id of a step sent to a net client.</summary>
         public uint NetSeqID { get; protected set; }
         /// <summary>Turning animation off affects the sub-steps still to come.</summary>
-        public bool AnimationOn { get; set; }
+        public bool AnimationOn { get; set; } = true;
 
         protected bool IsNetGame { get { return _gameNode.theApp != null && _gameNode.theApp.IsNetGame; } }
         protected bool IsNetHost { get { return _gameNode.theApp != null && _gameNode.theApp.IsNetHost; } }
@@ -146,10 +144,12 @@ namespace WPPXNA.Engine.Resolution
                     sunk.Add(s);
             foreach (Ship s in sunk)
                 present.Remove(s);
-            if ((sunk.Count > 0 || _location.ShipsSunkThisRound) && _gameNode.theApp != null)
-                _gameNode.theApp.PlayCue(WPP.AudioCues.Sunk);
             _location.ShipsSunkThisRound = false;
-            if (sunk.Count > 0 && _battleBoard != null)
+            if (sunk.Count == 0)
+                return;
+            if (_gameNode.theApp != null)
+                _gameNode.theApp.PlayCue(WPP.AudioCues.Sunk);
+            if (_battleBoard != null)
                 _battleBoard.UpdateShipGrids();
         }
 
@@ -166,22 +166,27 @@ namespace WPPXNA.Engine.Resolution
                 && !_location.RaidComplete;
         }
 
+        /// <summary>Net client: the host's answer to MoreCombatTomorrow (wrap steps keep it).</summary>
         public virtual void SetMoreCombatTomorrow(bool bMore)
         {
         }
 
+        /// <summary>Net play: the other player's close/hold/withdraw decision.</summary>
         public virtual void SetNetworkActionDecision(Location.ActionDecision ad)
         {
         }
 
+        /// <summary>Net client: moves on to the next state of the step when the host says so.</summary>
         public virtual void ClientGotoNextUpdateState()
         {
         }
 
+        /// <summary>The board's skip command: the step's animations are cut short.</summary>
         public virtual void SkipAnimation()
         {
         }
 
+        /// <summary>Net client: the host's battles for this step (seqID was matched by GameNode.GetClientResStep).</summary>
         public bool SetClientBattleList(BattleList battleList, uint seqID)
         {
             return battleList != null && InternalSetClientBattleList(battleList);
@@ -192,6 +197,7 @@ namespace WPPXNA.Engine.Resolution
             return false;
         }
 
+        /// <summary>Net client: drops the battles before the host's are received.</summary>
         public virtual void ClearBattleList()
         {
         }
@@ -201,10 +207,12 @@ namespace WPPXNA.Engine.Resolution
             return null;
         }
 
+        /// <summary>Adds one battle and queues its animation.</summary>
         public virtual void AddBattle(Battle battle)
         {
         }
 
+        /// <summary>Shows a step received from the other side from this side's view.</summary>
         public virtual void FlipSides()
         {
         }

@@ -35,13 +35,18 @@ namespace WPPXNA.Elements
         }
 
         /// <summary>
-        /// Adds a participant for the ship, links it through Ship._battleLink and sets the side's
-        /// CV/BB/CA flag (BC counts as BB, CL as CA; an LST on an invasion sets the invasion flag).
+        /// Adds a participant for the ship (a ship already in the report keeps its own, e.g. after a
+        /// load), links it through Ship._battleLink and sets the side's CV/BB/CA flag (BC counts as
+        /// BB, CL as CA; an LST on an invasion sets the invasion flag).
         /// </summary>
         public BattleParticipant AddParticipant(Ship ship)
         {
-            BattleParticipant bp = new BattleParticipant(ship);
-            AddChild(bp);
+            BattleParticipant bp = children.Find(e => e is BattleParticipant && ((BattleParticipant)e)._ship == ship) as BattleParticipant;
+            if (bp == null)
+            {
+                bp = new BattleParticipant(ship);
+                AddChild(bp);
+            }
             ship._battleLink = bp;
             bool ijn = ship.side == sides.Japan;
             switch (ship.Type)

@@ -88,6 +88,34 @@ namespace WPPXNA.Elements
             }
         }
 
+        /// <summary>The report of this turn's action at loc, or null while no battle has been fought there.</summary>
+        public BattleReport BattleReportFor(Location loc)
+        {
+            return children.Find(e => e is BattleReport && ((BattleReport)e)._loc == loc && ((BattleReport)e)._turn == turn) as BattleReport;
+        }
+
+        /// <summary>
+        /// A battle starts or goes on at loc: the action's report (begun by its first battle and
+        /// kept with the game, for "Battles Of The War" and the saves) takes in every ship present,
+        /// whose hits it tallies from now on. The mission is the attackers': Invade when they land.
+        /// </summary>
+        public BattleReport JoinBattleReport(Location loc)
+        {
+            BattleReport report = BattleReportFor(loc);
+            if (report == null)
+            {
+                IList<Ship> attackers = loc.AttackingShipsPresent();
+                report = new BattleReport(loc, turn, loc.InvadingTFPresent() ? ShipGroup.MissionType.Invade
+                    : attackers.Count > 0 ? attackers[0].Mission : ShipGroup.MissionType.None);
+                AddChild(report);
+            }
+            foreach (Ship s in loc.AlliedShipsPresent)
+                report.AddParticipant(s);
+            foreach (Ship s in loc.JapaneseShipsPresent)
+                report.AddParticipant(s);
+            return report;
+        }
+
         /// <summary>
         /// Ends the orders phase: the computer plans its side (local game), the task forces are
         /// scheduled to arrive at their destinations, and the steps are stacked: WrapTurn at the

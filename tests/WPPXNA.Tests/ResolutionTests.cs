@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -186,12 +187,8 @@ namespace WPPXNA.Tests
             });
         }
 
-        [Fact]
-        public void SurfaceForcesMeetInASurfaceAction()
-        {
-            _fixture.Run(() =>
-            {
-                GameNode g = Start("<game name='t' turn='3' MaxTurnNumber='40'><locationlist>" +
+        // Allied Astoria at Midway meets two Japanese cruisers raiding from Wake.
+        const string SurfaceScenario = "<game name='t' turn='3' MaxTurnNumber='40' seed='1'><locationlist>" +
                     "<location name='Midway' side='Allies' PortValue='20' MapPoint='400,300'/>" +
                     "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist>" +
                     "<routelist><route from='Midway' to='Wake' distance='1200'/></routelist>" +
@@ -200,11 +197,48 @@ namespace WPPXNA.Tests
                     "<taskforce name='TF 1' side='Allies' location='Midway' ships='Astoria'/></oob>" +
                     "<oob side='Japan'><ship name='Tone' type='CA' nationality='IJN' port='Wake' maingun='8in' mainguns='8'/>" +
                     "<ship name='Aoba' type='CA' nationality='IJN' port='Wake' maingun='8in' mainguns='6'/>" +
-                    "<taskforce name='CruDiv' side='Japan' location='Wake' destination='Midway' mission='Raid' ships='Tone;Aoba'/></oob></game>");
+                    "<taskforce name='CruDiv' side='Japan' location='Wake' destination='Midway' mission='Raid' ships='Tone;Aoba'/></oob></game>";
+
+        [Fact]
+        public void SurfaceForcesMeetInASurfaceAction()
+        {
+            _fixture.Run(() =>
+            {
+                GameNode g = Start(SurfaceScenario);
                 List<Type> ran = PlayTurn(g);
                 Assert.Contains(typeof(ResolveSurfaceAction), ran);
                 Assert.Contains(typeof(ResolveShipToShip), ran);
                 Assert.Contains(typeof(ResolveWrapSAB), ran);
+            });
+        }
+
+        [Fact]
+        public void ABattleLeavesAFinishedReportOfItsShipsAndTheirHitsThatASaveKeeps()
+        {
+            _fixture.Run(() =>
+            {
+                GameNode g = Start(SurfaceScenario);
+                PlayTurn(g);
+                BattleReport report = Assert.Single(g.children.OfType<BattleReport>());
+                Assert.Equal("Midway", report._loc.name);
+                Assert.Equal(ShipGroup.MissionType.Raid, report._mission);
+                Assert.True(report.bIJNCA && report.bAlliedCA);
+                List<BattleParticipant> ships = report.children.OfType<BattleParticipant>().ToList();
+                Assert.Equal(new[] { "Aoba", "Astoria", "Tone" }, ships.Select(p => p.name).OrderBy(n => n));
+                Assert.All(ships, p => Assert.Null(p._ship._battleLink));          // finished: the tallies are closed
+                Assert.All(ships, p => Assert.Equal(p._ship.IsSunk ? 0u : 1u, p._ship._battleStars));
+                Assert.All(ships, p => Assert.Equal(p._ship.Damage > 0, p._HeavyShellHits + p._numTorpHits > 0));   // every hit tallied
+                Assert.Equal(sides.Japan, report._victor);                           // with this seed Astoria sinks
+
+                MemoryStream save = new MemoryStream();
+                g.WriteToBinaryStream(save);
+                save.Seek(0, SeekOrigin.Begin);
+                GameNode back = (GameNode)new TagFactory().ParseBinaryStream(save);
+                back.PostProcess();
+                BattleReport kept = Assert.Single(back.children.OfType<BattleReport>());
+                Assert.Same(back.GetLocationList().GetLocationByName("Midway"), kept._loc);
+                Assert.Equal(ships.Select(p => p._HeavyShellHits), kept.children.OfType<BattleParticipant>().Select(p => p._HeavyShellHits));
+                Assert.Equal(2, kept.ShipsForSide(sides.Japan).Count);
             });
         }
 

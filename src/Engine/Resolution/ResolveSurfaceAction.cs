@@ -90,6 +90,13 @@ namespace WPPXNA.Engine.Resolution
             }
         }
 
+        /// <summary>The board is up: the ships present enter the battle and its report.</summary>
+        public override void ChangeState()
+        {
+            base.ChangeState();
+            _gameNode.JoinBattleReport(_location);
+        }
+
         /// <summary>The remote player's decision, for the role that player has here.</summary>
         public override void SetNetworkActionDecision(Location.ActionDecision ad)
         {

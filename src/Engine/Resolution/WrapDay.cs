@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using WPPXNA.Elements;
 
@@ -61,22 +60,46 @@ namespace WPPXNA.Engine.Resolution
         }
 
         /// <summary>
-        /// The location's action is over: raid and battle-star records (every ship still afloat
-        /// here took part), the board released, the day counters reset, and the map shown again.
+        /// The location's action is over: the raid record, the battle report finished (a capture
+        /// makes one even without a battle) with a star for each of its ships still afloat, the
+        /// board released, the day counters reset, and the map shown again.
         /// </summary>
         private void EndAction()
         {
             if (_location.DaysOfRaiding > 0 || _location.RaidComplete)
                 _location.RaidedThisTurn = true;
-            foreach (IList<Ship> list in new IList<Ship>[] { _location.AlliedShipsPresent, _location.JapaneseShipsPresent })
-                foreach (Ship s in list)
-                    if (!s.IsSunk)
-                        s._battleStarAwardedThisTurn = true;
+            BattleReport report = _location.Captured ? _gameNode.JoinBattleReport(_location) : _gameNode.BattleReportFor(_location);
+            if (report != null)
+            {
+                foreach (sides side in new sides[] { sides.Allies, sides.Japan })
+                    foreach (Ship s in report.ShipsForSide(side))
+                        if (!s.IsSunk)
+                            s._battleStarAwardedThisTurn = true;
+                report.Finish(Victor(report), _location.Captured);
+            }
             _location._battleBoard = null;
             _location.CurrentDayOfAction = 0;
             _location.DaysOfAction = 0;
             if (_gameNode.theApp != null)
                 _gameNode.theApp.ShowMainMap(false);
+        }
+
+        /// <summary>
+        /// The invader wins a captured base; otherwise the side that lost the smaller value of
+        /// sunk ships, and nobody on equal losses.
+        /// </summary>
+        private sides Victor(BattleReport report)
+        {
+            if (_location.Captured)
+                return _location.NewSide;
+            double allied = 0, ijn = 0;
+            foreach (Ship s in report.ShipsForSide(sides.Allies))
+                if (s.IsSunk)
+                    allied += s.AIValue;
+            foreach (Ship s in report.ShipsForSide(sides.Japan))
+                if (s.IsSunk)
+                    ijn += s.AIValue;
+            return allied < ijn ? sides.Allies : ijn < allied ? sides.Japan : sides.None;
         }
     }
 }

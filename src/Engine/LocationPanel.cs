@@ -69,6 +69,7 @@ namespace WPPXNA.Engine
                     return;
                 }
                 base.OnDrop(mousePt, dragged, target);
+                (_owningScreen as LocationPanel)?.RecalcGroups();   // the ship counts beside the grids
             }
         }
 

@@ -141,7 +141,8 @@ namespace WPPXNA.Engine
             {
                 InitActiveKeys();
             }
-            foreach (Keys key in _activeKeys.ToArray())
+            // A set, because MapBoard adds Escape again after the base keys: one press, one call.
+            foreach (Keys key in new HashSet<Keys>(_activeKeys))
             {
                 if (kbdState.IsKeyDown(key) && !_prevKeys.IsKeyDown(key))
                 {

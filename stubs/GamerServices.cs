@@ -13,14 +13,12 @@ namespace Microsoft.Xna.Framework.GamerServices
     public static class Guide
     {
         /// <summary>
-        /// Starts the selector. It completes at once with the local storage device and calls
-        /// callback, if given.
+        /// Starts the selector. It completes at once with the local storage device (WPP polls the
+        /// result and passes no callback).
         /// </summary>
         public static IAsyncResult BeginShowStorageDeviceSelector(PlayerIndex player, AsyncCallback callback, object state)
         {
-            Task<StorageDevice> result = Task.FromResult(new StorageDevice());
-            callback?.Invoke(result);
-            return result;
+            return Task.FromResult(new StorageDevice());
         }
 
         /// <summary>

@@ -36,6 +36,7 @@ namespace Microsoft.Xna.Framework.Storage
     /// </summary>
     public class StorageContainer : IDisposable
     {
+        /// <summary>The container for the folder at path.</summary>
         public StorageContainer(string path)
         {
             Path = path;

@@ -46,7 +46,7 @@ namespace WPPXNA.AI
 
         private sides PlayerSide
         {
-            get { return _sideToPlanFor == sides.Japan ? sides.Allies : sides.Japan; }
+            get { return GameNode.Enemy(_sideToPlanFor); }
         }
 
         /// <summary>Adds a goal that lives for this planning pass only.</summary>
@@ -90,6 +90,7 @@ namespace WPPXNA.AI
             return bonus;
         }
 
+        /// <summary>Writes a line of the AI log to the debug output.</summary>
         public void logAIWriteEvent(string text)
         {
             Debug.WriteLine("AI " + _sideToPlanFor + ": " + text);

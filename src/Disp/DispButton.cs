@@ -33,10 +33,6 @@ namespace WPPXNA.Disp
         /// <summary>Set by the screen while the mouse button is held down on the button.</summary>
         public bool IsPressed;
 
-        public DispButton()
-        {
-        }
-
         public Color NormalColor
         {
             get { return _normalColor; }

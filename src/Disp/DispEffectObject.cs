@@ -11,35 +11,23 @@ namespace WPPXNA.Disp
     public class DispEffectObject : IDispEffect
     {
         public DispNode dispNode;
-        protected Screen _parentScreen;
 
         /// <summary>Set by the effect when it has finished; the screen then drops it.</summary>
         public bool IsComplete { get; set; }
 
-        /// <summary>Registers the effect with a screen, leaving its previous one.</summary>
-        public virtual void Activate(Screen parentScreen)
-        {
-            if (_parentScreen != null)
-            {
-                _parentScreen.RemoveDispEffect(this);
-            }
-            if (parentScreen != null)
-            {
-                parentScreen.AddDispEffect(this);
-            }
-        }
-
+        /// <summary>Advances the effect; the screen calls it once per update.</summary>
         public virtual void Apply(GameTime gameTime)
         {
         }
 
-        public virtual void Draw(SpriteBatch spriteBatch, int phase, Rectangle screenRect, Color pictureColor)
+        /// <summary>Draws nothing: the node the effect works on draws itself.</summary>
+        public void Draw(SpriteBatch spriteBatch, int phase, Rectangle screenRect, Color pictureColor)
         {
         }
 
-        public virtual void SetParentState(Screen parent)
+        /// <summary>The effect does not need its screen.</summary>
+        public void SetParentState(Screen parent)
         {
-            _parentScreen = parent;
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -43,10 +42,6 @@ namespace WPPXNA.Disp
         public StencilOverlay StenciledOverlay;
         public PictureSprite PictureSprite;
         public int PictureSpritePhase;
-
-        public DispNode()
-        {
-        }
 
         public DispNode Parent
         {

@@ -9,9 +9,6 @@ namespace WPPXNA.Disp
     /// </summary>
     public interface IDispEffect
     {
-        /// <summary>Registers the effect with a screen, leaving its previous one.</summary>
-        void Activate(Screen parentScreen);
-
         /// <summary>Advances the effect; the screen calls it once per update.</summary>
         void Apply(GameTime gameTime);
 

@@ -37,23 +37,13 @@ namespace WPPXNA.Disp
             IsVisible = false;
         }
 
-        public void Activate(Screen parentScreen)
-        {
-            if (_parentScreen != null)
-            {
-                _parentScreen.RemoveDispEffect(this);
-            }
-            if (parentScreen != null)
-            {
-                parentScreen.AddDispEffect(this);
-            }
-        }
-
+        /// <summary>Keeps the screen the text removes itself from.</summary>
         public void SetParentState(Screen parent)
         {
             _parentScreen = parent;
         }
 
+        /// <summary>Shows the text after the delay, drifts and fades it, and removes it after ShowTime.</summary>
         public void Apply(GameTime gameTime)
         {
             if (_startTime == null)
@@ -83,6 +73,7 @@ namespace WPPXNA.Disp
             Alpha = (byte)(ratio < 0.5f ? 255 : 255 * (1f - ratio) * 2f);
         }
 
+        /// <summary>Draws the text while it is visible.</summary>
         public void Draw(SpriteBatch spriteBatch, int phase, Rectangle screenRect, Color pictureColor)
         {
             if (IsVisible)

@@ -84,6 +84,7 @@ namespace WPPXNA.Elements
 
         #region tree
 
+        /// <summary>Adds a child and makes this element its parent.</summary>
         public virtual void AddChild(Element child)
         {
             children.Add(child);
@@ -221,6 +222,7 @@ namespace WPPXNA.Elements
 
         #region XML
 
+        /// <summary>Writes the element, its attributes and its children as XML.</summary>
         public virtual void WriteNode(XmlWriter writer)
         {
             writer.WriteStartElement(tag);
@@ -268,6 +270,7 @@ namespace WPPXNA.Elements
 
         #region binary
 
+        /// <summary>Writes the element in binary: its tag code, attributes and children.</summary>
         public virtual void WriteNode(BinaryWriter writer)
         {
             writer.Write((ushort)LookupTag(tag));

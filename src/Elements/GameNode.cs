@@ -72,7 +72,6 @@ namespace WPPXNA.Elements
         public List<UncontrolFan> UnControlFans = new List<UncontrolFan>();
         public uint IJNControlVectorSequenceNum;
         public Rectangle IJNControlRect;
-        protected int _ctXOffset, _ctWidth = 1024, _ctHeight = 768;
         /// <summary>Map-space margin of control around each Japanese base.</summary>
         public const float ControlMargin = 28;
         #endregion
@@ -92,9 +91,10 @@ namespace WPPXNA.Elements
         /// <summary>The side the machine plays: Allies when the player is Japan, otherwise Japan.</summary>
         public sides OtherSide
         {
-            get { return _playingSide == sides.Japan ? sides.Allies : sides.Japan; }
+            get { return Enemy(_playingSide); }
         }
 
+        /// <summary>True when one person plays both sides.</summary>
         public bool PlayingBoth()
         {
             return _playingSide == sides.Both;
@@ -108,6 +108,7 @@ namespace WPPXNA.Elements
         #endregion
 
         #region tree
+        /// <summary>The scenario's list of bases; null if none.</summary>
         public LocationList GetLocationList()
         {
             foreach (Element e in children)
@@ -116,6 +117,7 @@ namespace WPPXNA.Elements
             return null;
         }
 
+        /// <summary>The scenario's list of sea routes; null if none.</summary>
         public RouteList GetRouteList()
         {
             foreach (Element e in children)
@@ -131,6 +133,17 @@ namespace WPPXNA.Elements
                 if (e is OOB && e.side == s)
                     return (OOB)e;
             return null;
+        }
+
+        /// <summary>The OOBs of Japan and then the Allies; a side without one is skipped.</summary>
+        private IEnumerable<OOB> BothOOBs()
+        {
+            foreach (sides s in new sides[] { sides.Japan, sides.Allies })
+            {
+                OOB oob = GetOOB(s);
+                if (oob != null)
+                    yield return oob;
+            }
         }
 
         /// <summary>A fresh element ID above every ID in the tree, for elements made during play.</summary>
@@ -161,11 +174,8 @@ namespace WPPXNA.Elements
             if (reinforcementsByTurn.Length < MaxTurnNumber + 2)
                 Array.Resize(ref reinforcementsByTurn, (int)MaxTurnNumber + 2);
             LocationList locList = GetLocationList();
-            foreach (sides s in new sides[] { sides.Japan, sides.Allies })
+            foreach (OOB oob in BothOOBs())
             {
-                OOB oob = GetOOB(s);
-                if (oob == null)
-                    continue;
                 foreach (Element e in oob.children.ToArray())
                 {
                     Ship ship = e as Ship;
@@ -208,11 +218,8 @@ namespace WPPXNA.Elements
         /// <summary>Fills every afloat LST that has no troops to a full load of 100 (host and local loads only).</summary>
         public void IniializeLSTs()
         {
-            foreach (sides s in new sides[] { sides.Japan, sides.Allies })
+            foreach (OOB oob in BothOOBs())
             {
-                OOB oob = GetOOB(s);
-                if (oob == null)
-                    continue;
                 foreach (Element e in oob.children)
                 {
                     Ship ship = e as Ship;
@@ -225,17 +232,14 @@ namespace WPPXNA.Elements
         /// <summary>Disbands task forces that have no ships and sends those without a base to their side's home port.</summary>
         public void ValidateTFs()
         {
-            foreach (sides s in new sides[] { sides.Japan, sides.Allies })
+            foreach (OOB oob in BothOOBs())
             {
-                OOB oob = GetOOB(s);
-                if (oob == null)
-                    continue;
                 foreach (TaskForce tf in oob.taskForces.ToArray())
                 {
                     if (tf.NumShips == 0)
                         tf.Disband();
                     else if (tf.location == null)
-                        tf.location = DefaultPort(s);
+                        tf.location = DefaultPort(oob.side);
                 }
             }
         }
@@ -264,7 +268,8 @@ namespace WPPXNA.Elements
                     yield return l;
         }
 
-        private static sides Enemy(sides s) { return s == sides.Japan ? sides.Allies : sides.Japan; }
+        /// <summary>The other side: Japan for the Allies, the Allies for Japan.</summary>
+        public static sides Enemy(sides s) { return s == sides.Japan ? sides.Allies : sides.Japan; }
 
         /// <summary>
         /// Who holds loc; with planned set, a base that is the target of an invasion is counted
@@ -293,17 +298,21 @@ namespace WPPXNA.Elements
             return Math.Max(0, supply - interdiction) - 1;
         }
 
-        private string NameList(Func<Location, bool> pick)
+        /// <summary>Names of the bases that pass pick, in the order of the location list.</summary>
+        public List<string> LocationNames(Func<Location, bool> pick)
         {
             List<string> names = new List<string>();
             foreach (Location l in Locations())
                 if (pick(l))
                     names.Add(l.name);
-            return string.Join(", ", names);
+            return names;
         }
 
-        public string OilBaseText() { return NameList(l => l.OilSupply > 0); }
-        public string OilInterdictionBaseText() { return NameList(l => l.OilInterdiction > 0); }
+        /// <summary>The oil bases, as "A, B".</summary>
+        public string OilBaseText() { return string.Join(", ", LocationNames(l => l.OilSupply > 0)); }
+        /// <summary>The bases that interdict oil, as "A, B"; empty when there are none.</summary>
+        public string OilInterdictionBaseText() { return string.Join(", ", LocationNames(l => l.OilInterdiction > 0)); }
+        /// <summary>True when some base interdicts oil.</summary>
         public bool OilInterdictionBasesExist() { return OilInterdictionBaseText().Length > 0; }
 
         /// <summary>Critical when the reserve is falling and below a year.</summary>
@@ -327,6 +336,7 @@ namespace WPPXNA.Elements
             return true;
         }
 
+        /// <summary>Critical when the sea lanes are not open.</summary>
         public bool IsSeaLanesCritical()
         {
             return !AreSeaLanesOpen(false);
@@ -359,6 +369,7 @@ namespace WPPXNA.Elements
             return n;
         }
 
+        /// <summary>Critical for Japan while the Allies hold a bomber base.</summary>
         public bool IsBombingCriticalForJapan()
         {
             return CurrentBomberBases(false) > 0;
@@ -379,6 +390,7 @@ namespace WPPXNA.Elements
             return Math.Min(1.0, (StrategicBombingScore + 2.0 * bases) / _BombingScoreNeeded);
         }
 
+        /// <summary>How much the Allies need B-29 bases: 0 until four turns before the bombers, then 0.5 without a base and 0.1 with one.</summary>
         public double BombingCriticallityForAllies()
         {
             if (turn + 4 < FirstB29Turn)
@@ -458,18 +470,21 @@ namespace WPPXNA.Elements
             CalcIJNControlVectors();
         }
 
+        /// <summary>Records a base that changed hands this turn (once).</summary>
         public void AddBaseToChangedHandsList(Location loc)
         {
             if (!_basesChangedHands.Contains(loc))
                 _basesChangedHands.Add(loc);
         }
 
+        /// <summary>Records a sunk ship for the loss reports (once).</summary>
         public void RecordSunkenShip(Ship s)
         {
             if (!_sunkenShips.Contains(s))
                 _sunkenShips.Add(s);
         }
 
+        /// <summary>Records a withdrawn ship (once).</summary>
         public void AddWithdrawnShip(Ship s)
         {
             if (!_withdrawnShips.Contains(s))
@@ -482,11 +497,8 @@ namespace WPPXNA.Elements
         /// </summary>
         public void TakeReplacements()
         {
-            foreach (sides s in new sides[] { sides.Japan, sides.Allies })
+            foreach (OOB oob in BothOOBs())
             {
-                OOB oob = GetOOB(s);
-                if (oob == null)
-                    continue;
                 foreach (Element e in oob.children)
                 {
                     Ship ship = e as Ship;
@@ -505,15 +517,12 @@ namespace WPPXNA.Elements
         /// </summary>
         public void AutoPatrolTFs()
         {
-            foreach (sides s in new sides[] { sides.Japan, sides.Allies })
+            foreach (OOB oob in BothOOBs())
             {
-                OOB oob = GetOOB(s);
-                if (oob == null)
-                    continue;
                 foreach (TaskForce tf in oob.taskForces)
                 {
                     Location loc = tf.location;
-                    if (loc != null && loc.PatrolRequired > 0 && loc.side == s && tf.destination == null
+                    if (loc != null && loc.PatrolRequired > 0 && loc.side == oob.side && tf.destination == null
                         && tf.Mission == ShipGroup.MissionType.None && tf.NumShips > 0)
                     {
                         tf.destination = loc;
@@ -530,6 +539,7 @@ namespace WPPXNA.Elements
             return d.ToString("MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>Month and year of the current turn.</summary>
         public string DateDisplay()
         {
             return DateDisplay(turn);
@@ -537,12 +547,9 @@ namespace WPPXNA.Elements
         #endregion
 
         #region control regions
-        /// <summary>Stores where the 1024x768 map is drawn on screen.</summary>
+        /// <summary>Told where the 1024x768 map is drawn on screen; the control regions stay in map units, so nothing is kept.</summary>
         public void InitControlTransforms(int xOff, int width, int height)
         {
-            _ctXOffset = xOff;
-            _ctWidth = width;
-            _ctHeight = height;
         }
 
         /// <summary>Makes the four control fans (Tokyo, Manchuria, China, Singapore) and an empty list of uncontrol fans.</summary>
@@ -561,6 +568,7 @@ namespace WPPXNA.Elements
             UnControlFans = new List<UncontrolFan>();
         }
 
+        /// <summary>Grows the rectangle of Japanese control to take in p.</summary>
         public void UpdateControlRect(Point p)
         {
             if (IJNControlRect.Width == 0 && IJNControlRect.Height == 0)

@@ -286,12 +286,14 @@ namespace WPPXNA.Elements
         #endregion
 
         #region forces and arrivals
+        /// <summary>Notes a task force that has this base as its destination.</summary>
         public void AddTFToListComingHere(TaskForce tf)
         {
             if (tf != null && !_tfsComingHere.Contains(tf))
                 _tfsComingHere.Add(tf);
         }
 
+        /// <summary>Drops a task force from those coming here.</summary>
         public void RemoveTFFromListComingHere(TaskForce tf)
         {
             _tfsComingHere.Remove(tf);
@@ -312,6 +314,7 @@ namespace WPPXNA.Elements
             list.Add(tf);
         }
 
+        /// <summary>Drops a task force from every day's arrivals.</summary>
         public void RemoveTFFromArrivals(TaskForce tf)
         {
             foreach (List<TaskForce> list in _arrivals.Values)
@@ -336,9 +339,6 @@ namespace WPPXNA.Elements
         {
             return DayOfFirstAction > 0 || AttackingShipsPresent().Count > 0;
         }
-
-        /// <summary>The task forces that have arrived here (or are stationed here) this turn.</summary>
-        public IList<TaskForce> TFsPresent { get { return _tfsPresent; } }
 
         /// <summary>Makes a task force present: its ships join the list of their side.</summary>
         protected void AddTFPresent(TaskForce tf)
@@ -477,7 +477,7 @@ namespace WPPXNA.Elements
 
         public SortedShipList AttackingShipsPresent()
         {
-            return ShipsPresentForSide(side == sides.Japan ? sides.Allies : sides.Japan);
+            return ShipsPresentForSide(GameNode.Enemy(side));
         }
 
         /// <summary>Carriers with planes → CBA; other afloat ships → Surface; otherwise none (attackers have no LBA).</summary>
@@ -495,6 +495,7 @@ namespace WPPXNA.Elements
             return fp;
         }
 
+        /// <summary>The forces of the attacking ships present.</summary>
         public ForcesPresent AttackerForcesPresent()
         {
             return ShipForces(AttackingShipsPresent());
@@ -546,7 +547,7 @@ namespace WPPXNA.Elements
         public double Odds(sides s)
         {
             double mine = ForceValue(ShipsPresentForSide(s));
-            double theirs = ForceValue(ShipsPresentForSide(s == sides.Japan ? sides.Allies : sides.Japan));
+            double theirs = ForceValue(ShipsPresentForSide(GameNode.Enemy(s)));
             if (theirs <= 0)
                 return mine > 0 ? 10.0 : 1.0;
             return mine / theirs;
@@ -590,13 +591,15 @@ namespace WPPXNA.Elements
                 CurrentDistanceOfDefenders = CurrentDistanceOfAttackers;
         }
 
+        /// <summary>One fewer invasion aimed here (not below 0).</summary>
         public void DecrementInvasionTarget() { if (InvasionTarget > 0) InvasionTarget--; }
+        /// <summary>One fewer raid aimed here (not below 0).</summary>
         public void DecrementRaidTarget() { if (RaidTarget > 0) RaidTarget--; }
 
         /// <summary>The invaders took the base: it goes to the other side when the turn wraps.</summary>
         public void ChangeSidesAfterRound()
         {
-            NewSide = side == sides.Japan ? sides.Allies : sides.Japan;
+            NewSide = GameNode.Enemy(side);
             Captured = true;
         }
 
@@ -623,6 +626,7 @@ namespace WPPXNA.Elements
             Airplanes -= Math.Min(Airplanes, damage);
         }
 
+        /// <summary>Removes all land-based aircraft.</summary>
         public void ClearAllLBA()
         {
             Airplanes = 0;
@@ -630,6 +634,7 @@ namespace WPPXNA.Elements
             JapaneseLBASquadronsPresent.Clear();
         }
 
+        /// <summary>Removes every squadron taking part in air action here.</summary>
         public void ClearAllAirSquadrons()
         {
             AlliedLBASquadronsPresent.Clear();
@@ -639,6 +644,7 @@ namespace WPPXNA.Elements
             CBAInAir = false;
         }
 
+        /// <summary>The land-based squadrons of a side present here.</summary>
         public IList<AirSquadron> LBASquadronsForSide(sides s)
         {
             return s == sides.Japan ? JapaneseLBASquadronsPresent : AlliedLBASquadronsPresent;
@@ -745,6 +751,7 @@ namespace WPPXNA.Elements
             _reactionChioces = choices;
         }
 
+        /// <summary>True when some group may make a reaction move here.</summary>
         public bool ReactionPossible()
         {
             foreach (ShipGroup sg in _reactionChioces)
@@ -792,11 +799,13 @@ namespace WPPXNA.Elements
             else _AttackScore += value;
         }
 
+        /// <summary>The AI score of the base for a side: defence for its owner, attack for the other.</summary>
         public double AIScoreForSide(sides s)
         {
             return s == side ? _DefendScore : _AttackScore;
         }
 
+        /// <summary>Zeroes the AI scores.</summary>
         public void ClearAIScores()
         {
             _AttackScore = 0;
@@ -808,6 +817,7 @@ namespace WPPXNA.Elements
         #region boards
         public SurfaceActionBoard SAB { get { return _battleBoard as SurfaceActionBoard; } }
 
+        /// <summary>Makes the base's battle board an air strike panel.</summary>
         public void EnsureASP(WPP app)
         {
             EnsureLBASquadrons();
@@ -818,6 +828,7 @@ namespace WPPXNA.Elements
             }
         }
 
+        /// <summary>Makes the base's battle board a surface action board.</summary>
         public void EnsureSAB(WPP app)
         {
             if (!(_battleBoard is SurfaceActionBoard))
@@ -827,6 +838,7 @@ namespace WPPXNA.Elements
             }
         }
 
+        /// <summary>Gives the base a plain battle board if it has none.</summary>
         public void EnsureBattleBoard(WPP app)
         {
             if (_battleBoard == null)

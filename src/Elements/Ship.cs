@@ -29,7 +29,6 @@ namespace WPPXNA.Elements
         private uint _tonnage, _maxSpeed, _capacity, _maxAircraft;
         private double _armor = -1;
         private uint _damage, _pendingDamage;
-        private bool _willBeSunk;
         private string _mainGunName, _secGunName;
         private NavalGun _mainGun, _secGun;
 
@@ -86,9 +85,12 @@ namespace WPPXNA.Elements
         /// <summary>Battleships, battlecruisers and cruisers form the line of battle.</summary>
         public bool IsLineOfBattleType { get { return _type >= type.BB && _type <= type.CL; } }
 
+        /// <summary>Tonnage; the type's default when the scenario gives none.</summary>
         public uint Tonnage { get { return _tonnage > 0 ? _tonnage : _defTonnage[(int)_type]; } }
+        /// <summary>Top speed in knots; the type's default when the scenario gives none.</summary>
         public uint MaxSpeed { get { return _maxSpeed > 0 ? _maxSpeed : _defSpeed[(int)_type]; } }
         public double BeltArmor { get { return _armor >= 0 ? _armor : _defArmor[(int)_type]; } }
+        /// <summary>Aircraft capacity; the type's default when the scenario gives none.</summary>
         public uint MaxAircraft { get { return _maxAircraft > 0 ? _maxAircraft : _defMaxAircraft[(int)_type]; } }
 
         /// <summary>Damage points that sink the ship.</summary>
@@ -103,6 +105,7 @@ namespace WPPXNA.Elements
 
         /// <summary>Guns knocked out in proportion to damage.</summary>
         public uint FunctionalMainGuns { get { return (uint)Math.Round(NumMainGuns * (1 - DamagePct)); } }
+        /// <summary>Secondary guns still working after damage.</summary>
         public uint FunctionalSecGuns { get { return (uint)Math.Round(NumSecGuns * (1 - DamagePct)); } }
 
         /// <summary>Top speed after damage: it falls to half at full damage.</summary>
@@ -177,12 +180,8 @@ namespace WPPXNA.Elements
 
         public bool IsSunk { get { return _damage >= DamageCapacity; } }
 
-        /// <summary>Sunk, or doomed by damage still pending or marked by the combat code.</summary>
-        public bool WillBeSunk
-        {
-            get { return _willBeSunk || _damage + _pendingDamage >= DamageCapacity; }
-            set { _willBeSunk = value; }
-        }
+        /// <summary>Sunk, or doomed by damage still pending.</summary>
+        public bool WillBeSunk { get { return _damage + _pendingDamage >= DamageCapacity; } }
 
         /// <summary>Afloat but damaged by half or more: such ships leave their task force for port.</summary>
         public bool IsCrippled { get { return !IsSunk && DamagePct >= 0.5; } }
@@ -201,6 +200,7 @@ namespace WPPXNA.Elements
             _pendingDamage += damage;
         }
 
+        /// <summary>Applies the damage held back during the round.</summary>
         public void ApplyAllPendingDamage()
         {
             uint pending = _pendingDamage;
@@ -208,6 +208,7 @@ namespace WPPXNA.Elements
             ApplyDamage(pending);
         }
 
+        /// <summary>Clears the hit counts of a battle.</summary>
         public void ResetHits()
         {
             ShellHits = 0;
@@ -225,7 +226,6 @@ namespace WPPXNA.Elements
             if (IsSunk)
                 return;
             _damage -= Math.Min(_damage, DamageCapacity * portValue / 200);
-            _willBeSunk = false;
             CombatEfficiency = Math.Min(1.0, 0.5 + portValue / 200.0);
             if (_type == type.LST)
                 TroopStrength = 100;

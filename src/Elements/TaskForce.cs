@@ -23,9 +23,7 @@ namespace WPPXNA.Elements
         public bool IsWithdrawing;
         private List<IPathable> _missionPath;
         private bool _allowThroughEnemyBase;
-        private IList<IPathable> _checkPath;
-        private int _checkStep;
-        private uint _checkDistance;
+        private PathChecker _pathCheck;
         // ship references read from XML (names) or binary (IDs), linked in PostProcess
         private List<string> _shipNames = new List<string>();
         private List<uint> _shipIDs = new List<uint>();
@@ -143,44 +141,29 @@ namespace WPPXNA.Elements
                 || (_allowThroughEnemyBase && dest != null && ((Location)dest).side == side);
         }
 
+        /// <summary>Lets the force pass enemy bases on its way to a friendly destination.</summary>
         public void SetAllowTravelThroughEnemyBase(bool bAllow)
         {
             _allowThroughEnemyBase = bAllow;
         }
 
+        /// <summary>Starts a segment-by-segment check of path from this force's base, within its Range.</summary>
         public void StartPathCheck(IList<IPathable> path)
         {
-            _checkPath = path;
-            _checkStep = 0;
-            _checkDistance = 0;
+            _pathCheck = new PathChecker(this, location, Range);
+            _pathCheck.StartPathCheck(path);
         }
 
         /// <summary>Checks the next segment: Blocked, BeyondRange, NoReturn past half the range, else Ok; Null when none is left.</summary>
         public PathStepType NextStep()
         {
-            if (_checkPath == null || _checkStep + 1 >= _checkPath.Count)
-                return PathStepType.Null;
-            Location from = (Location)_checkPath[_checkStep];
-            Location to = (Location)_checkPath[++_checkStep];
-            _checkDistance += from.GetRouteDistanceTo(to);
-            if (!CanEnter(to, _checkPath[_checkPath.Count - 1]))
-                return PathStepType.Blocked;
-            if (_checkDistance > Range)
-                return PathStepType.BeyondRange;
-            return _checkDistance > Range / 2 ? PathStepType.NoReturn : PathStepType.Ok;
+            return _pathCheck == null ? PathStepType.Null : _pathCheck.NextStep();
         }
 
         /// <summary>The worst step; Null for an empty path or one not from this force's base to dest.</summary>
         public PathStepType CheckEntirePath(List<IPathable> path, Location dest)
         {
-            if (path == null || path.Count == 0 || path[0] != location || path[path.Count - 1] != dest)
-                return PathStepType.Null;
-            PathStepType worst = PathStepType.Ok;
-            StartPathCheck(path);
-            for (PathStepType step = NextStep(); step != PathStepType.Null; step = NextStep())
-                if (step > worst)
-                    worst = step;
-            return worst;
+            return new PathChecker(this, location, Range).CheckEntirePath(path, dest);
         }
 
         #endregion

@@ -48,6 +48,7 @@ namespace WPPXNA.Engine
             set { SetPosition(value.X, value.Y); }
         }
 
+        /// <summary>Moves the box.</summary>
         public void SetPosition(int x, int y)
         {
             _gridPosition = new Point(x, y);
@@ -55,6 +56,7 @@ namespace WPPXNA.Engine
                 _rootDispNode.DispRect = new Rectangle(x, y, Width, BoxHeight);
         }
 
+        /// <summary>Lets the player drag the squadrons, or not.</summary>
         public void AllowPlayerManipulation(bool bAllow)
         {
             _allowManipulation = bAllow;
@@ -62,6 +64,7 @@ namespace WPPXNA.Engine
                 b.Dragable = bAllow;
         }
 
+        /// <summary>The side whose squadrons the box takes.</summary>
         public void SetSide(sides side)
         {
             _side = side;
@@ -97,6 +100,7 @@ namespace WPPXNA.Engine
             return _gridType != type.Strike || sq._maxRange >= RangeToTarget;
         }
 
+        /// <summary>Puts a squadron in the box.</summary>
         public void AddSquadron(AirSquadron sq)
         {
             if (_squadronList == null)
@@ -109,6 +113,7 @@ namespace WPPXNA.Engine
             RecalcList();
         }
 
+        /// <summary>Takes a squadron out of the box.</summary>
         public void RemoveSquadron(AirSquadron sq)
         {
             if (_squadronList != null)

@@ -66,6 +66,7 @@ namespace WPPXNA.Engine
             }
         }
 
+        /// <summary>True once Initialize has built the box.</summary>
         public bool IsInitialized()
         {
             return _back != null;
@@ -89,6 +90,7 @@ namespace WPPXNA.Engine
             Layout();
         }
 
+        /// <summary>Moves the box.</summary>
         public void Reposition(int x, int y)
         {
             _rect.X = x;
@@ -96,6 +98,7 @@ namespace WPPXNA.Engine
             Layout();
         }
 
+        /// <summary>Hides the box.</summary>
         public void Hide()
         {
             if (_rootDispNode != null)
@@ -115,12 +118,14 @@ namespace WPPXNA.Engine
             SetAlpha(255);
         }
 
+        /// <summary>Empties the box.</summary>
         public void ClearMessages()
         {
             _messages.Clear();
             Layout();
         }
 
+        /// <summary>Adds a line to the box.</summary>
         public void AddMessage(string msg)
         {
             _messages.Add(msg);
@@ -197,18 +202,17 @@ namespace WPPXNA.Engine
             }
         }
 
-        public void Activate(Screen parentScreen)
-        {
-        }
-
+        /// <summary>The box follows its owning screen instead.</summary>
         public void SetParentState(Screen parent)
         {
         }
 
+        /// <summary>Draws nothing: the box is drawn as a panel.</summary>
         public void Draw(SpriteBatch spriteBatch, int phase, Rectangle screenRect, Color pictureColor)
         {
         }
 
+        /// <summary>Fades the box out after it has been shown for its hold time.</summary>
         public void Apply(GameTime gameTime)
         {
             if (_restartFade)

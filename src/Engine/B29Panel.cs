@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using WPPXNA.Elements;
-
 namespace WPPXNA.Engine
 {
     /// <summary>
@@ -30,15 +27,8 @@ namespace WPPXNA.Engine
 
         protected override string OverviewText()
         {
-            List<string> names = new List<string>();
-            foreach (Location loc in (IEnumerable<Location>)gameNode.GetLocationList())
-            {
-                if (loc.B29Base > 0)
-                {
-                    names.Add(loc.name);
-                }
-            }
-            string overview = "From " + gameNode.DateDisplay(FirstB29Turn) + " B-29s can bomb Japan from " + ReportsMenu.JoinNames(names) + ". \n ";
+            string overview = "From " + gameNode.DateDisplay(FirstB29Turn) + " B-29s can bomb Japan from "
+                + ReportsMenu.JoinNames(gameNode.LocationNames(l => l.B29Base > 0)) + ". \n ";
             overview += "\nEach bomber base the Allies hold adds one to the bombing score every month.  Japan surrenders when the score reaches " + gameNode._BombingScoreNeeded + ".";
             return overview;
         }

@@ -81,11 +81,13 @@ namespace WPPXNA.Engine
         /// </summary>
         public bool InputFrozen { get; set; }
 
+        /// <summary>Ignores the player's input while the step animates.</summary>
         public void FreezeInput()
         {
             InputFrozen = true;
         }
 
+        /// <summary>Takes the player's input again.</summary>
         public void UnfreezeInput()
         {
             InputFrozen = false;
@@ -94,12 +96,7 @@ namespace WPPXNA.Engine
         /// <summary>The side the human player has in this battle.</summary>
         protected sides PlayerSide
         {
-            get { return IsPlayerDefending() ? _location.side : OpponentOf(_location.side); }
-        }
-
-        protected static sides OpponentOf(sides side)
-        {
-            return side == sides.Allies ? sides.Japan : sides.Allies;
+            get { return IsPlayerDefending() ? _location.side : GameNode.Enemy(_location.side); }
         }
 
         protected static string SideName(sides side)
@@ -193,15 +190,7 @@ namespace WPPXNA.Engine
 
         private DispButton CreateActionButton(string text, WPP.CommandID cmd)
         {
-            DispButton b = new DispButton();
-            b.Text = text;
-            b.cmdID = cmd;
-            b.cmdTarget = this;
-            b.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\NewButtonBack");
-            b.PictureColor = Color.White;
-            b.AlwaysUseNormalColorForPicture = true;
-            b.SetStandardColors(theApp);
-            b.Font = theApp.SmallMenuFont;
+            DispButton b = CreateMenuButton(text, cmd, theApp.SmallMenuFont);
             b.IsVisible = false;
             _MenuBarFore.AddChild(b);
             return b;
@@ -250,14 +239,15 @@ namespace WPPXNA.Engine
         /// </summary>
         protected virtual void CreateShipGrids()
         {
-            _upperGrid = CreateStrip(0);
-            _lowerGrid = CreateStrip(theApp.ScreenRect.Height - 150);
+            _upperGrid = CreateStrip(0, true);
+            _lowerGrid = CreateStrip(theApp.ScreenRect.Height - 150, true);
             UpdateShipGrids();
         }
 
-        protected ShipGrid CreateStrip(int y)
+        /// <summary>A full-width grid at y on this board: a one-row battle line (bLine) or a plain ship grid.</summary>
+        protected ShipGrid CreateStrip(int y, bool bLine)
         {
-            ShipGrid grid = new ShipGrid5x2(theApp);
+            ShipGrid grid = bLine ? new ShipGrid5x2(theApp) : new ShipGrid(theApp);
             grid.Position = new Point(0, y);
             grid.Initialize();
             grid.SetWidthAndColumns(theApp.ScreenRect.Width);
@@ -279,7 +269,7 @@ namespace WPPXNA.Engine
             bool bAlliedBase = _location.side == sides.Allies;
             if (mainAttackerGrid != null)
             {
-                mainAttackerGrid.Caption = SideName(OpponentOf(_location.side)) + " attackers - "
+                mainAttackerGrid.Caption = SideName(GameNode.Enemy(_location.side)) + " attackers - "
                     + DecisionText(_location.AttackerActionDecision);
                 mainAttackerGrid.ShipList = bAlliedBase ? _JapaneseShips : _AlliedShips;
             }
@@ -403,7 +393,7 @@ namespace WPPXNA.Engine
         {
             if (_MenuBarFore == null)
                 return;
-            sides attacker = OpponentOf(_location.side);
+            sides attacker = GameNode.Enemy(_location.side);
             string[] lines = new string[]
             {
                 SideName(_location.side) + " base, size " + _location.PortValue,
@@ -436,11 +426,13 @@ namespace WPPXNA.Engine
             return msg;
         }
 
+        /// <summary>Clears the odds line.</summary>
         public void ClearOddsString()
         {
             SetOddsString("");
         }
 
+        /// <summary>Sets the odds line.</summary>
         public void SetOddsString(string odds)
         {
             _oddsString = odds ?? "";
@@ -500,7 +492,6 @@ namespace WPPXNA.Engine
         /// </summary>
         public void ShowActionOptions()
         {
-            bForceMarkComplete = false;
             InputFrozen = false;
             Location.ActionOptions options = PlayerActionOptions;
             bool bChoice = options != Location.ActionOptions.none;

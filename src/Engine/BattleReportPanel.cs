@@ -53,6 +53,7 @@ namespace WPPXNA.Engine
             return "Battle at " + where;
         }
 
+        /// <summary>Text naming the winner of a battle.</summary>
         public static string VictorText(sides victor)
         {
             if (victor == sides.Allies)
@@ -88,16 +89,8 @@ namespace WPPXNA.Engine
             _upperGrid = CreateGrid(_position.Y + 80, width, upper);
             _lowerGrid = CreateGrid(_position.Y + 85 + GridHeight, width, lower);
 
-            DispButton resume = new DispButton();
+            DispButton resume = CreateMenuButton("Resume", WPP.CommandID.Resume, theApp.MenuFont);
             resume.DispRect = new Rectangle((width - 200) / 2, 2 * GridHeight + 135, 200, 35);
-            resume.Text = "Resume";
-            resume.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\NewButtonBack");
-            resume.PictureColor = Color.White;
-            resume.AlwaysUseNormalColorForPicture = true;
-            resume.SetStandardColors(theApp);
-            resume.Font = theApp.MenuFont;
-            resume.cmdTarget = this;
-            resume.cmdID = WPP.CommandID.Resume;
             back.AddChild(resume);
             AddButtonToTabOrderList(resume);
             SetCurrentButton(null);

@@ -152,16 +152,8 @@ namespace WPPXNA.Engine
         /// <summary>A standard menu button on the panel, in the tab order.</summary>
         protected DispButton AddButton(string text, WPP.CommandID cmdID, Element subject, Rectangle rect)
         {
-            DispButton b = new DispButton();
+            DispButton b = CreateMenuButton(text, cmdID, theApp.SmallMenuFont);
             b.DispRect = rect;
-            b.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\NewButtonBack");
-            b.PictureColor = Color.White;
-            b.AlwaysUseNormalColorForPicture = true;
-            b.SetStandardColors(theApp);
-            b.Font = theApp.SmallMenuFont;
-            b.Text = text;
-            b.cmdID = cmdID;
-            b.cmdTarget = this;
             b.SubjectElement = subject;
             _back.AddChild(b);
             AddButtonToTabOrderList(b);

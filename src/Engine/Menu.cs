@@ -117,15 +117,7 @@ namespace WPPXNA.Engine
         /// </summary>
         protected DispButton AddButton(string text, WPP.CommandID id, Element subject, Element obj)
         {
-            DispButton button = new DispButton();
-            button.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\NewButtonBack");
-            button.PictureColor = Color.White;
-            button.AlwaysUseNormalColorForPicture = true;
-            button.SetStandardColors(theApp);
-            button.Font = ButtonFont;
-            button.Text = text;
-            button.cmdID = id;
-            button.cmdTarget = this;
+            DispButton button = CreateMenuButton(text, id, ButtonFont);
             button.SubjectElement = subject;
             button.ObjectElement = obj;
             button.DispRect = new Rectangle(Margin_Side, _nextButtonY, ButtontWidth, _buttonHeight);

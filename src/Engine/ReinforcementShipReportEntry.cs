@@ -1,5 +1,3 @@
-using WPPXNA.Elements;
-
 namespace WPPXNA.Engine
 {
     /// <summary>

@@ -42,10 +42,12 @@ namespace WPPXNA.Engine
             _rootDispNode = new DispNode();
         }
 
+        /// <summary>Builds the display tree.</summary>
         public virtual void Initialize()
         {
         }
 
+        /// <summary>Lets go of what Initialize bound.</summary>
         public virtual void DeInitialize()
         {
         }
@@ -137,6 +139,7 @@ namespace WPPXNA.Engine
             return false;
         }
 
+        /// <summary>Puts a button at the end of the tab order (once).</summary>
         public void AddButtonToTabOrderList(DispButton button)
         {
             if (button != null && !_tabOrder.Contains(button))
@@ -155,6 +158,7 @@ namespace WPPXNA.Engine
             }
         }
 
+        /// <summary>Takes a button out of the tab order, and the focus from it.</summary>
         public void RemoveButtonFromTabOrderList(DispButton button)
         {
             _tabOrder.Remove(button);
@@ -162,6 +166,21 @@ namespace WPPXNA.Engine
             {
                 SetCurrentButton(null);
             }
+        }
+
+        /// <summary>A standard menu button (button background, menu colours) that sends id to this screen.</summary>
+        protected DispButton CreateMenuButton(string text, WPP.CommandID id, SpriteFont font)
+        {
+            DispButton button = new DispButton();
+            button.Picture = theApp.GameContent.Load<Texture2D>("Content\\Backgrounds\\NewButtonBack");
+            button.PictureColor = Color.White;
+            button.AlwaysUseNormalColorForPicture = true;
+            button.SetStandardColors(theApp);
+            button.Font = font;
+            button.Text = text;
+            button.cmdID = id;
+            button.cmdTarget = this;
+            return button;
         }
 
         /// <summary>Gives a button the keyboard focus; null leaves no button focused.</summary>
@@ -256,6 +275,7 @@ namespace WPPXNA.Engine
             }
         }
 
+        /// <summary>Adds an effect to those applied every update (once).</summary>
         public void AddDispEffect(IDispEffect effect)
         {
             if (effect != null && !_dispEffects.Contains(effect))
@@ -265,6 +285,7 @@ namespace WPPXNA.Engine
             }
         }
 
+        /// <summary>Drops an effect.</summary>
         public void RemoveDispEffect(IDispEffect effect)
         {
             _dispEffects.Remove(effect);

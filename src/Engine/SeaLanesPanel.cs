@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using WPPXNA.Elements;
-
 namespace WPPXNA.Engine
 {
     /// <summary>
@@ -29,15 +26,7 @@ namespace WPPXNA.Engine
         /// </summary>
         protected string SeaLaneBaseText()
         {
-            List<string> names = new List<string>();
-            foreach (Location loc in (IEnumerable<Location>)gameNode.GetLocationList())
-            {
-                if (loc.SeaLane > 0)
-                {
-                    names.Add(loc.name);
-                }
-            }
-            return ReportsMenu.JoinNames(names);
+            return ReportsMenu.JoinNames(gameNode.LocationNames(l => l.SeaLane > 0));
         }
 
         protected override string OverviewText()

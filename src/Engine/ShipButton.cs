@@ -168,28 +168,33 @@ namespace WPPXNA.Engine
                     TimeSpan.FromMilliseconds(1500), 255, 0));
         }
 
+        /// <summary>Shows the ship firing.</summary>
         public void FireShells(int num)
         {
             ShowEffect("FIRE", Color.Orange);
         }
 
+        /// <summary>Shows shells missing the ship.</summary>
         public void SplashShells(int num)
         {
             ShowEffect(num.ToString() + " splashes", Color.LightBlue);
         }
 
+        /// <summary>Shows shell hits on the ship.</summary>
         public void ExplodeHits(int num)
         {
             UpdateDisplay();
             ShowEffect(num == 1 ? "HIT" : num.ToString() + " HITS", Color.Red);
         }
 
+        /// <summary>Shows a torpedo missing the ship.</summary>
         public void MissTorpedo(int num)
         {
             theApp.PlayCue(WPP.AudioCues.TorpedoMiss);
             ShowEffect("torpedo missed", Color.LightBlue);
         }
 
+        /// <summary>Shows torpedo hits on the ship.</summary>
         public void HitTorpedo(int num)
         {
             theApp.PlayCue(WPP.AudioCues.TorpedoHit);
@@ -197,6 +202,7 @@ namespace WPPXNA.Engine
             ShowEffect(num == 1 ? "TORPEDO HIT" : num.ToString() + " TORPEDO HITS", Color.Red);
         }
 
+        /// <summary>Shows bombs missing the ship.</summary>
         public void SplashBombs(int num)
         {
             ShowEffect(num == 1 ? "near miss" : num.ToString() + " near misses", Color.LightBlue);

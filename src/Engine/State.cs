@@ -21,7 +21,6 @@ namespace WPPXNA.Engine
         protected GameTime _lastUpdateTime;
         protected SpriteBatch _spriteBatch;
         protected Texture2D _dimTexture;
-        protected bool _softClick;
 
         KeyboardState _prevKeys;
         MouseState _prevMouse;
@@ -65,6 +64,7 @@ namespace WPPXNA.Engine
             }
         }
 
+        /// <summary>Frees the sprite batch and the dark layer.</summary>
         public virtual void UnloadGraphicsContent(bool unloadAllContent)
         {
             if (_spriteBatch != null)
@@ -86,10 +86,12 @@ namespace WPPXNA.Engine
             base.Resize();
         }
 
+        /// <summary>Brings the display up to date with the game.</summary>
         public virtual void Refresh()
         {
         }
 
+        /// <summary>Shows the network state; the base has none to show.</summary>
         public virtual void ShowNetworkStatus()
         {
         }
@@ -99,10 +101,9 @@ namespace WPPXNA.Engine
             return "";
         }
 
-        /// <summary>Marks the state for quiet default clicks. It changes nothing else.</summary>
+        /// <summary>Asks for quiet default clicks; no click sound depends on it.</summary>
         protected void SetSoftClick()
         {
-            _softClick = true;
         }
 
         /// <summary>X inside node for something width wide against its right edge.</summary>

@@ -20,7 +20,6 @@ namespace WPPXNA.Engine
         protected double _yScale = 1.0;
         protected int _xOffset;
         protected Rectangle _controlRect;
-        protected float _aspect;
         protected int _frameWidth;
         protected int _frameHeight;
         protected int _numFrames;
@@ -29,30 +28,9 @@ namespace WPPXNA.Engine
         protected BasicEffect _effect;
 
         static readonly BlendState NoColorWrites = new BlendState { ColorWriteChannels = ColorWriteChannels.None };
-        static readonly DepthStencilState MarkStencil = new DepthStencilState
-        {
-            DepthBufferEnable = false,
-            StencilEnable = true,
-            StencilFunction = CompareFunction.Always,
-            StencilPass = StencilOperation.Replace,
-            ReferenceStencil = 1,
-        };
-        static readonly DepthStencilState ClearStencil = new DepthStencilState
-        {
-            DepthBufferEnable = false,
-            StencilEnable = true,
-            StencilFunction = CompareFunction.Always,
-            StencilPass = StencilOperation.Replace,
-            ReferenceStencil = 0,
-        };
-        static readonly DepthStencilState TestStencil = new DepthStencilState
-        {
-            DepthBufferEnable = false,
-            StencilEnable = true,
-            StencilFunction = CompareFunction.Equal,
-            StencilPass = StencilOperation.Keep,
-            ReferenceStencil = 1,
-        };
+        static readonly DepthStencilState MarkStencil = Stencil(CompareFunction.Always, StencilOperation.Replace, 1);
+        static readonly DepthStencilState ClearStencil = Stencil(CompareFunction.Always, StencilOperation.Replace, 0);
+        static readonly DepthStencilState TestStencil = Stencil(CompareFunction.Equal, StencilOperation.Keep, 1);
 
         public Texture2D OverlayImage;
         public int FramesPerSecond = 10;
@@ -86,21 +64,35 @@ namespace WPPXNA.Engine
         public void InitVertexInfo(Rectangle controlRect, float aspectRatio)
         {
             _controlRect = controlRect;
-            _aspect = aspectRatio;
         }
 
+        /// <summary>Adds a fan of Japanese control, mapped to the screen.</summary>
         public void AddControlFan(GraphicsDevice device, ControlFan fan)
         {
             fan.MapPointsToVertexPos(this);
             ControlFans.Add(fan);
         }
 
+        /// <summary>Adds a blob cut out of Japanese control, mapped to the screen.</summary>
         public void AddUncontrolFan(GraphicsDevice device, UncontrolFan fan)
         {
             fan.MapPointsToVertexPos(this);
             UnControlFans.Add(fan);
         }
 
+        private static DepthStencilState Stencil(CompareFunction function, StencilOperation pass, int reference)
+        {
+            return new DepthStencilState
+            {
+                DepthBufferEnable = false,
+                StencilEnable = true,
+                StencilFunction = function,
+                StencilPass = pass,
+                ReferenceStencil = reference,
+            };
+        }
+
+        /// <summary>A vertex in screen pixels for a map point.</summary>
         public VertexPositionNormalTexture VertexPositionFromMapPoint(FloatPoint mapPoint)
         {
             return VertexPositionFromMapPoint(mapPoint, false);

@@ -78,16 +78,6 @@ namespace WPPXNA.Engine
             UpdateShipGrids();
         }
 
-        private ShipGrid CreateStrip(int y, bool bLine)
-        {
-            ShipGrid grid = bLine ? new ShipGrid5x2(theApp) : new ShipGrid(theApp);
-            grid.Position = new Point(0, y);
-            grid.Initialize();
-            grid.SetWidthAndColumns(theApp.ScreenRect.Width);
-            grid.OwningScreen = this;
-            return grid;
-        }
-
         public override void Resize()
         {
             base.Resize();
@@ -116,7 +106,7 @@ namespace WPPXNA.Engine
             SyncLines(bAlliedBase ? _JapaneseShips : _AlliedShips, attackerLine, attackerScreen);
             SyncLines(bAlliedBase ? _AlliedShips : _JapaneseShips, defenderLine, defenderScreen);
 
-            string topName = SideName(IsPlayerDefending() ? OpponentOf(_location.side) : _location.side);
+            string topName = SideName(GameNode.Enemy(PlayerSide));
             string bottomName = SideName(PlayerSide);
             string topDecision = DecisionText(IsPlayerDefending() ? _location.AttackerActionDecision : _location.DefenderActionDecision);
             string bottomDecision = DecisionText(IsPlayerDefending() ? _location.DefenderActionDecision : _location.AttackerActionDecision);

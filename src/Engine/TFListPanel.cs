@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using Microsoft.Xna.Framework;
 using WPPXNA.Disp;
 using WPPXNA.Elements;
 

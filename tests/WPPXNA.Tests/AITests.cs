@@ -61,8 +61,6 @@ namespace WPPXNA.Tests
             Route(a, e, 300);
             Assert.Null(astar.FindPath(a, c, check));
             Assert.Equal(new IPathable[] { a, e }, astar.NearestPath());
-            check.SetAllowTravelThroughEnemyBase(true);
-            Assert.Equal(new IPathable[] { a, b, c }, astar.FindPath(a, c, check));
         }
 
         [Fact]
@@ -73,19 +71,18 @@ namespace WPPXNA.Tests
             Route(a, b, 2000);
             Route(b, c, 1000);
             Route(c, d, 2000);
+            Route(a, d, 5000);
             PathChecker check = new PathChecker(sides.Japan, a, 4600);
             Assert.Equal(PathStepType.Ok, check.CheckEntirePath(new List<IPathable> { a }, a));
             Assert.Equal(PathStepType.Ok, check.CheckEntirePath(new List<IPathable> { a, b }, b));
             Assert.Equal(PathStepType.NoReturn, check.CheckEntirePath(new List<IPathable> { a, b, c }, c));
             Assert.Equal(PathStepType.Blocked, check.CheckEntirePath(new List<IPathable> { a, b, c, d }, d));
-            check.SetAllowTravelThroughEnemyBase(true);
-            Assert.Equal(PathStepType.BeyondRange, check.CheckEntirePath(new List<IPathable> { a, b, c, d }, d));
+            Assert.Equal(PathStepType.BeyondRange, check.CheckEntirePath(new List<IPathable> { a, d }, d));
             // no path, a path from elsewhere, a path that stops short
             Assert.Equal(PathStepType.Null, check.CheckEntirePath(null, b));
             Assert.Equal(PathStepType.Null, check.CheckEntirePath(new List<IPathable> { b, c }, c));
             Assert.Equal(PathStepType.Null, check.CheckEntirePath(new List<IPathable> { a, b }, c));
             // step by step, as the map draws a path
-            check.SetAllowTravelThroughEnemyBase(false);
             check.StartPathCheck(new List<IPathable> { a, b, c, d });
             Assert.Equal(new[] { PathStepType.Ok, PathStepType.Blocked, PathStepType.BeyondRange, PathStepType.Null },
                 new[] { check.NextStep(), check.NextStep(), check.NextStep(), check.NextStep() });

@@ -53,7 +53,6 @@ namespace WPPXNA.AI.AStar
             // reads _isOilCritical and the location fields.
             UpdateSituationFlags();
             GetLocs();
-            if (locFormosa == null || locLuzon == null || locLeyte == null || locBorneo == null || locSingapore == null) return false;
             // Formosa must be Japanese in every case. The turn thresholds differ by trigger:
             // oil-critical after turn 6, Luzon and Leyte both Allied after turn 2, Borneo and
             // Singapore both Allied after turn 4. The single & evaluates both sides, so every

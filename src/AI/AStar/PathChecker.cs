@@ -5,8 +5,7 @@ namespace WPPXNA.AI.AStar
 {
     /// <summary>
     /// Path check for a force of one side that starts at an origin and can sail a given number of
-    /// route nm. Entering an enemy base other than the destination is Blocked (unless travel
-    /// through enemy bases is allowed); beyond the range is BeyondRange; beyond half the range,
+    /// route nm. Entering an enemy base other than the destination is Blocked; beyond the range is BeyondRange; beyond half the range,
     /// so that the force could not sail back, is NoReturn.
     /// </summary>
     public class PathChecker : IPathChecker
@@ -14,7 +13,7 @@ namespace WPPXNA.AI.AStar
         private sides _side;
         private Location _origin;
         private uint _range;
-        private bool _allowThroughEnemyBase;
+        private IPathChecker _rules;
         private IList<IPathable> _path;
         private int _step;
         private uint _distance;
@@ -26,17 +25,23 @@ namespace WPPXNA.AI.AStar
             _range = rangeNm;
         }
 
+        /// <summary>Checks paths for a force whose own CanEnter (rules) decides which bases it may enter.</summary>
+        public PathChecker(IPathChecker rules, Location origin, uint rangeNm)
+        {
+            _rules = rules;
+            _origin = origin;
+            _range = rangeNm;
+        }
+
         /// <summary>Friendly bases and the destination may always be entered, enemy bases only when allowed.</summary>
         public bool CanEnter(IPathable loc, IPathable dest)
         {
-            return loc == dest || _allowThroughEnemyBase || ((Location)loc).side == _side;
+            if (_rules != null)
+                return _rules.CanEnter(loc, dest);
+            return loc == dest || ((Location)loc).side == _side;
         }
 
-        public void SetAllowTravelThroughEnemyBase(bool bAllow)
-        {
-            _allowThroughEnemyBase = bAllow;
-        }
-
+        /// <summary>Starts a segment-by-segment check of path; the first NextStep checks path[0] to path[1].</summary>
         public void StartPathCheck(IList<IPathable> path)
         {
             _path = path;

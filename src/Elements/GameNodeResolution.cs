@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using WPPXNA.AI.AStar;
 using WPPXNA.Engine.Resolution;
 
 namespace WPPXNA.Elements
@@ -154,23 +153,15 @@ namespace WPPXNA.Elements
         /// </summary>
         private void ScheduleArrivals()
         {
-            foreach (sides s in new sides[] { sides.Japan, sides.Allies })
+            foreach (OOB oob in BothOOBs())
             {
-                OOB oob = GetOOB(s);
-                if (oob == null)
-                    continue;
                 foreach (TaskForce tf in oob.taskForces)
                 {
                     Location dest = tf.destination;
                     if (dest == null || (dest == tf.location && dest.side == tf.side))
                         continue;
-                    uint nm = 0;
-                    List<IPathable> path = tf.MissionPath;
-                    if (path != null)
-                        for (int i = 1; i < path.Count; i++)
-                            nm += ((Location)path[i - 1]).GetRouteDistanceTo((Location)path[i]);
-                    else if (tf.location != null)
-                        nm = tf.location.GetRouteDistanceTo(dest);
+                    uint nm = tf.MissionPath != null ? TaskForce.PathDistance(tf.MissionPath)
+                        : tf.location != null ? tf.location.GetRouteDistanceTo(dest) : 0;
                     uint days = tf.DaysToTravelDistance(nm);
                     if (days != uint.MaxValue)
                         dest.AddTFToArrivalsForDay(tf, days > 0 ? days : 1);

@@ -111,7 +111,8 @@ namespace WPPXNA.Elements
             return loc == null ? 0.5 : Math.Min(1.0, 0.5 + loc.PortValue / 200.0);
         }
 
-        private static uint PathDistance(IList<IPathable> path)
+        /// <summary>Route miles along the path, base to base.</summary>
+        public static uint PathDistance(IList<IPathable> path)
         {
             uint nm = 0;
             for (int i = 1; i < path.Count; i++)

@@ -22,11 +22,10 @@ namespace WPPXNA.Engine.Resolution
             _gameNode = gameNode;
         }
 
-        public override string CurState()
-        {
-            return IsComplete ? "Complete" : _bStarted ? "ShowResult" : "Init";
-        }
-
+        /// <summary>
+        /// First frame: the sound, the losses shown and applied; then the hold until the step ends.
+        /// Without animation the losses are applied at once.
+        /// </summary>
         public override void Update(GameTime gameTime)
         {
             EnsureCompleteion(gameTime);
@@ -47,6 +46,7 @@ namespace WPPXNA.Engine.Resolution
                 IsComplete = true;
         }
 
+        /// <summary>Applies the losses (once) and ends the sub-step.</summary>
         public override void EarlyExit()
         {
             ApplyLosses();
@@ -74,8 +74,6 @@ namespace WPPXNA.Engine.Resolution
             _bLossesApplied = true;
             foreach (AirSquadron sq in new AirSquadron[] { _battle.Attacker, _battle.Defender })
             {
-                if (sq == null)
-                    continue;
                 sq.TakeLosses();
                 if (sq._display != null)
                     sq._display.UpdateDisplay();

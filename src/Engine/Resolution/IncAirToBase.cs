@@ -18,10 +18,7 @@ namespace WPPXNA.Engine.Resolution
         protected override void Init(GameTime gameTime)
         {
             if (AnimationOn)
-            {
-                _ptAimPoint = _ASP.GetCenterOfBase();
-                _ptTo = _ptAimPoint;
-            }
+                _ptTo = _ASP.GetCenterOfBase();
             base.Init(gameTime);
         }
 

@@ -11,7 +11,7 @@ namespace WPPXNA.Engine.Resolution
     public class IncAirToSurface : Incremental
     {
         protected const double FlyMS = 1000, HoldMS = 1000;
-        protected enum UpdateState { Init, Fly, ShowResult, Complete }
+        protected enum UpdateState { Init, Fly, ShowResult }
 
         protected AtSBattle _battle;
         protected GameNode _gameNode;
@@ -32,11 +32,6 @@ namespace WPPXNA.Engine.Resolution
 
         /// <summary>The squadron button the flying icon is attached to while it moves.</summary>
         private AircraftButton HomeButton { get { return _battle.Attacker._parentAirSquadron._display; } }
-
-        public override string CurState()
-        {
-            return _curState.ToString();
-        }
 
         /// <summary>
         /// Creates the attacker's icon at its squadron and starts it towards _ptTo, which the
@@ -101,16 +96,17 @@ namespace WPPXNA.Engine.Resolution
                 HomeButton.RemoveChild(_battle._attackerButton);
                 _battle._attackerButton = null;
             }
-            _curState = UpdateState.Complete;
             IsComplete = true;
         }
 
+        /// <summary>Applies the damage (once) and removes the icon.</summary>
         public override void EarlyExit()
         {
             ApplyDamageToDefender();
             ExitStep();
         }
 
+        /// <summary>Runs the state: Init, Fly, then ShowResult until the hold is over.</summary>
         public override void Update(GameTime gameTime)
         {
             EnsureCompleteion(gameTime);

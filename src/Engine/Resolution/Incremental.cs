@@ -22,11 +22,13 @@ namespace WPPXNA.Engine.Resolution
 
         protected bool AnimationOn { get { return _parentStep == null || _parentStep.AnimationOn; } }
 
+        /// <summary>Called every frame while the sub-step runs; the base only keeps the watchdog.</summary>
         public virtual void Update(GameTime gameTime)
         {
             EnsureCompleteion(gameTime);
         }
 
+        /// <summary>Name of the sub-step's current state.</summary>
         public virtual string CurState()
         {
             return GetType().Name;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Xml;
 using Microsoft.Xna.Framework;
@@ -24,7 +23,6 @@ namespace WPPXNA.Engine.Resolution
         protected Queue<Incremental> _subStepQueue = new Queue<Incremental>();
         protected Incremental _curSubStep;
         private string _locName;
-        private Stopwatch _stopwatch;
 
         public ResolutionStep(string tagType) : base(tagType)
         {
@@ -66,13 +64,11 @@ namespace WPPXNA.Engine.Resolution
         }
 
         /// <summary>
-        /// Starts the step's stopwatch on the first call; MarkComplete adds the time to the
-        /// counters of its kind.
+        /// Profiling hook the steps call first in Update; the time counters it served (WPP) are
+        /// read nowhere, so it does nothing.
         /// </summary>
         protected void TimerUpdate()
         {
-            if (_stopwatch == null)
-                _stopwatch = Stopwatch.StartNew();
         }
 
         /// <summary>
@@ -87,18 +83,6 @@ namespace WPPXNA.Engine.Resolution
                 _subStepQueue.Dequeue().EarlyExit();
             _curSubStep = null;
             IsComplete = true;
-            WPP app = _gameNode.theApp;
-            if (app == null)
-                return;
-            long ms = _stopwatch == null ? 0 : _stopwatch.ElapsedMilliseconds;
-            if (this is PrepDay) { app.numPrepDays++; app.lPrepDaysTotalMS += ms; }
-            else if (this is ResolveAirtoAir) { app.numResolveAirToAir++; app.lResolveAirToAirTotalMS += ms; }
-            else if (this is WrapDay) { app.numWrapDays++; app.lWrapDaysTotalMS += ms; }
-            else if (this is ResolveAirToShip) { app.numResolveAirToShip++; app.lResolveAirToshipTotalMS += ms; }
-            else if (this is ResolveInvasion) { app.numResolveInvasion++; app.lResolveInvastionTotalMS += ms; }
-            else { app.numOther++; app.lOtherTotalMS += ms; }
-            if (IsNetHost)
-                app.numResolutionStepCompleteSent++;
         }
 
         /// <summary>
@@ -132,12 +116,26 @@ namespace WPPXNA.Engine.Resolution
         }
 
         /// <summary>
+        /// Every ship present takes its pending damage, then the sunk ships of both sides are
+        /// taken out (CheckForSunkenShips).
+        /// </summary>
+        protected void ApplyPendingDamageAndRemoveSunk()
+        {
+            foreach (Ship s in _location.AlliedShipsPresent)
+                s.ApplyAllPendingDamage();
+            foreach (Ship s in _location.JapaneseShipsPresent)
+                s.ApplyAllPendingDamage();
+            CheckForSunkenShips(sides.Allies);
+            CheckForSunkenShips(sides.Japan);
+        }
+
+        /// <summary>
         /// Takes the sunk ships of one side out of the location's present list, plays the sunk
         /// sound when any went down, and clears the location's sunk flag.
         /// </summary>
         protected void CheckForSunkenShips(sides side)
         {
-            IList<Ship> present = side == sides.Allies ? _location.AlliedShipsPresent : _location.JapaneseShipsPresent;
+            IList<Ship> present = _location.ShipsPresentForSide(side);
             List<Ship> sunk = new List<Ship>();
             foreach (Ship s in present)
                 if (s.IsSunk)
@@ -228,6 +226,7 @@ namespace WPPXNA.Engine.Resolution
             return _curSubStep;
         }
 
+        /// <summary>Reads location (the base name), _dayOfAction and NetSeqID.</summary>
         public override void SetAttribute(string AttrName, string AttrValue)
         {
             base.SetAttribute(AttrName, AttrValue);

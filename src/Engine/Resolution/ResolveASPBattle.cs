@@ -22,6 +22,7 @@ namespace WPPXNA.Engine.Resolution
         {
         }
 
+        /// <summary>Sets up the air strike panel, which this step waits on, and its odds.</summary>
         public override void OnFirstUpdate()
         {
             base.OnFirstUpdate();
@@ -54,7 +55,10 @@ namespace WPPXNA.Engine.Resolution
         /// <summary>The remote player's decision, for the role that player has here.</summary>
         public override void SetNetworkActionDecision(Location.ActionDecision ad)
         {
-            if (IsNetHost) _clientAD = ad; else _hostAD = ad;
+            if (IsNetHost)
+                _clientAD = ad;
+            else
+                _hostAD = ad;
             if (_location.side == _gameNode.PlayingSide)
                 _location.AttackerActionDecision = ad;
             else

@@ -146,13 +146,7 @@ namespace WPPXNA.Engine.Resolution
             }
         }
 
-        protected override bool InternalSetClientBattleList(BattleList battleList)
-        {
-            _clientBattleList = battleList;
-            bBattleListSet = true;
-            return bBattleListSet;
-        }
-
+        /// <summary>A received battle joins the list and queues its attack; its flak losses are taken.</summary>
         public override void AddBattle(Battle battle)
         {
             AtSBattle atsBattle = battle as AtSBattle;

@@ -27,6 +27,7 @@ namespace WPPXNA.Engine.Resolution
             _IJNTorpedoesFired = ijnTorpedoesFired;
         }
 
+        /// <summary>Reads _roundNumber and _IJNTorpedoesFired.</summary>
         public override void SetAttribute(string AttrName, string AttrValue)
         {
             base.SetAttribute(AttrName, AttrValue);
@@ -100,7 +101,10 @@ namespace WPPXNA.Engine.Resolution
         /// <summary>The remote player's decision, for the role that player has here.</summary>
         public override void SetNetworkActionDecision(Location.ActionDecision ad)
         {
-            if (IsNetHost) _clientAD = ad; else _hostAD = ad;
+            if (IsNetHost)
+                _clientAD = ad;
+            else
+                _hostAD = ad;
             if (_location.side == _gameNode.PlayingSide)
                 _location.AttackerActionDecision = ad;
             else

@@ -22,6 +22,7 @@ namespace WPPXNA.Engine.Resolution
         {
         }
 
+        /// <summary>Net client: the host's answer, which Update waits for.</summary>
         public override void SetMoreCombatTomorrow(bool bMore)
         {
             _bNetSetMoreCombat = bMore;
@@ -39,6 +40,10 @@ namespace WPPXNA.Engine.Resolution
             return wrap == null || wrap.MoreCombatTomorrow();
         }
 
+        /// <summary>
+        /// Once: the damage and sinkings, then either completes or shows Continue on the panel
+        /// when the action ends here.
+        /// </summary>
         public override void Update(GameTime gameTime)
         {
             TimerUpdate();
@@ -50,12 +55,7 @@ namespace WPPXNA.Engine.Resolution
                 IsComplete = true;
                 return;
             }
-            foreach (Ship s in _location.AlliedShipsPresent)
-                s.ApplyAllPendingDamage();
-            foreach (Ship s in _location.JapaneseShipsPresent)
-                s.ApplyAllPendingDamage();
-            CheckForSunkenShips(sides.Allies);
-            CheckForSunkenShips(sides.Japan);
+            ApplyPendingDamageAndRemoveSunk();
             if (MoreCombat())
             {
                 MarkComplete();

@@ -1,3 +1,4 @@
+using System.Linq;
 using Microsoft.Xna.Framework;
 using WPPXNA.Elements;
 
@@ -28,24 +29,24 @@ namespace WPPXNA.Engine.Resolution
             return IsNetClient ? _bNetSetMoreCombat : base.MoreCombatTomorrow();
         }
 
+        /// <summary>Net client: the host's answer, which Update waits for.</summary>
         public override void SetMoreCombatTomorrow(bool bMore)
         {
             _bNetSetMoreCombat = bMore;
             _hasNetSetMoreCombat = true;
         }
 
+        /// <summary>
+        /// Once: the day's damage and sinkings, the day's sailing, then the next day's PrepDay
+        /// or the end of the action.
+        /// </summary>
         public override void Update(GameTime gameTime)
         {
             TimerUpdate();
             if (!bFirstUpdate || (IsNetClient && !_hasNetSetMoreCombat))
                 return;
             bFirstUpdate = false;
-            foreach (Ship s in _location.AlliedShipsPresent)
-                s.ApplyAllPendingDamage();
-            foreach (Ship s in _location.JapaneseShipsPresent)
-                s.ApplyAllPendingDamage();
-            CheckForSunkenShips(sides.Allies);
-            CheckForSunkenShips(sides.Japan);
+            ApplyPendingDamageAndRemoveSunk();
             // Forces that fought no battle today still sail on; attackers without orders close in.
             if (!_location._bUpdatedDistanceThisDay && _location.AttackerActionDecision == Location.ActionDecision.none)
                 _location.AttackerActionDecision = Location.ActionDecision.close;
@@ -92,13 +93,8 @@ namespace WPPXNA.Engine.Resolution
         {
             if (_location.Captured)
                 return _location.NewSide;
-            double allied = 0, ijn = 0;
-            foreach (Ship s in report.ShipsForSide(sides.Allies))
-                if (s.IsSunk)
-                    allied += s.AIValue;
-            foreach (Ship s in report.ShipsForSide(sides.Japan))
-                if (s.IsSunk)
-                    ijn += s.AIValue;
+            double allied = report.ShipsForSide(sides.Allies).Where(s => s.IsSunk).Sum(s => s.AIValue);
+            double ijn = report.ShipsForSide(sides.Japan).Where(s => s.IsSunk).Sum(s => s.AIValue);
             return allied < ijn ? sides.Allies : ijn < allied ? sides.Japan : sides.None;
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Microsoft.Xna.Framework;
 using WPPXNA.AI;
 using WPPXNA.AI.AStar;
@@ -12,20 +11,7 @@ namespace WPPXNA.Tests
 {
     public class AITests
     {
-        private static GameNode StartScenario(string file, sides playAs)
-        {
-            GameNode gn;
-            using (Stream stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Content", "Scenarios", file)))
-                gn = new TagFactory().Parse(stream) as GameNode;
-            gn.PostProcess();
-            gn.AssignIDsToElmentTree();
-            gn._scenarioFile = false;
-            gn.PlayingSide = playAs;
-            gn._playType = GameNode.PlayType.local;
-            gn.PrepForPlay();
-            gn.IniializeLSTs();
-            return gn;
-        }
+        private static GameNode StartScenario(string file, sides playAs) => ModelTests.StartScenario(file, playAs);
 
         private static Location Loc(string name, sides side, int x, int y)
         {
@@ -133,10 +119,8 @@ namespace WPPXNA.Tests
         }
 
         [Theory]
-        [InlineData("Japan41.xml", sides.Allies)]
-        [InlineData("Japan41.xml", sides.Japan)]
-        [InlineData("Allied42.xml", sides.Allies)]
-        [InlineData("Allied42.xml", sides.Japan)]
+        [InlineData("Japan41.xml", sides.Japan)]        // the Allies act through their goals
+        [InlineData("Allied42.xml", sides.Allies)]      // Japan through its goals and scripts
         public void PlanTurnGivesMissionsToTheComputerSide(string file, sides playAs)
         {
             GameNode gn = StartScenario(file, playAs);

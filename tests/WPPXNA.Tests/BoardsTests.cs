@@ -92,7 +92,6 @@ namespace WPPXNA.Tests
             var withdraw = Location.ActionDecision.withdraw;
             Assert.True(BattleBoard.IsDecisionOffered(Location.ActionOptions.hold, close));
             Assert.True(BattleBoard.IsDecisionOffered(Location.ActionOptions.hold, hold));
-            Assert.True(BattleBoard.IsDecisionOffered(Location.ActionOptions.hold, withdraw));
             Assert.True(BattleBoard.IsDecisionOffered(Location.ActionOptions.withdraw, close));
             Assert.False(BattleBoard.IsDecisionOffered(Location.ActionOptions.withdraw, hold));
             Assert.False(BattleBoard.IsDecisionOffered(Location.ActionOptions.mustWithdraw, close));

@@ -141,30 +141,28 @@ namespace WPPXNA.Tests
             state.OpenStackedPanel(first);
             state.OpenStackedPanel(second);
 
-            Click(state, new Point(10, 10));
-            Assert.Empty(first.Commands);
-
             second.Close();
             Assert.Null(second.OwningScreen);
-            Assert.Same(state, first.OwningScreen);
             Click(state, new Point(10, 10));
             Assert.Equal(new[] { WPP.CommandID.Resume }, first.Commands);
         }
 
         [Fact]
-        public void HitTestReturnsTheDeepestNode()
+        public void HitTestSkipsHiddenAndIgnoredNodesWithTheirChildren()
         {
-            DispNode root = new DispNode { DispRect = new Rectangle(100, 100, 100, 100) };
+            DispNode root = new DispNode { DispRect = new Rectangle(0, 0, 100, 100) };
             DispNode child = new DispNode { DispRect = new Rectangle(10, 10, 50, 50) };
             DispNode grandChild = new DispNode { DispRect = new Rectangle(5, 5, 10, 10) };
             root.AddChild(child);
             child.AddChild(grandChild);
-
-            Assert.Equal(new Point(115, 115), grandChild.ScreenPos);
-            Assert.Same(grandChild, root.HitTest(new Point(118, 118), null));
-            Assert.Same(child, root.HitTest(new Point(112, 112), null));
-            Assert.Same(root, root.HitTest(new Point(190, 190), null));
-            Assert.Null(root.HitTest(new Point(118, 118), root));
+            Point pt = new Point(18, 18);
+            Assert.Same(grandChild, root.HitTest(pt, null));
+            Assert.Same(root, root.HitTest(pt, child));
+            child.IgnoreHitTest = true;
+            Assert.Same(root, root.HitTest(pt, null));
+            child.IgnoreHitTest = false;
+            child.IsVisible = false;
+            Assert.Same(root, root.HitTest(pt, null));
         }
     }
 
@@ -236,7 +234,7 @@ namespace WPPXNA.Tests
             _fixture = fixture;
         }
 
-        static T Field<T>(object o, string name)
+        internal static T Field<T>(object o, string name)
         {
             for (Type t = o.GetType(); t != null; t = t.BaseType)
             {
@@ -249,7 +247,7 @@ namespace WPPXNA.Tests
             throw new MissingFieldException(name);
         }
 
-        static Panel Top(Screen s)
+        internal static Panel Top(Screen s)
         {
             Stack<Panel> stack = Field<Stack<Panel>>(s, "_MenuStack");
             return stack.Count > 0 ? stack.Peek() : null;
@@ -261,11 +259,11 @@ namespace WPPXNA.Tests
         }
 
         /// <summary>The splash, after its seconds are up, with the main menu on top.</summary>
-        State SplashWithMainMenu()
+        internal static State SplashWithMainMenu(WPP game)
         {
             // Other tests on this game may have left it on the map: go back as BuyFullGame does.
-            _fixture.Game.GotoSplashScreen();
-            SplashScreen splash = Assert.IsType<SplashScreen>(_fixture.Game.CurrentState());
+            game.GotoSplashScreen();
+            SplashScreen splash = Assert.IsType<SplashScreen>(game.CurrentState());
             splash.ClosePanelStack();
             splash.bShowMainMenu = true;
             foreach (TimeSpan t in new[] { TimeSpan.Zero, TimeSpan.FromHours(1) })
@@ -282,7 +280,7 @@ namespace WPPXNA.Tests
         {
             _fixture.Run(() =>
             {
-                State splash = SplashWithMainMenu();
+                State splash = SplashWithMainMenu(_fixture.Game);
                 MainMenu menu = (MainMenu)Top(splash);
                 List<DispButton> buttons = Field<List<DispButton>>(menu, "_tabOrder");
                 Assert.Equal(6, buttons.Count);
@@ -308,7 +306,7 @@ namespace WPPXNA.Tests
         {
             _fixture.Run(() =>
             {
-                State splash = SplashWithMainMenu();
+                State splash = SplashWithMainMenu(_fixture.Game);
                 MainMenu menu = (MainMenu)Top(splash);
                 DisplayTests.Click(splash, Center(Field<DispButton>(menu, "newGameButton")));
                 NewGameMenu newGame = Assert.IsType<NewGameMenu>(Top(splash));
@@ -324,7 +322,7 @@ namespace WPPXNA.Tests
         {
             _fixture.Run(() =>
             {
-                State splash = SplashWithMainMenu();
+                State splash = SplashWithMainMenu(_fixture.Game);
                 MainMenu menu = (MainMenu)Top(splash);
                 DisplayTests.Click(splash, Center(Field<DispButton>(menu, "optionsMenuButton")));
                 OptionsMenu options = Assert.IsType<OptionsMenu>(Top(splash));
@@ -348,11 +346,7 @@ namespace WPPXNA.Tests
             _fixture.Run(() =>
             {
                 WPP app = _fixture.Game;
-                app.StartNewLocalGame(sides.Japan, app.LoadGameFromStream(new MemoryStream(Encoding.UTF8.GetBytes(
-                    "<game name='t' turn='3' MaxTurnNumber='40'><locationlist>" +
-                    "<location name='Midway' side='Allies' PortValue='20' MapPoint='400,300'/>" +
-                    "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist>" +
-                    "<routelist><route from='Midway' to='Wake' distance='1200'/></routelist></game>"))));
+                app.StartNewLocalGame(sides.Japan, app.LoadGameFromStream(new MemoryStream(Encoding.UTF8.GetBytes(ResolutionTests.Scenario(false)))));
                 State map = app.CurrentState();
                 app.ActiveGame.unsaved = true;
                 Panel below = Top(map);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Text;
 using WPPXNA.Elements;
 using WPPXNA.Parser;
 using Xunit;
@@ -59,6 +58,8 @@ namespace WPPXNA.Tests
             root.AddChild(routes);
             root.AddChild(new BattleList());
             root.AssignIDsToElmentTree();
+            // IDs start at one, in pre-order
+            Assert.Equal(new uint[] { 1, 2, 3, 4, 5 }, new[] { root.ID, routes.ID, routes.children[0].ID, routes.children[1].ID, root.children[1].ID });
 
             MemoryStream stream = new MemoryStream();
             root.WriteToBinaryStream(stream);
@@ -103,33 +104,6 @@ namespace WPPXNA.Tests
 
             Assert.Single(back.children);
             Assert.Equal("B", ((Route)back.children[0]).To());
-        }
-
-        [Fact]
-        public void EndTagClosesOnlyItsOwnElement()
-        {
-            string xml = "<LocationList name=\"Map\" side=\"allies\"><RouteList><route from=\"A\" to=\"B\" distance=\"1\"/></RouteList><routelist/></LocationList>";
-            Element root = new TagFactory().Parse(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
-
-            Assert.IsType<LocationList>(root);
-            Assert.Equal("Map", root.name);
-            Assert.Equal(sides.Allies, root.side);
-            Assert.Equal(2, root.children.Count);
-            Assert.Single(root.children[0].children);
-            Assert.Empty(root.children[1].children);
-        }
-
-        [Fact]
-        public void IDsStartAtOneInPreOrder()
-        {
-            RouteList routes = new RouteList();
-            routes.AddChild(MakeRoute("A", "B", "1"));
-            routes.AddChild(MakeRoute("B", "C", "2"));
-            routes.AssignIDsToElmentTree();
-
-            Assert.Equal(1u, routes.ID);
-            Assert.Equal(2u, routes.children[0].ID);
-            Assert.Equal(3u, routes.children[1].ID);
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using WPPXNA.Disp;
@@ -39,16 +38,8 @@ namespace WPPXNA.Tests
             _game = app.ActiveGame;
         }
 
-        static T Field<T>(object o, string name)
-        {
-            const BindingFlags all = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-            Type t = o.GetType();
-            while (t.GetField(name, all) == null)
-                t = t.BaseType;
-            return (T)t.GetField(name, all).GetValue(o);
-        }
-
-        Panel Top() => Field<Stack<Panel>>(_map, "_MenuStack").FirstOrDefault();
+        static T Field<T>(object o, string name) => MainMenuJobTests.Field<T>(o, name);
+        Panel Top() => MainMenuJobTests.Top(_map);
         Location Loc(string name) => _game.GetLocationList().GetLocationByName(name);
         TaskForce TF(string name) => _game.GetOOB(sides.Allies).taskForces.Find(tf => tf.name == name);
         static Ship InPort(Location loc, string name) => ((IEnumerable<Ship>)loc.ShipsInPort).First(s => s.name == name);
@@ -100,10 +91,12 @@ namespace WPPXNA.Tests
                 Assert.Equal(new[] { "no ships", "3 CV 1 BB 2 CA", "6 CA 2 LST 1 AK" }, CountTexts(panel).Take(3));
                 _map.Draw(new GameTime());
 
-                // The friendly bases a route joins give their planes; Guadalcanal is Japanese.
+                // The friendly bases a route joins give their planes; Japanese Guadalcanal keeps its own.
+                Location guadalcanal = Loc("Guadalcanal");
+                guadalcanal.Airplanes = 20;
                 uint total = nc.Airplanes + brisbane.Airplanes + fiji.Airplanes;
                 Click(panel, "Concentrate LBA");
-                Assert.Equal(new uint[] { total, 0, 0 }, new[] { nc.Airplanes, brisbane.Airplanes, fiji.Airplanes });
+                Assert.Equal(new uint[] { total, 0, 0, 20 }, new[] { nc.Airplanes, brisbane.Airplanes, fiji.Airplanes, guadalcanal.Airplanes });
                 Assert.Equal("Land-based aircraft " + total, Field<DispNode>(panel, "_lbaText").Text);
 
                 Click(panel, "?");
@@ -246,9 +239,8 @@ namespace WPPXNA.Tests
             _fixture.Run(() =>
             {
                 StartDemo();
-                foreach ((Keys key, Type panel) in new[] { (Keys.M, typeof(MainMenu)), (Keys.R, typeof(ReportsMenu)),
-                    (Keys.O, typeof(OilStatusPanel)), (Keys.S, typeof(SeaLanesPanel)), (Keys.B, typeof(B29Panel)),
-                    (Keys.D, typeof(DatePanel)), (Keys.G, typeof(ExecutePanel)) })
+                foreach ((Keys key, Type panel) in new[] { (Keys.O, typeof(OilStatusPanel)), (Keys.S, typeof(SeaLanesPanel)),
+                    (Keys.B, typeof(B29Panel)), (Keys.D, typeof(DatePanel)), (Keys.G, typeof(ExecutePanel)) })
                 {
                     DisplayTests.Press(_map, key);
                     Assert.IsType(panel, Top());

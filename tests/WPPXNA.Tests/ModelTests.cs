@@ -2,6 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Microsoft.Xna.Framework;
+using WPPXNA.Disp;
+using WPPXNA.Engine;
 using WPPXNA.Elements;
 using WPPXNA.Parser;
 using Xunit;
@@ -10,7 +15,7 @@ namespace WPPXNA.Tests
 {
     public class ModelTests
     {
-        private static readonly string[] NamedLocations =
+        internal static readonly string[] NamedLocations =
         {
             "Home Islands", "West Coast", "Ceylon", "Brisbane", "Hawaiian Is", "Iwo Jima", "Okinawa", "Aleutian Is",
             "Marianas Is", "Tarawa", "Kwajalein", "Truk", "Palmyra", "Midway", "Rabaul", "Guadalcanal", "Port Moresby",
@@ -21,7 +26,7 @@ namespace WPPXNA.Tests
         /// The path WPP.LoadGameFromStream and StartNewLocalGame take for a scenario file: parse,
         /// PostProcess, (scenario: no prep), AssignIDs; then the side is chosen and the game prepared.
         /// </summary>
-        private static GameNode StartScenario(string file, sides playAs)
+        internal static GameNode StartScenario(string file, sides playAs)
         {
             string path = Path.Combine(AppContext.BaseDirectory, "Content", "Scenarios", file);
             GameNode gn;
@@ -39,64 +44,20 @@ namespace WPPXNA.Tests
             return gn;
         }
 
-        private static IEnumerable<Ship> Ships(GameNode gn)
+        internal static IEnumerable<Ship> Ships(GameNode gn)
         {
             return gn.GetOOB(sides.Japan).children.Concat(gn.GetOOB(sides.Allies).children).OfType<Ship>();
         }
 
-        [Theory]
-        [InlineData("Japan41.xml", sides.Japan, 1u)]
-        [InlineData("Allied42.xml", sides.Allies, 9u)]
-        public void ScenarioLoadsAndIsPreparedForPlay(string file, sides playAs, uint turn)
-        {
-            GameNode gn = StartScenario(file, playAs);
-            Assert.Equal(turn, gn.turn);
-            Assert.NotNull(gn._stratAI);
-            LocationList ll = gn.GetLocationList();
-            foreach (string name in NamedLocations)
-            {
-                Location loc = ll.GetLocationByName(name);
-                Assert.NotNull(loc);
-                Assert.NotEqual(sides.None, loc.side);
-                Assert.NotEmpty(loc.ConnectedBases);
-                Assert.True(loc.PortValue > 0);
-            }
-            foreach (sides s in new[] { sides.Japan, sides.Allies })
-            {
-                OOB oob = gn.GetOOB(s);
-                Assert.NotEmpty(oob.taskForces);
-                Assert.All(oob.taskForces, tf => Assert.True(tf.NumShips > 0 && tf.location != null));
-                IEnumerable<Ship> ships = oob.children.OfType<Ship>();
-                foreach (Ship.type t in Enum.GetValues(typeof(Ship.type)))
-                    Assert.Contains(ships, sh => sh.Type == t);
-                Assert.Contains(ships, sh => sh.IsInPort);
-            }
-            // every ship that has arrived sits in a port or a task force; later ones wait for their turn
-            foreach (Ship ship in Ships(gn))
-            {
-                Assert.NotNull(ship.currentGroup);
-                if (ship.Arrives > gn.turn)
-                    Assert.Contains(ship, (IList<Ship>)gn.reinforcementsByTurn[ship.Arrives]);
-                else
-                    Assert.NotNull(ship.currentGroup.location);
-            }
-            Assert.Contains(ll.Cast<Location>(), l => l.Airplanes > 0 && l.side == sides.Japan);
-            Assert.Contains(ll.Cast<Location>(), l => l.Airplanes > 0 && l.side == sides.Allies);
-            gn.CalcIJNControlVectors();
-            Assert.True(gn.IJNControlVectorSequenceNum > 0 && gn.IJNControlRect.Width > 0);
-        }
-
         [Fact]
-        public void BinaryRoundTripGivesBackTheSameGame()
+        public void LoadLocalGameTestGivesBackTheSameGame()
         {
             GameNode gn = StartScenario("Japan41.xml", sides.Japan);
-            MemoryStream ms = new MemoryStream();
-            gn.WriteToBinaryStream(ms);
-            ms.Seek(0, SeekOrigin.Begin);
-            GameNode copy = new TagFactory().ParseBinaryStream(ms) as GameNode;
-            Assert.NotNull(copy);
-            copy.PostProcess();
-            copy.PrepForPlay();
+            WPP app = (WPP)RuntimeHelpers.GetUninitializedObject(typeof(WPP));
+            typeof(WPP).GetField("_activeGame", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, gn);
+            app.LoadLocalGameTest();
+            GameNode copy = app.ActiveGame;
+            Assert.NotSame(gn, copy);
             Assert.Equal(gn.turn, copy.turn);
             Assert.Equal(gn.name, copy.name);
             Assert.Equal(gn.PlayingSide, copy.PlayingSide);
@@ -107,6 +68,12 @@ namespace WPPXNA.Tests
                 Ship c = copies[s.name];
                 Assert.Equal(s.ID, c.ID);
                 Assert.Equal(s.currentGroup.name, c.currentGroup.name);
+                Assert.Equal(s.MainGunType?.Damage, c.MainGunType?.Damage);
+            }
+            foreach (sides side in new[] { sides.Japan, sides.Allies })
+            {
+                Assert.Equal(gn.GetOOB(side).taskForces.Select(t => (t.name, t.NumShips, t.Mission, t.location.name, t.destination?.name)),
+                    copy.GetOOB(side).taskForces.Select(t => (t.name, t.NumShips, t.Mission, t.location.name, t.destination?.name)));
             }
             foreach (Location l in gn.GetLocationList())
             {
@@ -174,13 +141,9 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void ReinforcementsWaitForTheirTurnAndNewShipsJoinTheList()
+        public void NewShipsJoinTheReinforcementsAndANewTaskForceGetsAFreeName()
         {
             GameNode gn = StartScenario("Japan41.xml", sides.Japan);
-            Ship yamato = Ships(gn).First(s => s.name == "Yamato");
-            Assert.Equal(2u, yamato.Arrives);
-            Assert.False(yamato.IsInPort);
-            Assert.Contains(yamato, (IList<Ship>)gn.reinforcementsByTurn[2]);
             OOB allied = gn.GetOOB(sides.Allies);
             allied.AddAK(3);
             allied.AddEmergencyLST("", 3);
@@ -190,11 +153,7 @@ namespace WPPXNA.Tests
             Assert.Contains(turn3, s => s.Type == Ship.type.AK && s.side == sides.Allies && s.ID > 0);
             Assert.Contains(turn3, s => s.Type == Ship.type.LST && s.TroopStrength == 100);
             Assert.Equal(turn3.Count, turn3.Select(s => s.ID).Distinct().Count());
-            // a new task force gets a free name and ID and sits at its base
-            Location pearl = gn.GetLocationList().GetLocationByName("Hawaiian Is");
-            TaskForce tf = allied.CreateTF(pearl, null);
-            Assert.Contains(tf, allied.taskForces);
-            Assert.Contains(tf, pearl.shipGroupsForces);
+            TaskForce tf = allied.CreateTF(gn.GetLocationList().GetLocationByName("Hawaiian Is"), null);
             Assert.DoesNotContain(allied.taskForces, t => t != tf && t.name == tf.name);
         }
 
@@ -204,11 +163,14 @@ namespace WPPXNA.Tests
             GameNode gn = StartScenario("Japan41.xml", sides.Japan);
             Location pearl = gn.GetLocationList().GetLocationByName("Hawaiian Is");
             Ship arizona = ((IList<Ship>)pearl.ShipsInPort).First(s => s.name == "Arizona");
+            Ship sunk = ((IList<Ship>)pearl.ShipsInPort).First(s => s != arizona);
+            uint max = pearl.PortValue;                      // 80: a month mends 80/200 of the capacity
             arizona.ApplyDamage(arizona.DamageCapacity / 2);
-            double before = arizona.DamagePct;
+            sunk.ApplyDamage(sunk.DamageCapacity);
             pearl.RepairShipsInPort();
-            Assert.True(arizona.DamagePct < before);
-            uint max = pearl.PortValue;
+            Assert.Equal(arizona.DamageCapacity / 2 - arizona.DamageCapacity * max / 200, arizona.Damage);
+            Assert.Equal(0.9, arizona.CombatEfficiency, 3);
+            Assert.True(sunk.IsSunk);
             pearl.TakeBombardment(300);
             Assert.Equal(max - 30, pearl.PortValue);
             pearl.RepairPort(gn);
@@ -229,8 +191,6 @@ namespace WPPXNA.Tests
                 double d2 = gn.BellCurve2Dice(), d3 = gn.BellCurve3Dice();
                 Assert.InRange(d2, 0.0, 0.999999);
                 Assert.InRange(d3, 0.0, 0.999999);
-                // the patrol-requirement roll of WrapTurn gives 1..5
-                Assert.InRange((uint)(1 + d2 * 4.9), 1u, 5u);
                 sum2 += d2;
                 sum3 += d3;
             }
@@ -266,6 +226,70 @@ namespace WPPXNA.Tests
             pearl.AddAllRemainingArrivals();
             Assert.Empty(pearl.JapaneseShipsPresent);
             Assert.False(pearl.HasActionThisTurn());
+        }
+    }
+
+    /// <summary>The New Game menu's two demo buttons, on the started game (run under Xvfb).</summary>
+    [Collection("WPP game")]
+    public class ScenarioJobTests
+    {
+        readonly GameFixture _fixture;
+
+        public ScenarioJobTests(GameFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Theory]
+        [InlineData("playJapanButton", sides.Japan, 1u, "Commanding Imperial Japan")]
+        [InlineData("playAlliesButton", sides.Allies, 9u, "Commanding Allied Forces")]
+        public void DemoButtonStartsItsScenarioOnTheMapBoard(string button, sides playAs, uint turn, string message)
+        {
+            _fixture.Run(() =>
+            {
+                WPP app = _fixture.Game;
+                State splash = MainMenuJobTests.SplashWithMainMenu(app);
+                foreach (string b in new[] { "newGameButton", button })
+                    DisplayTests.Click(splash, MainMenuJobTests.Field<DispButton>(MainMenuJobTests.Top(splash), b).ScreenRect.Center);
+                MapBoard map = Assert.IsType<MapBoard>(app.CurrentState());
+                map.Draw(new GameTime());
+                GameNode gn = app.ActiveGame;
+                Assert.Equal(playAs, gn.PlayingSide);
+                Assert.Equal(turn, gn.turn);
+                Assert.NotNull(gn._stratAI);
+                AutoFadeMessage begin = MainMenuJobTests.Field<AutoFadeMessage>(map, "StartOfTurnMsg");
+                Assert.Contains(message, MainMenuJobTests.Field<List<string>>(begin, "_messages"));
+                LocationList ll = gn.GetLocationList();
+                foreach (string name in ModelTests.NamedLocations)
+                {
+                    Location loc = ll.GetLocationByName(name);
+                    Assert.Equal(name, loc.MapTextNode.Text);
+                    Assert.NotEqual(sides.None, loc.side);
+                    Assert.NotEmpty(loc.ConnectedBases);
+                    Assert.True(loc.PortValue > 0);
+                }
+                foreach (sides s in new[] { sides.Japan, sides.Allies })
+                {
+                    OOB oob = gn.GetOOB(s);
+                    Assert.NotEmpty(oob.taskForces);
+                    Assert.All(oob.taskForces, tf => Assert.True(tf.NumShips > 0 && tf.location.TFDisplay.IsVisible));
+                    IEnumerable<Ship> ships = oob.children.OfType<Ship>();
+                    foreach (Ship.type t in Enum.GetValues(typeof(Ship.type)))
+                        Assert.Contains(ships, sh => sh.Type == t);
+                    Assert.Contains(ships, sh => sh.IsInPort);
+                    Assert.Contains(ll.Cast<Location>(), l => l.Airplanes > 0 && l.side == s);
+                }
+                // every ship that has arrived sits in a port or a task force; later ones wait for their turn
+                foreach (Ship ship in ModelTests.Ships(gn))
+                {
+                    Assert.NotNull(ship.currentGroup);
+                    if (ship.Arrives > gn.turn)
+                        Assert.Contains(ship, (IList<Ship>)gn.reinforcementsByTurn[ship.Arrives]);
+                    else
+                        Assert.NotNull(ship.currentGroup.location);
+                }
+                Assert.True(gn.IJNControlVectorSequenceNum > 0 && gn.IJNControlRect.Width > 0);
+            });
         }
     }
 }

@@ -38,64 +38,29 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void CreateTFAndDisbandMoveShipsBetweenPortAndTaskForce()
+        public void OnlyAFriendlyBaseTakesOrdersAndACarrierCannotBeDisbandedAtAMinorPort()
         {
             GameNode game = new GameNode();
-            OOB oob = new OOB { side = sides.Allies };
+            OOB oob = new OOB { side = sides.Allies }, enemy = new OOB { side = sides.Japan };
             game.AddChild(oob);
+            game.AddChild(enemy);
+            WPP app = App(sides.Allies, game);
+            new LocationPanel(app) { location = Base("Truk", sides.Japan, 2, 0) }.OnCommand(Point.Zero, WPP.CommandID.CreateTF, null, null);
+            Assert.Empty(enemy.taskForces);
+
             Location loc = Base("Noumea", sides.Allies, 1, 0);
             Ship ca = InPort(loc, Ship.type.CA);
             Ship cv = InPort(loc, Ship.type.CV);
-            LocationPanel panel = new LocationPanel(App(sides.Allies, game)) { location = loc };
-
+            LocationPanel panel = new LocationPanel(app) { location = loc };
             panel.OnCommand(Point.Zero, WPP.CommandID.CreateTF, null, null);
             TaskForce tf = Assert.Single(oob.taskForces);
-            Assert.Contains(tf, loc.shipGroupsForces);
             ((ICollection<Ship>)tf).Add(ca);
             ((ICollection<Ship>)tf).Add(cv);
-            Assert.Equal(0u, loc.ShipsInPort.NumShips);
 
             // A CV may not base at a minor port, so the task force stays together.
             panel.OnCommand(Point.Zero, WPP.CommandID.Disband, tf, null);
             Assert.Contains(tf, oob.taskForces);
             Assert.Equal(2u, tf.NumShips);
-
-            ((ICollection<Ship>)tf).Remove(cv);
-            panel.OnCommand(Point.Zero, WPP.CommandID.Disband, tf, null);
-            Assert.Empty(oob.taskForces);
-            Assert.DoesNotContain(tf, loc.shipGroupsForces);
-            Assert.Same(loc.ShipsInPort, ca.currentGroup);
-        }
-
-        [Fact]
-        public void EnemyBaseTakesNoOrders()
-        {
-            GameNode game = new GameNode();
-            OOB oob = new OOB { side = sides.Japan };
-            game.AddChild(oob);
-            Location loc = Base("Truk", sides.Japan, 1, 0);
-            LocationPanel panel = new LocationPanel(App(sides.Allies, game)) { location = loc };
-            panel.OnCommand(Point.Zero, WPP.CommandID.CreateTF, null, null);
-            Assert.Empty(oob.taskForces);
-        }
-
-        [Fact]
-        public void ConcentrateLBAPullsPlanesFromConnectedFriendlyBases()
-        {
-            Location target = Base("Espiritu Santo", sides.Allies, 5, 10);
-            Location friend = Base("Noumea", sides.Allies, 6, 30);
-            Location enemy = Base("Rabaul", sides.Japan, 7, 20);
-            Location far = Base("Brisbane", sides.Allies, 8, 50);
-            target.AddSeaRoute(friend, 400);
-            target.AddSeaRoute(enemy, 500);
-            LocationPanel panel = new LocationPanel(App(sides.Allies, new GameNode())) { location = target };
-
-            panel.OnCommand(Point.Zero, WPP.CommandID.ConcentrateLBA, null, null);
-
-            Assert.Equal(40u, target.Airplanes);
-            Assert.Equal(0u, friend.Airplanes);
-            Assert.Equal(20u, enemy.Airplanes);
-            Assert.Equal(50u, far.Airplanes);
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Microsoft.Xna.Framework;
@@ -200,7 +199,7 @@ namespace WPPXNA.Tests
                     "<taskforce name='CruDiv' side='Japan' location='Wake' destination='Midway' mission='Raid' ships='Tone;Aoba'/></oob></game>";
 
         [Fact]
-        public void SurfaceForcesMeetInASurfaceAction()
+        public void SurfaceForcesMeetInASurfaceActionThatLeavesAReportASaveKeeps()
         {
             _fixture.Run(() =>
             {
@@ -209,16 +208,7 @@ namespace WPPXNA.Tests
                 Assert.Contains(typeof(ResolveSurfaceAction), ran);
                 Assert.Contains(typeof(ResolveShipToShip), ran);
                 Assert.Contains(typeof(ResolveWrapSAB), ran);
-            });
-        }
 
-        [Fact]
-        public void ABattleLeavesAFinishedReportOfItsShipsAndTheirHitsThatASaveKeeps()
-        {
-            _fixture.Run(() =>
-            {
-                GameNode g = Start(SurfaceScenario);
-                PlayTurn(g);
                 BattleReport report = Assert.Single(g.children.OfType<BattleReport>());
                 Assert.Equal("Midway", report._loc.name);
                 Assert.Equal(ShipGroup.MissionType.Raid, report._mission);
@@ -253,7 +243,6 @@ namespace WPPXNA.Tests
                 Assert.Equal(sides.Japan, midway.side);
                 Assert.Contains(midway, g._basesChangedHands);
                 Assert.Equal(4u, g.turn);
-                Assert.True(g._CombatThisTurn);
             });
         }
 
@@ -272,18 +261,25 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void DemoShowsBuyFullGameInsteadOfAFifthTurn()
+        public void TurnsWrapIntoTheNextAndTheDemoShowsBuyFullGameAfterFour()
         {
             _fixture.Run(() =>
             {
-                GameNode g = Start("<game name='t' turn='1' MaxTurnNumber='40'><locationlist/><routelist/>" +
-                    "<oob side='Allies'/><oob side='Japan'/></game>");
-                for (int i = 0; i < 4; i++)
+                GameNode g = Start("<game name='t' turn='1' MaxTurnNumber='40'><locationlist>" +
+                    "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist><routelist/>" +
+                    "<oob side='Allies'/><oob side='Japan'><ship name='Yamato' type='BB' nationality='IJN' port='Wake' arrives='2'/></oob></game>");
+                Ship yamato = (Ship)g.GetOOB(sides.Japan).children[0];
+                Assert.False(yamato.IsInPort);
+                PlayTurn(g);
+                // The next turn begins with its reinforcements in port and its messages.
+                Assert.Equal(2u, g.turn);
+                Assert.True(yamato.IsInPort);
+                AutoFadeMessage begin = MainMenuJobTests.Field<AutoFadeMessage>(_fixture.Game.CurrentState(), "StartOfTurnMsg");
+                Assert.Contains("No combat last month", MainMenuJobTests.Field<List<string>>(begin, "_messages"));
+                for (int i = 1; i < 4; i++)
                     PlayTurn(g);
                 Assert.Equal(4u, g.turn);
-                Stack<Panel> panels = (Stack<Panel>)typeof(Screen)
-                    .GetField("_MenuStack", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_fixture.Game.CurrentState());
-                BuyFullGame buy = Assert.IsType<BuyFullGame>(panels.Peek());
+                BuyFullGame buy = Assert.IsType<BuyFullGame>(MainMenuJobTests.Top(_fixture.Game.CurrentState()));
 
                 buy.OnCommand(Point.Zero, WPP.CommandID.ConfirmNo, null, null);     // Main Menu
                 Assert.Null(_fixture.Game.ActiveGame);

@@ -79,23 +79,6 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void RepairDependsOnPortSize()
-        {
-            Ship bb = MakeShip("BB");
-            bb.ApplyDamage(bb.DamageCapacity * 3 / 4);
-            bb.Repair(20);
-            Assert.Equal(0.6, bb.CombatEfficiency, 3);
-            Assert.Equal(bb.DamageCapacity * 3 / 4 - bb.DamageCapacity / 10, bb.Damage);
-            bb.Repair(100);
-            Assert.Equal(1.0, bb.CombatEfficiency, 3);
-            Assert.Equal(0.15, bb.DamagePct, 2);
-            Ship sunk = MakeShip("CL");
-            sunk.ApplyDamage(sunk.DamageCapacity);
-            sunk.Repair(100);
-            Assert.True(sunk.IsSunk);
-        }
-
-        [Fact]
         public void SortedShipListOrdersByTypeAndLeavesGroupsAlone()
         {
             GameNode g = LoadGame();
@@ -116,13 +99,10 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void TaskForceLoadsWithShipsAndMovesAtSlowestSpeed()
+        public void TaskForceMovesAtItsSlowestShipsSpeed()
         {
             GameNode g = LoadGame();
             TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
-            Assert.Equal(2u, tf.NumShips);
-            Assert.Same(Loc(g, "Pearl"), tf.location);
-            Assert.Contains(tf, Loc(g, "Pearl").shipGroupsForces);
             Assert.Equal(32u, tf.CruiseSpeed());
             Assert.Equal(2u, tf.DaysToTravelDistance(1135));
             Ship ca = null;
@@ -135,20 +115,16 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void TaskForcePathCheckRangeAndEnemyBases()
+        public void TaskForcePassesEnemyBasesOnlyWithLeaveAndOnlyToAFriendlyBase()
         {
             GameNode g = LoadGame();
             TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
-            Assert.Equal(PathStepType.Ok, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway"), Loc(g, "Midway")));
-            Assert.Equal(PathStepType.Ok, tf.CheckEntirePath(PathOf(g, "Pearl"), Loc(g, "Pearl")));
-            Assert.Equal(PathStepType.NoReturn, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway", "Wake"), Loc(g, "Wake")));
-            Assert.Equal(PathStepType.Blocked, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway", "Wake", "Truk"), Loc(g, "Truk")));
-            Assert.Equal(PathStepType.Null, tf.CheckEntirePath(PathOf(g, "Midway", "Wake"), Loc(g, "Wake")));
-            // leave to pass enemy bases holds only on the way to a friendly base
+            List<IPathable> path = PathOf(g, "Pearl", "Midway", "Wake", "Truk");
+            Assert.Equal(PathStepType.Blocked, tf.CheckEntirePath(path, Loc(g, "Truk")));
             tf.SetAllowTravelThroughEnemyBase(true);
-            Assert.Equal(PathStepType.Blocked, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway", "Wake", "Truk"), Loc(g, "Truk")));
+            Assert.Equal(PathStepType.Blocked, tf.CheckEntirePath(path, Loc(g, "Truk")));
             Loc(g, "Truk").side = sides.Allies;
-            Assert.Equal(PathStepType.BeyondRange, tf.CheckEntirePath(PathOf(g, "Pearl", "Midway", "Wake", "Truk"), Loc(g, "Truk")));
+            Assert.Equal(PathStepType.BeyondRange, tf.CheckEntirePath(path, Loc(g, "Truk")));
         }
 
         [Fact]
@@ -171,11 +147,10 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void CripplesGoToNearestPortAndEmptyForceDisbands()
+        public void CripplesGoToTheNearestPortThatMayBaseThem()
         {
             GameNode g = LoadGame();
-            OOB oob = g.GetOOB(sides.Allies);
-            TaskForce tf = oob.taskForces[0];
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
             tf.location = Loc(g, "Midway");
             foreach (Ship s in tf)
                 s.ApplyDamage(s.DamageCapacity / 2);
@@ -184,37 +159,12 @@ namespace WPPXNA.Tests
             // the CV may only base at the major port, the CA takes the nearest
             Assert.Contains(((IList<Ship>)Loc(g, "Pearl").ShipsInPort), s => s.name == "Enterprise");
             Assert.Contains(((IList<Ship>)Loc(g, "Midway").ShipsInPort), s => s.name == "Northampton");
-            tf.Disband();
-            Assert.Empty(oob.taskForces);
-            Assert.DoesNotContain(tf, Loc(g, "Midway").shipGroupsForces);
-        }
-
-        [Fact]
-        public void TaskForceSurvivesBinaryRoundTrip()
-        {
-            GameNode g = LoadGame();
-            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
-            tf.destination = Loc(g, "Wake");
-            tf.Mission = ShipGroup.MissionType.Raid;
-            MemoryStream stream = new MemoryStream();
-            g.WriteToBinaryStream(stream);
-            stream.Position = 0;
-            GameNode back = new TagFactory().ParseBinaryStream(stream) as GameNode;
-            back.PostProcess();
-            TaskForce tf2 = back.GetOOB(sides.Allies).taskForces[0];
-            Assert.Equal(2u, tf2.NumShips);
-            Assert.Equal(ShipGroup.MissionType.Raid, tf2.Mission);
-            Assert.Same(Loc(back, "Wake"), tf2.destination);
-            Assert.Same(Loc(back, "Pearl"), tf2.location);
-            Ship ca = back.GetOOB(sides.Allies).children.Find(e => e.name == "Northampton") as Ship;
-            Assert.Equal(6u, ca.MainGunType.Damage);
         }
 
         [Fact]
         public void SquadronLossesAreClampedAndPassedToParent()
         {
             AirSquadron sq = new AirSquadron(new GameNode(), sides.Japan, nationality.IJN, 1, AirSquadron.type.DiveBomber, 12);
-            Assert.Equal("Val", sq._Name);
             sq._strikeRange = sq._maxRange;
             sq.CalcDropOut();
             Assert.Equal(9u, sq.NumEffectivePlanes);

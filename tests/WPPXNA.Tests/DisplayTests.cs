@@ -334,6 +334,11 @@ namespace WPPXNA.Tests
                 SetScreenSizeMenu sizes = Assert.IsType<SetScreenSizeMenu>(Top(splash));
                 DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "Set1280x960")));
                 Assert.Equal(new Rectangle(0, 0, 1280, 960), _fixture.Game.ScreenRect);
+                // Exit saves the chosen size, and the next start reads it back.
+                _fixture.Game.SaveUserSettings();
+                UserSettings saved = Assert.IsType<UserSettings>(new Parser.TagFactory().Parse("UserSettings.xml"));
+                File.Delete("UserSettings.xml");
+                Assert.Equal(WPP.DisplaySize.m1280x960, saved.PersistedDisplaySize);
 
                 DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "backButton")));
                 Assert.Same(options, Top(splash));

@@ -138,7 +138,7 @@ namespace WPPXNA.Tests
         /// for the player (after its base-name flash) gets Launch, or Continue on a wrap step.
         /// Returns the kinds of step that ran, in order.
         /// </summary>
-        List<Type> PlayTurn(GameNode g)
+        List<Type> PlayTurn(GameNode g, WPP.CommandID decision = WPP.CommandID.Launch)
         {
             List<Type> ran = new List<Type>();
             g.ResolveTurn();
@@ -157,7 +157,7 @@ namespace WPPXNA.Tests
                 BattleBoard board = _fixture.Game.CurrentState() as BattleBoard;
                 if (board != null && board.InvokingStep == step && !step.IsComplete && ms - seen[step] > 2000)
                     board.OnCommand(Point.Zero, step is ResolveASPBattle || step is ResolveSurfaceAction
-                        ? WPP.CommandID.Launch : WPP.CommandID.ExecuteMissions, null, null);
+                        ? decision : WPP.CommandID.ExecuteMissions, null, null);
             }
             Assert.Fail("the turn did not finish");
             return ran;
@@ -229,6 +229,19 @@ namespace WPPXNA.Tests
                 Assert.Same(back.GetLocationList().GetLocationByName("Midway"), kept._loc);
                 Assert.Equal(ships.Select(p => p._HeavyShellHits), kept.children.OfType<BattleParticipant>().Select(p => p._HeavyShellHits));
                 Assert.Equal(2, kept.ShipsForSide(sides.Japan).Count);
+            });
+        }
+
+        [Fact]
+        public void WithdrawOnTheSurfaceBoardEndsTheActionWithoutGunfire()
+        {
+            _fixture.Run(() =>
+            {
+                GameNode g = Start(SurfaceScenario);
+                List<Type> ran = PlayTurn(g, WPP.CommandID.Withdraw);
+                Assert.Contains(typeof(ResolveSurfaceAction), ran);
+                Assert.DoesNotContain(typeof(ResolveShipToShip), ran);
+                Assert.All(g.GetOOB(sides.Allies).children.OfType<Ship>(), s => Assert.Equal(0u, s.Damage));
             });
         }
 

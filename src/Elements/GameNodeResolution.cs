@@ -119,9 +119,15 @@ namespace WPPXNA.Elements
         /// Ends the orders phase: the computer plans its side (local game), the task forces are
         /// scheduled to arrive at their destinations, and the steps are stacked: WrapTurn at the
         /// bottom, then a PrepDay for each location where the sides meet, the earliest on top.
+        /// Once the demo's turns are up no step runs: BuyFullGame comes up again.
         /// </summary>
         public void ResolveTurn()
         {
+            if (_turnsWrapped >= DemoTurns)
+            {
+                theApp.ShowBuyGamePanel();
+                return;
+            }
             if ((_playType == PlayType.local || _playType == PlayType.unspecified) && PlayingSide != sides.Both && _stratAI != null)
                 _stratAI.PlanTurn();
             _CombatThisTurn = false;

@@ -83,7 +83,7 @@ namespace WPPXNA.Elements
         public uint InvasionTarget, RaidTarget;
         public ushort PatrolTarget;
         public uint SurfaceCombatRange = 15000;
-        /// <summary>Set by the incrementals when a ship sinks; the sunk check reads and clears it.</summary>
+        /// <summary>Set by the incrementals when a ship sinks; the sunk check clears it.</summary>
         public bool ShipsSunkThisRound;
         public IEnumerable<ShipGroup> _reactionChioces = new List<ShipGroup>();
         #endregion

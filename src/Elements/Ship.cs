@@ -191,7 +191,14 @@ namespace WPPXNA.Elements
         {
             _damage = (uint)Math.Min((ulong)DamageCapacity, (ulong)_damage + damage);
             if (IsSunk)
+            {
                 SinkAircraft();
+                // A sunk ship counts toward nothing, so the counts of its group follow.
+                if (null != currentGroup)
+                {
+                    currentGroup.CalcNumShipTypes();
+                }
+            }
         }
 
         /// <summary>Surface damage, held until ApplyAllPendingDamage at the end of the round.</summary>

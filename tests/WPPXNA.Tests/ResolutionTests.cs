@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using WPPXNA.Elements;
 using WPPXNA.Engine;
 using WPPXNA.Engine.Resolution;
@@ -104,6 +106,7 @@ namespace WPPXNA.Tests
             Assert.True(aoba.IsSunk);
             Assert.Equal(3u, aoba.BombHits);
             Assert.True(wake.ShipsSunkThisRound);
+            Assert.Equal(4u, aoba.currentGroup.NumShips);    // the group counts its four LSTs only
 
             ResolveWrapASP wrap = new ResolveWrapASP(g, wake, 1);
             wrap.Update(At(100));
@@ -147,7 +150,12 @@ namespace WPPXNA.Tests
             {
                 ResolutionStep step = g.CurStep;
                 if (step == null)
+                {
+                    // WPP's next frame finds no step and returns play to orders.
+                    typeof(WPP).GetMethod("UpdateResolutions", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(_fixture.Game, new object[] { new GameTime() });
                     return ran;
+                }
                 if (!seen.ContainsKey(step))
                 {
                     seen[step] = ms;
@@ -208,6 +216,7 @@ namespace WPPXNA.Tests
                 Assert.Contains(typeof(ResolveSurfaceAction), ran);
                 Assert.Contains(typeof(ResolveShipToShip), ran);
                 Assert.Contains(typeof(ResolveWrapSAB), ran);
+                Assert.Empty(g.GetOOB(sides.Allies).taskForces);                     // Astoria's TF 1 sank to the last ship
 
                 BattleReport report = Assert.Single(g.children.OfType<BattleReport>());
                 Assert.Equal("Midway", report._loc.name);
@@ -292,7 +301,22 @@ namespace WPPXNA.Tests
                 for (int i = 1; i < 4; i++)
                     PlayTurn(g);
                 Assert.Equal(4u, g.turn);
-                BuyFullGame buy = Assert.IsType<BuyFullGame>(MainMenuJobTests.Top(_fixture.Game.CurrentState()));
+                MapBoard map = Assert.IsType<MapBoard>(_fixture.Game.CurrentState());
+                BuyFullGame buy = Assert.IsType<BuyFullGame>(MainMenuJobTests.Top(map));
+
+                // Closed with Escape, the panel comes back at the next Go, and no turn is resolved.
+                string date = g.DateDisplay();
+                DisplayTests.Press(map, Keys.Escape);
+                Assert.Null(MainMenuJobTests.Top(map));
+                DisplayTests.Press(map, Keys.G);
+                for (int sec = 1; sec <= 5; sec++)
+                    map.Update(new GameTime(TimeSpan.FromSeconds(sec), TimeSpan.FromSeconds(1)), new KeyboardState(),
+                        DisplayTests.Mouse(Point.Zero, ButtonState.Released), new GamePadState());
+                buy = Assert.IsType<BuyFullGame>(MainMenuJobTests.Top(map));
+                Assert.Null(g.CurStep);
+                Assert.True(_fixture.Game.IsOrdersMode);
+                Assert.Equal(4u, g.turn);
+                Assert.Equal(date, g.DateDisplay());
 
                 buy.OnCommand(Point.Zero, WPP.CommandID.ConfirmNo, null, null);     // Main Menu
                 Assert.Null(_fixture.Game.ActiveGame);

@@ -66,7 +66,9 @@ namespace WPPXNA.AI
             {
                 Location loc = locs == null ? null : locs.GetLocationByName(name);
                 if (loc != null && loc.side == side)
+                {
                     ports.Add(loc);
+                }
             }
             return ports;
         }
@@ -78,15 +80,23 @@ namespace WPPXNA.AI
         public double AdjustScoreForNearbyEnemyActivity(Location loc, double score)
         {
             if (loc.side != _sideToPlanFor)
+            {
                 return 0;
+            }
+
             double bonus = 0;
             foreach (Location.SeaRouteConnection con in loc.ConnectedBases)
             {
                 if (con._locTo != null && con._locTo.side != _sideToPlanFor)
+                {
                     bonus += 0.1 * score;
+                }
             }
             if (bonus > 0)
+            {
                 loc.AddAIScore(_sideToPlanFor, bonus);
+            }
+
             return bonus;
         }
 
@@ -107,7 +117,9 @@ namespace WPPXNA.AI
             if (oob != null)
             {
                 foreach (TaskForce tf in oob.taskForces)
+                {
                     total += tf.AIShipValue();
+                }
             }
             LocationList locs = _gn.GetLocationList();
             if (locs != null)
@@ -115,7 +127,9 @@ namespace WPPXNA.AI
                 foreach (Location loc in locs)
                 {
                     if (loc.side == side && loc.ShipsInPort != null)
+                    {
                         total += loc.ShipsInPort.AIShipValue();
+                    }
                 }
             }
             return total;
@@ -130,9 +144,15 @@ namespace WPPXNA.AI
             LocationList locs = _gn.GetLocationList();
             OOB oob = _gn.GetOOB(_sideToPlanFor);
             if (locs == null || oob == null)
+            {
                 return;
+            }
+
             if (_goals == null)
+            {
                 CreateGoals(locs);
+            }
+
             _transientGoals.Clear();
             AssessForces(locs, oob);
             ScoreLocations(locs);
@@ -146,12 +166,20 @@ namespace WPPXNA.AI
             bool japan = _sideToPlanFor == sides.Japan;
             List<string> homes = new List<string>();
             foreach (Location loc in InvasionPortForSide(_sideToPlanFor))
+            {
                 homes.Add(loc.name);
-            AddGoal(locs, "Home", 0, AIGoal.ControlType.ControlAll, delegate (Location l) { return homes.Contains(l.name); });
-            AddGoal(locs, "Oil", 1, AIGoal.ControlType.ControlAMAP, delegate (Location l) { return l.OilSupply > 0 || l.OilInterdiction > 0; });
-            AddGoal(locs, "Sea lanes", japan ? 1u : 2u, AIGoal.ControlType.ControlAMAP, delegate (Location l) { return l.SeaLane > 0; });
-            AddGoal(locs, "Bombing", 1, AIGoal.ControlType.ControlAMAP, delegate (Location l) { return l.B29Base > 0; });
-            AddGoal(locs, "Ports", 3, AIGoal.ControlType.ControlAMAP, delegate (Location l) { return l.PortValue >= 60; });
+            }
+
+            AddGoal(locs, "Home", 0, AIGoal.ControlType.ControlAll, delegate (Location l)
+            { return homes.Contains(l.name); });
+            AddGoal(locs, "Oil", 1, AIGoal.ControlType.ControlAMAP, delegate (Location l)
+            { return l.OilSupply > 0 || l.OilInterdiction > 0; });
+            AddGoal(locs, "Sea lanes", japan ? 1u : 2u, AIGoal.ControlType.ControlAMAP, delegate (Location l)
+            { return l.SeaLane > 0; });
+            AddGoal(locs, "Bombing", 1, AIGoal.ControlType.ControlAMAP, delegate (Location l)
+            { return l.B29Base > 0; });
+            AddGoal(locs, "Ports", 3, AIGoal.ControlType.ControlAMAP, delegate (Location l)
+            { return l.PortValue >= 60; });
         }
 
         private void AddGoal(LocationList locs, string name, uint priority, AIGoal.ControlType control, Predicate<Location> fits)
@@ -160,14 +188,18 @@ namespace WPPXNA.AI
             foreach (Location loc in locs)
             {
                 if (fits(loc))
+                {
                     goal.AddLocToControl(loc.name);
+                }
             }
             uint count = (uint)goal._LocationsToControl.Count;
             goal._Priority = priority;
             goal._ControlRequirements = control;
             goal._ControlAtLeastNum = control == AIGoal.ControlType.ControlAll ? count : (count + 1) / 2;
             if (count > 0)
+            {
                 _goals.Add(goal);
+            }
         }
 
         /// <summary>
@@ -191,7 +223,10 @@ namespace WPPXNA.AI
                     lst = loc.ShipsInPort.NumLST;
                 }
                 else if (loc.ShipsInPort != null)
+                {
                     player = 0.5 * loc.ShipsInPort.AIShipValue();
+                }
+
                 foreach (TaskForce tf in oob.taskForces)
                 {
                     if (tf.location == loc)
@@ -205,9 +240,13 @@ namespace WPPXNA.AI
                     foreach (TaskForce tf in playerOOB.taskForces)
                     {
                         if (tf.destination == loc && tf.Mission != ShipGroup.MissionType.None)
+                        {
                             player += tf.AIShipValue();
+                        }
                         else if (tf.location == loc)
+                        {
                             player += 0.5 * tf.AIShipValue();
+                        }
                     }
                 }
                 loc._availableShipValue = value;
@@ -235,7 +274,8 @@ namespace WPPXNA.AI
             }
             if (_activeScript == null)
             {
-                List<AIScript> fitting = _scripts.FindAll(delegate (AIScript script) { return script != ended && script.IsAppropriate(); });
+                List<AIScript> fitting = _scripts.FindAll(delegate (AIScript script)
+                { return script != ended && script.IsAppropriate(); });
                 if (fitting.Count > 0)
                 {
                     _activeScript = fitting[_gn.rand.Next(fitting.Count)];
@@ -243,9 +283,13 @@ namespace WPPXNA.AI
                 }
             }
             if (_activeScript != null)
+            {
                 _activeScript.ScoreLocations();
+            }
             else
+            {
                 ClearScores(locs);
+            }
 
             foreach (AIGoal goal in _goals)
             {
@@ -253,9 +297,14 @@ namespace WPPXNA.AI
                 goal.CreateTransientGoals();
             }
             foreach (AIGoal goal in _goals)
+            {
                 goal.ScoreLocations();
+            }
+
             foreach (AIGoal goal in _transientGoals)
+            {
                 goal.ScoreLocations();
+            }
 
             // Caution for the battle AI: low on the script's route, high elsewhere.
             foreach (Location loc in locs)
@@ -276,9 +325,12 @@ namespace WPPXNA.AI
             bool japan = _sideToPlanFor == sides.Japan;
             switch (goal._Name)
             {
-                case "Oil": return japan && _gn.IsOilSupplyCritical();
-                case "Sea lanes": return _gn.IsSeaLanesCritical();
-                case "Bombing": return japan ? _gn.IsBombingCriticalForJapan() : _gn.IsBombingCriticalForAllies();
+                case "Oil":
+                    return japan && _gn.IsOilSupplyCritical();
+                case "Sea lanes":
+                    return _gn.IsSeaLanesCritical();
+                case "Bombing":
+                    return japan ? _gn.IsBombingCriticalForJapan() : _gn.IsBombingCriticalForAllies();
             }
             return false;
         }
@@ -309,22 +361,33 @@ namespace WPPXNA.AI
             foreach (Location loc in locs)
             {
                 if (loc.side != _sideToPlanFor || loc.FreezeForces || loc.ShipsInPort == null)
+                {
                     continue;
+                }
+
                 List<Ship> warships = new List<Ship>(), lsts = new List<Ship>();
                 foreach (Ship s in (IList<Ship>)loc.ShipsInPort)
                 {
                     if (s.IsSunk || s.DamagePct >= 0.3 || s.Type == Ship.type.AK)
+                    {
                         continue;
+                    }
+
                     (s.Type == Ship.type.LST ? lsts : warships).Add(s);
                 }
                 foreach (List<Ship> ships in new List<Ship>[] { warships, lsts })
                 {
                     TaskForce tf = ships.Count > 0 ? oob.CreateTF(loc, null) : null;
                     if (tf == null)
+                    {
                         continue;
+                    }
+
                     IList<Ship> addList = tf;
                     foreach (Ship s in ships)
+                    {
                         addList.Add(s);
+                    }
                 }
             }
         }
@@ -344,25 +407,37 @@ namespace WPPXNA.AI
             foreach (TaskForce tf in oob.taskForces)
             {
                 if (tf.location != null && tf.NumShips > 0 && !tf.location.FreezeForces)
+                {
                     tfs.Add(tf);
+                }
             }
             tfs.Sort(delegate (TaskForce a, TaskForce b)
             {
                 if (a.IsInvasionForce != b.IsInvasionForce)
+                {
                     return a.IsInvasionForce ? 1 : -1;
+                }
+
                 return b.AIShipValue().CompareTo(a.AIShipValue());
             });
             double totalScore = 0;
             foreach (Location loc in locs)
+            {
                 totalScore += Math.Max(0, loc.AIScoreForSide(_sideToPlanFor));
+            }
+
             double forces = PotentialForcesForSide(_sideToPlanFor);
             _assigned.Clear();
 
             // Orders the side already has (the scenario's opening moves) stand.
-            foreach (TaskForce tf in tfs.FindAll(delegate (TaskForce t) { return t.Mission != ShipGroup.MissionType.None && t.destination != null; }))
+            foreach (TaskForce tf in tfs.FindAll(delegate (TaskForce t)
+            { return t.Mission != ShipGroup.MissionType.None && t.destination != null; }))
             {
                 if (tf.MissionPath == null && tf.destination != tf.location)
+                {
                     tf.MissionPath = astar.FindPath(tf.location, tf.destination, tf);
+                }
+
                 AddAssigned(tf.destination, tf);
                 tfs.Remove(tf);
             }
@@ -373,17 +448,24 @@ namespace WPPXNA.AI
                 {
                     double need = UnmetNeed(tf, loc, totalScore, forces);
                     if (need > 0 && MissionFor(tf, loc) != ShipGroup.MissionType.None)
+                    {
                         choices.Add(new KeyValuePair<double, Location>(need, loc));
+                    }
                 }
-                choices.Sort(delegate (KeyValuePair<double, Location> a, KeyValuePair<double, Location> b) { return b.Key.CompareTo(a.Key); });
+                choices.Sort(delegate (KeyValuePair<double, Location> a, KeyValuePair<double, Location> b)
+                { return b.Key.CompareTo(a.Key); });
                 bool ordered = false;
                 foreach (KeyValuePair<double, Location> choice in choices)
                 {
                     if (ordered = GiveOrder(astar, tf, choice.Value))
+                    {
                         break;
+                    }
                 }
                 if (!ordered && tf.location.side == _sideToPlanFor)
+                {
                     GiveOrder(astar, tf, tf.location);
+                }
             }
         }
 
@@ -394,13 +476,19 @@ namespace WPPXNA.AI
             if (tf.IsInvasionForce)
             {
                 if (loc.side == _sideToPlanFor)
+                {
                     return loc._FetchTransports ? 1 : 0;
+                }
+
                 return assigned > 0 ? 1 + loc.AIScoreForSide(_sideToPlanFor) : 0;
             }
             double score = Math.Max(0, loc.AIScoreForSide(_sideToPlanFor));
             double need = (totalScore > 0 ? score / totalScore * forces : 0) - assigned;
             if (loc.side == _sideToPlanFor && loc.PatrolRequired > 0)
+            {
                 need += Math.Max(0, (double)loc.RequiredPatrolSize - loc.PatrolTarget);
+            }
+
             return need;
         }
 
@@ -409,11 +497,20 @@ namespace WPPXNA.AI
         private ShipGroup.MissionType MissionFor(TaskForce tf, Location dest)
         {
             if (dest.side == _sideToPlanFor)
+            {
                 return ShipGroup.MissionType.Patrol;
+            }
+
             if (tf.DissallowOffensiveMissions)
+            {
                 return ShipGroup.MissionType.None;
+            }
+
             if (tf.IsInvasionForce)
+            {
                 return dest.InvasionAllowed && dest._aiAttempInvasion ? ShipGroup.MissionType.Invade : ShipGroup.MissionType.None;
+            }
+
             return ShipGroup.MissionType.Raid;
         }
 
@@ -427,13 +524,19 @@ namespace WPPXNA.AI
             List<IPathable> path = astar.FindPath(tf.location, dest, tf);
             PathStepType check = tf.CheckEntirePath(path, dest);
             if (check != PathStepType.Ok && check != PathStepType.NoReturn)
+            {
                 return false;
+            }
+
             ShipGroup.MissionType mission = MissionFor(tf, dest);
             tf.destination = dest;
             tf.Mission = mission;
             tf.MissionPath = path;
             if (tf.Mission != mission)
+            {
                 return false;
+            }
+
             AddAssigned(dest, tf);
             logAIWriteEvent(tf.name + " " + mission + " " + dest.name);
             return true;

@@ -70,20 +70,32 @@ namespace WPPXNA.Elements
         private static string ModelFor(sides side, type t, uint turn)
         {
             if (side == sides.Japan)
+            {
                 switch (t)
                 {
-                    case type.DiveBomber: return turn < 30 ? "Val" : "Judy";
-                    case type.TorpedoBomber: return turn < 30 ? "Kate" : "Jill";
-                    case type.LevelBomber: return "Betty";
-                    default: return "Zero";
+                    case type.DiveBomber:
+                        return turn < 30 ? "Val" : "Judy";
+                    case type.TorpedoBomber:
+                        return turn < 30 ? "Kate" : "Jill";
+                    case type.LevelBomber:
+                        return "Betty";
+                    default:
+                        return "Zero";
                 }
+            }
+
             switch (t)
             {
-                case type.LandFighter: return turn < 13 ? "P-40" : "P-38";
-                case type.CarrierFighter: return turn < 22 ? "Wildcat" : "Hellcat";
-                case type.DiveBomber: return turn < 24 ? "Dauntless" : "Helldiver";
-                case type.TorpedoBomber: return turn < 7 ? "Devastator" : "Avenger";
-                default: return "B-17";
+                case type.LandFighter:
+                    return turn < 13 ? "P-40" : "P-38";
+                case type.CarrierFighter:
+                    return turn < 22 ? "Wildcat" : "Hellcat";
+                case type.DiveBomber:
+                    return turn < 24 ? "Dauntless" : "Helldiver";
+                case type.TorpedoBomber:
+                    return turn < 7 ? "Devastator" : "Avenger";
+                default:
+                    return "B-17";
             }
         }
 
@@ -135,15 +147,33 @@ namespace WPPXNA.Elements
             base.SetAttribute(AttrName, AttrValue);
             switch (AttrName.ToLowerInvariant())
             {
-                case "type": _type = (type)Enum.Parse(typeof(type), AttrValue, true); break;
-                case "planes": _numPlanes = _numAttacking = uint.Parse(AttrValue); break;
-                case "aircraft": SetModel(AttrValue); break;
-                case "attack": _attack = uint.Parse(AttrValue); break;
-                case "defense": _defense = uint.Parse(AttrValue); break;
-                case "range": _maxRange = uint.Parse(AttrValue); break;
-                case "image": _Image = AttrValue; break;
-                case "ce": _CombatEfficiency = double.Parse(AttrValue, CultureInfo.InvariantCulture); break;
-                case "landbased": IsLandBased = bool.Parse(AttrValue); break;
+                case "type":
+                    _type = (type)Enum.Parse(typeof(type), AttrValue, true);
+                    break;
+                case "planes":
+                    _numPlanes = _numAttacking = uint.Parse(AttrValue);
+                    break;
+                case "aircraft":
+                    SetModel(AttrValue);
+                    break;
+                case "attack":
+                    _attack = uint.Parse(AttrValue);
+                    break;
+                case "defense":
+                    _defense = uint.Parse(AttrValue);
+                    break;
+                case "range":
+                    _maxRange = uint.Parse(AttrValue);
+                    break;
+                case "image":
+                    _Image = AttrValue;
+                    break;
+                case "ce":
+                    _CombatEfficiency = double.Parse(AttrValue, CultureInfo.InvariantCulture);
+                    break;
+                case "landbased":
+                    IsLandBased = bool.Parse(AttrValue);
+                    break;
             }
         }
 

@@ -20,7 +20,9 @@ namespace WPPXNA.Elements
         {
             AirSquadron sq = child as AirSquadron;
             if (sq != null)
+            {
                 _squadrons.Add(sq);
+            }
         }
     }
 }

@@ -36,10 +36,18 @@ namespace WPPXNA.Elements
             base.SetAttribute(AttrName, AttrValue);
             switch (AttrName.ToLowerInvariant())
             {
-                case "bombhits": _numBombHits = int.Parse(AttrValue); break;
-                case "torphits": _numTorpHits = int.Parse(AttrValue); break;
-                case "heavyshellhits": _HeavyShellHits = int.Parse(AttrValue); break;
-                case "mediumshellhits": _MediumShellHits = int.Parse(AttrValue); break;
+                case "bombhits":
+                    _numBombHits = int.Parse(AttrValue);
+                    break;
+                case "torphits":
+                    _numTorpHits = int.Parse(AttrValue);
+                    break;
+                case "heavyshellhits":
+                    _HeavyShellHits = int.Parse(AttrValue);
+                    break;
+                case "mediumshellhits":
+                    _MediumShellHits = int.Parse(AttrValue);
+                    break;
             }
         }
 
@@ -77,7 +85,9 @@ namespace WPPXNA.Elements
             GameNode game = GetRootAsGameNode();
             OOB oob = game != null ? game.GetOOB(_side) : null;
             if (oob != null)
+            {
                 _ship = oob.children.Find(e => e is Ship && e.name == name) as Ship;
+            }
         }
     }
 }

@@ -51,13 +51,53 @@ namespace WPPXNA.Elements
             bool ijn = ship.side == sides.Japan;
             switch (ship.Type)
             {
-                case Ship.type.CV: case Ship.type.CVL: if (ijn) bIJNCV = true; else bAlliedCV = true; break;
-                case Ship.type.BB: case Ship.type.BC: if (ijn) bIJNBB = true; else bAlliedBB = true; break;
-                case Ship.type.CA: case Ship.type.CL: if (ijn) bIJNCA = true; else bAlliedCA = true; break;
+                case Ship.type.CV:
+                case Ship.type.CVL:
+                    if (ijn)
+                    {
+                        bIJNCV = true;
+                    }
+                    else
+                    {
+                        bAlliedCV = true;
+                    }
+
+                    break;
+                case Ship.type.BB:
+                case Ship.type.BC:
+                    if (ijn)
+                    {
+                        bIJNBB = true;
+                    }
+                    else
+                    {
+                        bAlliedBB = true;
+                    }
+
+                    break;
+                case Ship.type.CA:
+                case Ship.type.CL:
+                    if (ijn)
+                    {
+                        bIJNCA = true;
+                    }
+                    else
+                    {
+                        bAlliedCA = true;
+                    }
+
+                    break;
                 case Ship.type.LST:
                     if (ship.Mission == ShipGroup.MissionType.Invade)
                     {
-                        if (ijn) bIJNInvasion = true; else bAlliedInvasion = true;
+                        if (ijn)
+                        {
+                            bIJNInvasion = true;
+                        }
+                        else
+                        {
+                            bAlliedInvasion = true;
+                        }
                     }
                     break;
             }
@@ -72,7 +112,9 @@ namespace WPPXNA.Elements
             {
                 BattleParticipant bp = e as BattleParticipant;
                 if (bp != null && bp._ship != null && bp.side == side)
+                {
                     ships.Add(bp._ship);
+                }
             }
             return ships;
         }
@@ -86,7 +128,9 @@ namespace WPPXNA.Elements
             {
                 BattleParticipant bp = e as BattleParticipant;
                 if (bp != null && bp._ship != null && bp._ship._battleLink == bp)
+                {
                     bp._ship._battleLink = null;
+                }
             }
         }
 
@@ -99,14 +143,30 @@ namespace WPPXNA.Elements
         {
             switch (i)
             {
-                case 0: bIJNCV = v; break;
-                case 1: bIJNBB = v; break;
-                case 2: bIJNCA = v; break;
-                case 3: bAlliedCV = v; break;
-                case 4: bAlliedBB = v; break;
-                case 5: bAlliedCA = v; break;
-                case 6: bIJNInvasion = v; break;
-                case 7: bAlliedInvasion = v; break;
+                case 0:
+                    bIJNCV = v;
+                    break;
+                case 1:
+                    bIJNBB = v;
+                    break;
+                case 2:
+                    bIJNCA = v;
+                    break;
+                case 3:
+                    bAlliedCV = v;
+                    break;
+                case 4:
+                    bAlliedBB = v;
+                    break;
+                case 5:
+                    bAlliedCA = v;
+                    break;
+                case 6:
+                    bIJNInvasion = v;
+                    break;
+                case 7:
+                    bAlliedInvasion = v;
+                    break;
             }
         }
 
@@ -120,15 +180,28 @@ namespace WPPXNA.Elements
             string n = AttrName.ToLowerInvariant();
             switch (n)
             {
-                case "location": _locName = AttrValue; break;
-                case "turn": _turn = uint.Parse(AttrValue); break;
-                case "victor": _victor = (sides)Enum.Parse(typeof(sides), AttrValue, true); break;
-                case "invasionsuccessful": _InvasionSuccessful = bool.Parse(AttrValue); break;
-                case "mission": _mission = (ShipGroup.MissionType)Enum.Parse(typeof(ShipGroup.MissionType), AttrValue, true); break;
+                case "location":
+                    _locName = AttrValue;
+                    break;
+                case "turn":
+                    _turn = uint.Parse(AttrValue);
+                    break;
+                case "victor":
+                    _victor = (sides)Enum.Parse(typeof(sides), AttrValue, true);
+                    break;
+                case "invasionsuccessful":
+                    _InvasionSuccessful = bool.Parse(AttrValue);
+                    break;
+                case "mission":
+                    _mission = (ShipGroup.MissionType)Enum.Parse(typeof(ShipGroup.MissionType), AttrValue, true);
+                    break;
                 default:
                     int i = Array.IndexOf(_flagNames, n);
                     if (i >= 0)
+                    {
                         SetFlag(i, bool.Parse(AttrValue));
+                    }
+
                     break;
             }
         }
@@ -145,7 +218,9 @@ namespace WPPXNA.Elements
             WriteAttributeNameValue(writer, "mission", _mission.ToString());
             bool[] flags = Flags();
             for (int i = 0; i < flags.Length; i++)
+            {
                 WriteAttributeNameValue(writer, _flagNames[i], flags[i].ToString());
+            }
         }
 
         protected override void WriteAttributes(BinaryWriter writer)
@@ -157,7 +232,9 @@ namespace WPPXNA.Elements
             writer.Write(_InvasionSuccessful);
             writer.Write((byte)_mission);
             foreach (bool f in Flags())
+            {
                 writer.Write(f);
+            }
         }
 
         protected override void ReadAttributes(BinaryReader reader)
@@ -169,7 +246,9 @@ namespace WPPXNA.Elements
             _InvasionSuccessful = reader.ReadBoolean();
             _mission = (ShipGroup.MissionType)reader.ReadByte();
             for (int i = 0; i < _flagNames.Length; i++)
+            {
                 SetFlag(i, reader.ReadBoolean());
+            }
         }
 
         /// <summary>Finds the base by name.</summary>
@@ -178,7 +257,9 @@ namespace WPPXNA.Elements
             base.PostProcess();
             GameNode game = GetRootAsGameNode();
             if (_loc == null && game != null && game.GetLocationList() != null)
+            {
                 _loc = game.GetLocationList().GetLocationByName(_locName);
+            }
         }
     }
 }

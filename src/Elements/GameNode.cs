@@ -112,8 +112,13 @@ namespace WPPXNA.Elements
         public LocationList GetLocationList()
         {
             foreach (Element e in children)
+            {
                 if (e is LocationList)
+                {
                     return (LocationList)e;
+                }
+            }
+
             return null;
         }
 
@@ -121,8 +126,13 @@ namespace WPPXNA.Elements
         public RouteList GetRouteList()
         {
             foreach (Element e in children)
+            {
                 if (e is RouteList)
+                {
                     return (RouteList)e;
+                }
+            }
+
             return null;
         }
 
@@ -130,8 +140,13 @@ namespace WPPXNA.Elements
         public OOB GetOOB(sides s)
         {
             foreach (Element e in children)
+            {
                 if (e is OOB && e.side == s)
+                {
                     return (OOB)e;
+                }
+            }
+
             return null;
         }
 
@@ -142,7 +157,9 @@ namespace WPPXNA.Elements
             {
                 OOB oob = GetOOB(s);
                 if (oob != null)
+                {
                     yield return oob;
+                }
             }
         }
 
@@ -150,7 +167,10 @@ namespace WPPXNA.Elements
         public uint NextElementID()
         {
             if (_nextElementID == 0)
+            {
                 _nextElementID = MaxID(this) + 1;
+            }
+
             return _nextElementID++;
         }
 
@@ -158,7 +178,10 @@ namespace WPPXNA.Elements
         {
             uint max = e.ID;
             foreach (Element c in e.children)
+            {
                 max = Math.Max(max, MaxID(c));
+            }
+
             return max;
         }
         #endregion
@@ -172,7 +195,10 @@ namespace WPPXNA.Elements
         public void PrepForPlay()
         {
             if (reinforcementsByTurn.Length < MaxTurnNumber + 2)
+            {
                 Array.Resize(ref reinforcementsByTurn, (int)MaxTurnNumber + 2);
+            }
+
             LocationList locList = GetLocationList();
             foreach (OOB oob in BothOOBs())
             {
@@ -180,16 +206,26 @@ namespace WPPXNA.Elements
                 {
                     Ship ship = e as Ship;
                     if (ship == null || ship.currentGroup != null || ship.IsSunk || ship.IsWithdrawn)
+                    {
                         continue;
+                    }
+
                     if (ship.Arrives > turn)
+                    {
                         AddReinforcement(ship);
+                    }
                     else
                     {
                         Location port = locList == null ? null : locList.GetLocationByName(ship.locName);
                         if (port == null || port.side != ship.side)
+                        {
                             port = DefaultPort(ship.side);
+                        }
+
                         if (port != null)
+                        {
                             ((IList<Ship>)port.ShipsInPort).Add(ship);
+                        }
                     }
                 }
             }
@@ -200,9 +236,15 @@ namespace WPPXNA.Elements
         public void AddReinforcement(Ship ship)
         {
             if (ship.Arrives >= reinforcementsByTurn.Length)
+            {
                 return;
+            }
+
             if (reinforcementsByTurn[ship.Arrives] == null)
+            {
                 reinforcementsByTurn[ship.Arrives] = new ReinforcementList { Turn = ship.Arrives };
+            }
+
             ((IList<Ship>)reinforcementsByTurn[ship.Arrives]).Add(ship);
         }
 
@@ -211,7 +253,10 @@ namespace WPPXNA.Elements
         {
             LocationList ll = GetLocationList();
             if (ll == null)
+            {
                 return null;
+            }
+
             return ll.GetLocationByName(s == sides.Japan ? "Home Islands" : "West Coast");
         }
 
@@ -224,7 +269,9 @@ namespace WPPXNA.Elements
                 {
                     Ship ship = e as Ship;
                     if (ship != null && ship.Type == Ship.type.LST && !ship.IsSunk && ship.TroopStrength == 0)
+                    {
                         ship.TroopStrength = 100;
+                    }
                 }
             }
         }
@@ -237,9 +284,13 @@ namespace WPPXNA.Elements
                 foreach (TaskForce tf in oob.taskForces.ToArray())
                 {
                     if (tf.NumShips == 0)
+                    {
                         tf.Disband();
+                    }
                     else if (tf.location == null)
+                    {
                         tf.location = DefaultPort(oob.side);
+                    }
                 }
             }
         }
@@ -264,8 +315,12 @@ namespace WPPXNA.Elements
         {
             LocationList ll = GetLocationList();
             if (ll != null)
+            {
                 foreach (Location l in ll)
+                {
                     yield return l;
+                }
+            }
         }
 
         /// <summary>The other side: Japan for the Allies, the Allies for Japan.</summary>
@@ -291,9 +346,14 @@ namespace WPPXNA.Elements
             foreach (Location l in Locations())
             {
                 if (l.OilSupply > 0 && l.PortValue > 0 && Holder(l, planned) == sides.Japan)
+                {
                     supply += (int)l.OilSupply;
+                }
+
                 if (l.OilInterdiction > 0 && Holder(l, planned) == sides.Allies)
+                {
                     interdiction += (int)l.OilInterdiction;
+                }
             }
             return Math.Max(0, supply - interdiction) - 1;
         }
@@ -303,8 +363,13 @@ namespace WPPXNA.Elements
         {
             List<string> names = new List<string>();
             foreach (Location l in Locations())
+            {
                 if (pick(l))
+                {
                     names.Add(l.name);
+                }
+            }
+
             return names;
         }
 
@@ -331,8 +396,13 @@ namespace WPPXNA.Elements
         public bool AreSeaLanesOpen(bool planned)
         {
             foreach (Location l in Locations())
+            {
                 if (l.SeaLane > 0 && Holder(l, planned) == sides.Japan)
+                {
                     return false;
+                }
+            }
+
             return true;
         }
 
@@ -349,10 +419,15 @@ namespace WPPXNA.Elements
             foreach (Location l in Locations())
             {
                 if (l.SeaLane == 0)
+                {
                     continue;
+                }
+
                 all++;
                 if (l.side == sides.Japan)
+                {
                     held++;
+                }
             }
             return all == 0 ? 0.0 : (double)held / all;
         }
@@ -361,11 +436,19 @@ namespace WPPXNA.Elements
         public uint CurrentBomberBases(bool planned)
         {
             if (turn < FirstB29Turn)
+            {
                 return 0;
+            }
+
             uint n = 0;
             foreach (Location l in Locations())
+            {
                 if (l.B29Base > 0 && Holder(l, planned) == sides.Allies)
+                {
                     n++;
+                }
+            }
+
             return n;
         }
 
@@ -386,7 +469,10 @@ namespace WPPXNA.Elements
         {
             uint bases = CurrentBomberBases(false);
             if (bases == 0 || _BombingScoreNeeded == 0)
+            {
                 return 0.0;
+            }
+
             return Math.Min(1.0, (StrategicBombingScore + 2.0 * bases) / _BombingScoreNeeded);
         }
 
@@ -394,7 +480,10 @@ namespace WPPXNA.Elements
         public double BombingCriticallityForAllies()
         {
             if (turn + 4 < FirstB29Turn)
+            {
                 return 0.0;
+            }
+
             return CurrentBomberBases(false) == 0 ? 0.5 : 0.1;
         }
 
@@ -414,9 +503,14 @@ namespace WPPXNA.Elements
             int oil = (int)OilScore + OilSupplyChange(false);
             OilScore = (uint)Math.Max(0, oil);
             if (AreSeaLanesOpen(false))
+            {
                 SeaLanesScore = 0;
+            }
             else
+            {
                 SeaLanesScore++;
+            }
+
             StrategicBombingScore += CurrentBomberBases(false);
         }
 
@@ -430,11 +524,20 @@ namespace WPPXNA.Elements
             Location home = DefaultPort(sides.Japan);
             if (OilScore == 0 || (_BombingScoreNeeded > 0 && StrategicBombingScore >= _BombingScoreNeeded)
                 || (home != null && home.side != sides.Japan))
+            {
                 return sides.Allies;
+            }
+
             if (turn >= MaxTurnNumber)
+            {
                 return sides.Japan;
+            }
+
             if (turn >= _JapaneseSurvivalVictoryTurn && rand.NextDouble() * 100 < AdjustedIJNSurvivalPct)
+            {
                 return sides.Japan;
+            }
+
             return sides.None;
         }
 
@@ -444,15 +547,39 @@ namespace WPPXNA.Elements
             {
                 StringBuilder sb = new StringBuilder();
                 if (_winner == sides.None)
+                {
                     sb.Append("The war goes on. ");
+                }
                 else
+                {
                     sb.Append(_winner == sides.Japan ? "Japan wins the war. " : "The Allies win the war. ");
+                }
+
                 Location home = DefaultPort(sides.Japan);
-                if (OilScore == 0) sb.Append("Japan's oil reserves ran out. ");
-                else sb.Append("Japan has " + OilScore + " months of oil. ");
-                if (home != null && home.side != sides.Japan) sb.Append("The Home Islands have fallen. ");
-                if (_BombingScoreNeeded > 0 && StrategicBombingScore >= _BombingScoreNeeded) sb.Append("Strategic bombing forced a surrender. ");
-                if (_winner == sides.Japan) sb.Append("Japan held out until " + DateDisplay() + ".");
+                if (OilScore == 0)
+                {
+                    sb.Append("Japan's oil reserves ran out. ");
+                }
+                else
+                {
+                    sb.Append("Japan has " + OilScore + " months of oil. ");
+                }
+
+                if (home != null && home.side != sides.Japan)
+                {
+                    sb.Append("The Home Islands have fallen. ");
+                }
+
+                if (_BombingScoreNeeded > 0 && StrategicBombingScore >= _BombingScoreNeeded)
+                {
+                    sb.Append("Strategic bombing forced a surrender. ");
+                }
+
+                if (_winner == sides.Japan)
+                {
+                    sb.Append("Japan held out until " + DateDisplay() + ".");
+                }
+
                 return sb.ToString().Trim();
             }
         }
@@ -466,7 +593,10 @@ namespace WPPXNA.Elements
         public void NetUpdateForCombatLastTurn()
         {
             foreach (Location l in Locations())
+            {
                 l.ClearActionState();
+            }
+
             CalcIJNControlVectors();
         }
 
@@ -474,21 +604,27 @@ namespace WPPXNA.Elements
         public void AddBaseToChangedHandsList(Location loc)
         {
             if (!_basesChangedHands.Contains(loc))
+            {
                 _basesChangedHands.Add(loc);
+            }
         }
 
         /// <summary>Records a sunk ship for the loss reports (once).</summary>
         public void RecordSunkenShip(Ship s)
         {
             if (!_sunkenShips.Contains(s))
+            {
                 _sunkenShips.Add(s);
+            }
         }
 
         /// <summary>Records a withdrawn ship (once).</summary>
         public void AddWithdrawnShip(Ship s)
         {
             if (!_withdrawnShips.Contains(s))
+            {
                 _withdrawnShips.Add(s);
+            }
         }
 
         /// <summary>
@@ -503,7 +639,10 @@ namespace WPPXNA.Elements
                 {
                     Ship ship = e as Ship;
                     if (ship == null || !ship.IsCarrier || !ship.IsInPort || ship.IsSunk || ship.NumAircraft >= ship.MaxAircraft)
+                    {
                         continue;
+                    }
+
                     uint missing = ship.MaxAircraft - ship.NumAircraft;
                     ship.NumDiveBombers += missing / 3;
                     ship.NumTorpBombers += missing / 3;
@@ -572,18 +711,28 @@ namespace WPPXNA.Elements
         public void UpdateControlRect(Point p)
         {
             if (IJNControlRect.Width == 0 && IJNControlRect.Height == 0)
+            {
                 IJNControlRect = new Rectangle(p.X, p.Y, 1, 1);
+            }
             else
+            {
                 IJNControlRect = Rectangle.Union(IJNControlRect, new Rectangle(p.X, p.Y, 1, 1));
+            }
         }
 
         /// <summary>Origin of each fan on the map: Tokyo and Singapore at their bases, Manchuria and China inland.</summary>
         private Point FanOrigin(ControlFan fan, Point home)
         {
             if (fan._controlLoc != null)
+            {
                 return fan._controlLoc.MapPoint;
+            }
+
             if (fan == ManchuriaFan)
+            {
                 return new Point(home.X - 110, home.Y - 70);
+            }
+
             return new Point(home.X - 240, home.Y + 40);
         }
 
@@ -596,7 +745,10 @@ namespace WPPXNA.Elements
         public void CalcIJNControlVectors()
         {
             if (TokyoFan == null)
+            {
                 CreateControlMeshList();
+            }
+
             IJNControlRect = Rectangle.Empty;
             Location home = DefaultPort(sides.Japan);
             Point homePt = home != null ? home.MapPoint : new Point(680, 220);
@@ -620,15 +772,25 @@ namespace WPPXNA.Elements
                 }
                 int best = 0;
                 for (int i = 1; i < fans.Length; i++)
+                {
                     if (Dist(origins[i], l.MapPoint) < Dist(origins[best], l.MapPoint)
                         && (fans[i]._controlLoc == null || fans[i]._controlLoc.NewSide == sides.Japan))
+                    {
                         best = i;
+                    }
+                }
+
                 float d = Dist(origins[best], l.MapPoint);
                 if (d > 1)
+                {
                     rims[best].Add(new RadialControl((float)Math.Atan2(l.MapPoint.Y - origins[best].Y, l.MapPoint.X - origins[best].X), d + ControlMargin));
+                }
             }
             for (int i = 0; i < fans.Length; i++)
+            {
                 BuildFan(fans[i], origins[i], rims[i]);
+            }
+
             IJNControlVectorSequenceNum++;
         }
 
@@ -649,10 +811,17 @@ namespace WPPXNA.Elements
                 float a = (float)(-Math.PI + k * Math.PI / 8);
                 bool covered = false;
                 foreach (RadialControl rc in rim)
+                {
                     if (Math.Abs(Math.IEEERemainder(rc._angleFromOrigin - a, 2 * Math.PI)) < Math.PI / 16)
+                    {
                         covered = true;
+                    }
+                }
+
                 if (!covered)
+                {
                     rim.Add(new RadialControl(a, ControlMargin * 2));
+                }
             }
             rim.Sort((x, y) => x._angleFromOrigin.CompareTo(y._angleFromOrigin));
             fan.AddOrigin(origin.X, origin.Y);
@@ -661,7 +830,10 @@ namespace WPPXNA.Elements
                 RadialControl a = rim[j];
                 RadialControl b = rim[(j + 1) % rim.Count];
                 if (j == rim.Count - 1)
+                {
                     b._angleFromOrigin += (float)(2 * Math.PI);
+                }
+
                 fan.VPTFromRCL(ref a, ref b);
             }
             fan.MakeIndices();
@@ -673,22 +845,70 @@ namespace WPPXNA.Elements
         public override void SetAttribute(string AttrName, string AttrValue)
         {
             base.SetAttribute(AttrName, AttrValue);
-            if (ciCompare.Compare(AttrName, "turn") == 0) turn = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "MaxTurnNumber") == 0) MaxTurnNumber = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "PlayingSide") == 0) _playingSide = (sides)Enum.Parse(typeof(sides), AttrValue, true);
-            else if (ciCompare.Compare(AttrName, "Winner") == 0) _winner = (sides)Enum.Parse(typeof(sides), AttrValue, true);
-            else if (ciCompare.Compare(AttrName, "_playType") == 0) _playType = (PlayType)Enum.Parse(typeof(PlayType), AttrValue, true);
-            else if (ciCompare.Compare(AttrName, "scenario") == 0) _scenarioFile = Boolean.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "seed") == 0) rand = new Random(Int32.Parse(AttrValue));
-            else if (ciCompare.Compare(AttrName, "OilScore") == 0) OilScore = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "SeaLanesScore") == 0) SeaLanesScore = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "StrategicBombingScore") == 0) StrategicBombingScore = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "_BombingScoreNeeded") == 0) _BombingScoreNeeded = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "_JapaneseSurvivalVictoryTurn") == 0) _JapaneseSurvivalVictoryTurn = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "_lastTurnWithBritishWithdrawls") == 0) _lastTurnWithBritishWithdrawls = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "_penaltyForSunkenBritishWithdrawals") == 0) _penaltyForSunkenBritishWithdrawals = Boolean.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "ShowRouteLines") == 0) ShowRouteLines = Boolean.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "ResolutionMode") == 0) ResolutionMode = Boolean.Parse(AttrValue);
+            if (ciCompare.Compare(AttrName, "turn") == 0)
+            {
+                turn = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "MaxTurnNumber") == 0)
+            {
+                MaxTurnNumber = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "PlayingSide") == 0)
+            {
+                _playingSide = (sides)Enum.Parse(typeof(sides), AttrValue, true);
+            }
+            else if (ciCompare.Compare(AttrName, "Winner") == 0)
+            {
+                _winner = (sides)Enum.Parse(typeof(sides), AttrValue, true);
+            }
+            else if (ciCompare.Compare(AttrName, "_playType") == 0)
+            {
+                _playType = (PlayType)Enum.Parse(typeof(PlayType), AttrValue, true);
+            }
+            else if (ciCompare.Compare(AttrName, "scenario") == 0)
+            {
+                _scenarioFile = Boolean.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "seed") == 0)
+            {
+                rand = new Random(Int32.Parse(AttrValue));
+            }
+            else if (ciCompare.Compare(AttrName, "OilScore") == 0)
+            {
+                OilScore = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "SeaLanesScore") == 0)
+            {
+                SeaLanesScore = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "StrategicBombingScore") == 0)
+            {
+                StrategicBombingScore = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "_BombingScoreNeeded") == 0)
+            {
+                _BombingScoreNeeded = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "_JapaneseSurvivalVictoryTurn") == 0)
+            {
+                _JapaneseSurvivalVictoryTurn = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "_lastTurnWithBritishWithdrawls") == 0)
+            {
+                _lastTurnWithBritishWithdrawls = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "_penaltyForSunkenBritishWithdrawals") == 0)
+            {
+                _penaltyForSunkenBritishWithdrawals = Boolean.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "ShowRouteLines") == 0)
+            {
+                ShowRouteLines = Boolean.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "ResolutionMode") == 0)
+            {
+                ResolutionMode = Boolean.Parse(AttrValue);
+            }
         }
 
         protected override void WriteAttributes(XmlWriter writer)
@@ -714,25 +934,41 @@ namespace WPPXNA.Elements
         protected override void WriteAttributes(BinaryWriter writer)
         {
             base.WriteAttributes(writer);
-            writer.Write(turn); writer.Write(MaxTurnNumber);
-            writer.Write((int)_playingSide); writer.Write((int)_winner); writer.Write((int)_playType);
+            writer.Write(turn);
+            writer.Write(MaxTurnNumber);
+            writer.Write((int)_playingSide);
+            writer.Write((int)_winner);
+            writer.Write((int)_playType);
             writer.Write(_scenarioFile);
-            writer.Write(OilScore); writer.Write(SeaLanesScore); writer.Write(StrategicBombingScore);
-            writer.Write(_BombingScoreNeeded); writer.Write(_JapaneseSurvivalVictoryTurn);
-            writer.Write(_lastTurnWithBritishWithdrawls); writer.Write(_penaltyForSunkenBritishWithdrawals);
-            writer.Write(ShowRouteLines); writer.Write(ResolutionMode);
+            writer.Write(OilScore);
+            writer.Write(SeaLanesScore);
+            writer.Write(StrategicBombingScore);
+            writer.Write(_BombingScoreNeeded);
+            writer.Write(_JapaneseSurvivalVictoryTurn);
+            writer.Write(_lastTurnWithBritishWithdrawls);
+            writer.Write(_penaltyForSunkenBritishWithdrawals);
+            writer.Write(ShowRouteLines);
+            writer.Write(ResolutionMode);
         }
 
         protected override void ReadAttributes(BinaryReader reader)
         {
             base.ReadAttributes(reader);
-            turn = reader.ReadUInt32(); MaxTurnNumber = reader.ReadUInt32();
-            _playingSide = (sides)reader.ReadInt32(); _winner = (sides)reader.ReadInt32(); _playType = (PlayType)reader.ReadInt32();
+            turn = reader.ReadUInt32();
+            MaxTurnNumber = reader.ReadUInt32();
+            _playingSide = (sides)reader.ReadInt32();
+            _winner = (sides)reader.ReadInt32();
+            _playType = (PlayType)reader.ReadInt32();
             _scenarioFile = reader.ReadBoolean();
-            OilScore = reader.ReadUInt32(); SeaLanesScore = reader.ReadUInt32(); StrategicBombingScore = reader.ReadUInt32();
-            _BombingScoreNeeded = reader.ReadUInt32(); _JapaneseSurvivalVictoryTurn = reader.ReadUInt32();
-            _lastTurnWithBritishWithdrawls = reader.ReadUInt32(); _penaltyForSunkenBritishWithdrawals = reader.ReadBoolean();
-            ShowRouteLines = reader.ReadBoolean(); ResolutionMode = reader.ReadBoolean();
+            OilScore = reader.ReadUInt32();
+            SeaLanesScore = reader.ReadUInt32();
+            StrategicBombingScore = reader.ReadUInt32();
+            _BombingScoreNeeded = reader.ReadUInt32();
+            _JapaneseSurvivalVictoryTurn = reader.ReadUInt32();
+            _lastTurnWithBritishWithdrawls = reader.ReadUInt32();
+            _penaltyForSunkenBritishWithdrawals = reader.ReadBoolean();
+            ShowRouteLines = reader.ReadBoolean();
+            ResolutionMode = reader.ReadBoolean();
         }
         #endregion
     }

@@ -42,7 +42,10 @@ namespace WPPXNA.Elements
                 while (_curStep == null || _curStep.IsComplete)
                 {
                     if (_resolutionSteps.Count == 0)
+                    {
                         return _curStep = null;
+                    }
+
                     _curStep = _resolutionSteps.Pop();
                 }
                 return _curStep;
@@ -59,10 +62,18 @@ namespace WPPXNA.Elements
         public ResolutionStep GetClientResStep(uint seqID)
         {
             if (CurStep != null && _curStep.NetSeqID == seqID)
+            {
                 return _curStep;
+            }
+
             foreach (ResolutionStep step in _resolutionSteps)
+            {
                 if (step.NetSeqID == seqID)
+                {
                     return step;
+                }
+            }
+
             return null;
         }
 
@@ -109,9 +120,15 @@ namespace WPPXNA.Elements
                 AddChild(report);
             }
             foreach (Ship s in loc.AlliedShipsPresent)
+            {
                 report.AddParticipant(s);
+            }
+
             foreach (Ship s in loc.JapaneseShipsPresent)
+            {
                 report.AddParticipant(s);
+            }
+
             return report;
         }
 
@@ -129,7 +146,10 @@ namespace WPPXNA.Elements
                 return;
             }
             if ((_playType == PlayType.local || _playType == PlayType.unspecified) && PlayingSide != sides.Both && _stratAI != null)
+            {
                 _stratAI.PlanTurn();
+            }
+
             _CombatThisTurn = false;
             _basesChangedHands.Clear();
             _curStep = null;
@@ -139,11 +159,19 @@ namespace WPPXNA.Elements
             PushResolutionStep(new WrapTurn(this));
             List<Location> actions = new List<Location>();
             foreach (Location loc in GetLocationList())
+            {
                 if (loc.HasActionThisTurn())
+                {
                     actions.Add(loc);
+                }
+            }
+
             actions.Sort((a, b) => FirstDayOfAction(b).CompareTo(FirstDayOfAction(a)));
             foreach (Location loc in actions)
+            {
                 PushResolutionStep(new PrepDay(this, loc, FirstDayOfAction(loc)));
+            }
+
             theApp.StartResolutionMode();
         }
 
@@ -165,12 +193,17 @@ namespace WPPXNA.Elements
                 {
                     Location dest = tf.destination;
                     if (dest == null || (dest == tf.location && dest.side == tf.side))
+                    {
                         continue;
+                    }
+
                     uint nm = tf.MissionPath != null ? TaskForce.PathDistance(tf.MissionPath)
                         : tf.location != null ? tf.location.GetRouteDistanceTo(dest) : 0;
                     uint days = tf.DaysToTravelDistance(nm);
                     if (days != uint.MaxValue)
+                    {
                         dest.AddTFToArrivalsForDay(tf, days > 0 ? days : 1);
+                    }
                 }
             }
         }

@@ -127,28 +127,98 @@ namespace WPPXNA.Elements
         public override void SetAttribute(string AttrName, string AttrValue)
         {
             base.SetAttribute(AttrName, AttrValue);
-            if (ciCompare.Compare(AttrName, "side") == 0) NewSide = side;
-            else if (ciCompare.Compare(AttrName, "NewSide") == 0) NewSide = (sides)Enum.Parse(typeof(sides), AttrValue, true);
-            else if (ciCompare.Compare(AttrName, "PortValue") == 0) { PortValue = UInt32.Parse(AttrValue); if (MaxPortValue < PortValue) MaxPortValue = PortValue; }
-            else if (ciCompare.Compare(AttrName, "MaxPortValue") == 0) MaxPortValue = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "IsMajorBase") == 0) IsMajorBase = Boolean.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "InvasionAllowed") == 0) InvasionAllowed = Boolean.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "OilSupply") == 0) OilSupply = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "OilInterdiction") == 0) OilInterdiction = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "SeaLane") == 0) SeaLane = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "B29Base") == 0) B29Base = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "FreezeForces") == 0) FreezeForces = Boolean.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "MapPoint") == 0) MapPoint = ParsePoint(AttrValue);
-            else if (ciCompare.Compare(AttrName, "MapNamePoint") == 0) MapNamePoint = ParsePoint(AttrValue);
-            else if (ciCompare.Compare(AttrName, "MapTFRectangle") == 0) MapTFRectangle = ParseRect(AttrValue);
-            else if (ciCompare.Compare(AttrName, "Airplanes") == 0) Airplanes = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "PatrolRequired") == 0) PatrolRequired = UInt32.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "RequiredPatrolSize") == 0) RequiredPatrolSize = Double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture);
-            else if (ciCompare.Compare(AttrName, "_aiAttempInvasion") == 0) _aiAttempInvasion = Boolean.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "_AIOptionValue1") == 0) _AIOptionValue1 = Double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture);
-            else if (ciCompare.Compare(AttrName, "_AIOptionValue2") == 0) _AIOptionValue2 = Double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture);
-            else if (ciCompare.Compare(AttrName, "RaidedThisTurn") == 0) RaidedThisTurn = Boolean.Parse(AttrValue);
-            else if (ciCompare.Compare(AttrName, "InvasionFailedThisTurn") == 0) InvasionFailedThisTurn = Boolean.Parse(AttrValue);
+            if (ciCompare.Compare(AttrName, "side") == 0)
+            {
+                NewSide = side;
+            }
+            else if (ciCompare.Compare(AttrName, "NewSide") == 0)
+            {
+                NewSide = (sides)Enum.Parse(typeof(sides), AttrValue, true);
+            }
+            else if (ciCompare.Compare(AttrName, "PortValue") == 0)
+            {
+                PortValue = UInt32.Parse(AttrValue);
+                if (MaxPortValue < PortValue)
+                {
+                    MaxPortValue = PortValue;
+                }
+            }
+            else if (ciCompare.Compare(AttrName, "MaxPortValue") == 0)
+            {
+                MaxPortValue = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "IsMajorBase") == 0)
+            {
+                IsMajorBase = Boolean.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "InvasionAllowed") == 0)
+            {
+                InvasionAllowed = Boolean.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "OilSupply") == 0)
+            {
+                OilSupply = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "OilInterdiction") == 0)
+            {
+                OilInterdiction = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "SeaLane") == 0)
+            {
+                SeaLane = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "B29Base") == 0)
+            {
+                B29Base = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "FreezeForces") == 0)
+            {
+                FreezeForces = Boolean.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "MapPoint") == 0)
+            {
+                MapPoint = ParsePoint(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "MapNamePoint") == 0)
+            {
+                MapNamePoint = ParsePoint(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "MapTFRectangle") == 0)
+            {
+                MapTFRectangle = ParseRect(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "Airplanes") == 0)
+            {
+                Airplanes = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "PatrolRequired") == 0)
+            {
+                PatrolRequired = UInt32.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "RequiredPatrolSize") == 0)
+            {
+                RequiredPatrolSize = Double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else if (ciCompare.Compare(AttrName, "_aiAttempInvasion") == 0)
+            {
+                _aiAttempInvasion = Boolean.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "_AIOptionValue1") == 0)
+            {
+                _AIOptionValue1 = Double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else if (ciCompare.Compare(AttrName, "_AIOptionValue2") == 0)
+            {
+                _AIOptionValue2 = Double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else if (ciCompare.Compare(AttrName, "RaidedThisTurn") == 0)
+            {
+                RaidedThisTurn = Boolean.Parse(AttrValue);
+            }
+            else if (ciCompare.Compare(AttrName, "InvasionFailedThisTurn") == 0)
+            {
+                InvasionFailedThisTurn = Boolean.Parse(AttrValue);
+            }
         }
 
         private static Point ParsePoint(string s)
@@ -195,34 +265,63 @@ namespace WPPXNA.Elements
         {
             base.WriteAttributes(writer);
             writer.Write((int)NewSide);
-            writer.Write(PortValue); writer.Write(MaxPortValue);
-            writer.Write(IsMajorBase); writer.Write(InvasionAllowed);
-            writer.Write(OilSupply); writer.Write(OilInterdiction); writer.Write(SeaLane); writer.Write(B29Base);
+            writer.Write(PortValue);
+            writer.Write(MaxPortValue);
+            writer.Write(IsMajorBase);
+            writer.Write(InvasionAllowed);
+            writer.Write(OilSupply);
+            writer.Write(OilInterdiction);
+            writer.Write(SeaLane);
+            writer.Write(B29Base);
             writer.Write(FreezeForces);
-            writer.Write(MapPoint.X); writer.Write(MapPoint.Y);
-            writer.Write(MapNamePoint.X); writer.Write(MapNamePoint.Y);
-            writer.Write(MapTFRectangle.X); writer.Write(MapTFRectangle.Y); writer.Write(MapTFRectangle.Width); writer.Write(MapTFRectangle.Height);
-            writer.Write(Airplanes); writer.Write(PatrolRequired); writer.Write(RequiredPatrolSize);
-            writer.Write(_aiAttempInvasion); writer.Write(_AIOptionValue1); writer.Write(_AIOptionValue2);
-            writer.Write(RaidedThisTurn); writer.Write(InvasionFailedThisTurn);
-            writer.Write(InvasionTarget); writer.Write(RaidTarget); writer.Write(PatrolTarget);
+            writer.Write(MapPoint.X);
+            writer.Write(MapPoint.Y);
+            writer.Write(MapNamePoint.X);
+            writer.Write(MapNamePoint.Y);
+            writer.Write(MapTFRectangle.X);
+            writer.Write(MapTFRectangle.Y);
+            writer.Write(MapTFRectangle.Width);
+            writer.Write(MapTFRectangle.Height);
+            writer.Write(Airplanes);
+            writer.Write(PatrolRequired);
+            writer.Write(RequiredPatrolSize);
+            writer.Write(_aiAttempInvasion);
+            writer.Write(_AIOptionValue1);
+            writer.Write(_AIOptionValue2);
+            writer.Write(RaidedThisTurn);
+            writer.Write(InvasionFailedThisTurn);
+            writer.Write(InvasionTarget);
+            writer.Write(RaidTarget);
+            writer.Write(PatrolTarget);
         }
 
         protected override void ReadAttributes(BinaryReader reader)
         {
             base.ReadAttributes(reader);
             NewSide = (sides)reader.ReadInt32();
-            PortValue = reader.ReadUInt32(); MaxPortValue = reader.ReadUInt32();
-            IsMajorBase = reader.ReadBoolean(); InvasionAllowed = reader.ReadBoolean();
-            OilSupply = reader.ReadUInt32(); OilInterdiction = reader.ReadUInt32(); SeaLane = reader.ReadUInt32(); B29Base = reader.ReadUInt32();
+            PortValue = reader.ReadUInt32();
+            MaxPortValue = reader.ReadUInt32();
+            IsMajorBase = reader.ReadBoolean();
+            InvasionAllowed = reader.ReadBoolean();
+            OilSupply = reader.ReadUInt32();
+            OilInterdiction = reader.ReadUInt32();
+            SeaLane = reader.ReadUInt32();
+            B29Base = reader.ReadUInt32();
             FreezeForces = reader.ReadBoolean();
             MapPoint = new Point(reader.ReadInt32(), reader.ReadInt32());
             MapNamePoint = new Point(reader.ReadInt32(), reader.ReadInt32());
             MapTFRectangle = new Rectangle(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
-            Airplanes = reader.ReadUInt32(); PatrolRequired = reader.ReadUInt32(); RequiredPatrolSize = reader.ReadDouble();
-            _aiAttempInvasion = reader.ReadBoolean(); _AIOptionValue1 = reader.ReadDouble(); _AIOptionValue2 = reader.ReadDouble();
-            RaidedThisTurn = reader.ReadBoolean(); InvasionFailedThisTurn = reader.ReadBoolean();
-            InvasionTarget = reader.ReadUInt32(); RaidTarget = reader.ReadUInt32(); PatrolTarget = reader.ReadUInt16();
+            Airplanes = reader.ReadUInt32();
+            PatrolRequired = reader.ReadUInt32();
+            RequiredPatrolSize = reader.ReadDouble();
+            _aiAttempInvasion = reader.ReadBoolean();
+            _AIOptionValue1 = reader.ReadDouble();
+            _AIOptionValue2 = reader.ReadDouble();
+            RaidedThisTurn = reader.ReadBoolean();
+            InvasionFailedThisTurn = reader.ReadBoolean();
+            InvasionTarget = reader.ReadUInt32();
+            RaidTarget = reader.ReadUInt32();
+            PatrolTarget = reader.ReadUInt16();
         }
 
         /// <summary>
@@ -234,17 +333,34 @@ namespace WPPXNA.Elements
         {
             base.PostProcess();
             if (MapTFRectangle.Width == 0)
+            {
                 MapTFRectangle = new Rectangle(MapPoint.X + 6, MapPoint.Y - 20, 32, 20);
+            }
+
             if (MapNamePoint == Point.Zero)
+            {
                 MapNamePoint = new Point(MapPoint.X - 20, MapPoint.Y + 6);
+            }
+
             if (MapTextRectangle.Width == 0)
+            {
                 MapTextRectangle = new Rectangle(MapNamePoint.X, MapNamePoint.Y, 8 * (name == null ? 4 : name.Length), 14);
+            }
+
             if (NewSide == sides.None)
+            {
                 NewSide = side;
+            }
+
             GameNode gn = GetRootAsGameNode();
             if (Airplanes == 0 && gn != null && gn._scenarioFile)
+            {
                 foreach (AirSquadron t in LBATemplates())
+                {
                     Airplanes += t._numPlanes;
+                }
+            }
+
             ShipsInPort.name = name + " In Port";
         }
         #endregion
@@ -270,8 +386,13 @@ namespace WPPXNA.Elements
         public uint GetRouteDistanceTo(Location loc)
         {
             foreach (SeaRouteConnection con in _routes)
+            {
                 if (con._locTo == loc)
+                {
                     return con.distance;
+                }
+            }
+
             return 0;
         }
 
@@ -279,8 +400,13 @@ namespace WPPXNA.Elements
         public bool SurroundedByFriendlyBases()
         {
             foreach (SeaRouteConnection con in _routes)
+            {
                 if (con._locTo.side != side)
+                {
                     return false;
+                }
+            }
+
             return true;
         }
         #endregion
@@ -290,7 +416,9 @@ namespace WPPXNA.Elements
         public void AddTFToListComingHere(TaskForce tf)
         {
             if (tf != null && !_tfsComingHere.Contains(tf))
+            {
                 _tfsComingHere.Add(tf);
+            }
         }
 
         /// <summary>Drops a task force from those coming here.</summary>
@@ -303,7 +431,10 @@ namespace WPPXNA.Elements
         public void AddTFToArrivalsForDay(TaskForce tf, uint day)
         {
             if (tf == null)
+            {
                 return;
+            }
+
             RemoveTFFromArrivals(tf);
             List<TaskForce> list;
             if (!_arrivals.TryGetValue(day, out list))
@@ -318,7 +449,9 @@ namespace WPPXNA.Elements
         public void RemoveTFFromArrivals(TaskForce tf)
         {
             foreach (List<TaskForce> list in _arrivals.Values)
+            {
                 list.Remove(tf);
+            }
         }
 
         /// <summary>The first day an enemy task force is scheduled to arrive; 0 when none is.</summary>
@@ -327,9 +460,16 @@ namespace WPPXNA.Elements
             get
             {
                 foreach (KeyValuePair<uint, List<TaskForce>> kv in _arrivals)
+                {
                     foreach (TaskForce tf in kv.Value)
+                    {
                         if (tf.side != side)
+                        {
                             return kv.Key;
+                        }
+                    }
+                }
+
                 return 0;
             }
         }
@@ -344,12 +484,19 @@ namespace WPPXNA.Elements
         protected void AddTFPresent(TaskForce tf)
         {
             if (tf == null || _tfsPresent.Contains(tf))
+            {
                 return;
+            }
+
             _tfsPresent.Add(tf);
             SortedShipList list = ShipsPresentForSide(tf.side);
             foreach (Ship s in (IList<Ship>)tf)
+            {
                 if (!list.Contains(s))
+                {
                     list.Add(s);
+                }
+            }
         }
 
         /// <summary>The owner's task forces based here with no other destination defend the base.</summary>
@@ -359,7 +506,9 @@ namespace WPPXNA.Elements
             {
                 TaskForce tf = sg as TaskForce;
                 if (tf != null && tf.side == side && (tf.destination == null || tf.destination == this))
+                {
                     AddTFPresent(tf);
+                }
             }
         }
 
@@ -372,7 +521,9 @@ namespace WPPXNA.Elements
             {
                 _arrivals.Remove(day);
                 foreach (TaskForce tf in list)
+                {
                     AddTFPresent(tf);
+                }
             }
             EnsureLBASquadrons();
         }
@@ -382,8 +533,13 @@ namespace WPPXNA.Elements
         {
             uint last = Math.Max(CurrentDayOfAction, DayOfFirstAction);
             foreach (uint day in new List<uint>(_arrivals.Keys))
+            {
                 if (day <= last)
+                {
                     AddArrivals(day);
+                }
+            }
+
             AddStationedTFs();
         }
 
@@ -394,7 +550,10 @@ namespace WPPXNA.Elements
         public void AddAllRemainingArrivals()
         {
             foreach (uint day in new List<uint>(_arrivals.Keys))
+            {
                 AddArrivals(day);
+            }
+
             ClearActionState();
         }
 
@@ -402,8 +561,12 @@ namespace WPPXNA.Elements
         public void ClearArrivalsThroughDay(uint day)
         {
             foreach (uint d in new List<uint>(_arrivals.Keys))
+            {
                 if (d <= day)
+                {
                     _arrivals.Remove(d);
+                }
+            }
         }
 
         /// <summary>The owner's ships in port join the defenders (an attack on the harbour).</summary>
@@ -411,8 +574,13 @@ namespace WPPXNA.Elements
         {
             SortedShipList list = ShipsPresentForSide(side);
             foreach (Ship s in (IList<Ship>)ShipsInPort)
+            {
                 if (!s.IsSunk && !list.Contains(s))
+                {
                     list.Add(s);
+                }
+            }
+
             ArrivalsContainShipsInPort = true;
         }
 
@@ -421,8 +589,14 @@ namespace WPPXNA.Elements
         {
             foreach (TaskForce tf in _tfsPresent)
             {
-                if (tf.side == sides.Allies) allied.Add(tf.ID);
-                else if (tf.side == sides.Japan) jap.Add(tf.ID);
+                if (tf.side == sides.Allies)
+                {
+                    allied.Add(tf.ID);
+                }
+                else if (tf.side == sides.Japan)
+                {
+                    jap.Add(tf.ID);
+                }
             }
         }
 
@@ -431,16 +605,26 @@ namespace WPPXNA.Elements
         {
             GameNode gn = GetRootAsGameNode();
             if (gn == null)
+            {
                 return;
+            }
+
             foreach (sides s in new sides[] { sides.Allies, sides.Japan })
             {
                 OOB oob = gn.GetOOB(s);
                 List<uint> ids = s == sides.Allies ? allied : jap;
                 if (oob == null || ids == null)
+                {
                     continue;
+                }
+
                 foreach (TaskForce tf in oob.taskForces)
+                {
                     if (ids.Contains(tf.ID))
+                    {
                         AddTFPresent(tf);
+                    }
+                }
             }
         }
 
@@ -470,8 +654,16 @@ namespace WPPXNA.Elements
 
         public SortedShipList ShipsPresentForSide(sides s)
         {
-            if (s == sides.Allies) return AlliedShipsPresent;
-            if (s == sides.Japan) return JapaneseShipsPresent;
+            if (s == sides.Allies)
+            {
+                return AlliedShipsPresent;
+            }
+
+            if (s == sides.Japan)
+            {
+                return JapaneseShipsPresent;
+            }
+
             return new SortedShipList();
         }
 
@@ -487,9 +679,15 @@ namespace WPPXNA.Elements
             foreach (Ship s in ships)
             {
                 if (s.IsSunk)
+                {
                     continue;
+                }
+
                 if (s.IsFunctionalCarrier && !s.IsInPort)
+                {
                     return ForcesPresent.CBA;
+                }
+
                 fp = ForcesPresent.Surface;
             }
             return fp;
@@ -506,7 +704,10 @@ namespace WPPXNA.Elements
         {
             ForcesPresent fp = ShipForces(ShipsPresentForSide(side));
             if (fp == ForcesPresent.none && (Airplanes > 0 || LBASquadronsForSide(side).Count > 0))
+            {
                 fp = ForcesPresent.LBAOnly;
+            }
+
             return fp;
         }
 
@@ -520,8 +721,13 @@ namespace WPPXNA.Elements
         public bool InvadingTFPresent()
         {
             foreach (TaskForce tf in _tfsPresent)
+            {
                 if (tf.side != side && tf.Mission == ShipGroup.MissionType.Invade && tf.NumShips > 0)
+                {
                     return true;
+                }
+            }
+
             return false;
         }
 
@@ -529,8 +735,12 @@ namespace WPPXNA.Elements
         public void ConvertInvadingTFToRaiding()
         {
             foreach (TaskForce tf in _tfsPresent)
+            {
                 if (tf.side != side && tf.Mission == ShipGroup.MissionType.Invade)
+                {
                     tf.Mission = ShipGroup.MissionType.Raid;
+                }
+            }
         }
 
         /// <summary>The AI value of a force; ships at 60% damage or more count half.</summary>
@@ -538,8 +748,13 @@ namespace WPPXNA.Elements
         {
             double ret = 0;
             foreach (Ship s in force)
+            {
                 if (!s.IsSunk)
+                {
                     ret += s.DamagePct < 0.6 ? s.AIValue : s.AIValue / 2.0;
+                }
+            }
+
             return ret;
         }
 
@@ -549,7 +764,10 @@ namespace WPPXNA.Elements
             double mine = ForceValue(ShipsPresentForSide(s));
             double theirs = ForceValue(ShipsPresentForSide(GameNode.Enemy(s)));
             if (theirs <= 0)
+            {
                 return mine > 0 ? 10.0 : 1.0;
+            }
+
             return mine / theirs;
         }
         #endregion
@@ -577,24 +795,51 @@ namespace WPPXNA.Elements
                 return;
             }
             if (_bUpdatedDistanceThisDay)
+            {
                 return;
+            }
+
             _bUpdatedDistanceThisDay = true;
             if (AttackerActionDecision == ActionDecision.close)
+            {
                 CurrentDistanceOfAttackers -= Math.Min(DailyMove, CurrentDistanceOfAttackers);
+            }
             else if (AttackerActionDecision == ActionDecision.withdraw)
+            {
                 CurrentDistanceOfAttackers += DailyMove;
+            }
+
             if (DefenderActionDecision == ActionDecision.close)
+            {
                 CurrentDistanceOfDefenders = Math.Min(CurrentDistanceOfAttackers, CurrentDistanceOfDefenders + DailyMove);
+            }
             else if (DefenderActionDecision == ActionDecision.withdraw)
+            {
                 CurrentDistanceOfDefenders = 0;
+            }
+
             if (CurrentDistanceOfDefenders > CurrentDistanceOfAttackers)
+            {
                 CurrentDistanceOfDefenders = CurrentDistanceOfAttackers;
+            }
         }
 
         /// <summary>One fewer invasion aimed here (not below 0).</summary>
-        public void DecrementInvasionTarget() { if (InvasionTarget > 0) InvasionTarget--; }
+        public void DecrementInvasionTarget()
+        {
+            if (InvasionTarget > 0)
+            {
+                InvasionTarget--;
+            }
+        }
         /// <summary>One fewer raid aimed here (not below 0).</summary>
-        public void DecrementRaidTarget() { if (RaidTarget > 0) RaidTarget--; }
+        public void DecrementRaidTarget()
+        {
+            if (RaidTarget > 0)
+            {
+                RaidTarget--;
+            }
+        }
 
         /// <summary>The invaders took the base: it goes to the other side when the turn wraps.</summary>
         public void ChangeSidesAfterRound()
@@ -612,8 +857,13 @@ namespace WPPXNA.Elements
             GameNode gn = GetRootAsGameNode();
             uint dmg = 0;
             foreach (Ship s in AttackingShipsPresent())
+            {
                 if (!s.IsSunk && s.IsLineOfBattleType)
+                {
                     dmg += (uint)(10 * (gn != null ? gn.BellCurve2Dice() : 0.5) * s.CombatEfficiency);
+                }
+            }
+
             TakeBombardment(dmg);
             return dmg;
         }
@@ -657,8 +907,12 @@ namespace WPPXNA.Elements
         public IEnumerable<AirSquadron> LBATemplates()
         {
             foreach (Element e in children)
+            {
                 if (e is AirSquadron)
+                {
                     yield return (AirSquadron)e;
+                }
+            }
         }
 
         /// <summary>
@@ -672,22 +926,31 @@ namespace WPPXNA.Elements
             IList<AirSquadron> list = LBASquadronsForSide(side);
             GameNode gn = GetRootAsGameNode();
             if (list.Count > 0 || Airplanes == 0 || gn == null || side == sides.None)
+            {
                 return;
+            }
+
             nationality nat = side == sides.Japan ? nationality.IJN : nationality.USN;
             List<AirSquadron> templates = new List<AirSquadron>();
             uint total = 0;
             foreach (AirSquadron t in LBATemplates())
+            {
                 if (t.side == side && t._numPlanes > 0)
                 {
                     templates.Add(t);
                     total += t._numPlanes;
                 }
+            }
+
             if (templates.Count == 0)
             {
                 uint fighters = (Airplanes + 1) / 2;
                 list.Add(new AirSquadron(gn, side, nat, gn.turn, AirSquadron.type.LandFighter, fighters));
                 if (Airplanes > fighters)
+                {
                     list.Add(new AirSquadron(gn, side, nat, gn.turn, AirSquadron.type.LevelBomber, Airplanes - fighters));
+                }
+
                 return;
             }
             uint left = Airplanes;
@@ -696,7 +959,10 @@ namespace WPPXNA.Elements
                 AirSquadron t = templates[i];
                 uint share = i == templates.Count - 1 ? left : Math.Min(left, (uint)((ulong)Airplanes * t._numPlanes / total));
                 if (share == 0)
+                {
                     continue;
+                }
+
                 left -= share;
                 AirSquadron sq = new AirSquadron(gn, side, t.Nationality == nationality.None ? nat : t.Nationality, gn.turn, t._type, share);
                 sq._Name = t._Name;
@@ -715,8 +981,13 @@ namespace WPPXNA.Elements
             EnsureLBASquadrons();
             double range = 0;
             foreach (AirSquadron sq in LBASquadronsForSide(side))
+            {
                 if (!sq.IsFighter && sq._numPlanes > 0)
+                {
                     range = Math.Max(range, (double)sq._maxRange);
+                }
+            }
+
             return range;
         }
 
@@ -724,7 +995,10 @@ namespace WPPXNA.Elements
         public bool LBAStrike(uint day)
         {
             if (AttackingShipsPresent().Count == 0)
+            {
                 return false;
+            }
+
             return LBARange() >= ProjectedDistanceOfActionFromBase;
         }
 
@@ -742,10 +1016,15 @@ namespace WPPXNA.Elements
                 foreach (TaskForce tf in oob.taskForces)
                 {
                     if (tf.NumShips == 0 || _tfsPresent.Contains(tf) || tf.destination == this || tf.destination == null)
+                    {
                         continue;
+                    }
+
                     Location from = tf.location;
                     if (from == this || (from != null && from.GetRouteDistanceTo(this) > 0))
+                    {
                         choices.Add(tf);
+                    }
                 }
             }
             _reactionChioces = choices;
@@ -755,7 +1034,10 @@ namespace WPPXNA.Elements
         public bool ReactionPossible()
         {
             foreach (ShipGroup sg in _reactionChioces)
+            {
                 return true;
+            }
+
             return false;
         }
         #endregion
@@ -765,14 +1047,18 @@ namespace WPPXNA.Elements
         public void RepairShipsInPort()
         {
             foreach (Ship s in (IList<Ship>)ShipsInPort)
+            {
                 s.Repair(PortValue);
+            }
         }
 
         /// <summary>The owner rebuilds a tenth of the scenario port value each turn (at least 1).</summary>
         public void RepairPort(GameNode gn)
         {
             if (PortValue < MaxPortValue)
+            {
                 PortValue = Math.Min(MaxPortValue, PortValue + Math.Max(1, MaxPortValue / 10));
+            }
         }
 
         /// <summary>
@@ -782,12 +1068,17 @@ namespace WPPXNA.Elements
         public void ExpandLBA()
         {
             foreach (AirSquadron sq in LBASquadronsForSide(side))
+            {
                 Airplanes += sq._numPlanes;
+            }
+
             AlliedLBASquadronsPresent.Clear();
             JapaneseLBASquadronsPresent.Clear();
             uint capacity = 2 * PortValue;
             if (Airplanes < capacity)
+            {
                 Airplanes = Math.Min(capacity, Airplanes + 10 + PortValue / 10);
+            }
         }
         #endregion
 
@@ -795,8 +1086,14 @@ namespace WPPXNA.Elements
         /// <summary>The owner's score is its defence score, any other side's its attack score.</summary>
         public void AddAIScore(sides s, double value)
         {
-            if (s == side) _DefendScore += value;
-            else _AttackScore += value;
+            if (s == side)
+            {
+                _DefendScore += value;
+            }
+            else
+            {
+                _AttackScore += value;
+            }
         }
 
         /// <summary>The AI score of the base for a side: defence for its owner, attack for the other.</summary>
@@ -858,7 +1155,10 @@ namespace WPPXNA.Elements
         {
             GameNode gn = GetRootAsGameNode();
             if (gn == null || gn.theApp == null || MapTextNode == null)
+            {
                 return;
+            }
+
             WPP app = gn.theApp;
             SpriteFont font = app.SmallFont;
             Vector2 size = font != null && name != null ? font.MeasureString(name) : new Vector2(40, 12);
@@ -879,7 +1179,10 @@ namespace WPPXNA.Elements
         public void SetMapBaseSizeBar()
         {
             if (MapSizeNode == null)
+            {
                 return;
+            }
+
             Rectangle r = MapSizeNode.DispRect;
             MapSizeNode.DispRect = new Rectangle(r.X, r.Y, (int)(50 * Math.Min(PortValue, 100u) / 100), r.Height);
         }
@@ -897,10 +1200,15 @@ namespace WPPXNA.Elements
             {
                 TaskForce tf = sg as TaskForce;
                 if (tf == null || tf.NumShips == 0)
+                {
                     continue;
+                }
+
                 lst |= tf.NumLST > 0;
                 if (best == null || tf.NumCarriers > best.NumCarriers || (best.NumCarriers == 0 && tf.NumBB + tf.NumCA > best.NumBB + best.NumCA))
+                {
                     best = tf;
+                }
             }
             if (TFDisplay != null)
             {
@@ -908,15 +1216,29 @@ namespace WPPXNA.Elements
                 if (best != null)
                 {
                     bool jap = best.side == sides.Japan;
-                    if (best.NumCarriers > 0) TFDisplay.Picture = jap ? IJNCTF : AlliedCTF;
-                    else if (best.NumBB + best.NumCA > 0) TFDisplay.Picture = jap ? IJNSTF : AlliedSTF;
-                    else TFDisplay.Picture = jap ? IJNTT : AlliedTT;
+                    if (best.NumCarriers > 0)
+                    {
+                        TFDisplay.Picture = jap ? IJNCTF : AlliedCTF;
+                    }
+                    else if (best.NumBB + best.NumCA > 0)
+                    {
+                        TFDisplay.Picture = jap ? IJNSTF : AlliedSTF;
+                    }
+                    else
+                    {
+                        TFDisplay.Picture = jap ? IJNTT : AlliedTT;
+                    }
                 }
             }
             if (LSTDisplay != null)
+            {
                 LSTDisplay.IsVisible = lst;
+            }
+
             if (AnchorIcon != null)
+            {
                 AnchorIcon.IsVisible = ShipsInPort.NumShips > 0;
+            }
         }
 
         /// <summary>
@@ -926,12 +1248,28 @@ namespace WPPXNA.Elements
         public void UpdateTargetDisplays()
         {
             if (MapTargetNode == null)
+            {
                 return;
+            }
+
             PictureSprite sprite = null;
-            if (InvasionTarget > 0) sprite = InvasionAnim;
-            else if (RaidTarget > 0) sprite = RaidAnim;
-            else if (PatrolRequired > 0) sprite = PatrolTarget >= RequiredPatrolSize && PatrolTarget > 0 ? PatrolCompleteAnim : PatrolRequiredAnim;
-            else if (PatrolTarget > 0) sprite = PatrolAnim;
+            if (InvasionTarget > 0)
+            {
+                sprite = InvasionAnim;
+            }
+            else if (RaidTarget > 0)
+            {
+                sprite = RaidAnim;
+            }
+            else if (PatrolRequired > 0)
+            {
+                sprite = PatrolTarget >= RequiredPatrolSize && PatrolTarget > 0 ? PatrolCompleteAnim : PatrolRequiredAnim;
+            }
+            else if (PatrolTarget > 0)
+            {
+                sprite = PatrolAnim;
+            }
+
             MapTargetNode.PictureSprite = sprite;
             MapTargetNode.IsVisible = sprite != null;
             if (MapTargetUndernode != null)

@@ -27,15 +27,23 @@ namespace WPPXNA.Elements
         public static NavalGun Find(Element root, string gunName)
         {
             if (root == null || string.IsNullOrEmpty(gunName))
+            {
                 return null;
+            }
+
             foreach (Element e in root.children)
             {
                 NavalGun g = e as NavalGun;
                 if (g != null && ciCompare.Compare(g.name, gunName) == 0)
+                {
                     return g;
+                }
+
                 g = Find(e, gunName);
                 if (g != null)
+                {
                     return g;
+                }
             }
             return null;
         }
@@ -46,11 +54,21 @@ namespace WPPXNA.Elements
             base.SetAttribute(AttrName, AttrValue);
             switch (AttrName.ToLowerInvariant())
             {
-                case "rof": ROF = uint.Parse(AttrValue); break;
-                case "damage": Damage = uint.Parse(AttrValue); break;
-                case "penat5k": PenAt5k = double.Parse(AttrValue, CultureInfo.InvariantCulture); break;
-                case "penat15k": PenAt15k = double.Parse(AttrValue, CultureInfo.InvariantCulture); break;
-                case "penat25k": PenAt25k = double.Parse(AttrValue, CultureInfo.InvariantCulture); break;
+                case "rof":
+                    ROF = uint.Parse(AttrValue);
+                    break;
+                case "damage":
+                    Damage = uint.Parse(AttrValue);
+                    break;
+                case "penat5k":
+                    PenAt5k = double.Parse(AttrValue, CultureInfo.InvariantCulture);
+                    break;
+                case "penat15k":
+                    PenAt15k = double.Parse(AttrValue, CultureInfo.InvariantCulture);
+                    break;
+                case "penat25k":
+                    PenAt25k = double.Parse(AttrValue, CultureInfo.InvariantCulture);
+                    break;
             }
         }
 

@@ -27,7 +27,9 @@ namespace WPPXNA.Elements
             base.AddChild(child);
             TaskForce tf = child as TaskForce;
             if (tf != null && !taskForces.Contains(tf))
+            {
                 taskForces.Add(tf);
+            }
         }
 
         public override void RemoveChild(Element child)
@@ -35,7 +37,9 @@ namespace WPPXNA.Elements
             base.RemoveChild(child);
             TaskForce tf = child as TaskForce;
             if (tf != null)
+            {
                 taskForces.Remove(tf);
+            }
         }
 
         /// <summary>A new empty task force of this side at loc heading for dest, named "TF n" with the lowest free n.</summary>
@@ -45,12 +49,18 @@ namespace WPPXNA.Elements
             tf.side = side;
             int n = 1;
             while (children.Exists(e => e is TaskForce && e.name == "TF " + n))
+            {
                 n++;
+            }
+
             tf.name = "TF " + n;
             tf.DissallowOffensiveMissions = DissallowOffensiveMissions;
             GameNode gn = GetRootAsGameNode();
             if (gn != null)
+            {
                 tf.ID = gn.NextElementID();
+            }
+
             AddChild(tf);
             tf.location = loc;
             tf.destination = dest;
@@ -64,16 +74,25 @@ namespace WPPXNA.Elements
             s.SetAttribute("type", t.ToString());
             s.SetAttribute("arrives", turn.ToString());
             if (!string.IsNullOrEmpty(port))
+            {
                 s.SetAttribute("port", port);
+            }
+
             s.side = side;
             s.Nationality = side == sides.Japan ? nationality.IJN : nationality.USN;
             GameNode gn = GetRootAsGameNode();
             if (gn != null)
+            {
                 s.ID = gn.NextElementID();
+            }
+
             AddChild(s);
             s.PostProcess();
             if (gn != null)
+            {
                 gn.AddReinforcement(s);
+            }
+
             return s;
         }
 
@@ -95,7 +114,9 @@ namespace WPPXNA.Elements
         {
             Ship s = AddFutureShip(Ship.type.LST, "", turn);
             if (!string.IsNullOrEmpty(name))
+            {
                 s.name = name;
+            }
         }
 
         /// <summary>
@@ -113,7 +134,9 @@ namespace WPPXNA.Elements
             {
                 Ship s = e as Ship;
                 if (s != null && s.IsInPlay(turn) && s.Type != Ship.type.LST && s.Type != Ship.type.AK)
+                {
                     total += s.AIValue;
+                }
             }
             RequiredPatrolValue = Math.Max(cruiser.AIValue, total / 10);
         }
@@ -122,7 +145,9 @@ namespace WPPXNA.Elements
         {
             base.SetAttribute(AttrName, AttrValue);
             if (ciCompare.Compare(AttrName, "DissallowOffensiveMissions") == 0)
+            {
                 DissallowOffensiveMissions = Boolean.Parse(AttrValue);
+            }
         }
 
         protected override void WriteAttributes(XmlWriter writer)

@@ -76,7 +76,9 @@ namespace WPPXNA.Elements
             {
                 _type = value;
                 if (_type == type.LST && TroopStrength == 0)
+                {
                     TroopStrength = 100;
+                }
             }
         }
 
@@ -159,7 +161,10 @@ namespace WPPXNA.Elements
         public void FinalizeName()
         {
             if (!string.IsNullOrEmpty(name))
+            {
                 return;
+            }
+
             for (int n = 1; ; n++)
             {
                 string candidate = _type + " " + n;
@@ -231,11 +236,16 @@ namespace WPPXNA.Elements
         public void Repair(uint portValue)
         {
             if (IsSunk)
+            {
                 return;
+            }
+
             _damage -= Math.Min(_damage, DamageCapacity * portValue / 200);
             CombatEfficiency = Math.Min(1.0, 0.5 + portValue / 200.0);
             if (_type == type.LST)
+            {
                 TroopStrength = 100;
+            }
         }
 
         private void SinkAircraft()
@@ -271,16 +281,42 @@ namespace WPPXNA.Elements
             string n = AttrName.ToLowerInvariant();
             switch (n)
             {
-                case "type": Type = (type)Enum.Parse(typeof(type), AttrValue, true); break;
-                case "port": locName = AttrValue; break;
-                case "maingun": _mainGunName = AttrValue; break;
-                case "secgun": _secGunName = AttrValue; break;
-                case "armor": _armor = double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture); break;
-                case "ce": CombatEfficiency = double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture); break;
-                case "starawarded": _battleStarAwardedThisTurn = bool.Parse(AttrValue); break;
-                case "arrives": case "tonnage": case "speed": case "capacity": case "mainguns": case "secguns":
-                case "fighters": case "divebombers": case "torpbombers": case "maxaircraft": case "troops":
-                case "damage": case "turnsunk": case "withdrawn": case "stars":
+                case "type":
+                    Type = (type)Enum.Parse(typeof(type), AttrValue, true);
+                    break;
+                case "port":
+                    locName = AttrValue;
+                    break;
+                case "maingun":
+                    _mainGunName = AttrValue;
+                    break;
+                case "secgun":
+                    _secGunName = AttrValue;
+                    break;
+                case "armor":
+                    _armor = double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                case "ce":
+                    CombatEfficiency = double.Parse(AttrValue, System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                case "starawarded":
+                    _battleStarAwardedThisTurn = bool.Parse(AttrValue);
+                    break;
+                case "arrives":
+                case "tonnage":
+                case "speed":
+                case "capacity":
+                case "mainguns":
+                case "secguns":
+                case "fighters":
+                case "divebombers":
+                case "torpbombers":
+                case "maxaircraft":
+                case "troops":
+                case "damage":
+                case "turnsunk":
+                case "withdrawn":
+                case "stars":
                     SetNumber(n, uint.Parse(AttrValue));
                     break;
             }
@@ -290,21 +326,51 @@ namespace WPPXNA.Elements
         {
             switch (n)
             {
-                case "arrives": Arrives = v; break;
-                case "tonnage": _tonnage = v; break;
-                case "speed": _maxSpeed = v; break;
-                case "capacity": _capacity = v; break;
-                case "mainguns": NumMainGuns = v; break;
-                case "secguns": NumSecGuns = v; break;
-                case "fighters": NumFighters = v; break;
-                case "divebombers": NumDiveBombers = v; break;
-                case "torpbombers": NumTorpBombers = v; break;
-                case "maxaircraft": _maxAircraft = v; break;
-                case "troops": TroopStrength = v; break;
-                case "damage": _damage = v; break;
-                case "turnsunk": TurnSunk = v; break;
-                case "withdrawn": TurnWithdrawnFromTheater = v; break;
-                case "stars": _battleStars = v; break;
+                case "arrives":
+                    Arrives = v;
+                    break;
+                case "tonnage":
+                    _tonnage = v;
+                    break;
+                case "speed":
+                    _maxSpeed = v;
+                    break;
+                case "capacity":
+                    _capacity = v;
+                    break;
+                case "mainguns":
+                    NumMainGuns = v;
+                    break;
+                case "secguns":
+                    NumSecGuns = v;
+                    break;
+                case "fighters":
+                    NumFighters = v;
+                    break;
+                case "divebombers":
+                    NumDiveBombers = v;
+                    break;
+                case "torpbombers":
+                    NumTorpBombers = v;
+                    break;
+                case "maxaircraft":
+                    _maxAircraft = v;
+                    break;
+                case "troops":
+                    TroopStrength = v;
+                    break;
+                case "damage":
+                    _damage = v;
+                    break;
+                case "turnsunk":
+                    TurnSunk = v;
+                    break;
+                case "withdrawn":
+                    TurnWithdrawnFromTheater = v;
+                    break;
+                case "stars":
+                    _battleStars = v;
+                    break;
             }
         }
 
@@ -326,7 +392,9 @@ namespace WPPXNA.Elements
             WriteAttributeNameValue(writer, "starawarded", _battleStarAwardedThisTurn.ToString());
             uint[] v = Numbers();
             for (int i = 0; i < _numberNames.Length; i++)
+            {
                 WriteAttributeNameValue(writer, _numberNames[i], v[i].ToString());
+            }
         }
 
         private static readonly string[] _numberNames = { "arrives", "tonnage", "speed", "capacity", "mainguns", "secguns",
@@ -350,7 +418,9 @@ namespace WPPXNA.Elements
             writer.Write(_battleStarAwardedThisTurn);
             writer.Write(_pendingDamage);
             foreach (uint v in Numbers())
+            {
                 writer.Write(v);
+            }
         }
 
         protected override void ReadAttributes(BinaryReader reader)
@@ -365,7 +435,9 @@ namespace WPPXNA.Elements
             _battleStarAwardedThisTurn = reader.ReadBoolean();
             _pendingDamage = reader.ReadUInt32();
             foreach (string n in _numberNames)
+            {
                 SetNumber(n, reader.ReadUInt32());
+            }
         }
 
         private static string NullIfEmpty(string s)
@@ -384,8 +456,10 @@ namespace WPPXNA.Elements
             _mainGun = NavalGun.Find(root, _mainGunName);
             _secGun = NavalGun.Find(root, _secGunName);
             if (_side == sides.None)
+            {
                 _side = Parent != null && Parent._side != sides.None ? Parent._side
                     : (_nationality == nationality.IJN ? sides.Japan : sides.Allies);
+            }
         }
 
         /// <summary>Leaves the group the ship is in.</summary>
@@ -393,7 +467,9 @@ namespace WPPXNA.Elements
         {
             base.DisconnectFromTree();
             if (currentGroup != null)
+            {
                 ((System.Collections.Generic.IList<Ship>)currentGroup).Remove(this);
+            }
         }
 
         #endregion

@@ -53,12 +53,18 @@ namespace WPPXNA.Elements
         {
             Location dest = destination;
             if (Mission == MissionType.None || dest == null)
+            {
                 return bAbbreviate ? "None" : "No mission";
+            }
+
             switch (Mission)
             {
-                case MissionType.Raid: return (bAbbreviate ? "Raid " : "Raid on ") + dest.name;
-                case MissionType.Invade: return (bAbbreviate ? "Invade " : "Invasion of ") + dest.name;
-                default: return (bAbbreviate ? "Patrol " : "Patrol at ") + dest.name;
+                case MissionType.Raid:
+                    return (bAbbreviate ? "Raid " : "Raid on ") + dest.name;
+                case MissionType.Invade:
+                    return (bAbbreviate ? "Invade " : "Invasion of ") + dest.name;
+                default:
+                    return (bAbbreviate ? "Patrol " : "Patrol at ") + dest.name;
             }
         }
 
@@ -77,8 +83,12 @@ namespace WPPXNA.Elements
                 {
                     double ce = CalcCombatEfficiency(0, value);
                     foreach (Ship s in ships)
+                    {
                         if (!s.IsSunk)
+                        {
                             s.CombatEfficiency = ce;
+                        }
+                    }
                 }
             }
         }
@@ -90,8 +100,13 @@ namespace WPPXNA.Elements
         {
             uint speed = UInt32.MaxValue;
             foreach (Ship s in ships)
+            {
                 if (!s.IsSunk)
+                {
                     speed = Math.Min(speed, s.FunctionalSpeed);
+                }
+            }
+
             return speed;
         }
 
@@ -100,7 +115,10 @@ namespace WPPXNA.Elements
         {
             uint speed = CruiseSpeed();
             if (speed == UInt32.MaxValue || speed == 0)
+            {
                 return UInt32.MaxValue;
+            }
+
             uint perDay = speed * 24;
             return (nm + perDay - 1) / perDay;
         }
@@ -116,7 +134,10 @@ namespace WPPXNA.Elements
         {
             uint nm = 0;
             for (int i = 1; i < path.Count; i++)
+            {
                 nm += ((Location)path[i - 1]).GetRouteDistanceTo((Location)path[i]);
+            }
+
             return nm;
         }
 
@@ -179,13 +200,20 @@ namespace WPPXNA.Elements
         public void ReturnToBase()
         {
             if (_dest != null && _dest.side == side && !IsWithdrawing)
+            {
                 location = _dest;
+            }
+
             _missionPath = null;
             _allowThroughEnemyBase = false;
             double ce = BaseEfficiency(location);
             foreach (Ship s in ships)
+            {
                 if (!s.IsSunk)
+                {
                     s.CombatEfficiency = ce;
+                }
+            }
         }
 
         /// <summary>
@@ -198,10 +226,15 @@ namespace WPPXNA.Elements
             foreach (Ship s in new List<Ship>(ships))
             {
                 if (s.IsSunk)
+                {
                     continue;
+                }
+
                 Location port = ports.Find(l => LocationPanel.CanBaseShip(l, s));
                 if (port != null)
+                {
                     ((IList<Ship>)port.ShipsInPort).Add(s);
+                }
             }
         }
 
@@ -211,22 +244,35 @@ namespace WPPXNA.Elements
             Dictionary<Location, uint> dist = new Dictionary<Location, uint>();
             List<Location> done = new List<Location>();
             if (location != null)
+            {
                 dist[location] = 0;
+            }
+
             while (true)
             {
                 Location next = null;
                 foreach (KeyValuePair<Location, uint> kv in dist)
+                {
                     if (!done.Contains(kv.Key) && (next == null || kv.Value < dist[next]))
+                    {
                         next = kv.Key;
+                    }
+                }
+
                 if (next == null)
+                {
                     break;
+                }
+
                 done.Add(next);
                 foreach (Location.SeaRouteConnection con in next.ConnectedBases)
                 {
                     uint d = dist[next] + con.distance;
                     uint old;
                     if (!dist.TryGetValue(con._locTo, out old) || d < old)
+                    {
                         dist[con._locTo] = d;
+                    }
                 }
             }
             return done.FindAll(l => l.side == side);
@@ -241,16 +287,22 @@ namespace WPPXNA.Elements
             foreach (Ship s in new List<Ship>(ships))
             {
                 if (!s.IsSunk && location != null)
+                {
                     ((IList<Ship>)location.ShipsInPort).Add(s);
+                }
                 else
+                {
                     ((IList<Ship>)this).Remove(s);
+                }
             }
             destination = null;
             mission = MissionType.None;
             _missionPath = null;
             location = null;
             if (Parent != null)
+            {
                 Parent.RemoveChild(this);
+            }
         }
 
         #endregion
@@ -266,12 +318,24 @@ namespace WPPXNA.Elements
             base.SetAttribute(AttrName, AttrValue);
             switch (AttrName.ToLowerInvariant())
             {
-                case "location": locName = AttrValue; break;
-                case "destination": destName = AttrValue; break;
-                case "mission": _loadedMission = (MissionType)Enum.Parse(typeof(MissionType), AttrValue, true); break;
-                case "ships": _shipNames.AddRange(AttrValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries)); break;
-                case "dissallowoffensivemissions": DissallowOffensiveMissions = bool.Parse(AttrValue); break;
-                case "assigned": _loadedAssigned = bool.Parse(AttrValue); break;
+                case "location":
+                    locName = AttrValue;
+                    break;
+                case "destination":
+                    destName = AttrValue;
+                    break;
+                case "mission":
+                    _loadedMission = (MissionType)Enum.Parse(typeof(MissionType), AttrValue, true);
+                    break;
+                case "ships":
+                    _shipNames.AddRange(AttrValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+                    break;
+                case "dissallowoffensivemissions":
+                    DissallowOffensiveMissions = bool.Parse(AttrValue);
+                    break;
+                case "assigned":
+                    _loadedAssigned = bool.Parse(AttrValue);
+                    break;
             }
         }
 
@@ -285,7 +349,10 @@ namespace WPPXNA.Elements
             WriteAttributeNameValue(writer, "mission", mission.ToString());
             List<string> names = new List<string>();
             foreach (Ship s in ships)
+            {
                 names.Add(s.name);
+            }
+
             WriteAttributeNameValue(writer, "ships", string.Join(";", names.ToArray()));
             WriteAttributeNameValue(writer, "DissallowOffensiveMissions", DissallowOffensiveMissions.ToString());
             WriteAttributeNameValue(writer, "assigned", _playerAssignedMissionThisTurn.ToString());
@@ -302,7 +369,9 @@ namespace WPPXNA.Elements
             writer.Write(IsWithdrawing);
             writer.Write((ushort)ships.Count);
             foreach (Ship s in ships)
+            {
                 writer.Write(s.ID);
+            }
         }
 
         protected override void ReadAttributes(BinaryReader reader)
@@ -316,7 +385,9 @@ namespace WPPXNA.Elements
             IsWithdrawing = reader.ReadBoolean();
             int n = reader.ReadUInt16();
             for (int i = 0; i < n; i++)
+            {
                 _shipIDs.Add(reader.ReadUInt32());
+            }
         }
 
         /// <summary>
@@ -332,7 +403,9 @@ namespace WPPXNA.Elements
                 {
                     Ship s = e as Ship;
                     if (s != null && (_shipIDs.Contains(s.ID) || (_shipIDs.Count == 0 && _shipNames.Contains(s.name))))
+                    {
                         ((IList<Ship>)this).Add(s);
+                    }
                 }
             }
             _shipIDs.Clear();
@@ -340,10 +413,16 @@ namespace WPPXNA.Elements
             GameNode game = GetRootAsGameNode();
             LocationList ll = game != null ? game.GetLocationList() : null;
             if (ll == null)
+            {
                 return;
+            }
+
             Location loc = ll.GetLocationByName(locName);
             if (loc != null)
+            {
                 location = loc;
+            }
+
             Location dest = ll.GetLocationByName(destName);
             if (dest != null && _dest == null)
             {
@@ -361,11 +440,17 @@ namespace WPPXNA.Elements
         {
             BinaryReader reader = new BinaryReader(stream);
             if ((binaryTag)reader.ReadUInt16() != binaryTag.taskforce)
+            {
                 return false;
+            }
+
             ReadNode(reader, new WPPXNA.Parser.TagFactory());
             OOB oob = game.GetOOB(side);
             if (oob == null)
+            {
                 return false;
+            }
+
             oob.AddChild(this);
             PostProcess();
             return true;
@@ -376,7 +461,10 @@ namespace WPPXNA.Elements
         {
             base.DisconnectFromTree();
             if (_dest != null)
+            {
                 _dest.RemoveTFFromArrivals(this);
+            }
+
             destination = null;
             location = null;
         }

@@ -19,9 +19,13 @@ namespace WPPXNA.Engine
             if (group != null)
             {
                 if (group.IsInPortList())
+                {
                     text += group.location != null ? "  in port at " + group.location.name : "  in port";
+                }
                 else
+                {
                     text += "  " + group.name + (group.location != null ? " at " + group.location.name : "");
+                }
             }
             return text;
         }

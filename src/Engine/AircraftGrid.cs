@@ -53,7 +53,9 @@ namespace WPPXNA.Engine
         {
             _gridPosition = new Point(x, y);
             if (_rootDispNode != null)
+            {
                 _rootDispNode.DispRect = new Rectangle(x, y, Width, BoxHeight);
+            }
         }
 
         /// <summary>Lets the player drag the squadrons, or not.</summary>
@@ -61,7 +63,9 @@ namespace WPPXNA.Engine
         {
             _allowManipulation = bAllow;
             foreach (AircraftButton b in _buttons)
+            {
                 b.Dragable = bAllow;
+            }
         }
 
         /// <summary>The side whose squadrons the box takes.</summary>
@@ -96,7 +100,10 @@ namespace WPPXNA.Engine
         public bool IsSquadronAllowed(AirSquadron sq)
         {
             if (sq == null || (_side != sides.None && sq.side != _side))
+            {
                 return false;
+            }
+
             return _gridType != type.Strike || sq._maxRange >= RangeToTarget;
         }
 
@@ -104,9 +111,15 @@ namespace WPPXNA.Engine
         public void AddSquadron(AirSquadron sq)
         {
             if (_squadronList == null)
+            {
                 _squadronList = new List<AirSquadron>();
+            }
+
             if (!_squadronList.Contains(sq))
+            {
                 _squadronList.Add(sq);
+            }
+
             sq._airGrid = this;
             sq._gridAssignment = _gridType;
             sq._strikeRange = RangeToTarget;
@@ -117,11 +130,20 @@ namespace WPPXNA.Engine
         public void RemoveSquadron(AirSquadron sq)
         {
             if (_squadronList != null)
+            {
                 _squadronList.Remove(sq);
+            }
+
             if (sq._airGrid == this)
+            {
                 sq._airGrid = null;
+            }
+
             if (sq._display != null && _buttons.Contains(sq._display))
+            {
                 sq._display = null;
+            }
+
             RecalcList();
         }
 
@@ -132,14 +154,20 @@ namespace WPPXNA.Engine
         public bool AcceptDrop(AirSquadron sq)
         {
             if (sq == null || !_allowManipulation || sq._airGrid == this)
+            {
                 return false;
+            }
+
             if (!IsSquadronAllowed(sq) || (sq._airGrid != null && !sq._airGrid._allowManipulation))
             {
                 theApp.PlayCue(WPP.AudioCues.Error);
                 return false;
             }
             if (sq._airGrid != null)
+            {
                 sq._airGrid.RemoveSquadron(sq);
+            }
+
             AddSquadron(sq);
             theApp.PlayCue(WPP.AudioCues.ReassignShip);
             return true;
@@ -156,7 +184,10 @@ namespace WPPXNA.Engine
             _rootDispNode.Picture = Picture;
             _rootDispNode.PictureColor = Color.White;
             foreach (AircraftButton b in _buttons)
+            {
                 _rootDispNode.AddChild(b);
+            }
+
             RecalcList();
         }
 
@@ -173,7 +204,10 @@ namespace WPPXNA.Engine
         public void RecalcList()
         {
             if (_rootDispNode == null)
+            {
                 return;
+            }
+
             int count = _squadronList != null ? _squadronList.Count : 0;
             while (_buttons.Count < count)
             {
@@ -193,13 +227,21 @@ namespace WPPXNA.Engine
                 {
                     AirSquadron sq = _squadronList[i];
                     if (old != null && old != sq && old._display == b)
+                    {
                         old._display = null;
+                    }
+
                     b.DispRect = new Rectangle(4 + (i % perRow) * (ButtonWidth + 4), 2 + (i / perRow) * rowStep,
                         ButtonWidth, ButtonHeight);
                     if (old != sq)
+                    {
                         b.Squadron = sq;
+                    }
                     else
+                    {
                         b.UpdateDisplay();
+                    }
+
                     b.Dragable = _allowManipulation;
                     b.IsVisible = true;
                     sq._display = b;
@@ -207,9 +249,15 @@ namespace WPPXNA.Engine
                 else
                 {
                     if (old != null && old._display == b)
+                    {
                         old._display = null;
+                    }
+
                     if (old != null)
+                    {
                         b.Disconnect();
+                    }
+
                     b.IsVisible = false;
                 }
             }
@@ -233,7 +281,9 @@ namespace WPPXNA.Engine
         public override void OnCommand(Point mousePt, WPP.CommandID CommandID, Element eSubject, Element eObject)
         {
             if (CommandID != WPP.CommandID.None && _owningScreen != null)
+            {
                 _owningScreen.OnCommand(mousePt, CommandID, eSubject, eObject);
+            }
         }
     }
 }

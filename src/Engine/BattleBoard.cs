@@ -108,10 +108,14 @@ namespace WPPXNA.Engine
         {
             switch (ad)
             {
-                case Location.ActionDecision.close: return "closing";
-                case Location.ActionDecision.hold: return "holding";
-                case Location.ActionDecision.withdraw: return "withdrawing";
-                default: return "undecided";
+                case Location.ActionDecision.close:
+                    return "closing";
+                case Location.ActionDecision.hold:
+                    return "holding";
+                case Location.ActionDecision.withdraw:
+                    return "withdrawing";
+                default:
+                    return "undecided";
             }
         }
 
@@ -160,7 +164,10 @@ namespace WPPXNA.Engine
             _baseNameNode = CreateTextNode(theApp.PanelHeading, DispNode.Alignment.Center, Color.White);
             _baseNode = CreateTextNode(null, DispNode.Alignment.Center, Color.White);
             for (int i = 0; i < 8; i++)
+            {
                 _infoLines.Add(CreateTextNode(theApp.SmallFont, DispNode.Alignment.Left, Color.White));
+            }
+
             _oddsNode = CreateTextNode(theApp.NormalFont, DispNode.Alignment.Left, Color.Yellow);
             _bannerNode = CreateTextNode(theApp.PanelHeading, DispNode.Alignment.Center, Color.Red);
             _bannerNode.IsVisible = false;
@@ -171,7 +178,9 @@ namespace WPPXNA.Engine
             _optionButtons.AddRange(new DispButton[] { _closeButton, _holdButton, _withdrawButton });
             _goButton = CreateActionButton("Continue", WPP.CommandID.ExecuteMissions);
             for (int i = 0; i < MaxReactionButtons; i++)
+            {
                 _reactionButtons.Add(CreateActionButton("", WPP.CommandID.ReactionMove));
+            }
 
             LayoutBoard();
             CreateShipGrids();
@@ -212,7 +221,10 @@ namespace WPPXNA.Engine
             _baseNameNode.DispRect = new Rectangle(xC + 362, 4, 300, 28);
             _baseNode.DispRect = new Rectangle(xC + 464, 34, 96, 64);
             for (int i = 0; i < _infoLines.Count; i++)
+            {
                 _infoLines[i].DispRect = new Rectangle(xC + 12, 6 + i * 22, 340, 22);
+            }
+
             _oddsNode.DispRect = new Rectangle(xC + 12, 186, 400, 30);
             _bannerNode.DispRect = new Rectangle(xC + 312, 176, 400, 40);
 
@@ -222,8 +234,10 @@ namespace WPPXNA.Engine
             _withdrawButton.DispRect = new Rectangle(xButtons, 92, ActionButtonWidth, ActionButtonHeight);
             _goButton.DispRect = new Rectangle(xButtons, 176, ActionButtonWidth, ActionButtonHeight);
             for (int i = 0; i < _reactionButtons.Count; i++)
+            {
                 _reactionButtons[i].DispRect = new Rectangle(xButtons - 8 - ActionButtonWidth, 8 + i * 42,
                     ActionButtonWidth, ActionButtonHeight);
+            }
 
             if (_upperGrid != null)
             {
@@ -300,9 +314,15 @@ namespace WPPXNA.Engine
             }
             base.Initialize();
             foreach (DispButton b in _optionButtons)
+            {
                 AddButtonToTabOrderList(b);
+            }
+
             foreach (DispButton b in _reactionButtons)
+            {
                 AddButtonToTabOrderList(b);
+            }
+
             AddButtonToTabOrderList(_goButton);
             SetCurrentButton(null);
 
@@ -329,7 +349,9 @@ namespace WPPXNA.Engine
         {
             base.Resize();
             if (_MenuBarFore != null)
+            {
                 LayoutBoard();
+            }
         }
 
         /// <summary>
@@ -350,9 +372,14 @@ namespace WPPXNA.Engine
             OverrideHitTestTarget = null;
             InputFrozen = false;
             if (mainAttackerGrid != null)
+            {
                 mainAttackerGrid.DeInitialize();
+            }
+
             if (mainDefenderGrid != null)
+            {
                 mainDefenderGrid.DeInitialize();
+            }
         }
 
         /// <summary>
@@ -392,7 +419,10 @@ namespace WPPXNA.Engine
         public void UpdateLocationInfoBox()
         {
             if (_MenuBarFore == null)
+            {
                 return;
+            }
+
             sides attacker = GameNode.Enemy(_location.side);
             string[] lines = new string[]
             {
@@ -407,7 +437,10 @@ namespace WPPXNA.Engine
                 IsPlayerDefending() ? "You are defending" : "You are attacking",
             };
             for (int i = 0; i < _infoLines.Count; i++)
+            {
                 _infoLines[i].Text = lines[i];
+            }
+
             _oddsNode.Text = _oddsString;
         }
 
@@ -417,11 +450,18 @@ namespace WPPXNA.Engine
             double odds = _location.Odds(PlayerSide);
             string msg;
             if (odds >= 1)
+            {
                 msg = "Odds " + odds.ToString("0.0") + " to 1 in your favour";
+            }
             else if (odds > 0)
+            {
                 msg = "Odds 1 to " + (1 / odds).ToString("0.0") + " against you";
+            }
             else
+            {
                 msg = "Odds overwhelmingly against you";
+            }
+
             SetOddsString(msg);
             return msg;
         }
@@ -437,7 +477,9 @@ namespace WPPXNA.Engine
         {
             _oddsString = odds ?? "";
             if (_oddsNode != null)
+            {
                 _oddsNode.Text = _oddsString;
+            }
         }
 
         private void ShowBanner(string text, Color color)
@@ -452,7 +494,10 @@ namespace WPPXNA.Engine
         public void DisplayBombardmentDamage()
         {
             if (_MenuBarFore == null)
+            {
                 return;
+            }
+
             ShowBanner("Bombardment! Base damage " + _location.BaseDamage, Color.Orange);
             UpdateLocationInfoBox();
         }
@@ -461,7 +506,10 @@ namespace WPPXNA.Engine
         public virtual void FlashTorpedoAttack()
         {
             if (_MenuBarFore == null)
+            {
                 return;
+            }
+
             StopFlash();
             ShowBanner("TORPEDO ATTACK!", Color.Red);
             _flash = new FlashEffect(_bannerNode, theApp.LastRealTime, TimeSpan.FromMilliseconds(500), 255, 60);
@@ -499,7 +547,10 @@ namespace WPPXNA.Engine
             _holdButton.IsVisible = IsDecisionOffered(options, Location.ActionDecision.hold);
             _withdrawButton.IsVisible = IsDecisionOffered(options, Location.ActionDecision.withdraw);
             foreach (DispButton b in _optionButtons)
+            {
                 b.Enabled = b.IsVisible;
+            }
+
             if (!bChoice)
             {
                 SetGoButtonDisplay(this is AirStrikePanel ? "Launch" : "Continue", true);
@@ -512,7 +563,10 @@ namespace WPPXNA.Engine
                 foreach (ShipGroup group in _location._reactionChioces)
                 {
                     if (next >= _reactionButtons.Count)
+                    {
                         break;
+                    }
+
                     DispButton b = _reactionButtons[next++];
                     b.Text = "React: " + group.name;
                     b.SubjectElement = group;
@@ -568,9 +622,15 @@ namespace WPPXNA.Engine
         public void SetGoButtonDisplay(string text, bool visible)
         {
             if (visible)
+            {
                 InputFrozen = false;
+            }
+
             if (_goButton == null)
+            {
                 return;
+            }
+
             _goButton.Text = text;
             _goButton.cmdID = WPP.CommandID.ExecuteMissions;
             _goButton.IsVisible = visible;
@@ -584,7 +644,9 @@ namespace WPPXNA.Engine
             InvokingStep = null;
             SetGoButtonDisplay("", false);
             if (step != null)
+            {
                 step.MarkComplete();
+            }
         }
 
         /// <summary>
@@ -594,9 +656,14 @@ namespace WPPXNA.Engine
         protected void MakePlayerDecision(Location.ActionDecision decision)
         {
             if (IsPlayerDefending())
+            {
                 _location.DefenderActionDecision = decision;
+            }
             else
+            {
                 _location.AttackerActionDecision = decision;
+            }
+
             HideActionOptions();
             UpdateShipGrids();
             UpdateLocationInfoBox();
@@ -607,9 +674,13 @@ namespace WPPXNA.Engine
         protected virtual void HandleLaunchButton()
         {
             if (PlayerMustWithdraw)
+            {
                 HandleWithdraw();
+            }
             else
+            {
                 HandleCloseRange();
+            }
         }
 
         protected virtual void HandleCloseRange()
@@ -631,11 +702,17 @@ namespace WPPXNA.Engine
         protected void HandleReactionMove(ShipGroup group)
         {
             if (group == null)
+            {
                 return;
+            }
+
             group.ReactionDestination = _location;
             group.DoReactionMove();
             if (theApp.IsNetGame && group is TaskForce)
+            {
                 theApp.SendTFReactionMove(group as TaskForce);
+            }
+
             theApp.PlayCue(WPP.AudioCues.MissionAccepted);
             foreach (DispButton b in _reactionButtons)
             {
@@ -691,7 +768,10 @@ namespace WPPXNA.Engine
                     break;
                 case WPP.CommandID.SkipAnimation:
                     if (CurrentStep != null)
+                    {
                         CurrentStep.SkipAnimation();
+                    }
+
                     break;
                 default:
                     base.OnCommand(mousePt, CommandID, eSubject, eObject);

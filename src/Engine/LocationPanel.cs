@@ -399,16 +399,32 @@ namespace WPPXNA.Engine
                     HandleShowBaseSizeInfo();
                     break;
                 case WPP.CommandID.CreateTF:
-                    if (CanGiveOrders) HandleCreateTF();
+                    if (CanGiveOrders)
+                    {
+                        HandleCreateTF();
+                    }
+
                     break;
                 case WPP.CommandID.Disband:
-                    if (CanGiveOrders) HandleDisband(eSubject as TaskForce);
+                    if (CanGiveOrders)
+                    {
+                        HandleDisband(eSubject as TaskForce);
+                    }
+
                     break;
                 case WPP.CommandID.AssignTFMission:
-                    if (CanGiveOrders) HandleAssignTFMission(mousePt, eSubject as TaskForce);
+                    if (CanGiveOrders)
+                    {
+                        HandleAssignTFMission(mousePt, eSubject as TaskForce);
+                    }
+
                     break;
                 case WPP.CommandID.ConcentrateLBA:
-                    if (CanGiveOrders) HandleConcentrateLBA();
+                    if (CanGiveOrders)
+                    {
+                        HandleConcentrateLBA();
+                    }
+
                     break;
             }
         }

@@ -14,9 +14,15 @@ namespace WPPXNA.Engine
         {
             string text = _ship.Type.ToString();
             if (theApp.ActiveGame != null)
+            {
                 text += "  arrives " + theApp.ActiveGame.DateDisplay(_ship.Arrives);
+            }
+
             if (!string.IsNullOrEmpty(_ship.locName))
+            {
                 text += " at " + _ship.locName;
+            }
+
             return text;
         }
     }

@@ -109,10 +109,16 @@ namespace WPPXNA.Engine
         protected virtual string StatusText()
         {
             if (_ship.IsSunk)
+            {
                 return _ship.Type.ToString() + "  SUNK";
+            }
+
             string text = _ship.Type.ToString();
             if (_ship.DamagePct > 0)
+            {
                 text += "  damage " + ((int)Math.Round(_ship.DamagePct * 100)).ToString() + "%";
+            }
+
             return text;
         }
 
@@ -148,8 +154,10 @@ namespace WPPXNA.Engine
         {
             _recapNode.IsVisible = _ship != null && _ship.ShowDamageRecap;
             if (_recapNode.IsVisible)
+            {
                 _recapNode.Text = "Hits: " + _ship.ShellHits + " shell, " + _ship.TorpedoHits
                     + " torp, " + _ship.BombHits + " bomb";
+            }
         }
 
         /// <summary>
@@ -164,8 +172,10 @@ namespace WPPXNA.Engine
             _effectNode.IsVisible = true;
             Screen screen = ParentGrid != null ? ParentGrid.OwningScreen : null;
             if (screen != null)
+            {
                 screen.AddDispEffect(new TextFadeEffect(_effectNode, theApp.LastRealTime,
                     TimeSpan.FromMilliseconds(1500), 255, 0));
+            }
         }
 
         /// <summary>Shows the ship firing.</summary>

@@ -89,13 +89,22 @@ namespace WPPXNA.Engine
             {
                 ShipGroup oldGroup = _shipList as ShipGroup;
                 if (oldGroup != null && oldGroup.Grid == this)
+                {
                     oldGroup.Grid = null;
+                }
+
                 if (value != _shipList)
+                {
                     _scrollPos = 0;
+                }
+
                 _shipList = value;
                 ShipGroup group = value as ShipGroup;
                 if (group != null)
+                {
                     group.Grid = this;
+                }
+
                 Rebind();
             }
         }
@@ -145,7 +154,10 @@ namespace WPPXNA.Engine
         {
             UnbindAll();
             foreach (ShipButton b in _buttons)
+            {
                 _rootDispNode.RemoveChild(b);
+            }
+
             _buttons.Clear();
             _rootDispNode.RemoveChild(_headerNode);
             _rootDispNode.RemoveChild(_scrollLess);
@@ -205,7 +217,10 @@ namespace WPPXNA.Engine
             foreach (ShipButton b in _buttons)
             {
                 if (b.ship != null && b.ship.DisplayButton == b)
+                {
                     b.ship.DisplayButton = null;
+                }
+
                 b.ship = null;
                 b.IsVisible = false;
             }
@@ -219,11 +234,18 @@ namespace WPPXNA.Engine
         {
             _ships.Clear();
             if (_shipList != null)
+            {
                 foreach (Ship s in _shipList)
+                {
                     _ships.Add(s);
+                }
+            }
+
             _scrollPos = Math.Min(_scrollPos, MaxScrollPos);
             if (_rootDispNode == null)
+            {
                 return;
+            }
 
             if (Background != null)
             {
@@ -245,7 +267,9 @@ namespace WPPXNA.Engine
                 _headerNode.Text = group.name + (string.IsNullOrEmpty(mission) ? "" : "  -  " + mission);
             }
             else
+            {
                 _headerNode.Text = Caption ?? "";
+            }
 
             UnbindAll();
             int first = _scrollPos * PerLine;
@@ -281,12 +305,20 @@ namespace WPPXNA.Engine
             Rebind();
             int idx = _ships.IndexOf(ship);
             if (idx < 0)
+            {
                 return;
+            }
+
             int line = idx / PerLine;
             if (line < _scrollPos)
+            {
                 _scrollPos = line;
+            }
             else if (line >= _scrollPos + VisibleLines)
+            {
                 _scrollPos = line - VisibleLines + 1;
+            }
+
             Rebind();
         }
 
@@ -300,26 +332,43 @@ namespace WPPXNA.Engine
             Ship s = dragged != null ? dragged.ship : null;
             ShipGrid from = dragged != null ? dragged.ParentGrid : null;
             if (s == null || from == this || !_AreButtonsDraggable || _shipList == null)
+            {
                 return false;
+            }
+
             ShipGroup group = _shipList as ShipGroup;
             if (group != null)
             {
                 if (group.side != s.side)
+                {
                     return false;
+                }
+
                 ((ICollection<Ship>)group).Add(s);
             }
             else
             {
                 foreach (Ship other in _shipList)
+                {
                     if (other.side != s.side)
+                    {
                         return false;
+                    }
+                }
+
                 if (from == null || from._shipList == null || !from._shipList.Remove(s))
+                {
                     return false;
+                }
+
                 _shipList.Add(s);
             }
             theApp.PlayCue(WPP.AudioCues.ReassignShip);
             if (from != null)
+            {
                 from.Rebind();
+            }
+
             Rebind();
             return true;
         }
@@ -331,8 +380,12 @@ namespace WPPXNA.Engine
         public override void DeInitialize()
         {
             foreach (ShipButton b in _buttons)
+            {
                 if (b.ship != null && b.ship.DisplayButton == b)
+                {
                     b.ship.DisplayButton = null;
+                }
+            }
         }
 
         /// <summary>The grid under a node: the one whose button or background it is.</summary>
@@ -342,7 +395,9 @@ namespace WPPXNA.Engine
             {
                 DispButton b = node as DispButton;
                 if (b != null && b.cmdTarget is ShipGrid)
+                {
                     return (ShipGrid)b.cmdTarget;
+                }
             }
             return null;
         }
@@ -352,7 +407,9 @@ namespace WPPXNA.Engine
         {
             ShipGrid dest = GridOf(target);
             if (dest != null)
+            {
                 dest.AcceptDrop(dragged as ShipButton);
+            }
         }
 
         public override void OnCommand(Point mousePt, WPP.CommandID CommandID, Element eSubject, Element eObject)
@@ -379,7 +436,10 @@ namespace WPPXNA.Engine
                     break;
                 default:
                     if (_owningScreen != null)
+                    {
                         _owningScreen.OnCommand(mousePt, CommandID, eSubject, eObject);
+                    }
+
                     break;
             }
         }

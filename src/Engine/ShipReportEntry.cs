@@ -14,7 +14,10 @@ namespace WPPXNA.Engine
         protected override string StatusText()
         {
             if (_ship.IsSunk && _ship.TurnSunk != 0 && theApp.ActiveGame != null)
+            {
                 return _ship.Type.ToString() + "  sunk " + theApp.ActiveGame.DateDisplay(_ship.TurnSunk);
+            }
+
             return base.StatusText();
         }
     }

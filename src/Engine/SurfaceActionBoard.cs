@@ -56,7 +56,10 @@ namespace WPPXNA.Engine
             IList<Ship> screen = bTop ? TopScreenGroup : BottomScreenGroup;
             IList<Ship> line = bTop ? TopLineGroup : BottomLineGroup;
             if (screen == null)
+            {
                 return;
+            }
+
             foreach (Ship s in screen)
             {
                 if (!s.IsSunk)
@@ -87,7 +90,9 @@ namespace WPPXNA.Engine
                 _bottomLineGrid.Position = new Point(0, _yLowerAreaTop);
                 _bottomScreenGrid.Position = new Point(0, _yLowerAreaTop + 150);
                 foreach (ShipGrid grid in Grids)
+                {
                     grid.SetWidthAndColumns(theApp.ScreenRect.Width);
+                }
             }
         }
 
@@ -121,7 +126,10 @@ namespace WPPXNA.Engine
         private static void ShowList(ShipGrid grid, SortedShipList list, string caption, bool bPlayer)
         {
             if (grid == null)
+            {
                 return;
+            }
+
             grid.Caption = caption;
             grid.AllowPlayerManipulation(bPlayer);
             grid.ShipList = list;
@@ -134,21 +142,35 @@ namespace WPPXNA.Engine
             {
                 gone.Clear();
                 foreach (Ship s in list)
+                {
                     if (present == null || !present.Contains(s))
+                    {
                         gone.Add(s);
+                    }
+                }
+
                 foreach (Ship s in gone)
+                {
                     list.Remove(s);
+                }
             }
             if (present == null)
+            {
                 return;
+            }
+
             foreach (Ship s in present)
             {
                 if (!line.Contains(s) && !screen.Contains(s))
                 {
                     if (s.IsLineOfBattleType)
+                    {
                         line.Add(s);
+                    }
                     else
+                    {
                         screen.Add(s);
+                    }
                 }
             }
         }
@@ -158,17 +180,29 @@ namespace WPPXNA.Engine
         {
             base.WrapUp();
             foreach (ShipGrid grid in Grids)
+            {
                 if (grid != null)
+                {
                     grid.DeInitialize();
+                }
+            }
+
             foreach (IList<Ship> list in new IList<Ship>[] { attackerLine, attackerScreen, defenderLine, defenderScreen })
+            {
                 list.Clear();
+            }
         }
 
         public override void DeInitialize()
         {
             foreach (ShipGrid grid in Grids)
+            {
                 if (grid != null)
+                {
                     grid.DeInitialize();
+                }
+            }
+
             base.DeInitialize();
         }
     }

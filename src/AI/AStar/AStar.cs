@@ -28,7 +28,10 @@ namespace WPPXNA.AI.AStar
             _open.Clear();
             _nearest = null;
             if (from == null || to == null)
+            {
                 return null;
+            }
+
             Location goal = (Location)to;
             _nmPerMapUnit = MinNmPerMapUnit((Location)from);
             AStarNode start = new AStarNode(from);
@@ -42,11 +45,16 @@ namespace WPPXNA.AI.AStar
                 foreach (AStarNode n in _open)
                 {
                     if (n._f < cur._f || (n._f == cur._f && n._h < cur._h))
+                    {
                         cur = n;
+                    }
                 }
                 _open.Remove(cur);
                 if (cur._h < _nearest._h)
+                {
                     _nearest = cur;
+                }
+
                 if (cur._loc == to)
                 {
                     _nearest = cur;
@@ -57,7 +65,10 @@ namespace WPPXNA.AI.AStar
                 {
                     Location next = con._locTo;
                     if (next == null || (pathCheck != null && !pathCheck.CanEnter(next, to)))
+                    {
                         continue;
+                    }
+
                     uint g = cur._g + curLoc.GetRouteDistanceTo(next);
                     AStarNode node;
                     if (!_nodes.TryGetValue(next, out node))
@@ -97,14 +108,19 @@ namespace WPPXNA.AI.AStar
         {
             node._g -= saving;
             foreach (AStarNode child in node._children)
+            {
                 LowerCost(child, saving);
+            }
         }
 
         private static List<IPathable> BuildPath(AStarNode node)
         {
             List<IPathable> path = new List<IPathable>();
             for (; node != null; node = node._parent)
+            {
                 path.Insert(0, node._loc);
+            }
+
             return path;
         }
 
@@ -134,12 +150,20 @@ namespace WPPXNA.AI.AStar
                 foreach (Location.SeaRouteConnection con in loc.ConnectedBases)
                 {
                     if (con._locTo == null)
+                    {
                         continue;
+                    }
+
                     double d = MapDistance(loc, con._locTo);
                     if (d > 0)
+                    {
                         ratio = Math.Min(ratio, loc.GetRouteDistanceTo(con._locTo) / d);
+                    }
+
                     if (seen.Add(con._locTo))
+                    {
                         queue.Enqueue(con._locTo);
+                    }
                 }
             }
             return ratio == double.MaxValue ? 0 : ratio;

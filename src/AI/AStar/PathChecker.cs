@@ -37,7 +37,10 @@ namespace WPPXNA.AI.AStar
         public bool CanEnter(IPathable loc, IPathable dest)
         {
             if (_rules != null)
+            {
                 return _rules.CanEnter(loc, dest);
+            }
+
             return loc == dest || ((Location)loc).side == _side;
         }
 
@@ -56,16 +59,28 @@ namespace WPPXNA.AI.AStar
         public PathStepType NextStep()
         {
             if (_path == null || _step + 1 >= _path.Count)
+            {
                 return PathStepType.Null;
+            }
+
             Location from = (Location)_path[_step];
             Location to = (Location)_path[++_step];
             _distance += from.GetRouteDistanceTo(to);
             if (!CanEnter(to, _path[_path.Count - 1]))
+            {
                 return PathStepType.Blocked;
+            }
+
             if (_distance > _range)
+            {
                 return PathStepType.BeyondRange;
+            }
+
             if (_distance > _range / 2)
+            {
                 return PathStepType.NoReturn;
+            }
+
             return PathStepType.Ok;
         }
 
@@ -77,13 +92,18 @@ namespace WPPXNA.AI.AStar
         public PathStepType CheckEntirePath(List<IPathable> path, Location dest)
         {
             if (path == null || path.Count == 0 || path[0] != _origin || path[path.Count - 1] != dest)
+            {
                 return PathStepType.Null;
+            }
+
             PathStepType worst = PathStepType.Ok;
             StartPathCheck(path);
             for (PathStepType step = NextStep(); step != PathStepType.Null; step = NextStep())
             {
                 if (step > worst)
+                {
                     worst = step;
+                }
             }
             return worst;
         }

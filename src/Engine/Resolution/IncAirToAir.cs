@@ -30,9 +30,14 @@ namespace WPPXNA.Engine.Resolution
         {
             EnsureCompleteion(gameTime);
             if (IsComplete)
+            {
                 return;
+            }
+
             if (!AnimationOn)
+            {
                 EarlyExit();
+            }
             else if (!_bStarted)
             {
                 _gameNode.theApp.PlayCue(WPP.AudioCues.Dogfight);
@@ -43,7 +48,9 @@ namespace WPPXNA.Engine.Resolution
                 _bStarted = true;
             }
             else if (gameTime.TotalGameTime.TotalMilliseconds > _msEnd)
+            {
                 IsComplete = true;
+            }
         }
 
         /// <summary>Applies the losses (once) and ends the sub-step.</summary>
@@ -57,7 +64,10 @@ namespace WPPXNA.Engine.Resolution
         {
             AirStrikePanel asp = _parentStep.ASP;
             if (lost == 0 || asp == null || sq._display == null)
+            {
                 return;
+            }
+
             Point pt = sq._display.ScreenPos;
             bool bTop = sq._airGrid == asp.UpperBase || sq._airGrid == asp.UpperStrike;
             asp.AddDispEffect(new SelfDeletingTextEffect("-" + lost, _gameNode.theApp.NormalFont,
@@ -70,13 +80,18 @@ namespace WPPXNA.Engine.Resolution
         private void ApplyLosses()
         {
             if (_bLossesApplied)
+            {
                 return;
+            }
+
             _bLossesApplied = true;
             foreach (AirSquadron sq in new AirSquadron[] { _battle.Attacker, _battle.Defender })
             {
                 sq.TakeLosses();
                 if (sq._display != null)
+                {
                     sq._display.UpdateDisplay();
+                }
             }
         }
     }

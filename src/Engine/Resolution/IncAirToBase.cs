@@ -18,7 +18,10 @@ namespace WPPXNA.Engine.Resolution
         protected override void Init(GameTime gameTime)
         {
             if (AnimationOn)
+            {
                 _ptTo = _ASP.GetCenterOfBase();
+            }
+
             base.Init(gameTime);
         }
 
@@ -35,7 +38,10 @@ namespace WPPXNA.Engine.Resolution
         protected override void ApplyDamageToDefender()
         {
             if (_bDamageAppliedToDefender)
+            {
                 return;
+            }
+
             _bDamageAppliedToDefender = true;
             Location loc = _parentStep._location;
             loc.BombHits += _battle.BombHits;

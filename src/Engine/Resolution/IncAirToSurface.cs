@@ -61,14 +61,19 @@ namespace WPPXNA.Engine.Resolution
         {
             double t = (gameTime.TotalGameTime.TotalMilliseconds - _msStart) / FlyMS;
             if (t > 1)
+            {
                 t = 1;
+            }
+
             Point home = HomeButton.ScreenPos;
             Rectangle r = _battle._attackerButton.DispRect;
             r.X = (int)(_ptFrom.X + (_ptTo.X - _ptFrom.X) * t) - home.X;
             r.Y = (int)(_ptFrom.Y + (_ptTo.Y - _ptFrom.Y) * t) - home.Y;
             _battle._attackerButton.DispRect = r;
             if (t >= 1)
+            {
                 DropBombs(gameTime);
+            }
         }
 
         /// <summary>
@@ -78,8 +83,11 @@ namespace WPPXNA.Engine.Resolution
         {
             ApplyDamageToDefender();
             if (_battle.AttackerLoses > 0 && _ASP != null)
+            {
                 _ASP.AddDispEffect(new SelfDeletingTextEffect("-" + _battle.AttackerLoses + " lost to AA",
                     _gameNode.theApp.NormalFont, _gameNode.theApp.BlueGradient1Texture, _ptTo, !_battle.DefenderTop, 0));
+            }
+
             _msEnd = gameTime.TotalGameTime.TotalMilliseconds + HoldMS;
             _curState = UpdateState.ShowResult;
         }
@@ -111,7 +119,10 @@ namespace WPPXNA.Engine.Resolution
         {
             EnsureCompleteion(gameTime);
             if (IsComplete)
+            {
                 return;
+            }
+
             if (!AnimationOn && _curState != UpdateState.Init)
             {
                 EarlyExit();
@@ -127,7 +138,10 @@ namespace WPPXNA.Engine.Resolution
                     break;
                 case UpdateState.ShowResult:
                     if (gameTime.TotalGameTime.TotalMilliseconds > _msEnd)
+                    {
                         ExitStep();
+                    }
+
                     break;
             }
         }

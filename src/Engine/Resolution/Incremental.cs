@@ -48,9 +48,13 @@ namespace WPPXNA.Engine.Resolution
         {
             double now = gameTime.TotalGameTime.TotalMilliseconds;
             if (_msDeadline == 0)
+            {
                 _msDeadline = now + MaxRunMS;
+            }
             else if (now > _msDeadline && !IsComplete)
+            {
                 EarlyExit();
+            }
         }
     }
 }

@@ -78,9 +78,15 @@ namespace WPPXNA.Engine.Resolution
         public virtual void MarkComplete()
         {
             if (_curSubStep != null && !_curSubStep.IsComplete)
+            {
                 _curSubStep.EarlyExit();
+            }
+
             while (_subStepQueue.Count > 0)
+            {
                 _subStepQueue.Dequeue().EarlyExit();
+            }
+
             _curSubStep = null;
             IsComplete = true;
         }
@@ -94,11 +100,19 @@ namespace WPPXNA.Engine.Resolution
             BattleBoard board = _battleBoard;
             WPP app = _gameNode.theApp;
             if (board == null || app == null)
+            {
                 return;
+            }
+
             if (app.CurrentState() != board)
+            {
                 app.SetCurrentState(board);
+            }
             else if (!bInitialize)
+            {
                 return;
+            }
+
             board.Initialize();
         }
 
@@ -106,13 +120,17 @@ namespace WPPXNA.Engine.Resolution
         protected void FreezeBattleBoardInput()
         {
             if (_battleBoard != null)
+            {
                 _battleBoard.FreezeInput();
+            }
         }
 
         protected void UnfreezeBattleBoardInput()
         {
             if (_battleBoard != null)
+            {
                 _battleBoard.UnfreezeInput();
+            }
         }
 
         /// <summary>
@@ -122,9 +140,15 @@ namespace WPPXNA.Engine.Resolution
         protected void ApplyPendingDamageAndRemoveSunk()
         {
             foreach (Ship s in _location.AlliedShipsPresent)
+            {
                 s.ApplyAllPendingDamage();
+            }
+
             foreach (Ship s in _location.JapaneseShipsPresent)
+            {
                 s.ApplyAllPendingDamage();
+            }
+
             CheckForSunkenShips(sides.Allies);
             CheckForSunkenShips(sides.Japan);
         }
@@ -138,17 +162,33 @@ namespace WPPXNA.Engine.Resolution
             IList<Ship> present = _location.ShipsPresentForSide(side);
             List<Ship> sunk = new List<Ship>();
             foreach (Ship s in present)
+            {
                 if (s.IsSunk)
+                {
                     sunk.Add(s);
+                }
+            }
+
             foreach (Ship s in sunk)
+            {
                 present.Remove(s);
+            }
+
             _location.ShipsSunkThisRound = false;
             if (sunk.Count == 0)
+            {
                 return;
+            }
+
             if (_gameNode.theApp != null)
+            {
                 _gameNode.theApp.PlayCue(WPP.AudioCues.Sunk);
+            }
+
             if (_battleBoard != null)
+            {
                 _battleBoard.UpdateShipGrids();
+            }
         }
 
         /// <summary>
@@ -222,7 +262,10 @@ namespace WPPXNA.Engine.Resolution
         protected Incremental GetSubStep()
         {
             if (_curSubStep == null || _curSubStep.IsComplete)
+            {
                 _curSubStep = _subStepQueue.Count > 0 ? _subStepQueue.Dequeue() : null;
+            }
+
             return _curSubStep;
         }
 
@@ -231,18 +274,27 @@ namespace WPPXNA.Engine.Resolution
         {
             base.SetAttribute(AttrName, AttrValue);
             if (ciCompare.Compare(AttrName, "location") == 0)
+            {
                 _locName = AttrValue;
+            }
             else if (ciCompare.Compare(AttrName, "_dayOfAction") == 0)
+            {
                 _dayOfAction = uint.Parse(AttrValue);
+            }
             else if (ciCompare.Compare(AttrName, "NetSeqID") == 0)
+            {
                 NetSeqID = uint.Parse(AttrValue);
+            }
         }
 
         protected override void WriteAttributes(XmlWriter writer)
         {
             base.WriteAttributes(writer);
             if (_location != null)
+            {
                 WriteAttributeNameValue(writer, "location", _location.name);
+            }
+
             WriteAttributeNameValue(writer, "_dayOfAction", _dayOfAction.ToString());
             WriteAttributeNameValue(writer, "NetSeqID", NetSeqID.ToString());
         }
@@ -276,7 +328,9 @@ namespace WPPXNA.Engine.Resolution
             {
                 _gameNode = root;
                 if (!string.IsNullOrEmpty(_locName))
+                {
                     _location = root.GetLocationList().GetLocationByName(_locName);
+                }
             }
         }
     }

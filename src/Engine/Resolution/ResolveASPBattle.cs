@@ -56,13 +56,22 @@ namespace WPPXNA.Engine.Resolution
         public override void SetNetworkActionDecision(Location.ActionDecision ad)
         {
             if (IsNetHost)
+            {
                 _clientAD = ad;
+            }
             else
+            {
                 _hostAD = ad;
+            }
+
             if (_location.side == _gameNode.PlayingSide)
+            {
                 _location.AttackerActionDecision = ad;
+            }
             else
+            {
                 _location.DefenderActionDecision = ad;
+            }
         }
     }
 }

@@ -42,20 +42,31 @@ namespace WPPXNA.Engine.Resolution
                 uint dealt;
                 extra.TryGetValue(s, out dealt);
                 if (s.WillBeSunk || s.Damage + dealt >= s.DamageCapacity)
+                {
                     continue;
+                }
+
                 if (s.IsCarrier)
+                {
                     carriers.Add(s);
+                }
+
                 others.Add(s);
                 totalWeight += s.SurfaceTargetWeight;
             }
             if (carriers.Count > 0)
+            {
                 return carriers[_gameNode.rand.Next(carriers.Count)];
+            }
+
             int pick = (int)(_gameNode.rand.NextDouble() * totalWeight);
             foreach (Ship s in others)
             {
                 pick -= (int)s.SurfaceTargetWeight;
                 if (pick < 0)
+                {
                     return s;
+                }
             }
             return null;
         }
@@ -68,7 +79,10 @@ namespace WPPXNA.Engine.Resolution
             {
                 Ship target = sq.IsFighter ? null : PickTarget(none);
                 if (target == null)
+                {
                     continue;
+                }
+
                 AtSBattle battle = new AtSBattle();
                 battle.Attacker = CreateAirSquadronElementForAttack(sq, sq._numAttacking);
                 battle.TargetShip = target;
@@ -87,18 +101,25 @@ namespace WPPXNA.Engine.Resolution
         {
             double aa = 0;
             foreach (Ship s in targets)
+            {
                 if (!s.IsSunk)
+                {
                     aa += 0.5 + s.NumSecGuns / 10.0;
+                }
+            }
+
             foreach (AtSBattle battle in _BattleList)
             {
                 double chance = aa / (10.0 * System.Math.Max(1u, battle.Attacker._defense));
                 battle.AttackerLoses = 0;
                 for (int i = 0; i < battle.Attacker.NumEffectivePlanes; i++)
+                {
                     if (_gameNode.rand.NextDouble() < chance)
                     {
                         battle.AttackerLoses++;
                         battle.Attacker.PendingLosses++;
                     }
+                }
             }
         }
 
@@ -118,7 +139,10 @@ namespace WPPXNA.Engine.Resolution
                 {
                     Ship other = PickTarget(dealt);
                     if (other == null)
+                    {
                         continue;
+                    }
+
                     battle.TargetShip = other;
                 }
                 bool torpedo = battle.Attacker._type == AirSquadron.type.TorpedoBomber;
@@ -129,7 +153,10 @@ namespace WPPXNA.Engine.Resolution
                 for (int i = 0; i < planes; i++)
                 {
                     if (_gameNode.rand.NextDouble() >= hitChance)
+                    {
                         continue;
+                    }
+
                     if (torpedo)
                     {
                         battle.TorpedoHits++;

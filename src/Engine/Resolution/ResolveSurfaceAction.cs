@@ -32,9 +32,13 @@ namespace WPPXNA.Engine.Resolution
         {
             base.SetAttribute(AttrName, AttrValue);
             if (ciCompare.Compare(AttrName, "_roundNumber") == 0)
+            {
                 _roundNumber = int.Parse(AttrValue);
+            }
             else if (ciCompare.Compare(AttrName, "_IJNTorpedoesFired") == 0)
+            {
                 _IJNTorpedoesFired = bool.Parse(AttrValue);
+            }
         }
 
         protected override void WriteAttributes(XmlWriter writer)
@@ -102,13 +106,22 @@ namespace WPPXNA.Engine.Resolution
         public override void SetNetworkActionDecision(Location.ActionDecision ad)
         {
             if (IsNetHost)
+            {
                 _clientAD = ad;
+            }
             else
+            {
                 _hostAD = ad;
+            }
+
             if (_location.side == _gameNode.PlayingSide)
+            {
                 _location.AttackerActionDecision = ad;
+            }
             else
+            {
                 _location.DefenderActionDecision = ad;
+            }
         }
     }
 }

@@ -35,7 +35,10 @@ namespace WPPXNA.Engine.Resolution
         private bool MoreCombat()
         {
             if (IsNetClient)
+            {
                 return _bNetSetMoreCombat;
+            }
+
             WrapDay wrap = _gameNode.PeekNextStep() as WrapDay;
             return wrap == null || wrap.MoreCombatTomorrow();
         }
@@ -48,7 +51,10 @@ namespace WPPXNA.Engine.Resolution
         {
             TimerUpdate();
             if (!bFirstUpdate || (IsNetClient && !_hasNetSetMoreCombat))
+            {
                 return;
+            }
+
             bFirstUpdate = false;
             if (_location._battleBoard == null)
             {
@@ -75,7 +81,10 @@ namespace WPPXNA.Engine.Resolution
         public override void MarkComplete()
         {
             if (IsComplete)
+            {
                 return;
+            }
+
             BattleBoard board = _location._battleBoard;
             if (board != null)
             {
@@ -84,11 +93,14 @@ namespace WPPXNA.Engine.Resolution
                 _location._battleBoard = null;
             }
             foreach (IList<Ship> list in new IList<Ship>[] { _location.AlliedShipsPresent, _location.JapaneseShipsPresent })
+            {
                 foreach (Ship s in list)
                 {
                     s.ResetHits();
                     s.ShowDamageRecap = false;
                 }
+            }
+
             base.MarkComplete();
         }
     }

@@ -44,19 +44,30 @@ namespace WPPXNA.Engine.Resolution
         {
             TimerUpdate();
             if (!bFirstUpdate || (IsNetClient && !_hasNetSetMoreCombat))
+            {
                 return;
+            }
+
             bFirstUpdate = false;
             ApplyPendingDamageAndRemoveSunk();
             // Forces that fought no battle today still sail on; attackers without orders close in.
             if (!_location._bUpdatedDistanceThisDay && _location.AttackerActionDecision == Location.ActionDecision.none)
+            {
                 _location.AttackerActionDecision = Location.ActionDecision.close;
+            }
+
             _location.UpdateDistanceOfAction();
             bool bMore = MoreCombatTomorrow();
             _location.DaysOfAction++;
             if (bMore)
+            {
                 _gameNode.PushResolutionStep(new PrepDay(_gameNode, _location, _dayOfAction + 1));
+            }
             else
+            {
                 EndAction();
+            }
+
             MarkComplete();
         }
 
@@ -68,21 +79,33 @@ namespace WPPXNA.Engine.Resolution
         private void EndAction()
         {
             if (_location.DaysOfRaiding > 0 || _location.RaidComplete)
+            {
                 _location.RaidedThisTurn = true;
+            }
+
             BattleReport report = _location.Captured ? _gameNode.JoinBattleReport(_location) : _gameNode.BattleReportFor(_location);
             if (report != null)
             {
                 foreach (sides side in new sides[] { sides.Allies, sides.Japan })
+                {
                     foreach (Ship s in report.ShipsForSide(side))
+                    {
                         if (!s.IsSunk)
+                        {
                             s._battleStarAwardedThisTurn = true;
+                        }
+                    }
+                }
+
                 report.Finish(Victor(report), _location.Captured);
             }
             _location._battleBoard = null;
             _location.CurrentDayOfAction = 0;
             _location.DaysOfAction = 0;
             if (_gameNode.theApp != null)
+            {
                 _gameNode.theApp.ShowMainMap(false);
+            }
         }
 
         /// <summary>
@@ -92,7 +115,10 @@ namespace WPPXNA.Engine.Resolution
         private sides Victor(BattleReport report)
         {
             if (_location.Captured)
+            {
                 return _location.NewSide;
+            }
+
             double allied = report.ShipsForSide(sides.Allies).Where(s => s.IsSunk).Sum(s => s.AIValue);
             double ijn = report.ShipsForSide(sides.Japan).Where(s => s.IsSunk).Sum(s => s.AIValue);
             return allied < ijn ? sides.Allies : ijn < allied ? sides.Japan : sides.None;

@@ -18,21 +18,16 @@ namespace WPPXNA.Elements
         public enum type { LandFighter, CarrierFighter, DiveBomber, TorpedoBomber, LevelBomber };
 
         /// <summary>Aircraft model: attack, defense, range (nm).</summary>
-        private static readonly Dictionary<string, uint[]> _models = new Dictionary<string, uint[]>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "Zero", new uint[] { 16, 45, 300 } }, { "Wildcat", new uint[] { 14, 55, 175 } }, { "Hellcat", new uint[] { 20, 60, 225 } },
-            { "P-40", new uint[] { 12, 50, 175 } }, { "P-38", new uint[] { 18, 55, 350 } }, { "Val", new uint[] { 3, 45, 225 } },
-            { "Judy", new uint[] { 3, 45, 300 } }, { "Kate", new uint[] { 2, 40, 250 } }, { "Jill", new uint[] { 3, 45, 300 } },
-            { "Betty", new uint[] { 4, 45, 600 } }, { "Dauntless", new uint[] { 4, 55, 225 } }, { "Helldiver", new uint[] { 4, 60, 250 } },
-            { "Devastator", new uint[] { 2, 40, 150 } }, { "Avenger", new uint[] { 4, 60, 250 } }, { "B-17", new uint[] { 8, 90, 800 } },
-        };
+        private static readonly Dictionary<string, uint[]> _models = MakeModels();
 
         public type _type;
         public uint _numPlanes;
         /// <summary>Planes that fly the strike after dropouts.</summary>
         public uint _numAttacking;
         public uint PendingLosses;
-        public uint _attack, _defense, _maxRange;
+        public uint _attack;
+        public uint _defense;
+        public uint _maxRange;
         /// <summary>Distance to the target of the current strike; 0 for squadrons kept at base.</summary>
         public uint _strikeRange;
         public double _CombatEfficiency = 1.0;
@@ -65,6 +60,28 @@ namespace WPPXNA.Elements
             IsLandBased = t == type.LandFighter || t == type.LevelBomber;
             SetModel(ModelFor(side, t, turn));
             ID = gn.NextElementID();
+        }
+
+        /// <summary>The aircraft models by name (case-insensitive): attack, defense, range (nm).</summary>
+        private static Dictionary<string, uint[]> MakeModels()
+        {
+            Dictionary<string, uint[]> models = new Dictionary<string, uint[]>(StringComparer.OrdinalIgnoreCase);
+            models.Add("Zero", new uint[] { 16, 45, 300 });
+            models.Add("Wildcat", new uint[] { 14, 55, 175 });
+            models.Add("Hellcat", new uint[] { 20, 60, 225 });
+            models.Add("P-40", new uint[] { 12, 50, 175 });
+            models.Add("P-38", new uint[] { 18, 55, 350 });
+            models.Add("Val", new uint[] { 3, 45, 225 });
+            models.Add("Judy", new uint[] { 3, 45, 300 });
+            models.Add("Kate", new uint[] { 2, 40, 250 });
+            models.Add("Jill", new uint[] { 3, 45, 300 });
+            models.Add("Betty", new uint[] { 4, 45, 600 });
+            models.Add("Dauntless", new uint[] { 4, 55, 225 });
+            models.Add("Helldiver", new uint[] { 4, 60, 250 });
+            models.Add("Devastator", new uint[] { 2, 40, 150 });
+            models.Add("Avenger", new uint[] { 4, 60, 250 });
+            models.Add("B-17", new uint[] { 8, 90, 800 });
+            return models;
         }
 
         private static string ModelFor(sides side, type t, uint turn)
@@ -203,8 +220,8 @@ namespace WPPXNA.Elements
             writer.Write(_maxRange);
             writer.Write(_strikeRange);
             writer.Write(_CombatEfficiency);
-            writer.Write(_Name ?? "");
-            writer.Write(_Image ?? "");
+            writer.Write(null != _Name ? _Name : "");
+            writer.Write(null != _Image ? _Image : "");
             writer.Write(IsLandBased);
             writer.Write((byte)_gridAssignment);
         }

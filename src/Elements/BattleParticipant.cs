@@ -86,8 +86,21 @@ namespace WPPXNA.Elements
             OOB oob = game != null ? game.GetOOB(_side) : null;
             if (oob != null)
             {
-                _ship = oob.children.Find(e => e is Ship && e.name == name) as Ship;
+                _ship = FindShipByName(oob);
             }
+        }
+
+        /// <summary>The first ship among the OOB's children with this participant's name, or null.</summary>
+        private Ship FindShipByName(OOB oob)
+        {
+            foreach (Element e in oob.children)
+            {
+                if (e is Ship && e.name == name)
+                {
+                    return (Ship)e;
+                }
+            }
+            return null;
         }
     }
 }

@@ -16,7 +16,14 @@ namespace WPPXNA.Elements
         public sides _victor;
         public bool _InvasionSuccessful;
         public ShipGroup.MissionType _mission;
-        public bool bIJNCV, bIJNBB, bIJNCA, bAlliedCV, bAlliedBB, bAlliedCA, bIJNInvasion, bAlliedInvasion;
+        public bool bIJNCV;
+        public bool bIJNBB;
+        public bool bIJNCA;
+        public bool bAlliedCV;
+        public bool bAlliedBB;
+        public bool bAlliedCA;
+        public bool bIJNInvasion;
+        public bool bAlliedInvasion;
         private string _locName;
 
         private static readonly string[] _flagNames = { "ijncv", "ijnbb", "ijnca", "alliedcv", "alliedbb", "alliedca", "ijninvasion", "alliedinvasion" };
@@ -41,7 +48,7 @@ namespace WPPXNA.Elements
         /// </summary>
         public BattleParticipant AddParticipant(Ship ship)
         {
-            BattleParticipant bp = children.Find(e => e is BattleParticipant && ((BattleParticipant)e)._ship == ship) as BattleParticipant;
+            BattleParticipant bp = FindParticipant(ship);
             if (bp == null)
             {
                 bp = new BattleParticipant(ship);
@@ -102,6 +109,20 @@ namespace WPPXNA.Elements
                     break;
             }
             return bp;
+        }
+
+        /// <summary>The first participant child tallying the ship, or null.</summary>
+        private BattleParticipant FindParticipant(Ship ship)
+        {
+            foreach (Element e in children)
+            {
+                BattleParticipant bp = e as BattleParticipant;
+                if (bp != null && bp._ship == ship)
+                {
+                    return bp;
+                }
+            }
+            return null;
         }
 
         /// <summary>The ships of one side that took part.</summary>
@@ -226,7 +247,8 @@ namespace WPPXNA.Elements
         protected override void WriteAttributes(BinaryWriter writer)
         {
             base.WriteAttributes(writer);
-            writer.Write(LocName ?? "");
+            string locName = LocName;
+            writer.Write(null != locName ? locName : "");
             writer.Write(_turn);
             writer.Write((byte)_victor);
             writer.Write(_InvasionSuccessful);

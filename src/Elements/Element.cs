@@ -25,7 +25,7 @@ namespace WPPXNA.Elements
         /// <summary>
         /// Unique per element in a game tree; 0 means "none".
         /// </summary>
-        public uint ID { get; set; }
+        public uint ID;
 
         /// <summary>
         /// Backing field of side; read directly by some callers.
@@ -47,10 +47,16 @@ namespace WPPXNA.Elements
         /// </summary>
         public List<Element> children = new List<Element>();
 
+        private Element _parent;
+
         /// <summary>
         /// The element this one was added to, or null.
         /// </summary>
-        public Element Parent { get; protected set; }
+        public Element Parent
+        {
+            get { return _parent; }
+            protected set { _parent = value; }
+        }
 
         /// <summary>
         /// Case-insensitive comparer used for tag and attribute names.
@@ -284,7 +290,7 @@ namespace WPPXNA.Elements
         protected virtual void WriteAttributes(BinaryWriter writer)
         {
             writer.Write(ID);
-            writer.Write(name ?? "");
+            writer.Write(null != name ? name : "");
             writer.Write((byte)_side);
             writer.Write((byte)_nationality);
         }
@@ -307,7 +313,14 @@ namespace WPPXNA.Elements
         /// </summary>
         protected virtual void WriteChildren(BinaryWriter writer)
         {
-            List<Element> coded = children.FindAll(c => LookupTag(c.tag) != binaryTag.none);
+            List<Element> coded = new List<Element>();
+            foreach (Element child in children)
+            {
+                if (LookupTag(child.tag) != binaryTag.none)
+                {
+                    coded.Add(child);
+                }
+            }
             writer.Write((ushort)coded.Count);
             foreach (Element child in coded)
             {

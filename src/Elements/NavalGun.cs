@@ -16,7 +16,9 @@ namespace WPPXNA.Elements
 
         public uint ROF;
         public uint Damage;
-        public double PenAt5k, PenAt15k, PenAt25k;
+        public double PenAt5k;
+        public double PenAt15k;
+        public double PenAt25k;
 
         public NavalGun()
             : base("navalgun")

@@ -48,7 +48,7 @@ namespace WPPXNA.Elements
             TaskForce tf = new TaskForce();
             tf.side = side;
             int n = 1;
-            while (children.Exists(e => e is TaskForce && e.name == "TF " + n))
+            while (HasTaskForceNamed("TF " + n))
             {
                 n++;
             }
@@ -65,6 +65,19 @@ namespace WPPXNA.Elements
             tf.location = loc;
             tf.destination = dest;
             return tf;
+        }
+
+        /// <summary>True when a task force among the children has the name.</summary>
+        private bool HasTaskForceNamed(string tfName)
+        {
+            foreach (Element e in children)
+            {
+                if (e is TaskForce && e.name == tfName)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>A new unnamed ship of this side arriving on turn at port ("" = the side's home port).</summary>

@@ -26,41 +26,47 @@ namespace WPPXNA.Elements
         private static readonly double[] _aiValue = { 6, 3, 4, 3, 2, 1, 0.5, 0.25 };
 
         private type _type;
-        private uint _tonnage, _maxSpeed, _capacity, _maxAircraft;
+        private uint _tonnage;
+        private uint _maxSpeed;
+        private uint _capacity;
+        private uint _maxAircraft;
         private double _armor = -1;
-        private uint _damage, _pendingDamage;
-        private string _mainGunName, _secGunName;
-        private NavalGun _mainGun, _secGun;
+        private uint _damage;
+        private uint _pendingDamage;
+        private string _mainGunName;
+        private string _secGunName;
+        private NavalGun _mainGun;
+        private NavalGun _secGun;
 
         /// <summary>Name of the port the ship arrives at (reinforcements) or sits in.</summary>
         public string locName;
         /// <summary>Turn the ship enters play.</summary>
-        public uint Arrives { get; set; }
+        public uint Arrives;
         /// <summary>The port list, task force or reinforcement list holding the ship; kept by ShipGroup.</summary>
-        public ShipGroup currentGroup { get; set; }
-        public uint NumMainGuns { get; set; }
-        public uint NumSecGuns { get; set; }
-        public uint NumFighters { get; set; }
-        public uint NumDiveBombers { get; set; }
-        public uint NumTorpBombers { get; set; }
+        public ShipGroup currentGroup;
+        public uint NumMainGuns;
+        public uint NumSecGuns;
+        public uint NumFighters;
+        public uint NumDiveBombers;
+        public uint NumTorpBombers;
         /// <summary>Troops carried by an LST; a full LST carries 100.</summary>
-        public uint TroopStrength { get; set; }
+        public uint TroopStrength;
         /// <summary>0..1; scales hit chance and troops landed.</summary>
-        public double CombatEfficiency { get; set; } = 1.0;
-        public uint ShellHits { get; set; }
-        public uint TorpedoHits { get; set; }
-        public uint BombHits { get; set; }
-        public bool ShowDamageRecap { get; set; }
+        public double CombatEfficiency = 1.0;
+        public uint ShellHits;
+        public uint TorpedoHits;
+        public uint BombHits;
+        public bool ShowDamageRecap;
         /// <summary>The button showing this ship, or null while it is off screen; set by the ship grids.</summary>
-        public WPPXNA.Engine.ShipButton DisplayButton { get; set; }
+        public WPPXNA.Engine.ShipButton DisplayButton;
         /// <summary>The ship's tally in the battle being fought, or null.</summary>
-        public BattleParticipant _battleLink { get; set; }
+        public BattleParticipant _battleLink;
         public uint _battleStars;
-        public bool _battleStarAwardedThisTurn { get; set; }
+        public bool _battleStarAwardedThisTurn;
         /// <summary>0 until the sinking is recorded.</summary>
-        public uint TurnSunk { get; set; }
+        public uint TurnSunk;
         /// <summary>0 while the ship is in the theater.</summary>
-        public uint TurnWithdrawnFromTheater { get; set; }
+        public uint TurnWithdrawnFromTheater;
 
         public Ship()
             : base("ship")
@@ -101,9 +107,31 @@ namespace WPPXNA.Elements
         /// <summary>Applied damage points.</summary>
         public uint Damage { get { return _damage; } }
 
-        /// <summary>No-gun placeholder so that ships without guns fire nothing.</summary>
-        public NavalGun MainGunType { get { return _mainGun ?? NavalGun.NoGun; } }
-        public NavalGun SecGunType { get { return _secGun ?? NavalGun.NoGun; } }
+        /// <summary>The main gun, or the no-gun placeholder so that ships without guns fire nothing.</summary>
+        public NavalGun MainGunType
+        {
+            get
+            {
+                if (null != _mainGun)
+                {
+                    return _mainGun;
+                }
+                return NavalGun.NoGun;
+            }
+        }
+
+        /// <summary>The secondary gun, or the no-gun placeholder.</summary>
+        public NavalGun SecGunType
+        {
+            get
+            {
+                if (null != _secGun)
+                {
+                    return _secGun;
+                }
+                return NavalGun.NoGun;
+            }
+        }
 
         /// <summary>Guns knocked out in proportion to damage.</summary>
         public uint FunctionalMainGuns { get { return (uint)Math.Round(NumMainGuns * (1 - DamagePct)); } }
@@ -168,12 +196,25 @@ namespace WPPXNA.Elements
             for (int n = 1; ; n++)
             {
                 string candidate = _type + " " + n;
-                if (Parent == null || !Parent.children.Exists(e => e is Ship && e.name == candidate))
+                if (Parent == null || !IsShipNameTaken(candidate))
                 {
                     name = candidate;
                     return;
                 }
             }
+        }
+
+        /// <summary>True when a ship among the parent's children has the name.</summary>
+        private bool IsShipNameTaken(string shipName)
+        {
+            foreach (Element e in Parent.children)
+            {
+                if (e is Ship && e.name == shipName)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         #endregion
@@ -250,7 +291,9 @@ namespace WPPXNA.Elements
 
         private void SinkAircraft()
         {
-            NumFighters = NumDiveBombers = NumTorpBombers = 0;
+            NumFighters = 0;
+            NumDiveBombers = 0;
+            NumTorpBombers = 0;
         }
 
         #endregion
@@ -410,9 +453,10 @@ namespace WPPXNA.Elements
         {
             base.WriteAttributes(writer);
             writer.Write((byte)_type);
-            writer.Write(CurrentPortName ?? "");
-            writer.Write(_mainGunName ?? "");
-            writer.Write(_secGunName ?? "");
+            string portName = CurrentPortName;
+            writer.Write(null != portName ? portName : "");
+            writer.Write(null != _mainGunName ? _mainGunName : "");
+            writer.Write(null != _secGunName ? _secGunName : "");
             writer.Write(_armor);
             writer.Write(CombatEfficiency);
             writer.Write(_battleStarAwardedThisTurn);

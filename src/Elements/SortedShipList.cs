@@ -13,10 +13,38 @@ namespace WPPXNA.Elements
         private List<Ship> _ships = new List<Ship>();
 
         /// <summary>Ships afloat.</summary>
-        public uint NumShips { get { return (uint)_ships.FindAll(s => !s.IsSunk).Count; } }
+        public uint NumShips
+        {
+            get
+            {
+                uint count = 0;
+                foreach (Ship s in _ships)
+                {
+                    if (!s.IsSunk)
+                    {
+                        count++;
+                    }
+                }
+                return count;
+            }
+        }
 
         /// <summary>Carriers (CV and CVL) afloat.</summary>
-        public uint NumCarriers { get { return (uint)_ships.FindAll(s => !s.IsSunk && s.IsCarrier).Count; } }
+        public uint NumCarriers
+        {
+            get
+            {
+                uint count = 0;
+                foreach (Ship s in _ships)
+                {
+                    if (!s.IsSunk && s.IsCarrier)
+                    {
+                        count++;
+                    }
+                }
+                return count;
+            }
+        }
 
         /// <summary>Null for an index out of range, as ShipGroup does.</summary>
         public Ship this[int index]
@@ -28,20 +56,64 @@ namespace WPPXNA.Elements
         /// <summary>Inserts before the first ship of a higher type.</summary>
         public void Add(Ship item)
         {
-            int i = _ships.FindIndex(s => s.Type > item.Type);
-            _ships.Insert(i < 0 ? _ships.Count : i, item);
+            int index = _ships.Count;
+            for (int i = 0; i < _ships.Count; i++)
+            {
+                if (_ships[i].Type > item.Type)
+                {
+                    index = i;
+                    break;
+                }
+            }
+            _ships.Insert(index, item);
         }
 
         public int Count { get { return _ships.Count; } }
         public bool IsReadOnly { get { return false; } }
-        public int IndexOf(Ship item) { return _ships.IndexOf(item); }
-        public void Insert(int index, Ship item) { _ships.Insert(index, item); }
-        public void RemoveAt(int index) { _ships.RemoveAt(index); }
-        public void Clear() { _ships.Clear(); }
-        public bool Contains(Ship item) { return _ships.Contains(item); }
-        public void CopyTo(Ship[] array, int arrayIndex) { _ships.CopyTo(array, arrayIndex); }
-        public bool Remove(Ship item) { return _ships.Remove(item); }
-        public IEnumerator<Ship> GetEnumerator() { return _ships.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return _ships.GetEnumerator(); }
+
+        public int IndexOf(Ship item)
+        {
+            return _ships.IndexOf(item);
+        }
+
+        public void Insert(int index, Ship item)
+        {
+            _ships.Insert(index, item);
+        }
+
+        public void RemoveAt(int index)
+        {
+            _ships.RemoveAt(index);
+        }
+
+        public void Clear()
+        {
+            _ships.Clear();
+        }
+
+        public bool Contains(Ship item)
+        {
+            return _ships.Contains(item);
+        }
+
+        public void CopyTo(Ship[] array, int arrayIndex)
+        {
+            _ships.CopyTo(array, arrayIndex);
+        }
+
+        public bool Remove(Ship item)
+        {
+            return _ships.Remove(item);
+        }
+
+        public IEnumerator<Ship> GetEnumerator()
+        {
+            return _ships.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return _ships.GetEnumerator();
+        }
     }
 }

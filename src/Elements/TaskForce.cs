@@ -35,7 +35,10 @@ namespace WPPXNA.Elements
         {
         }
 
-        public override bool IsTaskForce() { return true; }
+        public override bool IsTaskForce()
+        {
+            return true;
+        }
 
         public override bool IsTagType(string _tag)
         {
@@ -230,12 +233,25 @@ namespace WPPXNA.Elements
                     continue;
                 }
 
-                Location port = ports.Find(l => LocationPanel.CanBaseShip(l, s));
+                Location port = FirstPortFor(ports, s);
                 if (port != null)
                 {
                     ((IList<Ship>)port.ShipsInPort).Add(s);
                 }
             }
+        }
+
+        /// <summary>The first of the ports where the ship may base, or null.</summary>
+        private static Location FirstPortFor(List<Location> ports, Ship s)
+        {
+            foreach (Location l in ports)
+            {
+                if (LocationPanel.CanBaseShip(l, s))
+                {
+                    return l;
+                }
+            }
+            return null;
         }
 
         /// <summary>Friendly bases reachable by sea from the force's base, nearest first.</summary>
@@ -275,7 +291,15 @@ namespace WPPXNA.Elements
                     }
                 }
             }
-            return done.FindAll(l => l.side == side);
+            List<Location> friendly = new List<Location>();
+            foreach (Location l in done)
+            {
+                if (l.side == side)
+                {
+                    friendly.Add(l);
+                }
+            }
+            return friendly;
         }
 
         /// <summary>
@@ -361,8 +385,9 @@ namespace WPPXNA.Elements
         protected override void WriteAttributes(BinaryWriter writer)
         {
             base.WriteAttributes(writer);
-            writer.Write(locName ?? "");
-            writer.Write(DestName ?? "");
+            writer.Write(null != locName ? locName : "");
+            string destinationName = DestName;
+            writer.Write(null != destinationName ? destinationName : "");
             writer.Write((byte)mission);
             writer.Write(DissallowOffensiveMissions);
             writer.Write(_playerAssignedMissionThisTurn);

@@ -24,7 +24,12 @@ namespace WPPXNA.Elements
             public float _angleFromOrigin;
             public float _controlDistance;
             public bool _bStraightLine;
-            public RadialControl(float angle, float dist) { _angleFromOrigin = angle; _controlDistance = dist; _bStraightLine = false; }
+            public RadialControl(float angle, float dist)
+            {
+                _angleFromOrigin = angle;
+                _controlDistance = dist;
+                _bStraightLine = false;
+            }
         }
 
         #region game state
@@ -36,12 +41,13 @@ namespace WPPXNA.Elements
         public PlayType _playType = PlayType.unspecified;
         public bool _scenarioFile;
         public bool unsaved;
-        public string SaveGameFileName, SaveGameFileFullPath;
+        public string SaveGameFileName;
+        public string SaveGameFileFullPath;
         public StrategicAI _stratAI;
         public bool ShowRouteLines = true;
         protected sides _playingSide = sides.None;
         protected sides _winner = sides.None;
-        public bool ResolutionMode { get; set; }
+        private bool _resolutionMode;
         #endregion
 
         #region scores
@@ -60,15 +66,16 @@ namespace WPPXNA.Elements
         public List<string> reinforcementLocsThisTurn = new List<string>();
         public List<string> netClientReinforcementLocsThisTurn = new List<string>();
         public ReinforcementList[] reinforcementsByTurn = new ReinforcementList[0];
-        public List<Ship> _sunkenShips = new List<Ship>();
-        public List<Ship> _withdrawnShips = new List<Ship>();
         public uint _lastTurnWithBritishWithdrawls;
         public bool _penaltyForSunkenBritishWithdrawals;
         protected uint _nextElementID;
         #endregion
 
         #region control regions
-        public ControlFan TokyoFan, ManchuriaFan, ChinaFan, SingaporeFan;
+        public ControlFan TokyoFan;
+        public ControlFan ManchuriaFan;
+        public ControlFan ChinaFan;
+        public ControlFan SingaporeFan;
         public List<UncontrolFan> UnControlFans = new List<UncontrolFan>();
         public uint IJNControlVectorSequenceNum;
         public Rectangle IJNControlRect;
@@ -104,6 +111,16 @@ namespace WPPXNA.Elements
         {
             get { return _winner; }
             set { _winner = value; }
+        }
+
+        /// <summary>
+        /// True while the turn is being resolved (WPP sets it with its mode); it is saved with the
+        /// game, so a game restored mid-resolution goes back to resolving.
+        /// </summary>
+        public bool ResolutionMode
+        {
+            get { return _resolutionMode; }
+            set { _resolutionMode = value; }
         }
         #endregion
 
@@ -242,7 +259,9 @@ namespace WPPXNA.Elements
 
             if (reinforcementsByTurn[ship.Arrives] == null)
             {
-                reinforcementsByTurn[ship.Arrives] = new ReinforcementList { Turn = ship.Arrives };
+                ReinforcementList list = new ReinforcementList();
+                list.Turn = ship.Arrives;
+                reinforcementsByTurn[ship.Arrives] = list;
             }
 
             ((IList<Ship>)reinforcementsByTurn[ship.Arrives]).Add(ship);
@@ -324,7 +343,10 @@ namespace WPPXNA.Elements
         }
 
         /// <summary>The other side: Japan for the Allies, the Allies for Japan.</summary>
-        public static sides Enemy(sides s) { return s == sides.Japan ? sides.Allies : sides.Japan; }
+        public static sides Enemy(sides s)
+        {
+            return s == sides.Japan ? sides.Allies : sides.Japan;
+        }
 
         /// <summary>
         /// Who holds loc; with planned set, a base that is the target of an invasion is counted
@@ -342,7 +364,8 @@ namespace WPPXNA.Elements
         /// </summary>
         public int OilSupplyChange(bool planned)
         {
-            int supply = 0, interdiction = 0;
+            int supply = 0;
+            int interdiction = 0;
             foreach (Location l in Locations())
             {
                 if (l.OilSupply > 0 && l.PortValue > 0 && Holder(l, planned) == sides.Japan)
@@ -374,11 +397,40 @@ namespace WPPXNA.Elements
         }
 
         /// <summary>The oil bases, as "A, B".</summary>
-        public string OilBaseText() { return string.Join(", ", LocationNames(l => l.OilSupply > 0)); }
+        public string OilBaseText()
+        {
+            List<string> names = new List<string>();
+            foreach (Location l in Locations())
+            {
+                if (l.OilSupply > 0)
+                {
+                    names.Add(l.name);
+                }
+            }
+
+            return string.Join(", ", names);
+        }
+
         /// <summary>The bases that interdict oil, as "A, B"; empty when there are none.</summary>
-        public string OilInterdictionBaseText() { return string.Join(", ", LocationNames(l => l.OilInterdiction > 0)); }
+        public string OilInterdictionBaseText()
+        {
+            List<string> names = new List<string>();
+            foreach (Location l in Locations())
+            {
+                if (l.OilInterdiction > 0)
+                {
+                    names.Add(l.name);
+                }
+            }
+
+            return string.Join(", ", names);
+        }
+
         /// <summary>True when some base interdicts oil.</summary>
-        public bool OilInterdictionBasesExist() { return OilInterdictionBaseText().Length > 0; }
+        public bool OilInterdictionBasesExist()
+        {
+            return OilInterdictionBaseText().Length > 0;
+        }
 
         /// <summary>Critical when the reserve is falling and below a year.</summary>
         public bool IsOilSupplyCritical()
@@ -415,7 +467,8 @@ namespace WPPXNA.Elements
         /// <summary>Share of the sea-lane bases Japan holds.</summary>
         public double SeaLanesCriticallity()
         {
-            int all = 0, held = 0;
+            int all = 0;
+            int held = 0;
             foreach (Location l in Locations())
             {
                 if (l.SeaLane == 0)
@@ -609,22 +662,21 @@ namespace WPPXNA.Elements
             }
         }
 
-        /// <summary>Records a sunk ship for the loss reports (once).</summary>
+        /// <summary>
+        /// Told by the turn wrap of a ship sunk this turn. Nothing more needs keeping: the ship
+        /// carries its TurnSunk stamp, and the loss reports find it in its OOB by IsSunk.
+        /// </summary>
         public void RecordSunkenShip(Ship s)
         {
-            if (!_sunkenShips.Contains(s))
-            {
-                _sunkenShips.Add(s);
-            }
         }
 
-        /// <summary>Records a withdrawn ship (once).</summary>
+        /// <summary>
+        /// Told by the turn wrap of a ship withdrawn from the theater. Nothing more needs keeping:
+        /// the ship carries its TurnWithdrawnFromTheater stamp, and the loss reports find it in its
+        /// OOB by IsWithdrawn.
+        /// </summary>
         public void AddWithdrawnShip(Ship s)
         {
-            if (!_withdrawnShips.Contains(s))
-            {
-                _withdrawnShips.Add(s);
-            }
         }
 
         /// <summary>
@@ -794,6 +846,15 @@ namespace WPPXNA.Elements
             IJNControlVectorSequenceNum++;
         }
 
+        /// <summary>Orders rim controls by their angle from the fan origin, smallest first.</summary>
+        private class ByAngleFromOrigin : IComparer<RadialControl>
+        {
+            public int Compare(RadialControl x, RadialControl y)
+            {
+                return x._angleFromOrigin.CompareTo(y._angleFromOrigin);
+            }
+        }
+
         private static float Dist(Point a, Point b)
         {
             return (float)Math.Sqrt((double)(a.X - b.X) * (a.X - b.X) + (double)(a.Y - b.Y) * (a.Y - b.Y));
@@ -823,7 +884,7 @@ namespace WPPXNA.Elements
                     rim.Add(new RadialControl(a, ControlMargin * 2));
                 }
             }
-            rim.Sort((x, y) => x._angleFromOrigin.CompareTo(y._angleFromOrigin));
+            rim.Sort(new ByAngleFromOrigin());
             fan.AddOrigin(origin.X, origin.Y);
             for (int j = 0; j < rim.Count; j++)
             {

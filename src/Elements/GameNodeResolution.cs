@@ -101,7 +101,16 @@ namespace WPPXNA.Elements
         /// <summary>The report of this turn's action at loc, or null while no battle has been fought there.</summary>
         public BattleReport BattleReportFor(Location loc)
         {
-            return children.Find(e => e is BattleReport && ((BattleReport)e)._loc == loc && ((BattleReport)e)._turn == turn) as BattleReport;
+            foreach (Element e in children)
+            {
+                BattleReport report = e as BattleReport;
+                if (null != report && report._loc == loc && report._turn == turn)
+                {
+                    return report;
+                }
+            }
+
+            return null;
         }
 
         /// <summary>
@@ -166,13 +175,25 @@ namespace WPPXNA.Elements
                 }
             }
 
-            actions.Sort((a, b) => FirstDayOfAction(b).CompareTo(FirstDayOfAction(a)));
+            actions.Sort(new LaterActionFirst());
             foreach (Location loc in actions)
             {
                 PushResolutionStep(new PrepDay(this, loc, FirstDayOfAction(loc)));
             }
 
             theApp.StartResolutionMode();
+        }
+
+        /// <summary>
+        /// Orders locations by the first day of their action, the latest first, so that once
+        /// pushed in this order the earliest step is on top of the stack.
+        /// </summary>
+        private class LaterActionFirst : IComparer<Location>
+        {
+            public int Compare(Location a, Location b)
+            {
+                return FirstDayOfAction(b).CompareTo(FirstDayOfAction(a));
+            }
         }
 
         /// <summary>Day of the first enemy arrival; day 1 when the enemy is already there.</summary>

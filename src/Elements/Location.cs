@@ -26,7 +26,11 @@ namespace WPPXNA.Elements
         {
             public Location _locTo;
             public uint distance;
-            public SeaRouteConnection(Location locTo, uint nm) { _locTo = locTo; distance = nm; }
+            public SeaRouteConnection(Location locTo, uint nm)
+            {
+                _locTo = locTo;
+                distance = nm;
+            }
         }
 
         /// <summary>Nautical miles the forces move per day when closing or withdrawing.</summary>
@@ -41,12 +45,18 @@ namespace WPPXNA.Elements
         public uint MaxPortValue;
         public bool IsMajorBase;
         public bool InvasionAllowed = true;
-        public uint OilSupply, OilInterdiction, SeaLane, B29Base;
+        public uint OilSupply;
+        public uint OilInterdiction;
+        public uint SeaLane;
+        public uint B29Base;
         public bool FreezeForces;
-        public Point MapPoint, MapNamePoint;
-        public Rectangle MapTFRectangle, MapTextRectangle;
+        public Point MapPoint;
+        public Point MapNamePoint;
+        public Rectangle MapTFRectangle;
+        public Rectangle MapTextRectangle;
         public bool _aiAttempInvasion = true;
-        public double _AIOptionValue1, _AIOptionValue2;
+        public double _AIOptionValue1;
+        public double _AIOptionValue2;
         public uint Airplanes;
         public uint PatrolRequired;
         public double RequiredPatrolSize;
@@ -73,14 +83,27 @@ namespace WPPXNA.Elements
         #endregion
 
         #region action state
-        public uint CurrentDayOfAction, DaysOfAction, MaxDaysOfAction = 2, DaysOfRaiding;
-        public uint CurrentDistanceOfAttackers = ArrivalDistance, CurrentDistanceOfDefenders;
-        public bool _bDeferUpdateDistance, _bUpdatedDistanceThisDay;
-        public ActionOptions AttackerActionOptions, DefenderActionOptions;
-        public ActionDecision AttackerActionDecision, DefenderActionDecision;
-        public bool RaidComplete, Captured, InvasionFailedThisTurn, RaidedThisTurn;
-        public uint InvasionProgress, BombHits, BaseDamage;
-        public uint InvasionTarget, RaidTarget;
+        public uint CurrentDayOfAction;
+        public uint DaysOfAction;
+        public uint MaxDaysOfAction = 2;
+        public uint DaysOfRaiding;
+        public uint CurrentDistanceOfAttackers = ArrivalDistance;
+        public uint CurrentDistanceOfDefenders;
+        public bool _bDeferUpdateDistance;
+        public bool _bUpdatedDistanceThisDay;
+        public ActionOptions AttackerActionOptions;
+        public ActionOptions DefenderActionOptions;
+        public ActionDecision AttackerActionDecision;
+        public ActionDecision DefenderActionDecision;
+        public bool RaidComplete;
+        public bool Captured;
+        public bool InvasionFailedThisTurn;
+        public bool RaidedThisTurn;
+        public uint InvasionProgress;
+        public uint BombHits;
+        public uint BaseDamage;
+        public uint InvasionTarget;
+        public uint RaidTarget;
         public ushort PatrolTarget;
         public uint SurfaceCombatRange = 15000;
         /// <summary>Set by the incrementals when a ship sinks; the sunk check clears it.</summary>
@@ -89,8 +112,11 @@ namespace WPPXNA.Elements
         #endregion
 
         #region AI
-        public double _AttackScore, _DefendScore, dCriticallityForAI;
-        public double AIWeightedPlayerFactorsAssigned, _availableShipValue;
+        public double _AttackScore;
+        public double _DefendScore;
+        public double dCriticallityForAI;
+        public double AIWeightedPlayerFactorsAssigned;
+        public double _availableShipValue;
         public int _availableLST;
         public Location _StageForcesHereFor;
         public bool _FetchTransports;
@@ -98,9 +124,28 @@ namespace WPPXNA.Elements
 
         #region display
         public BattleBoard _battleBoard;
-        public Texture2D IJNFlag, AlliedFlag, IJNCTF, IJNSTF, IJNTT, AlliedCTF, AlliedSTF, AlliedTT, AlliedBackground, JapaneseBackground;
-        public PictureSprite InvasionAnim, RaidAnim, PatrolAnim, PatrolCompleteAnim, PatrolRequiredAnim;
-        public DispNode MapTargetUndernode, MapTargetNode, MapTextNode, MapSizeUnderNode, MapSizeNode, LSTDisplay, AnchorIcon;
+        public Texture2D IJNFlag;
+        public Texture2D AlliedFlag;
+        public Texture2D IJNCTF;
+        public Texture2D IJNSTF;
+        public Texture2D IJNTT;
+        public Texture2D AlliedCTF;
+        public Texture2D AlliedSTF;
+        public Texture2D AlliedTT;
+        public Texture2D AlliedBackground;
+        public Texture2D JapaneseBackground;
+        public PictureSprite InvasionAnim;
+        public PictureSprite RaidAnim;
+        public PictureSprite PatrolAnim;
+        public PictureSprite PatrolCompleteAnim;
+        public PictureSprite PatrolRequiredAnim;
+        public DispNode MapTargetUndernode;
+        public DispNode MapTargetNode;
+        public DispNode MapTextNode;
+        public DispNode MapSizeUnderNode;
+        public DispNode MapSizeNode;
+        public DispNode LSTDisplay;
+        public DispNode AnchorIcon;
         public DropTarget TFDisplay;
         protected Texture2D _mapTextTexture;
         #endregion
@@ -109,7 +154,11 @@ namespace WPPXNA.Elements
         public override sides side
         {
             get { return base.side; }
-            set { base.side = value; NewSide = value; }
+            set
+            {
+                base.side = value;
+                NewSide = value;
+            }
         }
 
         public Location()
@@ -233,7 +282,10 @@ namespace WPPXNA.Elements
             return new Rectangle(Int32.Parse(p[0].Trim()), Int32.Parse(p[1].Trim()), Int32.Parse(p[2].Trim()), Int32.Parse(p[3].Trim()));
         }
 
-        private static string Inv(double d) { return d.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+        private static string Inv(double d)
+        {
+            return d.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
 
         protected override void WriteAttributes(XmlWriter writer)
         {
@@ -645,8 +697,10 @@ namespace WPPXNA.Elements
             CurrentDistanceOfDefenders = 0;
             _bDeferUpdateDistance = false;
             _bUpdatedDistanceThisDay = false;
-            AttackerActionOptions = DefenderActionOptions = ActionOptions.none;
-            AttackerActionDecision = DefenderActionDecision = ActionDecision.none;
+            AttackerActionOptions = ActionOptions.none;
+            DefenderActionOptions = ActionOptions.none;
+            AttackerActionDecision = ActionDecision.none;
+            DefenderActionDecision = ActionDecision.none;
             RaidComplete = false;
             Captured = false;
             _reactionChioces = new List<ShipGroup>();
@@ -1162,7 +1216,8 @@ namespace WPPXNA.Elements
             WPP app = gn.theApp;
             SpriteFont font = app.SmallFont;
             Vector2 size = font != null && name != null ? font.MeasureString(name) : new Vector2(40, 12);
-            int w = Math.Max(1, (int)size.X), h = Math.Max(1, (int)size.Y);
+            int w = Math.Max(1, (int)size.X);
+            int h = Math.Max(1, (int)size.Y);
             if (_mapTextTexture == null || _mapTextTexture.Width != w || _mapTextTexture.Height != h)
             {
                 _mapTextTexture = new Texture2D(app.GraphicsDevice, w, h);

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using WPPXNA.Elements;
+
 namespace WPPXNA.Engine
 {
     /// <summary>
@@ -6,9 +9,6 @@ namespace WPPXNA.Engine
     /// </summary>
     public class B29Panel : VictoryConditionPanel
     {
-        /// <summary>B-29s are available from this turn on (the map button says "unavailable" before).</summary>
-        const uint FirstB29Turn = 24;
-
         public B29Panel(WPP app)
             : base(app)
         {
@@ -17,9 +17,9 @@ namespace WPPXNA.Engine
 
         protected override string Summary()
         {
-            if (gameNode.turn < FirstB29Turn)
+            if (gameNode.turn < GameNode.FirstB29Turn)
             {
-                return "B-29s are not available until " + gameNode.DateDisplay(FirstB29Turn);
+                return "B-29s are not available until " + gameNode.DateDisplay(GameNode.FirstB29Turn);
             }
             return string.Format("Bombing score {0} of {1}, {2} bomber bases held", gameNode.StrategicBombingScore,
                 gameNode._BombingScoreNeeded, gameNode.CurrentBomberBases(false));
@@ -27,10 +27,29 @@ namespace WPPXNA.Engine
 
         protected override string OverviewText()
         {
-            string overview = "From " + gameNode.DateDisplay(FirstB29Turn) + " B-29s can bomb Japan from "
-                + ReportsMenu.JoinNames(gameNode.LocationNames(l => l.B29Base > 0)) + ". \n ";
+            string overview = "From " + gameNode.DateDisplay(GameNode.FirstB29Turn) + " B-29s can bomb Japan from "
+                + ReportsMenu.JoinNames(B29BaseNames()) + ". \n ";
             overview += "\nEach bomber base the Allies hold adds one to the bombing score every month.  Japan surrenders when the score reaches " + gameNode._BombingScoreNeeded + ".";
             return overview;
+        }
+
+        /// <summary>Names of the bases B-29s can bomb Japan from, in the order of the location list.</summary>
+        private List<string> B29BaseNames()
+        {
+            List<string> names = new List<string>();
+            LocationList ll = gameNode.GetLocationList();
+            if (null != ll)
+            {
+                foreach (Location l in ll)
+                {
+                    if (l.B29Base > 0)
+                    {
+                        names.Add(l.name);
+                    }
+                }
+            }
+
+            return names;
         }
 
         public override void Initialize()

@@ -990,12 +990,18 @@ namespace WPPXNA
         }
 
         /// <summary>
+        /// MonoGame's content load at start-up: a full load of the graphics content.
+        /// </summary>
+        protected override void LoadContent()
+        {
+            LoadGraphicsContent(true);
+        }
+
+        /// <summary>
         /// Sets bGraphicsLoaded first so SetCurrentState knows later states must load their own
         /// content. Shared fonts, colors and textures load only on a full load; the current state
         /// is told either way.
         /// </summary>
-        protected override void LoadContent() => LoadGraphicsContent(true);
-
         protected void LoadGraphicsContent(bool loadAllContent)
         {
             try
@@ -1036,11 +1042,17 @@ namespace WPPXNA
         }
 
         /// <summary>
+        /// MonoGame's content unload at shut-down: a full unload of the graphics content.
+        /// </summary>
+        protected override void UnloadContent()
+        {
+            UnloadGraphicsContent(true);
+        }
+
+        /// <summary>
         /// content.Unload frees every asset loaded through this manager, including the cached
         /// map-text and aircraft textures. The hashtables still hold references to them afterwards.
         /// </summary>
-        protected override void UnloadContent() => UnloadGraphicsContent(true);
-
         protected void UnloadGraphicsContent(bool unloadAllContent)
         {
             if (unloadAllContent)

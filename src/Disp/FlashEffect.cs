@@ -35,7 +35,7 @@ namespace WPPXNA.Disp
             // Zero duration would divide by zero in the phase, so the effect is skipped.
             if (dispNode != null && _effectDuration.Ticks != 0)  {
                 if (this.bIsActive) {
-                    // Phase comes from total real time, so every flash with the same duration
+                    // Phase comes from total game time, so every flash with the same duration
                     // pulses in step, e.g. a 2 s duration repeats every 2 s.
                     Single alphaPercent = (Single)Math.Sin(2 * Math.PI * ((Single)gameTime.TotalGameTime.TotalSeconds / (Single)_effectDuration.TotalSeconds));
                     // Sine -1..1 is mapped to 0..1, so alpha runs from start to end; end below

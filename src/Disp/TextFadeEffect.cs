@@ -8,7 +8,7 @@ namespace WPPXNA.Disp
 {
     /// <summary>
     /// Moves a display node's alpha in a straight line from the start value to the end value over
-    /// the duration, counted from the start time in real time.
+    /// the duration, counted from the start time in game time.
     /// </summary>
     public class TextFadeEffect : DispEffectObject
     {

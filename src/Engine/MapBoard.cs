@@ -640,7 +640,7 @@ namespace WPPXNA.Engine {
             }
         }
         /// <summary>
-        /// Blinks in 250 ms phases measured in real time: hidden, shown, hidden, shown, hidden.
+        /// Blinks in 250 ms phases measured in game time: hidden, shown, hidden, shown, hidden.
         /// From 1250 ms on the node stays visible and the flash state is cleared, so this stops
         /// being called.
         /// </summary>
@@ -1088,7 +1088,7 @@ namespace WPPXNA.Engine {
             if (_countdownMode && executePanel != null) {
                 TimeSpan tsDuration = gameTime.TotalGameTime;
                 double dSeconds = tsDuration.TotalSeconds;
-                // The countdown ticks once per real second. countdownNextTock advances by exactly
+                // The countdown ticks each game-time second. countdownNextTock advances by exactly
                 // one each tick, so after a long stall the missed ticks are caught up one per
                 // frame.
                 if (dSeconds > countdownNextTock) {

@@ -36,16 +36,21 @@ namespace Microsoft.Xna.Framework.Storage
     /// </summary>
     public class StorageContainer : IDisposable
     {
+        private string _path;
+
         /// <summary>The container for the folder at path.</summary>
         public StorageContainer(string path)
         {
-            Path = path;
+            _path = path;
         }
 
         /// <summary>
         /// Full path of the folder.
         /// </summary>
-        public string Path { get; private set; }
+        public string Path
+        {
+            get { return _path; }
+        }
 
         /// <summary>
         /// Nothing to release: the folder stays.

@@ -11,9 +11,14 @@ namespace WPPXNA.Disp
     public class DispEffectObject : IDispEffect
     {
         public DispNode dispNode;
+        private bool _isComplete;
 
         /// <summary>Set by the effect when it has finished; the screen then drops it.</summary>
-        public bool IsComplete { get; set; }
+        public bool IsComplete
+        {
+            get { return _isComplete; }
+            set { _isComplete = value; }
+        }
 
         /// <summary>Advances the effect; the screen calls it once per update.</summary>
         public virtual void Apply(GameTime gameTime)

@@ -56,6 +56,9 @@ namespace WPPXNA.Engine
         private FlashEffect _flash;
         private bool _flashStartPending;
         private TimeSpan _flashEnd;
+        private ResolutionStep _invokingStep;
+        private ResolutionStep _currentStep;
+        private bool _inputFrozen;
 
         public BattleBoard(WPP app)
             : base(app)
@@ -70,16 +73,28 @@ namespace WPPXNA.Engine
         }
 
         /// <summary>The step waiting for the player's decision or for Continue.</summary>
-        public ResolutionStep InvokingStep { get; set; }
+        public ResolutionStep InvokingStep
+        {
+            get { return _invokingStep; }
+            set { _invokingStep = value; }
+        }
 
         /// <summary>The step now animating; SkipAnimation goes to it.</summary>
-        public ResolutionStep CurrentStep { get; set; }
+        public ResolutionStep CurrentStep
+        {
+            get { return _currentStep; }
+            set { _currentStep = value; }
+        }
 
         /// <summary>
         /// While set, the player's clicks and keys are ignored, except that clicks still reach
         /// OverrideHitTestTarget (the skip-animation router).
         /// </summary>
-        public bool InputFrozen { get; set; }
+        public bool InputFrozen
+        {
+            get { return _inputFrozen; }
+            set { _inputFrozen = value; }
+        }
 
         /// <summary>Ignores the player's input while the step animates.</summary>
         public void FreezeInput()
@@ -475,7 +490,15 @@ namespace WPPXNA.Engine
         /// <summary>Sets the odds line.</summary>
         public void SetOddsString(string odds)
         {
-            _oddsString = odds ?? "";
+            if (null != odds)
+            {
+                _oddsString = odds;
+            }
+            else
+            {
+                _oddsString = "";
+            }
+
             if (_oddsNode != null)
             {
                 _oddsNode.Text = _oddsString;
@@ -708,10 +731,6 @@ namespace WPPXNA.Engine
 
             group.ReactionDestination = _location;
             group.DoReactionMove();
-            if (theApp.IsNetGame && group is TaskForce)
-            {
-                theApp.SendTFReactionMove(group as TaskForce);
-            }
 
             theApp.PlayCue(WPP.AudioCues.MissionAccepted);
             foreach (DispButton b in _reactionButtons)
@@ -725,13 +744,19 @@ namespace WPPXNA.Engine
             UpdateLocationInfoBox();
         }
 
-        /// <summary>Net play: the player's lower grid assignments (none on this board).</summary>
+        /// <summary>
+        /// Net play: the player's lower grid assignments. None on this board; AirStrikePanel
+        /// overrides it.
+        /// </summary>
         public virtual MemoryStream GridAssignmentsToMemoryStream()
         {
             return null;
         }
 
-        /// <summary>Net play: the other player's grid assignments (none on this board).</summary>
+        /// <summary>
+        /// Net play: the other player's grid assignments, which WPP's network handler passes in.
+        /// None on this board; AirStrikePanel overrides it.
+        /// </summary>
         public virtual void MakeNetGridAssignmentsFromMemoryStream(MemoryStream stream)
         {
         }

@@ -132,7 +132,10 @@ namespace WPPXNA.Engine
         {
             // This opens the store page in the default browser, then goes straight back to the
             // main menu.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.games-publisher.example/studio/WPP/WPP_page.html") { UseShellExecute = true });
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo("http://www.games-publisher.example/studio/WPP/WPP_page.html");
+            // The shell opens it with the default program, as Process.Start did on .NET Framework.
+            startInfo.UseShellExecute = true;
+            System.Diagnostics.Process.Start(startInfo);
             ReturnToMainMenu();
         }
 

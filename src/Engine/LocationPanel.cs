@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using WPPXNA.Disp;
@@ -69,7 +68,12 @@ namespace WPPXNA.Engine
                     return;
                 }
                 base.OnDrop(mousePt, dragged, target);
-                (_owningScreen as LocationPanel)?.RecalcGroups();   // the ship counts beside the grids
+                // The ship counts beside the grids change with the drop.
+                LocationPanel panel = _owningScreen as LocationPanel;
+                if (null != panel)
+                {
+                    panel.RecalcGroups();
+                }
             }
         }
 
@@ -252,9 +256,22 @@ namespace WPPXNA.Engine
         {
             if (s.Type == Ship.type.CV || s.Type == Ship.type.BB || s.Type == Ship.type.BC)
             {
-                return loc.IsMajorBase || HomePorts.Contains(loc.name);
+                return loc.IsMajorBase || IsHomePort(loc.name);
             }
             return true;
+        }
+
+        /// <summary>True if name is one of the four home ports.</summary>
+        private static bool IsHomePort(string name)
+        {
+            foreach (string port in HomePorts)
+            {
+                if (port == name)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>Creates an empty task force of the base's side at the base.</summary>
@@ -271,9 +288,16 @@ namespace WPPXNA.Engine
         public static bool DisbandTaskForce(TaskForce tf)
         {
             Location loc = tf.location;
-            if (loc == null || ((IEnumerable<Ship>)tf).Any(s => !s.IsSunk && !CanBaseShip(loc, s)))
+            if (loc == null)
             {
                 return false;
+            }
+            foreach (Ship s in tf)
+            {
+                if (!s.IsSunk && !CanBaseShip(loc, s))
+                {
+                    return false;
+                }
             }
             tf.Disband();
             return true;

@@ -173,7 +173,10 @@ namespace WPPXNA.Engine
 
         protected void HandleShowCredits()
         {
-             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ReadMe.htm") { UseShellExecute = true });
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo("ReadMe.htm");
+            // The shell opens it with the default program, as Process.Start did on .NET Framework.
+            startInfo.UseShellExecute = true;
+            System.Diagnostics.Process.Start(startInfo);
         }
 
         protected void HandleExitGame()
@@ -193,7 +196,10 @@ namespace WPPXNA.Engine
         protected void HandleBuyGame()
         {
             string BrowserURL = @"http://www.game-publisher.example/store/game_page.html";
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(BrowserURL) { UseShellExecute = true });
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(BrowserURL);
+            // The shell opens it with the default program, as Process.Start did on .NET Framework.
+            startInfo.UseShellExecute = true;
+            System.Diagnostics.Process.Start(startInfo);
         }
 
 

@@ -1,20 +1,18 @@
 namespace WPPXNA.Engine
 {
     /// <summary>
-    /// List of the missions a selected task force may take against a target base. MapBoard keeps
-    /// one only to take it down again when a mission is set; missions are now chosen by clicking
-    /// the target on the map.
+    /// List of the missions a selected task force may take against a target base. Nothing creates
+    /// one any more: missions are chosen by clicking the target on the map, and the type is kept
+    /// only for MapBoard's field, which stays null.
     /// </summary>
     public class MissionListPanel : ListPanel
     {
-        public MissionListPanel(WPP app)
+        /// <summary>
+        /// Only passes the application on, because ListPanel has no constructor without it.
+        /// </summary>
+        private MissionListPanel(WPP app)
             : base(app)
         {
-            ButtonWidth = 200;
-            ButtonHeight = 40;
-            ButtonXMargin = 5;
-            MaxVisibleEntries = 3;
-            _isModal = true;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using Microsoft.Xna.Framework;
 using WPPXNA.Disp;
@@ -76,11 +75,16 @@ namespace WPPXNA.Engine
             {
                 return names[0];
             }
-            return string.Join(", ", names.Take(names.Count - 1).ToArray()) + " and " + names[names.Count - 1];
+            string[] allButLast = new string[names.Count - 1];
+            for (int i = 0; i < allButLast.Length; i++)
+            {
+                allButLast[i] = names[i];
+            }
+            return string.Join(", ", allButLast) + " and " + names[names.Count - 1];
         }
 
-        /// <summary>The ships of one side's order of battle that pass the test.</summary>
-        protected List<Ship> ShipsOfSide(sides side, System.Predicate<Ship> test)
+        /// <summary>The ships of one side's order of battle.</summary>
+        protected List<Ship> ShipsOfSide(sides side)
         {
             List<Ship> ships = new List<Ship>();
             OOB oob = theApp.ActiveGame.GetOOB(side);
@@ -89,7 +93,7 @@ namespace WPPXNA.Engine
                 foreach (Element e in oob.children)
                 {
                     Ship s = e as Ship;
-                    if (s != null && test(s))
+                    if (s != null)
                     {
                         ships.Add(s);
                     }
@@ -135,7 +139,14 @@ namespace WPPXNA.Engine
 
         protected void ShowLosses(sides side)
         {
-            List<Ship> ships = ShipsOfSide(side, s => s.IsSunk);
+            List<Ship> ships = new List<Ship>();
+            foreach (Ship s in ShipsOfSide(side))
+            {
+                if (s.IsSunk)
+                {
+                    ships.Add(s);
+                }
+            }
             OpenShipReport(new ShipList(theApp), (side == sides.Allies) ? "Allied Losses" : "Japanese Losses", ships);
         }
 
@@ -143,7 +154,21 @@ namespace WPPXNA.Engine
         protected void ShowReinforcements(sides side)
         {
             uint turn = theApp.ActiveGame.turn;
-            List<Ship> ships = ShipsOfSide(side, s => s.Arrives > turn && !s.IsSunk).OrderBy(s => s.Arrives).ToList();
+            List<Ship> ships = new List<Ship>();
+            foreach (Ship s in ShipsOfSide(side))
+            {
+                if (s.Arrives > turn && !s.IsSunk)
+                {
+                    // Goes after every ship that arrives on the same turn or sooner, so ships due
+                    // on the same turn keep the order they have in the order of battle.
+                    int pos = ships.Count;
+                    while (pos > 0 && ships[pos - 1].Arrives > s.Arrives)
+                    {
+                        pos--;
+                    }
+                    ships.Insert(pos, s);
+                }
+            }
             OpenShipReport(new ReinforcementShipReportList(theApp), (side == sides.Allies) ? "Allied Reinforcements" : "Japanese Reinforcements", ships);
         }
 
@@ -152,16 +177,26 @@ namespace WPPXNA.Engine
             uint turn = theApp.ActiveGame.turn;
             SortedShipList ships = new SortedShipList();
             IList<Ship> list = ships;
-            foreach (Ship s in ShipsOfSide(side, s => s.IsInPlay(turn)))
+            foreach (Ship s in ShipsOfSide(side))
             {
-                list.Add(s);
+                if (s.IsInPlay(turn))
+                {
+                    list.Add(s);
+                }
             }
             OpenShipReport(new ActiveShipReportList(theApp), (side == sides.Allies) ? "Allied Active Ships" : "Japanese Active Ships", ships);
         }
 
         protected void ShowBritishWithdrawals()
         {
-            List<Ship> ships = ShipsOfSide(sides.Allies, s => s.IsWithdrawn);
+            List<Ship> ships = new List<Ship>();
+            foreach (Ship s in ShipsOfSide(sides.Allies))
+            {
+                if (s.IsWithdrawn)
+                {
+                    ships.Add(s);
+                }
+            }
             OpenShipReport(new ShipList(theApp), "British Withdrawals", ships);
         }
 
@@ -189,7 +224,11 @@ namespace WPPXNA.Engine
         /// </summary>
         public static string ForceSummaryText(GameNode game, sides side)
         {
-            uint carriers = 0, battleships = 0, cruisers = 0, lsts = 0, aks = 0;
+            uint carriers = 0;
+            uint battleships = 0;
+            uint cruisers = 0;
+            uint lsts = 0;
+            uint aks = 0;
             int taskForces = 0;
             OOB oob = game.GetOOB(side);
             if (oob != null)

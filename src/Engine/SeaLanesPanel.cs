@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using WPPXNA.Elements;
+
 namespace WPPXNA.Engine
 {
     /// <summary>
@@ -26,7 +29,19 @@ namespace WPPXNA.Engine
         /// </summary>
         protected string SeaLaneBaseText()
         {
-            return ReportsMenu.JoinNames(gameNode.LocationNames(l => l.SeaLane > 0));
+            List<string> names = new List<string>();
+            LocationList ll = gameNode.GetLocationList();
+            if (ll != null)
+            {
+                foreach (Location l in ll)
+                {
+                    if (l.SeaLane > 0)
+                    {
+                        names.Add(l.name);
+                    }
+                }
+            }
+            return ReportsMenu.JoinNames(names);
         }
 
         protected override string OverviewText()

@@ -21,7 +21,8 @@ namespace WPPXNA.Engine
         protected const int HeaderHeight = 24;
 
         protected int _numColumns;
-        protected int _numRows;     // ship rows, not counting the header
+        /// <summary>Ship rows, not counting the header.</summary>
+        protected int _numRows;
         protected int _XMargin;
         protected int _YMargin;
         protected int _Height;
@@ -268,7 +269,14 @@ namespace WPPXNA.Engine
             }
             else
             {
-                _headerNode.Text = Caption ?? "";
+                if (null != Caption)
+                {
+                    _headerNode.Text = Caption;
+                }
+                else
+                {
+                    _headerNode.Text = "";
+                }
             }
 
             UnbindAll();
@@ -276,7 +284,8 @@ namespace WPPXNA.Engine
             for (int cell = 0; cell < _buttons.Count; cell++)
             {
                 // The button index runs row by row; the list runs line by line.
-                int row = cell / _numColumns, col = cell % _numColumns;
+                int row = cell / _numColumns;
+                int col = cell % _numColumns;
                 int idx = _bScrollVert ? first + row * _numColumns + col : first + col * _numRows + row;
                 ShipButton b = _buttons[cell];
                 if (idx < _ships.Count)

@@ -10,7 +10,8 @@ namespace WPPXNA.Engine
             : base(app)
         {
             _numColumns = 5;
-            _numRows = 1;     // plus one for the group header
+            // One ship row; the group header comes on top of it.
+            _numRows = 1;
 
             _bScrollVert = false;
             _XMargin = 12;

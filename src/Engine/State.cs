@@ -30,9 +30,14 @@ namespace WPPXNA.Engine
         DispButton _dragButton;
         Point _pressPoint;
         Rectangle _dragStartRect;
+        DispNode _overrideHitTestTarget;
 
         /// <summary>While set, every click goes to this node's command instead of the tree.</summary>
-        public DispNode OverrideHitTestTarget { get; set; }
+        public DispNode OverrideHitTestTarget
+        {
+            get { return _overrideHitTestTarget; }
+            set { _overrideHitTestTarget = value; }
+        }
 
         public State(WPP app)
             : base(app)
@@ -50,7 +55,15 @@ namespace WPPXNA.Engine
         /// <summary>Navigation keys; subclasses add their shortcuts after calling this.</summary>
         public virtual void InitActiveKeys()
         {
-            _activeKeys = new List<Keys> { Keys.Tab, Keys.Up, Keys.Down, Keys.Left, Keys.Right, Keys.Enter, Keys.Space, Keys.Escape };
+            _activeKeys = new List<Keys>();
+            _activeKeys.Add(Keys.Tab);
+            _activeKeys.Add(Keys.Up);
+            _activeKeys.Add(Keys.Down);
+            _activeKeys.Add(Keys.Left);
+            _activeKeys.Add(Keys.Right);
+            _activeKeys.Add(Keys.Enter);
+            _activeKeys.Add(Keys.Space);
+            _activeKeys.Add(Keys.Escape);
         }
 
         /// <summary>Creates the sprite batch and the texture of the dark layer.</summary>

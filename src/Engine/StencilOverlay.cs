@@ -27,7 +27,7 @@ namespace WPPXNA.Engine
         protected float _timer;
         protected BasicEffect _effect;
 
-        static readonly BlendState NoColorWrites = new BlendState { ColorWriteChannels = ColorWriteChannels.None };
+        static readonly BlendState NoColorWrites = NoColorWriteBlend();
         static readonly DepthStencilState MarkStencil = Stencil(CompareFunction.Always, StencilOperation.Replace, 1);
         static readonly DepthStencilState ClearStencil = Stencil(CompareFunction.Always, StencilOperation.Replace, 0);
         static readonly DepthStencilState TestStencil = Stencil(CompareFunction.Equal, StencilOperation.Keep, 1);
@@ -80,16 +80,24 @@ namespace WPPXNA.Engine
             UnControlFans.Add(fan);
         }
 
+        /// <summary>A blend state that leaves the colour buffer untouched.</summary>
+        private static BlendState NoColorWriteBlend()
+        {
+            BlendState state = new BlendState();
+            state.ColorWriteChannels = ColorWriteChannels.None;
+            return state;
+        }
+
+        /// <summary>A stencil state without depth test: function against reference, pass on success.</summary>
         private static DepthStencilState Stencil(CompareFunction function, StencilOperation pass, int reference)
         {
-            return new DepthStencilState
-            {
-                DepthBufferEnable = false,
-                StencilEnable = true,
-                StencilFunction = function,
-                StencilPass = pass,
-                ReferenceStencil = reference,
-            };
+            DepthStencilState state = new DepthStencilState();
+            state.DepthBufferEnable = false;
+            state.StencilEnable = true;
+            state.StencilFunction = function;
+            state.StencilPass = pass;
+            state.ReferenceStencil = reference;
+            return state;
         }
 
         /// <summary>A vertex in screen pixels for a map point.</summary>

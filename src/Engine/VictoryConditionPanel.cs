@@ -62,7 +62,15 @@ namespace WPPXNA.Engine
 
             StaticText overviewNode = new StaticText();
             overviewNode.DispRect = new Rectangle(50, 95, 500, _resumeButtonYPos - 105);
-            overviewNode.Text = OverviewText() ?? "";
+            string overview = OverviewText();
+            if (null != overview)
+            {
+                overviewNode.Text = overview;
+            }
+            else
+            {
+                overviewNode.Text = "";
+            }
             overviewNode.TextColor = Color.White;
             overviewNode.Font = theApp.SmallFont;
             _menuBack.AddChild(overviewNode);

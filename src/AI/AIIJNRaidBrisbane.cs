@@ -139,7 +139,8 @@ namespace WPPXNA.AI
 
         public override void ScoreLocations()
         {
-            base.ScoreLocations(); // counts the active turns that IsAppropriate limits
+            // Counts the active turns that IsAppropriate limits.
+            base.ScoreLocations();
             if (_locList != null) {
                 ClearLocScores();
 

@@ -182,7 +182,8 @@ namespace WPPXNA.AI
 
         public override void ScoreLocations()
         {
-            base.ScoreLocations(); // counts the active turns that IsAppropriate limits
+            // Counts the active turns that IsAppropriate limits.
+            base.ScoreLocations();
             if (this._locList != null)
             {
                 this.ClearLocScores();

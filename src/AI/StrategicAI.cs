@@ -170,24 +170,23 @@ namespace WPPXNA.AI
                 homes.Add(loc.name);
             }
 
-            AddGoal(locs, "Home", 0, AIGoal.ControlType.ControlAll, delegate (Location l)
-            { return homes.Contains(l.name); });
-            AddGoal(locs, "Oil", 1, AIGoal.ControlType.ControlAMAP, delegate (Location l)
-            { return l.OilSupply > 0 || l.OilInterdiction > 0; });
-            AddGoal(locs, "Sea lanes", japan ? 1u : 2u, AIGoal.ControlType.ControlAMAP, delegate (Location l)
-            { return l.SeaLane > 0; });
-            AddGoal(locs, "Bombing", 1, AIGoal.ControlType.ControlAMAP, delegate (Location l)
-            { return l.B29Base > 0; });
-            AddGoal(locs, "Ports", 3, AIGoal.ControlType.ControlAMAP, delegate (Location l)
-            { return l.PortValue >= 60; });
+            AddGoal(locs, "Home", 0, AIGoal.ControlType.ControlAll, homes);
+            AddGoal(locs, "Oil", 1, AIGoal.ControlType.ControlAMAP, homes);
+            AddGoal(locs, "Sea lanes", japan ? 1u : 2u, AIGoal.ControlType.ControlAMAP, homes);
+            AddGoal(locs, "Bombing", 1, AIGoal.ControlType.ControlAMAP, homes);
+            AddGoal(locs, "Ports", 3, AIGoal.ControlType.ControlAMAP, homes);
         }
 
-        private void AddGoal(LocationList locs, string name, uint priority, AIGoal.ControlType control, Predicate<Location> fits)
+        /// <summary>
+        /// Adds the goal of the given name over the locations that fit it (LocationFitsGoal), when
+        /// any do; homes are the names of the side's home ports.
+        /// </summary>
+        private void AddGoal(LocationList locs, string name, uint priority, AIGoal.ControlType control, List<string> homes)
         {
             AIGoal goal = new AIGoal(_gn, this, _sideToPlanFor, name);
             foreach (Location loc in locs)
             {
-                if (fits(loc))
+                if (LocationFitsGoal(name, loc, homes))
                 {
                     goal.AddLocToControl(loc.name);
                 }
@@ -203,6 +202,29 @@ namespace WPPXNA.AI
         }
 
         /// <summary>
+        /// Whether a location belongs to the goal of the given name: Home takes the home ports,
+        /// Oil the oil sources and interdiction points, Sea lanes the sea lanes, Bombing the B-29
+        /// bases and Ports the ports of value 60 or more.
+        /// </summary>
+        private static bool LocationFitsGoal(string goalName, Location l, List<string> homes)
+        {
+            switch (goalName)
+            {
+                case "Home":
+                    return homes.Contains(l.name);
+                case "Oil":
+                    return l.OilSupply > 0 || l.OilInterdiction > 0;
+                case "Sea lanes":
+                    return l.SeaLane > 0;
+                case "Bombing":
+                    return l.B29Base > 0;
+                case "Ports":
+                    return l.PortValue >= 60;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Fills the force odds and, per location, our ship value and LSTs there and the player's
         /// forces sent to it (task forces bound there in full, forces lying there at half).
         /// </summary>
@@ -215,7 +237,8 @@ namespace WPPXNA.AI
             OOB playerOOB = _gn.GetOOB(PlayerSide);
             foreach (Location loc in locs)
             {
-                double value = 0, player = 0;
+                double value = 0;
+                double player = 0;
                 int lst = 0;
                 if (loc.ShipsInPort != null && loc.side == _sideToPlanFor)
                 {
@@ -252,7 +275,6 @@ namespace WPPXNA.AI
                 loc._availableShipValue = value;
                 loc._availableLST = (ushort)lst;
                 loc.AIWeightedPlayerFactorsAssigned = player;
-                loc._StageForcesHereFor = null;
                 loc._FetchTransports = false;
             }
         }
@@ -274,8 +296,14 @@ namespace WPPXNA.AI
             }
             if (_activeScript == null)
             {
-                List<AIScript> fitting = _scripts.FindAll(delegate (AIScript script)
-                { return script != ended && script.IsAppropriate(); });
+                List<AIScript> fitting = new List<AIScript>();
+                foreach (AIScript script in _scripts)
+                {
+                    if (script != ended && script.IsAppropriate())
+                    {
+                        fitting.Add(script);
+                    }
+                }
                 if (fitting.Count > 0)
                 {
                     _activeScript = fitting[_gn.rand.Next(fitting.Count)];
@@ -365,7 +393,8 @@ namespace WPPXNA.AI
                     continue;
                 }
 
-                List<Ship> warships = new List<Ship>(), lsts = new List<Ship>();
+                List<Ship> warships = new List<Ship>();
+                List<Ship> lsts = new List<Ship>();
                 foreach (Ship s in (IList<Ship>)loc.ShipsInPort)
                 {
                     if (s.IsSunk || s.DamagePct >= 0.3 || s.Type == Ship.type.AK)
@@ -411,15 +440,7 @@ namespace WPPXNA.AI
                     tfs.Add(tf);
                 }
             }
-            tfs.Sort(delegate (TaskForce a, TaskForce b)
-            {
-                if (a.IsInvasionForce != b.IsInvasionForce)
-                {
-                    return a.IsInvasionForce ? 1 : -1;
-                }
-
-                return b.AIShipValue().CompareTo(a.AIShipValue());
-            });
+            tfs.Sort(new TaskForceOrder());
             double totalScore = 0;
             foreach (Location loc in locs)
             {
@@ -430,8 +451,15 @@ namespace WPPXNA.AI
             _assigned.Clear();
 
             // Orders the side already has (the scenario's opening moves) stand.
-            foreach (TaskForce tf in tfs.FindAll(delegate (TaskForce t)
-            { return t.Mission != ShipGroup.MissionType.None && t.destination != null; }))
+            List<TaskForce> standing = new List<TaskForce>();
+            foreach (TaskForce t in tfs)
+            {
+                if (t.Mission != ShipGroup.MissionType.None && t.destination != null)
+                {
+                    standing.Add(t);
+                }
+            }
+            foreach (TaskForce tf in standing)
             {
                 if (tf.MissionPath == null && tf.destination != tf.location)
                 {
@@ -452,8 +480,7 @@ namespace WPPXNA.AI
                         choices.Add(new KeyValuePair<double, Location>(need, loc));
                     }
                 }
-                choices.Sort(delegate (KeyValuePair<double, Location> a, KeyValuePair<double, Location> b)
-                { return b.Key.CompareTo(a.Key); });
+                choices.Sort(new ChoiceOrder());
                 bool ordered = false;
                 foreach (KeyValuePair<double, Location> choice in choices)
                 {
@@ -547,6 +574,32 @@ namespace WPPXNA.AI
             double assigned;
             _assigned.TryGetValue(dest, out assigned);
             _assigned[dest] = assigned + tf.AIShipValue();
+        }
+
+        /// <summary>
+        /// Order in which task forces choose: warships before invasion forces, and within each
+        /// the larger AI ship value first.
+        /// </summary>
+        private class TaskForceOrder : IComparer<TaskForce>
+        {
+            public int Compare(TaskForce a, TaskForce b)
+            {
+                if (a.IsInvasionForce != b.IsInvasionForce)
+                {
+                    return a.IsInvasionForce ? 1 : -1;
+                }
+
+                return b.AIShipValue().CompareTo(a.AIShipValue());
+            }
+        }
+
+        /// <summary>Order of a task force's choices: the largest unmet need first.</summary>
+        private class ChoiceOrder : IComparer<KeyValuePair<double, Location>>
+        {
+            public int Compare(KeyValuePair<double, Location> a, KeyValuePair<double, Location> b)
+            {
+                return b.Key.CompareTo(a.Key);
+            }
         }
     }
 }

@@ -141,7 +141,8 @@ namespace WPPXNA.AI.AStar
         private static double MinNmPerMapUnit(Location start)
         {
             double ratio = double.MaxValue;
-            HashSet<Location> seen = new HashSet<Location> { start };
+            HashSet<Location> seen = new HashSet<Location>();
+            seen.Add(start);
             Queue<Location> queue = new Queue<Location>();
             queue.Enqueue(start);
             while (queue.Count > 0)

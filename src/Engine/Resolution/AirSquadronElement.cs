@@ -30,7 +30,8 @@ namespace WPPXNA.Engine.Resolution
             _Name = squadron._Name;
             _Image = squadron._Image;
             IsLandBased = squadron.IsLandBased;
-            _numPlanes = _numAttacking = numAC;
+            _numAttacking = numAC;
+            _numPlanes = numAC;
         }
 
         /// <summary>Takes the losses the last TakeLosses applied off the parent as well.</summary>

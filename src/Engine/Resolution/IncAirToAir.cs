@@ -13,7 +13,8 @@ namespace WPPXNA.Engine.Resolution
         private const double HoldMS = 1000;
         protected AtABattle _battle;
         protected GameNode _gameNode;
-        private bool _bStarted, _bLossesApplied;
+        private bool _bStarted;
+        private bool _bLossesApplied;
         private double _msEnd;
 
         public IncAirToAir(AtABattle battle, ResolutionStep parentResStep, GameNode gameNode) : base(parentResStep)

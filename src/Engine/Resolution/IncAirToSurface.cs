@@ -10,16 +10,19 @@ namespace WPPXNA.Engine.Resolution
     /// </summary>
     public class IncAirToSurface : Incremental
     {
-        protected const double FlyMS = 1000, HoldMS = 1000;
+        protected const double FlyMS = 1000;
+        protected const double HoldMS = 1000;
         protected enum UpdateState { Init, Fly, ShowResult }
 
         protected AtSBattle _battle;
         protected GameNode _gameNode;
-        protected Point _ptAimPoint, _ptTo;
+        protected Point _ptAimPoint;
+        protected Point _ptTo;
         protected bool _bDamageAppliedToDefender;
         protected UpdateState _curState;
         private Point _ptFrom;
-        private double _msStart, _msEnd;
+        private double _msStart;
+        private double _msEnd;
 
         public IncAirToSurface(AtSBattle battle, ResolutionStep parentResStep, GameNode gameNode) : base(parentResStep)
         {

@@ -12,13 +12,18 @@ namespace WPPXNA.Engine.Resolution
         private const double MaxRunMS = 8000;
         protected ResolutionStep _parentStep;
         private double _msDeadline;
+        private bool _isComplete;
 
         protected Incremental(ResolutionStep parentResStep)
         {
             _parentStep = parentResStep;
         }
 
-        public bool IsComplete { get; protected set; }
+        public bool IsComplete
+        {
+            get { return _isComplete; }
+            protected set { _isComplete = value; }
+        }
 
         protected bool AnimationOn { get { return _parentStep == null || _parentStep.AnimationOn; } }
 

@@ -23,6 +23,10 @@ namespace WPPXNA.Engine.Resolution
         protected Queue<Incremental> _subStepQueue = new Queue<Incremental>();
         protected Incremental _curSubStep;
         private string _locName;
+        private bool _isComplete;
+        private bool _isWaiting;
+        private uint _netSeqID;
+        private bool _animationOn = true;
 
         public ResolutionStep(string tagType) : base(tagType)
         {
@@ -36,13 +40,32 @@ namespace WPPXNA.Engine.Resolution
         }
 
         /// <summary>Set once the step has finished; GameNode then moves on to the next step.</summary>
-        public bool IsComplete { get; protected set; }
+        public bool IsComplete
+        {
+            get { return _isComplete; }
+            protected set { _isComplete = value; }
+        }
+
         /// <summary>A waiting step is not updated (net pause).</summary>
-        public bool IsWaiting { get; set; }
+        public bool IsWaiting
+        {
+            get { return _isWaiting; }
+            set { _isWaiting = value; }
+        }
+
         /// <summary>Sequence id of a step sent to a net client.</summary>
-        public uint NetSeqID { get; protected set; }
+        public uint NetSeqID
+        {
+            get { return _netSeqID; }
+            protected set { _netSeqID = value; }
+        }
+
         /// <summary>Turning animation off affects the sub-steps still to come.</summary>
-        public bool AnimationOn { get; set; } = true;
+        public bool AnimationOn
+        {
+            get { return _animationOn; }
+            set { _animationOn = value; }
+        }
 
         protected bool IsNetGame { get { return _gameNode.theApp != null && _gameNode.theApp.IsNetGame; } }
         protected bool IsNetHost { get { return _gameNode.theApp != null && _gameNode.theApp.IsNetHost; } }
@@ -204,7 +227,7 @@ namespace WPPXNA.Engine.Resolution
                 && !_location.RaidComplete;
         }
 
-        /// <summary>Net client: the host's answer to MoreCombatTomorrow (wrap steps keep it).</summary>
+        /// <summary>Net client: the host's answer to MoreCombatTomorrow (ResolveWrapSAB keeps it).</summary>
         public virtual void SetMoreCombatTomorrow(bool bMore)
         {
         }

@@ -35,7 +35,8 @@ namespace WPPXNA.Engine.Resolution
         /// </summary>
         private Ship PickTarget(Dictionary<Ship, uint> extra)
         {
-            List<Ship> carriers = new List<Ship>(), others = new List<Ship>();
+            List<Ship> carriers = new List<Ship>();
+            List<Ship> others = new List<Ship>();
             uint totalWeight = 0;
             foreach (Ship s in targets)
             {
@@ -148,7 +149,9 @@ namespace WPPXNA.Engine.Resolution
                 bool torpedo = battle.Attacker._type == AirSquadron.type.TorpedoBomber;
                 double hitChance = battle.Attacker._type == AirSquadron.type.DiveBomber ? 0.2 : torpedo ? 0.15 : 0.05;
                 hitChance *= System.Math.Min(1.0, battle.Attacker._CombatEfficiency);
-                battle.DefenderDamage = battle.BombHits = battle.TorpedoHits = 0;
+                battle.TorpedoHits = 0;
+                battle.BombHits = 0;
+                battle.DefenderDamage = 0;
                 uint planes = battle.Attacker.NumEffectivePlanes - System.Math.Min(battle.AttackerLoses, battle.Attacker.NumEffectivePlanes);
                 for (int i = 0; i < planes; i++)
                 {

@@ -101,27 +101,5 @@ namespace WPPXNA.Engine.Resolution
             base.ChangeState();
             _gameNode.JoinBattleReport(_location);
         }
-
-        /// <summary>The remote player's decision, for the role that player has here.</summary>
-        public override void SetNetworkActionDecision(Location.ActionDecision ad)
-        {
-            if (IsNetHost)
-            {
-                _clientAD = ad;
-            }
-            else
-            {
-                _hostAD = ad;
-            }
-
-            if (_location.side == _gameNode.PlayingSide)
-            {
-                _location.AttackerActionDecision = ad;
-            }
-            else
-            {
-                _location.DefenderActionDecision = ad;
-            }
-        }
     }
 }

@@ -10,9 +10,6 @@ namespace WPPXNA.Engine.Resolution
     /// </summary>
     public class ResolveWrapASP : ResolutionStep
     {
-        private bool _bNetSetMoreCombat;
-        private bool _hasNetSetMoreCombat;
-
         public ResolveWrapASP() : base("ResolveWrapASP")
         {
         }
@@ -22,23 +19,11 @@ namespace WPPXNA.Engine.Resolution
         {
         }
 
-        /// <summary>Net client: the host's answer, which Update waits for.</summary>
-        public override void SetMoreCombatTomorrow(bool bMore)
-        {
-            _bNetSetMoreCombat = bMore;
-            _hasNetSetMoreCombat = true;
-        }
-
         /// <summary>
         /// False only when the next step is the day's WrapDay and the action ends with it.
         /// </summary>
         private bool MoreCombat()
         {
-            if (IsNetClient)
-            {
-                return _bNetSetMoreCombat;
-            }
-
             WrapDay wrap = _gameNode.PeekNextStep() as WrapDay;
             return wrap == null || wrap.MoreCombatTomorrow();
         }
@@ -50,7 +35,7 @@ namespace WPPXNA.Engine.Resolution
         public override void Update(GameTime gameTime)
         {
             TimerUpdate();
-            if (!bFirstUpdate || (IsNetClient && !_hasNetSetMoreCombat))
+            if (!bFirstUpdate)
             {
                 return;
             }

@@ -306,8 +306,9 @@ namespace WPPXNA.Engine.Resolution
                     ResolveSurfaceAction newStep = new ResolveSurfaceAction(
                         _gameNode, _location, _dayOfAction, _roundNumber + 1, _IJNTorpedoesFired);
 
-                    // Steps are pushed, so the last pushed runs first: torpedo attack, then its
-                    // wrap step, then the next surface round.
+                    // Steps are pushed, so the last pushed runs first. When the IJN torpedoes are
+                    // fired here, the torpedo attack runs, then its wrap step, which queues the next
+                    // surface round itself; otherwise this step pushes the next surface round.
                     bool bTorpsFiredBefore = _IJNTorpedoesFired;
 
                     // maybe fire IJN TP's if haven't as yet
@@ -328,19 +329,24 @@ namespace WPPXNA.Engine.Resolution
                             _gameNode.PushResolutionStep(torpStep);
                         }
                     }
-                    if (_IJNTorpedoesFired == bTorpsFiredBefore) // the torpedo wrap step queues the next round itself
+                    // No torpedo attack was queued here, so this step queues the next round.
+                    if (_IJNTorpedoesFired == bTorpsFiredBefore)
+                    {
                         _gameNode.PushResolutionStep(newStep);
+                    }
                 }
 
                 // clear out hit flags on all ships
-                if (_location.SAB != null && _location.SAB._AlliedShips != null) {
+                if (_location.SAB != null && _location.SAB._AlliedShips != null)
+                {
                     foreach (Ship s in _location.SAB._AlliedShips) {
                          s.ResetHits();
                          s.ShowDamageRecap = false;
                     }
 
                 }
-                if (_location.SAB != null && _location.SAB._JapaneseShips != null) {
+                if (_location.SAB != null && _location.SAB._JapaneseShips != null)
+                {
                     foreach (Ship s in _location.SAB._JapaneseShips) {
                         s.ResetHits();
                         s.ShowDamageRecap = false;

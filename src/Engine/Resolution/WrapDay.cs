@@ -1,4 +1,4 @@
-using System.Linq;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using WPPXNA.Elements;
 
@@ -11,9 +11,6 @@ namespace WPPXNA.Engine.Resolution
     /// </summary>
     public class WrapDay : ResolutionStep
     {
-        private bool _bNetSetMoreCombat;
-        private bool _hasNetSetMoreCombat;
-
         public WrapDay() : base("WrapDay")
         {
         }
@@ -23,19 +20,6 @@ namespace WPPXNA.Engine.Resolution
         {
         }
 
-        /// <summary>A net client takes the host's answer; otherwise the base rule.</summary>
-        public override bool MoreCombatTomorrow()
-        {
-            return IsNetClient ? _bNetSetMoreCombat : base.MoreCombatTomorrow();
-        }
-
-        /// <summary>Net client: the host's answer, which Update waits for.</summary>
-        public override void SetMoreCombatTomorrow(bool bMore)
-        {
-            _bNetSetMoreCombat = bMore;
-            _hasNetSetMoreCombat = true;
-        }
-
         /// <summary>
         /// Once: the day's damage and sinkings, the day's sailing, then the next day's PrepDay
         /// or the end of the action.
@@ -43,7 +27,7 @@ namespace WPPXNA.Engine.Resolution
         public override void Update(GameTime gameTime)
         {
             TimerUpdate();
-            if (!bFirstUpdate || (IsNetClient && !_hasNetSetMoreCombat))
+            if (!bFirstUpdate)
             {
                 return;
             }
@@ -119,9 +103,24 @@ namespace WPPXNA.Engine.Resolution
                 return _location.NewSide;
             }
 
-            double allied = report.ShipsForSide(sides.Allies).Where(s => s.IsSunk).Sum(s => s.AIValue);
-            double ijn = report.ShipsForSide(sides.Japan).Where(s => s.IsSunk).Sum(s => s.AIValue);
+            double allied = SunkValue(report.ShipsForSide(sides.Allies));
+            double ijn = SunkValue(report.ShipsForSide(sides.Japan));
             return allied < ijn ? sides.Allies : ijn < allied ? sides.Japan : sides.None;
+        }
+
+        /// <summary>The summed AI value of the sunk ships in the list.</summary>
+        private static double SunkValue(IList<Ship> ships)
+        {
+            double total = 0;
+            foreach (Ship s in ships)
+            {
+                if (s.IsSunk)
+                {
+                    total += s.AIValue;
+                }
+            }
+
+            return total;
         }
     }
 }

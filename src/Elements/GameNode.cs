@@ -381,21 +381,6 @@ namespace WPPXNA.Elements
             return Math.Max(0, supply - interdiction) - 1;
         }
 
-        /// <summary>Names of the bases that pass pick, in the order of the location list.</summary>
-        public List<string> LocationNames(Func<Location, bool> pick)
-        {
-            List<string> names = new List<string>();
-            foreach (Location l in Locations())
-            {
-                if (pick(l))
-                {
-                    names.Add(l.name);
-                }
-            }
-
-            return names;
-        }
-
         /// <summary>The oil bases, as "A, B".</summary>
         public string OilBaseText()
         {

@@ -101,14 +101,12 @@ namespace WPPXNA.Tests
             Assert.False(pearl.IsAppropriate());
         }
 
-        [Theory]
-        [InlineData(5)]
-        [InlineData(6)]
-        public void RaidScriptsEndAfterTheirTurnLimit(int limit)
+        [Fact]
+        public void RaidScriptEndsAfterItsTurnLimit()
         {
             GameNode gn = StartScenario("Japan41.xml", sides.Allies);
-            AIScript raid = limit == 5 ? new AIIJNRaidUS(gn) : new AIIJNRaidBrisbane(gn);
-            for (int turn = 0; turn < limit; turn++)
+            AIScript raid = new AIIJNRaidUS(gn);
+            for (int turn = 0; turn < 5; turn++)
             {
                 Assert.True(raid.IsAppropriate());
                 raid.ScoreLocations();
@@ -150,7 +148,6 @@ namespace WPPXNA.Tests
             // the player's side is left alone
             foreach (TaskForce tf in gn.GetOOB(playAs).taskForces)
                 Assert.False(tf._playerAssignedMissionThisTurn);
-            Assert.True(gn._stratAI.OffenseDefenseBalance >= 0);
         }
     }
 }

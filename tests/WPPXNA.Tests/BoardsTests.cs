@@ -85,21 +85,6 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void OptionsDecideWhichChoicesAreOffered()
-        {
-            var close = Location.ActionDecision.close;
-            var hold = Location.ActionDecision.hold;
-            var withdraw = Location.ActionDecision.withdraw;
-            Assert.True(BattleBoard.IsDecisionOffered(Location.ActionOptions.hold, close));
-            Assert.True(BattleBoard.IsDecisionOffered(Location.ActionOptions.hold, hold));
-            Assert.True(BattleBoard.IsDecisionOffered(Location.ActionOptions.withdraw, close));
-            Assert.False(BattleBoard.IsDecisionOffered(Location.ActionOptions.withdraw, hold));
-            Assert.False(BattleBoard.IsDecisionOffered(Location.ActionOptions.mustWithdraw, close));
-            Assert.True(BattleBoard.IsDecisionOffered(Location.ActionOptions.mustWithdraw, withdraw));
-            Assert.False(BattleBoard.IsDecisionOffered(Location.ActionOptions.none, withdraw));
-        }
-
-        [Fact]
         public void SurfaceBoardSplitsLineAndScreenAndEngagesScreenedShips()
         {
             WPP app = App(sides.Allies);

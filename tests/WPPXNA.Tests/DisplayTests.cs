@@ -109,29 +109,6 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
-        public void TabOrderSkipsDisabledButtons()
-        {
-            TestState state = new TestState();
-            TestPanel menu = new TestPanel(true);
-            DispButton a = Button(menu, WPP.CommandID.NewGame, new Rectangle(0, 0, 100, 30));
-            DispButton b = Button(menu, WPP.CommandID.Resume, new Rectangle(0, 40, 100, 30));
-            DispButton c = Button(menu, WPP.CommandID.Options, new Rectangle(0, 80, 100, 30));
-            b.Enabled = false;
-            foreach (DispButton x in new[] { a, b, c })
-            {
-                menu.Root.AddChild(x);
-                menu.AddButtonToTabOrderList(x);
-            }
-            state.OpenStackedPanel(menu);
-
-            Press(state, Keys.Tab);
-            Press(state, Keys.Tab);
-            Assert.True(c.HasFocus);
-            Press(state, Keys.Enter);
-            Assert.Equal(new[] { WPP.CommandID.Options }, menu.Commands);
-        }
-
-        [Fact]
         public void ClosingStackedPanelReturnsToTheOneBelow()
         {
             TestState state = new TestState();

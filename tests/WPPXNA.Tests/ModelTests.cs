@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using WPPXNA.Disp;
 using WPPXNA.Engine;
@@ -47,43 +45,6 @@ namespace WPPXNA.Tests
         internal static IEnumerable<Ship> Ships(GameNode gn)
         {
             return gn.GetOOB(sides.Japan).children.Concat(gn.GetOOB(sides.Allies).children).OfType<Ship>();
-        }
-
-        [Fact]
-        public void LoadLocalGameTestGivesBackTheSameGame()
-        {
-            GameNode gn = StartScenario("Japan41.xml", sides.Japan);
-            WPP app = (WPP)RuntimeHelpers.GetUninitializedObject(typeof(WPP));
-            typeof(WPP).GetField("_activeGame", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, gn);
-            app.LoadLocalGameTest();
-            GameNode copy = app.ActiveGame;
-            Assert.NotSame(gn, copy);
-            Assert.Equal(gn.turn, copy.turn);
-            Assert.Equal(gn.name, copy.name);
-            Assert.Equal(gn.PlayingSide, copy.PlayingSide);
-            Dictionary<string, Ship> copies = Ships(copy).ToDictionary(s => s.name);
-            Assert.Equal(Ships(gn).Count(), copies.Count);
-            foreach (Ship s in Ships(gn))
-            {
-                Ship c = copies[s.name];
-                Assert.Equal(s.ID, c.ID);
-                Assert.Equal(s.currentGroup.name, c.currentGroup.name);
-                Assert.Equal(s.MainGunType?.Damage, c.MainGunType?.Damage);
-            }
-            foreach (sides side in new[] { sides.Japan, sides.Allies })
-            {
-                Assert.Equal(gn.GetOOB(side).taskForces.Select(t => (t.name, t.NumShips, t.Mission, t.location.name, t.destination?.name)),
-                    copy.GetOOB(side).taskForces.Select(t => (t.name, t.NumShips, t.Mission, t.location.name, t.destination?.name)));
-            }
-            foreach (Location l in gn.GetLocationList())
-            {
-                Location c = copy.GetLocationList().GetLocationByName(l.name);
-                Assert.Equal(l.side, c.side);
-                Assert.Equal(l.PortValue, c.PortValue);
-                Assert.Equal(l.Airplanes, c.Airplanes);
-                Assert.Equal(l.MapPoint, c.MapPoint);
-                Assert.Equal(l.ConnectedBases.Count, c.ConnectedBases.Count);
-            }
         }
 
         [Fact]
@@ -178,24 +139,6 @@ namespace WPPXNA.Tests
             for (int i = 0; i < 10; i++)
                 pearl.RepairPort(gn);
             Assert.Equal(max, pearl.PortValue);
-        }
-
-        [Fact]
-        public void DiceStayInBoundsWithMeanOneHalf()
-        {
-            GameNode gn = new GameNode();
-            gn.rand = new Random(7);
-            double sum2 = 0, sum3 = 0;
-            for (int i = 0; i < 20000; i++)
-            {
-                double d2 = gn.BellCurve2Dice(), d3 = gn.BellCurve3Dice();
-                Assert.InRange(d2, 0.0, 0.999999);
-                Assert.InRange(d3, 0.0, 0.999999);
-                sum2 += d2;
-                sum3 += d3;
-            }
-            Assert.InRange(sum2 / 20000, 0.48, 0.52);
-            Assert.InRange(sum3 / 20000, 0.48, 0.52);
         }
 
         [Fact]

@@ -11,11 +11,18 @@ namespace WPPXNA.Tests
 {
     public class AITests
     {
-        private static GameNode StartScenario(string file, sides playAs) => ModelTests.StartScenario(file, playAs);
+        private static GameNode StartScenario(string file, sides playAs)
+        {
+            return ModelTests.StartScenario(file, playAs);
+        }
 
         private static Location Loc(string name, sides side, int x, int y)
         {
-            return new Location { name = name, side = side, MapPoint = new Point(x, y) };
+            Location loc = new Location();
+            loc.name = name;
+            loc.side = side;
+            loc.MapPoint = new Point(x, y);
+            return loc;
         }
 
         private static void Route(Location a, Location b, uint nm)
@@ -27,8 +34,10 @@ namespace WPPXNA.Tests
         [Fact]
         public void AStarTakesTheCheapestRouteAndAvoidsEnemyBases()
         {
-            Location a = Loc("A", sides.Japan, 0, 0), b = Loc("B", sides.Allies, 100, 0);
-            Location c = Loc("C", sides.Japan, 200, 0), d = Loc("D", sides.Japan, 100, 300);
+            Location a = Loc("A", sides.Japan, 0, 0);
+            Location b = Loc("B", sides.Allies, 100, 0);
+            Location c = Loc("C", sides.Japan, 200, 0);
+            Location d = Loc("D", sides.Japan, 100, 300);
             Route(a, b, 1000);
             Route(b, c, 1000);
             Route(a, d, 1500);
@@ -52,24 +61,26 @@ namespace WPPXNA.Tests
         [Fact]
         public void PathCheckRanksRangeAndBlocking()
         {
-            Location a = Loc("A", sides.Japan, 0, 0), b = Loc("B", sides.Japan, 100, 0);
-            Location c = Loc("C", sides.Allies, 200, 0), d = Loc("D", sides.Allies, 300, 0);
+            Location a = Loc("A", sides.Japan, 0, 0);
+            Location b = Loc("B", sides.Japan, 100, 0);
+            Location c = Loc("C", sides.Allies, 200, 0);
+            Location d = Loc("D", sides.Allies, 300, 0);
             Route(a, b, 2000);
             Route(b, c, 1000);
             Route(c, d, 2000);
             Route(a, d, 5000);
             PathChecker check = new PathChecker(sides.Japan, a, 4600);
-            Assert.Equal(PathStepType.Ok, check.CheckEntirePath(new List<IPathable> { a }, a));
-            Assert.Equal(PathStepType.Ok, check.CheckEntirePath(new List<IPathable> { a, b }, b));
-            Assert.Equal(PathStepType.NoReturn, check.CheckEntirePath(new List<IPathable> { a, b, c }, c));
-            Assert.Equal(PathStepType.Blocked, check.CheckEntirePath(new List<IPathable> { a, b, c, d }, d));
-            Assert.Equal(PathStepType.BeyondRange, check.CheckEntirePath(new List<IPathable> { a, d }, d));
+            Assert.Equal(PathStepType.Ok, check.CheckEntirePath(new List<IPathable>(new IPathable[] { a }), a));
+            Assert.Equal(PathStepType.Ok, check.CheckEntirePath(new List<IPathable>(new IPathable[] { a, b }), b));
+            Assert.Equal(PathStepType.NoReturn, check.CheckEntirePath(new List<IPathable>(new IPathable[] { a, b, c }), c));
+            Assert.Equal(PathStepType.Blocked, check.CheckEntirePath(new List<IPathable>(new IPathable[] { a, b, c, d }), d));
+            Assert.Equal(PathStepType.BeyondRange, check.CheckEntirePath(new List<IPathable>(new IPathable[] { a, d }), d));
             // no path, a path from elsewhere, a path that stops short
             Assert.Equal(PathStepType.Null, check.CheckEntirePath(null, b));
-            Assert.Equal(PathStepType.Null, check.CheckEntirePath(new List<IPathable> { b, c }, c));
-            Assert.Equal(PathStepType.Null, check.CheckEntirePath(new List<IPathable> { a, b }, c));
+            Assert.Equal(PathStepType.Null, check.CheckEntirePath(new List<IPathable>(new IPathable[] { b, c }), c));
+            Assert.Equal(PathStepType.Null, check.CheckEntirePath(new List<IPathable>(new IPathable[] { a, b }), c));
             // step by step, as the map draws a path
-            check.StartPathCheck(new List<IPathable> { a, b, c, d });
+            check.StartPathCheck(new List<IPathable>(new IPathable[] { a, b, c, d }));
             Assert.Equal(new[] { PathStepType.Ok, PathStepType.Blocked, PathStepType.BeyondRange, PathStepType.Null },
                 new[] { check.NextStep(), check.NextStep(), check.NextStep(), check.NextStep() });
         }
@@ -79,7 +90,8 @@ namespace WPPXNA.Tests
         {
             GameNode gn = StartScenario("Japan41.xml", sides.Allies);
             LocationList locs = gn.GetLocationList();
-            AIScript pearl = new AIIJNGetPearlScript(gn), brisbane = new AIIJNRaidBrisbane(gn);
+            AIScript pearl = new AIIJNGetPearlScript(gn);
+            AIScript brisbane = new AIIJNRaidBrisbane(gn);
             AIScript oil = new WPPXNA.AI.AStar.AIIJNOilDrive(gn);
             Assert.True(pearl.IsAppropriate());
             Assert.True(brisbane.IsAppropriate());
@@ -126,28 +138,47 @@ namespace WPPXNA.Tests
             // the scenario's opening orders stand
             Dictionary<TaskForce, Location> opening = new Dictionary<TaskForce, Location>();
             foreach (TaskForce tf in oob.taskForces)
+            {
                 if (tf.Mission != ShipGroup.MissionType.None)
+                {
                     opening[tf] = tf.destination;
+                }
+            }
+
             gn._stratAI.PlanTurn();
-            int missions = 0, offensive = 0;
+            int missions = 0;
+            int offensive = 0;
             foreach (TaskForce tf in oob.taskForces)
             {
                 if (opening.ContainsKey(tf))
+                {
                     Assert.Same(opening[tf], tf.destination);
+                }
+
                 if (tf.Mission == ShipGroup.MissionType.None || opening.ContainsKey(tf))
+                {
                     continue;
+                }
+
                 missions++;
                 if (tf.Mission != ShipGroup.MissionType.Patrol)
+                {
                     offensive++;
+                }
+
                 PathStepType check = tf.CheckEntirePath(tf.MissionPath, tf.destination);
                 Assert.True(check == PathStepType.Ok || check == PathStepType.NoReturn);
             }
             Assert.True(missions > 0);
             if (gn.OtherSide == sides.Japan)
+            {
                 Assert.True(offensive > 0);
+            }
             // the player's side is left alone
             foreach (TaskForce tf in gn.GetOOB(playAs).taskForces)
+            {
                 Assert.False(tf._playerAssignedMissionThisTurn);
+            }
         }
     }
 }

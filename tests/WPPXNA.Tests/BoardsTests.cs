@@ -40,7 +40,10 @@ namespace WPPXNA.Tests
 
         class TestGrid : ShipGrid5x3
         {
-            public TestGrid() : base(null) { }
+            public TestGrid() : base(null)
+            {
+            }
+
             public int ScrollPos { get { return _scrollPos; } }
         }
 
@@ -95,8 +98,8 @@ namespace WPPXNA.Tests
             Ship cv = NewShip("Akagi", Ship.type.CV, sides.Japan);
             Ship ca = NewShip("Houston", Ship.type.CA, sides.Allies);
             Ship ak = NewShip("AK 1", Ship.type.AK, sides.Allies);
-            sab._JapaneseShips = new List<Ship> { bb, cv };
-            sab._AlliedShips = new List<Ship> { ca, ak };
+            sab._JapaneseShips = new List<Ship>(new Ship[] { bb, cv });
+            sab._AlliedShips = new List<Ship>(new Ship[] { ca, ak });
 
             sab.UpdateShipGrids();
 
@@ -122,7 +125,10 @@ namespace WPPXNA.Tests
             TestGrid grid = new TestGrid();     // 5 columns of 2 ships, scrolling sideways
             List<Ship> ships = new List<Ship>();
             for (int i = 0; i < 13; i++)
+            {
                 ships.Add(NewShip("S" + i, Ship.type.CA, sides.Allies));
+            }
+
             grid.ShipList = ships;
 
             grid.ScrollShipIntoView(ships[12]);             // column 6 of 7
@@ -135,7 +141,10 @@ namespace WPPXNA.Tests
             grid.OnCommand(Point.Zero, WPP.CommandID.ScrollLeft, null, null);
             Assert.Equal(0, grid.ScrollPos);
             for (int i = 0; i < 5; i++)
+            {
                 grid.OnCommand(Point.Zero, WPP.CommandID.ScrollRight, null, null);
+            }
+
             Assert.Equal(2, grid.ScrollPos);
         }
 
@@ -147,11 +156,17 @@ namespace WPPXNA.Tests
             baseBox.SetSide(sides.Allies);
             strike.SetSide(sides.Allies);
             strike.RangeToTarget = 200;
-            AirSquadron near = new AirSquadron { _maxRange = 150, side = sides.Allies };
-            AirSquadron far = new AirSquadron { _maxRange = 200, side = sides.Allies };
-            AirSquadron enemy = new AirSquadron { _maxRange = 900, side = sides.Japan };
+            AirSquadron near = new AirSquadron();
+            near._maxRange = 150;
+            near.side = sides.Allies;
+            AirSquadron far = new AirSquadron();
+            far._maxRange = 200;
+            far.side = sides.Allies;
+            AirSquadron enemy = new AirSquadron();
+            enemy._maxRange = 900;
+            enemy.side = sides.Japan;
 
-            baseBox.SquadronList = new List<AirSquadron> { near, far };
+            baseBox.SquadronList = new List<AirSquadron>(new AirSquadron[] { near, far });
             Assert.Same(baseBox, far._airGrid);
             Assert.Equal(AircraftGrid.type.Base, far._gridAssignment);
 

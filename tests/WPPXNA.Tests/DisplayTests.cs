@@ -31,7 +31,10 @@ namespace WPPXNA.Tests
             {
                 Commands.Add(CommandID);
             }
-            public void Close() { TellOwnerToCloseUs(); }
+            public void Close()
+            {
+                TellOwnerToCloseUs();
+            }
         }
 
         class TestState : State
@@ -127,9 +130,12 @@ namespace WPPXNA.Tests
         [Fact]
         public void HitTestSkipsHiddenAndIgnoredNodesWithTheirChildren()
         {
-            DispNode root = new DispNode { DispRect = new Rectangle(0, 0, 100, 100) };
-            DispNode child = new DispNode { DispRect = new Rectangle(10, 10, 50, 50) };
-            DispNode grandChild = new DispNode { DispRect = new Rectangle(5, 5, 10, 10) };
+            DispNode root = new DispNode();
+            root.DispRect = new Rectangle(0, 0, 100, 100);
+            DispNode child = new DispNode();
+            child.DispRect = new Rectangle(10, 10, 50, 50);
+            DispNode grandChild = new DispNode();
+            grandChild.DispRect = new Rectangle(5, 5, 10, 10);
             root.AddChild(child);
             child.AddChild(grandChild);
             Point pt = new Point(18, 18);
@@ -150,38 +156,52 @@ namespace WPPXNA.Tests
     public class GameFixture : IDisposable
     {
         readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+        // The tests of the collection run one after another, so one action at a time waits on these.
+        readonly AutoResetEvent _done = new AutoResetEvent(false);
+        ExceptionDispatchInfo _error;
         public WPP Game;
 
         public GameFixture()
         {
-            new Thread(() =>
+            Thread thread = new Thread(Work);
+            thread.IsBackground = true;
+            thread.Start();
+            Run(StartGame);
+        }
+
+        /// <summary>The game's thread: runs each action in turn, keeps what it throws and signals its end.</summary>
+        void Work()
+        {
+            foreach (Action a in _work.GetConsumingEnumerable())
             {
-                foreach (Action a in _work.GetConsumingEnumerable())
+                try
                 {
                     a();
                 }
-            }) { IsBackground = true }.Start();
-            Run(() =>
-            {
-                Game = new WPP();
-                Game.RunOneFrame();
-            });
+                catch (Exception e)
+                {
+                    _error = ExceptionDispatchInfo.Capture(e);
+                }
+                finally
+                {
+                    _done.Set();
+                }
+            }
+        }
+
+        void StartGame()
+        {
+            Game = new WPP();
+            Game.RunOneFrame();
         }
 
         /// <summary>Runs an action on the game's thread and rethrows what it throws.</summary>
         public void Run(Action action)
         {
-            ExceptionDispatchInfo error = null;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                _work.Add(() =>
-                {
-                    try { action(); }
-                    catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
-                    finally { done.Set(); }
-                });
-                done.Wait();
-            }
+            _error = null;
+            _work.Add(action);
+            _done.WaitOne();
+            ExceptionDispatchInfo error = _error;
             if (error != null)
             {
                 error.Throw();
@@ -190,8 +210,9 @@ namespace WPPXNA.Tests
 
         public void Dispose()
         {
-            Run(() => Game.Dispose());
+            Run(Game.Dispose);
             _work.CompleteAdding();
+            _done.Dispose();
         }
     }
 
@@ -255,96 +276,104 @@ namespace WPPXNA.Tests
         [Fact]
         public void StartShowsMainMenuWithSixButtonsAndResumeDisabled()
         {
-            _fixture.Run(() =>
-            {
-                State splash = SplashWithMainMenu(_fixture.Game);
-                MainMenu menu = (MainMenu)Top(splash);
-                List<DispButton> buttons = Field<List<DispButton>>(menu, "_tabOrder");
-                Assert.Equal(6, buttons.Count);
-                Assert.Equal("Resume", buttons[0].Text);
-                Assert.False(buttons[0].Enabled);
+            _fixture.Run(StartShowsMainMenuWithSixButtonsAndResumeDisabledOnGameThread);
+        }
 
-                // The mouse highlights the button under it; Tab skips the disabled Resume.
-                splash.Update(new GameTime(), new KeyboardState(),
-                    DisplayTests.Mouse(Center(buttons[2]), ButtonState.Released), new GamePadState());
-                Assert.True(buttons[2].IsHighlighted);
-                DisplayTests.Press(splash, Keys.Tab);
-                Assert.True(buttons[1].HasFocus);
+        void StartShowsMainMenuWithSixButtonsAndResumeDisabledOnGameThread()
+        {
+            State splash = SplashWithMainMenu(_fixture.Game);
+            MainMenu menu = (MainMenu)Top(splash);
+            List<DispButton> buttons = Field<List<DispButton>>(menu, "_tabOrder");
+            Assert.Equal(6, buttons.Count);
+            Assert.Equal("Resume", buttons[0].Text);
+            Assert.False(buttons[0].Enabled);
 
-                // Without a game, Escape leaves the main menu open.
-                DisplayTests.Press(splash, Keys.Escape);
-                Assert.Same(menu, Top(splash));
-                splash.Draw(new GameTime());
-            });
+            // The mouse highlights the button under it; Tab skips the disabled Resume.
+            splash.Update(new GameTime(), new KeyboardState(),
+                DisplayTests.Mouse(Center(buttons[2]), ButtonState.Released), new GamePadState());
+            Assert.True(buttons[2].IsHighlighted);
+            DisplayTests.Press(splash, Keys.Tab);
+            Assert.True(buttons[1].HasFocus);
+
+            // Without a game, Escape leaves the main menu open.
+            DisplayTests.Press(splash, Keys.Escape);
+            Assert.Same(menu, Top(splash));
+            splash.Draw(new GameTime());
         }
 
         [Fact]
         public void NewGameOpensNewGameMenuAndBackReturns()
         {
-            _fixture.Run(() =>
-            {
-                State splash = SplashWithMainMenu(_fixture.Game);
-                MainMenu menu = (MainMenu)Top(splash);
-                DisplayTests.Click(splash, Center(Field<DispButton>(menu, "newGameButton")));
-                NewGameMenu newGame = Assert.IsType<NewGameMenu>(Top(splash));
-                splash.Draw(new GameTime());
+            _fixture.Run(NewGameOpensNewGameMenuAndBackReturnsOnGameThread);
+        }
 
-                DisplayTests.Click(splash, Center(Field<DispButton>(newGame, "backButton")));
-                Assert.Same(menu, Top(splash));
-            });
+        void NewGameOpensNewGameMenuAndBackReturnsOnGameThread()
+        {
+            State splash = SplashWithMainMenu(_fixture.Game);
+            MainMenu menu = (MainMenu)Top(splash);
+            DisplayTests.Click(splash, Center(Field<DispButton>(menu, "newGameButton")));
+            NewGameMenu newGame = Assert.IsType<NewGameMenu>(Top(splash));
+            splash.Draw(new GameTime());
+
+            DisplayTests.Click(splash, Center(Field<DispButton>(newGame, "backButton")));
+            Assert.Same(menu, Top(splash));
         }
 
         [Fact]
         public void OptionsShowNoDeviceLabelsAndSetSizeResizes()
         {
-            _fixture.Run(() =>
-            {
-                State splash = SplashWithMainMenu(_fixture.Game);
-                MainMenu menu = (MainMenu)Top(splash);
-                DisplayTests.Click(splash, Center(Field<DispButton>(menu, "optionsMenuButton")));
-                OptionsMenu options = Assert.IsType<OptionsMenu>(Top(splash));
-                DispButton sound = Field<DispButton>(options, "SoundToggleButton");
-                Assert.Equal("(no sound device)", sound.Text);
-                Assert.False(sound.Enabled);
+            _fixture.Run(OptionsShowNoDeviceLabelsAndSetSizeResizesOnGameThread);
+        }
 
-                DisplayTests.Click(splash, Center(Field<DispButton>(options, "SetScreenResolutionButton")));
-                SetScreenSizeMenu sizes = Assert.IsType<SetScreenSizeMenu>(Top(splash));
-                DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "Set1280x960")));
-                Assert.Equal(new Rectangle(0, 0, 1280, 960), _fixture.Game.ScreenRect);
-                // Exit saves the chosen size, and the next start reads it back.
-                _fixture.Game.SaveUserSettings();
-                UserSettings saved = Assert.IsType<UserSettings>(new Parser.TagFactory().Parse("UserSettings.xml"));
-                File.Delete("UserSettings.xml");
-                Assert.Equal(WPP.DisplaySize.m1280x960, saved.PersistedDisplaySize);
+        void OptionsShowNoDeviceLabelsAndSetSizeResizesOnGameThread()
+        {
+            State splash = SplashWithMainMenu(_fixture.Game);
+            MainMenu menu = (MainMenu)Top(splash);
+            DisplayTests.Click(splash, Center(Field<DispButton>(menu, "optionsMenuButton")));
+            OptionsMenu options = Assert.IsType<OptionsMenu>(Top(splash));
+            DispButton sound = Field<DispButton>(options, "SoundToggleButton");
+            Assert.Equal("(no sound device)", sound.Text);
+            Assert.False(sound.Enabled);
 
-                DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "backButton")));
-                Assert.Same(options, Top(splash));
-            });
+            DisplayTests.Click(splash, Center(Field<DispButton>(options, "SetScreenResolutionButton")));
+            SetScreenSizeMenu sizes = Assert.IsType<SetScreenSizeMenu>(Top(splash));
+            DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "Set1280x960")));
+            Assert.Equal(new Rectangle(0, 0, 1280, 960), _fixture.Game.ScreenRect);
+            // Exit saves the chosen size, and the next start reads it back.
+            _fixture.Game.SaveUserSettings();
+            UserSettings saved = Assert.IsType<UserSettings>(new Parser.TagFactory().Parse("UserSettings.xml"));
+            File.Delete("UserSettings.xml");
+            Assert.Equal(WPP.DisplaySize.m1280x960, saved.PersistedDisplaySize);
+
+            DisplayTests.Click(splash, Center(Field<DispButton>(sizes, "backButton")));
+            Assert.Same(options, Top(splash));
         }
 
         [Fact]
         public void ExitAsksFirstWithAnUnsavedGameAndEscapeClosesTheMenuWithAGame()
         {
-            _fixture.Run(() =>
-            {
-                WPP app = _fixture.Game;
-                app.StartNewLocalGame(sides.Japan, app.LoadGameFromStream(new MemoryStream(Encoding.UTF8.GetBytes(ResolutionTests.Scenario(false)))));
-                State map = app.CurrentState();
-                app.ActiveGame.unsaved = true;
-                Panel below = Top(map);
+            _fixture.Run(ExitAsksFirstWithAnUnsavedGameAndEscapeClosesTheMenuWithAGameOnGameThread);
+        }
 
-                DisplayTests.Press(map, Keys.M);
-                MainMenu menu = Assert.IsType<MainMenu>(Top(map));
-                Assert.True(Field<DispButton>(menu, "resumeButton").Enabled);
-                DisplayTests.Click(map, Center(Field<DispButton>(menu, "exitButton")));
-                AbandonGamePanel ask = Assert.IsType<AbandonGamePanel>(Top(map));
-                DisplayTests.Click(map, Center(Field<DispButton>(ask, "noButton")));
-                Assert.Same(menu, Top(map));
+        void ExitAsksFirstWithAnUnsavedGameAndEscapeClosesTheMenuWithAGameOnGameThread()
+        {
+            WPP app = _fixture.Game;
+            app.StartNewLocalGame(sides.Japan, app.LoadGameFromStream(new MemoryStream(Encoding.UTF8.GetBytes(ResolutionTests.Scenario(false)))));
+            State map = app.CurrentState();
+            app.ActiveGame.unsaved = true;
+            Panel below = Top(map);
 
-                DisplayTests.Press(map, Keys.Escape);
-                Assert.Same(below, Top(map));
-                map.Draw(new GameTime());
-            });
+            DisplayTests.Press(map, Keys.M);
+            MainMenu menu = Assert.IsType<MainMenu>(Top(map));
+            Assert.True(Field<DispButton>(menu, "resumeButton").Enabled);
+            DisplayTests.Click(map, Center(Field<DispButton>(menu, "exitButton")));
+            AbandonGamePanel ask = Assert.IsType<AbandonGamePanel>(Top(map));
+            DisplayTests.Click(map, Center(Field<DispButton>(ask, "noButton")));
+            Assert.Same(menu, Top(map));
+
+            DisplayTests.Press(map, Keys.Escape);
+            Assert.Same(below, Top(map));
+            map.Draw(new GameTime());
         }
     }
 }

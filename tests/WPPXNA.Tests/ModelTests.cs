@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using WPPXNA.Disp;
 using WPPXNA.Engine;
@@ -29,7 +28,10 @@ namespace WPPXNA.Tests
             string path = Path.Combine(AppContext.BaseDirectory, "Content", "Scenarios", file);
             GameNode gn;
             using (Stream stream = File.OpenRead(path))
+            {
                 gn = new TagFactory().Parse(stream) as GameNode;
+            }
+
             Assert.NotNull(gn);
             gn.PostProcess();
             Assert.True(gn._scenarioFile);
@@ -42,9 +44,27 @@ namespace WPPXNA.Tests
             return gn;
         }
 
-        internal static IEnumerable<Ship> Ships(GameNode gn)
+        /// <summary>The ships of both sides, Japan's first.</summary>
+        internal static List<Ship> Ships(GameNode gn)
         {
-            return gn.GetOOB(sides.Japan).children.Concat(gn.GetOOB(sides.Allies).children).OfType<Ship>();
+            List<Ship> ships = ChildrenOfType<Ship>(gn.GetOOB(sides.Japan));
+            ships.AddRange(ChildrenOfType<Ship>(gn.GetOOB(sides.Allies)));
+            return ships;
+        }
+
+        /// <summary>The children of an element that are of type T, in order.</summary>
+        internal static List<T> ChildrenOfType<T>(Element parent) where T : Element
+        {
+            List<T> found = new List<T>();
+            foreach (Element e in parent.children)
+            {
+                T t = e as T;
+                if (null != t)
+                {
+                    found.Add(t);
+                }
+            }
+            return found;
         }
 
         [Fact]
@@ -78,7 +98,10 @@ namespace WPPXNA.Tests
             Assert.Equal(0u, gn.SeaLanesScore);
             // Japan takes the oil: Borneo, Java, Singapore add 3; Allied Luzon, Port Darwin and Ceylon interdict 3
             foreach (string n in new[] { "Borneo", "Java", "Singapore" })
+            {
                 ll.GetLocationByName(n).side = sides.Japan;
+            }
+
             Assert.Equal(-1, gn.OilSupplyChange(false));
             ll.GetLocationByName("Luzon").side = sides.Japan;
             Assert.Equal(0, gn.OilSupplyChange(false));
@@ -110,12 +133,33 @@ namespace WPPXNA.Tests
             allied.AddEmergencyLST("", 3);
             List<Ship> turn3 = new List<Ship>();
             foreach (Ship s in (IList<Ship>)gn.reinforcementsByTurn[3])
+            {
                 turn3.Add(s);
-            Assert.Contains(turn3, s => s.Type == Ship.type.AK && s.side == sides.Allies && s.ID > 0);
-            Assert.Contains(turn3, s => s.Type == Ship.type.LST && s.TroopStrength == 100);
-            Assert.Equal(turn3.Count, turn3.Select(s => s.ID).Distinct().Count());
+            }
+
+            bool bAK = false;
+            bool bLST = false;
+            List<uint> ids = new List<uint>();
+            foreach (Ship s in turn3)
+            {
+                bAK |= s.Type == Ship.type.AK && s.side == sides.Allies && s.ID > 0;
+                bLST |= s.Type == Ship.type.LST && s.TroopStrength == 100;
+                if (!ids.Contains(s.ID))
+                {
+                    ids.Add(s.ID);
+                }
+            }
+            Assert.True(bAK);
+            Assert.True(bLST);
+            Assert.Equal(turn3.Count, ids.Count);
             TaskForce tf = allied.CreateTF(gn.GetLocationList().GetLocationByName("Hawaiian Is"), null);
-            Assert.DoesNotContain(allied.taskForces, t => t != tf && t.name == tf.name);
+            foreach (TaskForce t in allied.taskForces)
+            {
+                if (t != tf)
+                {
+                    Assert.NotEqual(tf.name, t.name);
+                }
+            }
         }
 
         [Fact]
@@ -123,8 +167,16 @@ namespace WPPXNA.Tests
         {
             GameNode gn = StartScenario("Japan41.xml", sides.Japan);
             Location pearl = gn.GetLocationList().GetLocationByName("Hawaiian Is");
-            Ship arizona = ((IList<Ship>)pearl.ShipsInPort).First(s => s.name == "Arizona");
-            Ship sunk = ((IList<Ship>)pearl.ShipsInPort).First(s => s != arizona);
+            Ship arizona = MapBoardJobTests.InPort(pearl, "Arizona");
+            Ship sunk = null;
+            foreach (Ship s in (IList<Ship>)pearl.ShipsInPort)
+            {
+                if (s != arizona)
+                {
+                    sunk = s;
+                    break;
+                }
+            }
             uint max = pearl.PortValue;                      // 80: a month mends 80/200 of the capacity
             arizona.ApplyDamage(arizona.DamageCapacity / 2);
             sunk.ApplyDamage(sunk.DamageCapacity);
@@ -137,7 +189,10 @@ namespace WPPXNA.Tests
             pearl.RepairPort(gn);
             Assert.Equal(max - 22, pearl.PortValue);
             for (int i = 0; i < 10; i++)
+            {
                 pearl.RepairPort(gn);
+            }
+
             Assert.Equal(max, pearl.PortValue);
         }
 
@@ -146,7 +201,15 @@ namespace WPPXNA.Tests
         {
             GameNode gn = StartScenario("Japan41.xml", sides.Japan);
             Location pearl = gn.GetLocationList().GetLocationByName("Hawaiian Is");
-            TaskForce kido = gn.GetOOB(sides.Japan).taskForces.First(t => t.name == "Kido Butai");
+            TaskForce kido = null;
+            foreach (TaskForce t in gn.GetOOB(sides.Japan).taskForces)
+            {
+                if (t.name == "Kido Butai")
+                {
+                    kido = t;
+                    break;
+                }
+            }
             pearl.AddTFToArrivalsForDay(kido, 2);
             Assert.Equal(2u, pearl.DayOfFirstAction);
             Assert.True(pearl.HasActionThisTurn());
@@ -177,6 +240,11 @@ namespace WPPXNA.Tests
     public class ScenarioJobTests
     {
         readonly GameFixture _fixture;
+        // the theory's case, for the run on the game's thread
+        string _button;
+        sides _playAs;
+        uint _turn;
+        string _message;
 
         public ScenarioJobTests(GameFixture fixture)
         {
@@ -188,51 +256,80 @@ namespace WPPXNA.Tests
         [InlineData("playAlliesButton", sides.Allies, 9u, "Commanding Allied Forces")]
         public void DemoButtonStartsItsScenarioOnTheMapBoard(string button, sides playAs, uint turn, string message)
         {
-            _fixture.Run(() =>
+            _button = button;
+            _playAs = playAs;
+            _turn = turn;
+            _message = message;
+            _fixture.Run(DemoButtonStartsItsScenarioOnTheMapBoardOnGameThread);
+        }
+
+        void DemoButtonStartsItsScenarioOnTheMapBoardOnGameThread()
+        {
+            WPP app = _fixture.Game;
+            State splash = MainMenuJobTests.SplashWithMainMenu(app);
+            foreach (string b in new[] { "newGameButton", _button })
             {
-                WPP app = _fixture.Game;
-                State splash = MainMenuJobTests.SplashWithMainMenu(app);
-                foreach (string b in new[] { "newGameButton", button })
-                    DisplayTests.Click(splash, MainMenuJobTests.Field<DispButton>(MainMenuJobTests.Top(splash), b).ScreenRect.Center);
-                MapBoard map = Assert.IsType<MapBoard>(app.CurrentState());
-                map.Draw(new GameTime());
-                GameNode gn = app.ActiveGame;
-                Assert.Equal(playAs, gn.PlayingSide);
-                Assert.Equal(turn, gn.turn);
-                Assert.NotNull(gn._stratAI);
-                AutoFadeMessage begin = MainMenuJobTests.Field<AutoFadeMessage>(map, "StartOfTurnMsg");
-                Assert.Contains(message, MainMenuJobTests.Field<List<string>>(begin, "_messages"));
-                LocationList ll = gn.GetLocationList();
-                foreach (string name in ModelTests.NamedLocations)
+                DisplayTests.Click(splash, MainMenuJobTests.Field<DispButton>(MainMenuJobTests.Top(splash), b).ScreenRect.Center);
+            }
+
+            MapBoard map = Assert.IsType<MapBoard>(app.CurrentState());
+            map.Draw(new GameTime());
+            GameNode gn = app.ActiveGame;
+            Assert.Equal(_playAs, gn.PlayingSide);
+            Assert.Equal(_turn, gn.turn);
+            Assert.NotNull(gn._stratAI);
+            AutoFadeMessage begin = MainMenuJobTests.Field<AutoFadeMessage>(map, "StartOfTurnMsg");
+            Assert.Contains(_message, MainMenuJobTests.Field<List<string>>(begin, "_messages"));
+            LocationList ll = gn.GetLocationList();
+            foreach (string name in ModelTests.NamedLocations)
+            {
+                Location loc = ll.GetLocationByName(name);
+                Assert.Equal(name, loc.MapTextNode.Text);
+                Assert.NotEqual(sides.None, loc.side);
+                Assert.NotEmpty(loc.ConnectedBases);
+                Assert.True(loc.PortValue > 0);
+            }
+            foreach (sides s in new[] { sides.Japan, sides.Allies })
+            {
+                OOB oob = gn.GetOOB(s);
+                Assert.NotEmpty(oob.taskForces);
+                foreach (TaskForce tf in oob.taskForces)
                 {
-                    Location loc = ll.GetLocationByName(name);
-                    Assert.Equal(name, loc.MapTextNode.Text);
-                    Assert.NotEqual(sides.None, loc.side);
-                    Assert.NotEmpty(loc.ConnectedBases);
-                    Assert.True(loc.PortValue > 0);
+                    Assert.True(tf.NumShips > 0 && tf.location.TFDisplay.IsVisible);
                 }
-                foreach (sides s in new[] { sides.Japan, sides.Allies })
+                List<Ship.type> types = new List<Ship.type>();
+                bool bInPort = false;
+                foreach (Ship sh in ModelTests.ChildrenOfType<Ship>(oob))
                 {
-                    OOB oob = gn.GetOOB(s);
-                    Assert.NotEmpty(oob.taskForces);
-                    Assert.All(oob.taskForces, tf => Assert.True(tf.NumShips > 0 && tf.location.TFDisplay.IsVisible));
-                    IEnumerable<Ship> ships = oob.children.OfType<Ship>();
-                    foreach (Ship.type t in Enum.GetValues(typeof(Ship.type)))
-                        Assert.Contains(ships, sh => sh.Type == t);
-                    Assert.Contains(ships, sh => sh.IsInPort);
-                    Assert.Contains(ll.Cast<Location>(), l => l.Airplanes > 0 && l.side == s);
+                    types.Add(sh.Type);
+                    bInPort |= sh.IsInPort;
                 }
-                // every ship that has arrived sits in a port or a task force; later ones wait for their turn
-                foreach (Ship ship in ModelTests.Ships(gn))
+                foreach (Ship.type t in Enum.GetValues(typeof(Ship.type)))
                 {
-                    Assert.NotNull(ship.currentGroup);
-                    if (ship.Arrives > gn.turn)
-                        Assert.Contains(ship, (IList<Ship>)gn.reinforcementsByTurn[ship.Arrives]);
-                    else
-                        Assert.NotNull(ship.currentGroup.location);
+                    Assert.Contains(t, types);
                 }
-                Assert.True(gn.IJNControlVectorSequenceNum > 0 && gn.IJNControlRect.Width > 0);
-            });
+                Assert.True(bInPort);
+                bool bPlanes = false;
+                foreach (Location l in ll)
+                {
+                    bPlanes |= l.Airplanes > 0 && l.side == s;
+                }
+                Assert.True(bPlanes);
+            }
+            // every ship that has arrived sits in a port or a task force; later ones wait for their turn
+            foreach (Ship ship in ModelTests.Ships(gn))
+            {
+                Assert.NotNull(ship.currentGroup);
+                if (ship.Arrives > gn.turn)
+                {
+                    Assert.Contains(ship, (IList<Ship>)gn.reinforcementsByTurn[ship.Arrives]);
+                }
+                else
+                {
+                    Assert.NotNull(ship.currentGroup.location);
+                }
+            }
+            Assert.True(gn.IJNControlVectorSequenceNum > 0 && gn.IJNControlRect.Width > 0);
         }
     }
 }

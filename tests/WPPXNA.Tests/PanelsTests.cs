@@ -25,7 +25,12 @@ namespace WPPXNA.Tests
 
         static Location Base(string name, sides side, uint id, uint planes)
         {
-            return new Location { name = name, side = side, ID = id, Airplanes = planes };
+            Location loc = new Location();
+            loc.name = name;
+            loc.side = side;
+            loc.ID = id;
+            loc.Airplanes = planes;
+            return loc;
         }
 
         static Ship InPort(Location loc, Ship.type t)
@@ -41,17 +46,23 @@ namespace WPPXNA.Tests
         public void OnlyAFriendlyBaseTakesOrdersAndACarrierCannotBeDisbandedAtAMinorPort()
         {
             GameNode game = new GameNode();
-            OOB oob = new OOB { side = sides.Allies }, enemy = new OOB { side = sides.Japan };
+            OOB oob = new OOB();
+            oob.side = sides.Allies;
+            OOB enemy = new OOB();
+            enemy.side = sides.Japan;
             game.AddChild(oob);
             game.AddChild(enemy);
             WPP app = App(sides.Allies, game);
-            new LocationPanel(app) { location = Base("Truk", sides.Japan, 2, 0) }.OnCommand(Point.Zero, WPP.CommandID.CreateTF, null, null);
+            LocationPanel enemyPanel = new LocationPanel(app);
+            enemyPanel.location = Base("Truk", sides.Japan, 2, 0);
+            enemyPanel.OnCommand(Point.Zero, WPP.CommandID.CreateTF, null, null);
             Assert.Empty(enemy.taskForces);
 
             Location loc = Base("Noumea", sides.Allies, 1, 0);
             Ship ca = InPort(loc, Ship.type.CA);
             Ship cv = InPort(loc, Ship.type.CV);
-            LocationPanel panel = new LocationPanel(app) { location = loc };
+            LocationPanel panel = new LocationPanel(app);
+            panel.location = loc;
             panel.OnCommand(Point.Zero, WPP.CommandID.CreateTF, null, null);
             TaskForce tf = Assert.Single(oob.taskForces);
             ((ICollection<Ship>)tf).Add(ca);

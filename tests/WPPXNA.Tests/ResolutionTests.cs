@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -90,14 +89,25 @@ namespace WPPXNA.Tests
             Location wake = g.GetLocationList().GetLocationByName("Wake");
             Ship aoba = null;
             foreach (Element e in g.GetOOB(sides.Japan).children)
+            {
                 if (e.name == "Aoba")
+                {
                     aoba = (Ship)e;
+                }
+            }
+
             ((IList<Ship>)wake.JapaneseShipsPresent).Add(aoba);
-            wake._battleBoard = new BattleBoard(g.theApp) { location = wake };
+            BattleBoard board = new BattleBoard(g.theApp);
+            board.location = wake;
+            wake._battleBoard = board;
             ResolveAirToShip strike = new ResolveAirToShip(g, wake, 1, false);
             strike.AnimationOn = false;
             AirSquadron sq = new AirSquadron(g, sides.Allies, nationality.USN, 3, AirSquadron.type.DiveBomber, 10);
-            AtSBattle hit = new AtSBattle { Attacker = new AirSquadronElement(sq, 10), TargetShip = aoba, BombHits = 3, DefenderDamage = aoba.DamageCapacity };
+            AtSBattle hit = new AtSBattle();
+            hit.Attacker = new AirSquadronElement(sq, 10);
+            hit.TargetShip = aoba;
+            hit.BombHits = 3;
+            hit.DefenderDamage = aoba.DamageCapacity;
             IncAirToShip run = new IncAirToShip(hit, strike, g);
 
             run.Update(At(0));
@@ -164,8 +174,10 @@ namespace WPPXNA.Tests
                 step.Update(new GameTime(TimeSpan.FromMilliseconds(ms), TimeSpan.FromMilliseconds(100)));
                 BattleBoard board = _fixture.Game.CurrentState() as BattleBoard;
                 if (board != null && board.InvokingStep == step && !step.IsComplete && ms - seen[step] > 2000)
+                {
                     board.OnCommand(Point.Zero, step is ResolveASPBattle || step is ResolveSurfaceAction
                         ? decision : WPP.CommandID.ExecuteMissions, null, null);
+                }
             }
             Assert.Fail("the turn did not finish");
             return ran;
@@ -174,24 +186,26 @@ namespace WPPXNA.Tests
         [Fact]
         public void CarrierRaidOnADefendedBaseFightsAirAndSurfaceBattles()
         {
-            _fixture.Run(() =>
-            {
-                GameNode g = Start("<game name='t' turn='3' MaxTurnNumber='40'><locationlist>" +
-                    "<location name='Midway' side='Allies' PortValue='20' Airplanes='30' MapPoint='400,300'/>" +
-                    "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist>" +
-                    "<routelist><route from='Midway' to='Wake' distance='1200'/></routelist>" +
-                    "<oob side='Allies'><ship name='Astoria' type='CA' nationality='USN' port='Midway' mainguns='9' secguns='8'/>" +
-                    "<taskforce name='TF 1' side='Allies' location='Midway' ships='Astoria'/></oob>" +
-                    "<oob side='Japan'><ship name='Akagi' type='CV' nationality='IJN' port='Wake' fighters='21' divebombers='18' torpbombers='18'/>" +
-                    "<ship name='Tone' type='CA' nationality='IJN' port='Wake' mainguns='8' secguns='8'/>" +
-                    "<taskforce name='Kido Butai' side='Japan' location='Wake' destination='Midway' mission='Raid' ships='Akagi;Tone'/></oob></game>");
-                List<Type> ran = PlayTurn(g);
-                Assert.Contains(typeof(ResolveASPBattle), ran);
-                Assert.Contains(typeof(ResolveAirtoAir), ran);
-                Assert.Contains(typeof(ResolveWrapASP), ran);
-                Assert.True(g._CombatThisTurn);
-                Assert.Equal(typeof(WrapTurn), ran[ran.Count - 1]);
-            });
+            _fixture.Run(CarrierRaidOnADefendedBaseFightsAirAndSurfaceBattlesOnGameThread);
+        }
+
+        void CarrierRaidOnADefendedBaseFightsAirAndSurfaceBattlesOnGameThread()
+        {
+            GameNode g = Start("<game name='t' turn='3' MaxTurnNumber='40'><locationlist>" +
+                "<location name='Midway' side='Allies' PortValue='20' Airplanes='30' MapPoint='400,300'/>" +
+                "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist>" +
+                "<routelist><route from='Midway' to='Wake' distance='1200'/></routelist>" +
+                "<oob side='Allies'><ship name='Astoria' type='CA' nationality='USN' port='Midway' mainguns='9' secguns='8'/>" +
+                "<taskforce name='TF 1' side='Allies' location='Midway' ships='Astoria'/></oob>" +
+                "<oob side='Japan'><ship name='Akagi' type='CV' nationality='IJN' port='Wake' fighters='21' divebombers='18' torpbombers='18'/>" +
+                "<ship name='Tone' type='CA' nationality='IJN' port='Wake' mainguns='8' secguns='8'/>" +
+                "<taskforce name='Kido Butai' side='Japan' location='Wake' destination='Midway' mission='Raid' ships='Akagi;Tone'/></oob></game>");
+            List<Type> ran = PlayTurn(g);
+            Assert.Contains(typeof(ResolveASPBattle), ran);
+            Assert.Contains(typeof(ResolveAirtoAir), ran);
+            Assert.Contains(typeof(ResolveWrapASP), ran);
+            Assert.True(g._CombatThisTurn);
+            Assert.Equal(typeof(WrapTurn), ran[ran.Count - 1]);
         }
 
         // Allied Astoria at Midway meets two Japanese cruisers raiding from Wake.
@@ -209,118 +223,153 @@ namespace WPPXNA.Tests
         [Fact]
         public void SurfaceForcesMeetInASurfaceActionThatLeavesAReportASaveKeeps()
         {
-            _fixture.Run(() =>
+            _fixture.Run(SurfaceForcesMeetInASurfaceActionThatLeavesAReportASaveKeepsOnGameThread);
+        }
+
+        void SurfaceForcesMeetInASurfaceActionThatLeavesAReportASaveKeepsOnGameThread()
+        {
+            GameNode g = Start(SurfaceScenario);
+            List<Type> ran = PlayTurn(g);
+            Assert.Contains(typeof(ResolveSurfaceAction), ran);
+            Assert.Contains(typeof(ResolveShipToShip), ran);
+            Assert.Contains(typeof(ResolveWrapSAB), ran);
+            Assert.Empty(g.GetOOB(sides.Allies).taskForces);                     // Astoria's TF 1 sank to the last ship
+
+            BattleReport report = Assert.Single(ModelTests.ChildrenOfType<BattleReport>(g));
+            Assert.Equal("Midway", report._loc.name);
+            Assert.Equal(ShipGroup.MissionType.Raid, report._mission);
+            Assert.True(report.bIJNCA && report.bAlliedCA);
+            List<BattleParticipant> ships = ModelTests.ChildrenOfType<BattleParticipant>(report);
+            List<string> names = new List<string>();
+            foreach (BattleParticipant p in ships)
             {
-                GameNode g = Start(SurfaceScenario);
-                List<Type> ran = PlayTurn(g);
-                Assert.Contains(typeof(ResolveSurfaceAction), ran);
-                Assert.Contains(typeof(ResolveShipToShip), ran);
-                Assert.Contains(typeof(ResolveWrapSAB), ran);
-                Assert.Empty(g.GetOOB(sides.Allies).taskForces);                     // Astoria's TF 1 sank to the last ship
+                names.Add(p.name);
+            }
+            names.Sort();
+            Assert.Equal(new[] { "Aoba", "Astoria", "Tone" }, names);
+            foreach (BattleParticipant p in ships)
+            {
+                // finished: the tallies are closed
+                Assert.Null(p._ship._battleLink);
+                Assert.Equal(p._ship.IsSunk ? 0u : 1u, p._ship._battleStars);
+                // every hit tallied
+                Assert.Equal(p._ship.Damage > 0, p._HeavyShellHits + p._numTorpHits > 0);
+            }
+            Assert.Equal(sides.Japan, report._victor);                           // with this seed Astoria sinks
 
-                BattleReport report = Assert.Single(g.children.OfType<BattleReport>());
-                Assert.Equal("Midway", report._loc.name);
-                Assert.Equal(ShipGroup.MissionType.Raid, report._mission);
-                Assert.True(report.bIJNCA && report.bAlliedCA);
-                List<BattleParticipant> ships = report.children.OfType<BattleParticipant>().ToList();
-                Assert.Equal(new[] { "Aoba", "Astoria", "Tone" }, ships.Select(p => p.name).OrderBy(n => n));
-                Assert.All(ships, p => Assert.Null(p._ship._battleLink));          // finished: the tallies are closed
-                Assert.All(ships, p => Assert.Equal(p._ship.IsSunk ? 0u : 1u, p._ship._battleStars));
-                Assert.All(ships, p => Assert.Equal(p._ship.Damage > 0, p._HeavyShellHits + p._numTorpHits > 0));   // every hit tallied
-                Assert.Equal(sides.Japan, report._victor);                           // with this seed Astoria sinks
-
-                MemoryStream save = new MemoryStream();
-                g.WriteToBinaryStream(save);
-                save.Seek(0, SeekOrigin.Begin);
-                GameNode back = (GameNode)new TagFactory().ParseBinaryStream(save);
-                back.PostProcess();
-                BattleReport kept = Assert.Single(back.children.OfType<BattleReport>());
-                Assert.Same(back.GetLocationList().GetLocationByName("Midway"), kept._loc);
-                Assert.Equal(ships.Select(p => p._HeavyShellHits), kept.children.OfType<BattleParticipant>().Select(p => p._HeavyShellHits));
-                Assert.Equal(2, kept.ShipsForSide(sides.Japan).Count);
-            });
+            MemoryStream save = new MemoryStream();
+            g.WriteToBinaryStream(save);
+            save.Seek(0, SeekOrigin.Begin);
+            GameNode back = (GameNode)new TagFactory().ParseBinaryStream(save);
+            back.PostProcess();
+            BattleReport kept = Assert.Single(ModelTests.ChildrenOfType<BattleReport>(back));
+            Assert.Same(back.GetLocationList().GetLocationByName("Midway"), kept._loc);
+            List<BattleParticipant> keptShips = ModelTests.ChildrenOfType<BattleParticipant>(kept);
+            Assert.Equal(ships.Count, keptShips.Count);
+            for (int i = 0; i < ships.Count; i++)
+            {
+                Assert.Equal(ships[i]._HeavyShellHits, keptShips[i]._HeavyShellHits);
+            }
+            Assert.Equal(2, kept.ShipsForSide(sides.Japan).Count);
         }
 
         [Fact]
         public void WithdrawOnTheSurfaceBoardEndsTheActionWithoutGunfire()
         {
-            _fixture.Run(() =>
+            _fixture.Run(WithdrawOnTheSurfaceBoardEndsTheActionWithoutGunfireOnGameThread);
+        }
+
+        void WithdrawOnTheSurfaceBoardEndsTheActionWithoutGunfireOnGameThread()
+        {
+            GameNode g = Start(SurfaceScenario);
+            List<Type> ran = PlayTurn(g, WPP.CommandID.Withdraw);
+            Assert.Contains(typeof(ResolveSurfaceAction), ran);
+            Assert.DoesNotContain(typeof(ResolveShipToShip), ran);
+            foreach (Ship s in ModelTests.ChildrenOfType<Ship>(g.GetOOB(sides.Allies)))
             {
-                GameNode g = Start(SurfaceScenario);
-                List<Type> ran = PlayTurn(g, WPP.CommandID.Withdraw);
-                Assert.Contains(typeof(ResolveSurfaceAction), ran);
-                Assert.DoesNotContain(typeof(ResolveShipToShip), ran);
-                Assert.All(g.GetOOB(sides.Allies).children.OfType<Ship>(), s => Assert.Equal(0u, s.Damage));
-            });
+                Assert.Equal(0u, s.Damage);
+            }
         }
 
         [Fact]
         public void InvasionTakesTheBaseWhenTheTurnWraps()
         {
-            _fixture.Run(() =>
-            {
-                GameNode g = Start(ResolutionTests.Scenario(false));
-                Location midway = g.GetLocationList().GetLocationByName("Midway");
-                PlayTurn(g);
-                Assert.Equal(sides.Japan, midway.side);
-                Assert.Contains(midway, g._basesChangedHands);
-                Assert.Equal(4u, g.turn);
-            });
+            _fixture.Run(InvasionTakesTheBaseWhenTheTurnWrapsOnGameThread);
+        }
+
+        void InvasionTakesTheBaseWhenTheTurnWrapsOnGameThread()
+        {
+            GameNode g = Start(ResolutionTests.Scenario(false));
+            Location midway = g.GetLocationList().GetLocationByName("Midway");
+            PlayTurn(g);
+            Assert.Equal(sides.Japan, midway.side);
+            Assert.Contains(midway, g._basesChangedHands);
+            Assert.Equal(4u, g.turn);
         }
 
         [Fact]
         public void FailedInvasionLeavesTheBaseAndTurnsIntoARaid()
         {
-            _fixture.Run(() =>
-            {
-                GameNode g = Start(ResolutionTests.Scenario(true));   // a major base cannot be taken
-                Location midway = g.GetLocationList().GetLocationByName("Midway");
-                PlayTurn(g);
-                Assert.Equal(sides.Allies, midway.side);
-                Assert.True(midway.InvasionFailedThisTurn);
-                Assert.Equal(ShipGroup.MissionType.Raid, g.GetOOB(sides.Japan).taskForces[0].Mission);
-            });
+            _fixture.Run(FailedInvasionLeavesTheBaseAndTurnsIntoARaidOnGameThread);
+        }
+
+        void FailedInvasionLeavesTheBaseAndTurnsIntoARaidOnGameThread()
+        {
+            GameNode g = Start(ResolutionTests.Scenario(true));   // a major base cannot be taken
+            Location midway = g.GetLocationList().GetLocationByName("Midway");
+            PlayTurn(g);
+            Assert.Equal(sides.Allies, midway.side);
+            Assert.True(midway.InvasionFailedThisTurn);
+            Assert.Equal(ShipGroup.MissionType.Raid, g.GetOOB(sides.Japan).taskForces[0].Mission);
         }
 
         [Fact]
         public void TurnsWrapIntoTheNextAndTheDemoShowsBuyFullGameAfterFour()
         {
-            _fixture.Run(() =>
+            _fixture.Run(TurnsWrapIntoTheNextAndTheDemoShowsBuyFullGameAfterFourOnGameThread);
+        }
+
+        void TurnsWrapIntoTheNextAndTheDemoShowsBuyFullGameAfterFourOnGameThread()
+        {
+            GameNode g = Start("<game name='t' turn='1' MaxTurnNumber='40'><locationlist>" +
+                "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist><routelist/>" +
+                "<oob side='Allies'/><oob side='Japan'><ship name='Yamato' type='BB' nationality='IJN' port='Wake' arrives='2'/></oob></game>");
+            Ship yamato = (Ship)g.GetOOB(sides.Japan).children[0];
+            Assert.False(yamato.IsInPort);
+            PlayTurn(g);
+            // The next turn begins with its reinforcements in port and its messages.
+            Assert.Equal(2u, g.turn);
+            Assert.True(yamato.IsInPort);
+            AutoFadeMessage begin = MainMenuJobTests.Field<AutoFadeMessage>(_fixture.Game.CurrentState(), "StartOfTurnMsg");
+            Assert.Contains("No combat last month", MainMenuJobTests.Field<List<string>>(begin, "_messages"));
+            for (int i = 1; i < 4; i++)
             {
-                GameNode g = Start("<game name='t' turn='1' MaxTurnNumber='40'><locationlist>" +
-                    "<location name='Wake' side='Japan' PortValue='20' MapPoint='300,300'/></locationlist><routelist/>" +
-                    "<oob side='Allies'/><oob side='Japan'><ship name='Yamato' type='BB' nationality='IJN' port='Wake' arrives='2'/></oob></game>");
-                Ship yamato = (Ship)g.GetOOB(sides.Japan).children[0];
-                Assert.False(yamato.IsInPort);
                 PlayTurn(g);
-                // The next turn begins with its reinforcements in port and its messages.
-                Assert.Equal(2u, g.turn);
-                Assert.True(yamato.IsInPort);
-                AutoFadeMessage begin = MainMenuJobTests.Field<AutoFadeMessage>(_fixture.Game.CurrentState(), "StartOfTurnMsg");
-                Assert.Contains("No combat last month", MainMenuJobTests.Field<List<string>>(begin, "_messages"));
-                for (int i = 1; i < 4; i++)
-                    PlayTurn(g);
-                Assert.Equal(4u, g.turn);
-                MapBoard map = Assert.IsType<MapBoard>(_fixture.Game.CurrentState());
-                BuyFullGame buy = Assert.IsType<BuyFullGame>(MainMenuJobTests.Top(map));
+            }
 
-                // Closed with Escape, the panel comes back at the next Go, and no turn is resolved.
-                string date = g.DateDisplay();
-                DisplayTests.Press(map, Keys.Escape);
-                Assert.Null(MainMenuJobTests.Top(map));
-                DisplayTests.Press(map, Keys.G);
-                for (int sec = 1; sec <= 5; sec++)
-                    map.Update(new GameTime(TimeSpan.FromSeconds(sec), TimeSpan.FromSeconds(1)), new KeyboardState(),
-                        DisplayTests.Mouse(Point.Zero, ButtonState.Released), new GamePadState());
-                buy = Assert.IsType<BuyFullGame>(MainMenuJobTests.Top(map));
-                Assert.Null(g.CurStep);
-                Assert.True(_fixture.Game.IsOrdersMode);
-                Assert.Equal(4u, g.turn);
-                Assert.Equal(date, g.DateDisplay());
+            Assert.Equal(4u, g.turn);
+            MapBoard map = Assert.IsType<MapBoard>(_fixture.Game.CurrentState());
+            BuyFullGame buy = Assert.IsType<BuyFullGame>(MainMenuJobTests.Top(map));
 
-                buy.OnCommand(Point.Zero, WPP.CommandID.ConfirmNo, null, null);     // Main Menu
-                Assert.Null(_fixture.Game.ActiveGame);
-            });
+            // Closed with Escape, the panel comes back at the next Go, and no turn is resolved.
+            string date = g.DateDisplay();
+            DisplayTests.Press(map, Keys.Escape);
+            Assert.Null(MainMenuJobTests.Top(map));
+            DisplayTests.Press(map, Keys.G);
+            for (int sec = 1; sec <= 5; sec++)
+            {
+                map.Update(new GameTime(TimeSpan.FromSeconds(sec), TimeSpan.FromSeconds(1)), new KeyboardState(),
+                    DisplayTests.Mouse(Point.Zero, ButtonState.Released), new GamePadState());
+            }
+
+            buy = Assert.IsType<BuyFullGame>(MainMenuJobTests.Top(map));
+            Assert.Null(g.CurStep);
+            Assert.True(_fixture.Game.IsOrdersMode);
+            Assert.Equal(4u, g.turn);
+            Assert.Equal(date, g.DateDisplay());
+
+            buy.OnCommand(Point.Zero, WPP.CommandID.ConfirmNo, null, null);     // Main Menu
+            Assert.Null(_fixture.Game.ActiveGame);
         }
     }
 }

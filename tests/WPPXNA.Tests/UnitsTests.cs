@@ -48,7 +48,10 @@ namespace WPPXNA.Tests
         {
             List<IPathable> path = new List<IPathable>();
             foreach (string n in names)
+            {
                 path.Add(Loc(g, n));
+            }
+
             return path;
         }
 
@@ -85,17 +88,30 @@ namespace WPPXNA.Tests
             TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
             SortedShipList list = new SortedShipList();
             IList<Ship> ships = list;
-            Ship ak = MakeShip("AK"), ca = MakeShip("CA"), cv2 = MakeShip("CV");
+            Ship ak = MakeShip("AK");
+            Ship ca = MakeShip("CA");
+            Ship cv2 = MakeShip("CV");
             ships.Add(ak);
             foreach (Ship s in tf)
+            {
                 ships.Add(s);
+            }
+
             ships.Add(ca);
             ships.Add(cv2);
-            Assert.Equal(new[] { "CV", "CV", "CA", "CA", "AK" }, new List<Ship>(list).ConvertAll(s => s.Type.ToString()));
+            List<string> types = new List<string>();
+            foreach (Ship s in list)
+            {
+                types.Add(s.Type.ToString());
+            }
+            Assert.Equal(new[] { "CV", "CV", "CA", "CA", "AK" }, types);
             Assert.Equal("Enterprise", list[0].name);
             Assert.Null(list[9]);
             Assert.Equal(2u, list.NumCarriers);
-            Assert.All(tf, s => Assert.Same(tf, s.currentGroup));
+            foreach (Ship s in tf)
+            {
+                Assert.Same(tf, s.currentGroup);
+            }
         }
 
         [Fact]
@@ -107,8 +123,13 @@ namespace WPPXNA.Tests
             Assert.Equal(2u, tf.DaysToTravelDistance(1135));
             Ship ca = null;
             foreach (Ship s in tf)
+            {
                 if (s.Type == Ship.type.CA)
+                {
                     ca = s;
+                }
+            }
+
             Assert.Equal(108.0, ca.SurfaceCombatValue);
             ca.ApplyDamage(ca.DamageCapacity / 2);
             Assert.Equal(24u, tf.CruiseSpeed());
@@ -138,12 +159,18 @@ namespace WPPXNA.Tests
             tf.destination = Loc(g, "Wake");
             tf.Mission = ShipGroup.MissionType.Raid;
             tf.MissionPath = path;
-            Assert.All(tf, s => Assert.Equal(ce, s.CombatEfficiency, 6));
+            foreach (Ship s in tf)
+            {
+                Assert.Equal(ce, s.CombatEfficiency, 6);
+            }
             tf.destination = Loc(g, "Midway");
             tf.Mission = ShipGroup.MissionType.Patrol;
             tf.ReturnToBase();
             Assert.Same(Loc(g, "Midway"), tf.location);
-            Assert.All(tf, s => Assert.Equal(0.6, s.CombatEfficiency, 6));
+            foreach (Ship s in tf)
+            {
+                Assert.Equal(0.6, s.CombatEfficiency, 6);
+            }
         }
 
         [Fact]
@@ -153,12 +180,15 @@ namespace WPPXNA.Tests
             TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
             tf.location = Loc(g, "Midway");
             foreach (Ship s in tf)
+            {
                 s.ApplyDamage(s.DamageCapacity / 2);
+            }
+
             tf.ReturnToNearestFriendlyPort();
             Assert.Equal(0u, tf.NumShips);
             // the CV may only base at the major port, the CA takes the nearest
-            Assert.Contains(((IList<Ship>)Loc(g, "Pearl").ShipsInPort), s => s.name == "Enterprise");
-            Assert.Contains(((IList<Ship>)Loc(g, "Midway").ShipsInPort), s => s.name == "Northampton");
+            Assert.NotNull(MapBoardJobTests.InPort(Loc(g, "Pearl"), "Enterprise"));
+            Assert.NotNull(MapBoardJobTests.InPort(Loc(g, "Midway"), "Northampton"));
         }
 
         [Fact]

@@ -125,12 +125,9 @@ namespace WPPXNA.Engine
         /// <summary>Lays the children out for the current size and refreshes every text.</summary>
         public virtual void UpdateDisplay()
         {
-            int w = DispRect.Width, h = DispRect.Height;
-            int nameH = Math.Min(22, h / 2);
-            _nameNode.DispRect = new Rectangle(4, 0, w - 8, nameH);
-            _iconNode.DispRect = new Rectangle(4, nameH + 2, 45, 17);
-            _statusNode.DispRect = new Rectangle(54, nameH, w - 58, 20);
-            _recapNode.DispRect = new Rectangle(4, Math.Min(nameH + 20, h - 18), w - 8, 18);
+            int w = DispRect.Width;
+            int h = DispRect.Height;
+            _nameNode.DispRect = new Rectangle(4, 0, w - 8, Math.Min(22, h / 2));
             _effectNode.DispRect = new Rectangle(0, 0, w, h);
             if (_ship == null)
             {
@@ -157,6 +154,35 @@ namespace WPPXNA.Engine
             {
                 _recapNode.Text = "Hits: " + _ship.ShellHits + " shell, " + _ship.TorpedoHits
                     + " torp, " + _ship.BombHits + " bomb";
+            }
+            PlaceStatusLines();
+        }
+
+        /// <summary>
+        /// Places the icon, the status line and the hits line below the name. A button too short
+        /// for the hits line below the status line (the rows of the battle report and of the loss
+        /// lists) shows the status on the name band, to the right, and the hits line in place of
+        /// the icon and status, so that both read.
+        /// </summary>
+        private void PlaceStatusLines()
+        {
+            int w = DispRect.Width;
+            int h = DispRect.Height;
+            int nameH = Math.Min(22, h / 2);
+            if (_recapNode.IsVisible && h < nameH + 38)
+            {
+                _iconNode.IsVisible = false;
+                _statusNode.TextAlign = Alignment.Right;
+                _statusNode.DispRect = new Rectangle(4, 0, w - 8, nameH);
+                _recapNode.DispRect = new Rectangle(4, nameH, w - 8, h - nameH);
+            }
+            else
+            {
+                _iconNode.IsVisible = true;
+                _statusNode.TextAlign = Alignment.Left;
+                _iconNode.DispRect = new Rectangle(4, nameH + 2, 45, 17);
+                _statusNode.DispRect = new Rectangle(54, nameH, w - 58, 20);
+                _recapNode.DispRect = new Rectangle(4, nameH + 20, w - 8, 18);
             }
         }
 

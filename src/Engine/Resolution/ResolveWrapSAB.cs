@@ -337,16 +337,14 @@ namespace WPPXNA.Engine.Resolution
                 }
 
                 // clear out hit flags on all ships
-                if (_location.SAB != null && _location.SAB._AlliedShips != null)
-                {
+                if (_location.SAB != null && _location.SAB._AlliedShips != null) {
                     foreach (Ship s in _location.SAB._AlliedShips) {
                          s.ResetHits();
                          s.ShowDamageRecap = false;
                     }
 
                 }
-                if (_location.SAB != null && _location.SAB._JapaneseShips != null)
-                {
+                if (_location.SAB != null && _location.SAB._JapaneseShips != null) {
                     foreach (Ship s in _location.SAB._JapaneseShips) {
                         s.ResetHits();
                         s.ShowDamageRecap = false;

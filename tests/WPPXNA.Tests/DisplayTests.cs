@@ -13,6 +13,9 @@ using WPPXNA.Elements;
 using WPPXNA.Engine;
 using Xunit;
 
+// NewGameMenu opens a scenario file for itself alone (File.Open), so no test may read one at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WPPXNA.Tests
 {
     /// <summary>Input rules of the display framework, on screens built without a game.</summary>

@@ -125,6 +125,30 @@ namespace WPPXNA.Tests
             Assert.False(wake.ShipsSunkThisRound);
             Assert.Null(wake._battleBoard);                  // squadrons returned, board let go
         }
+
+        [Fact]
+        public void InterceptionCountsEachKillOnceAndACapThatDownsEveryBomberStopsTheStrike()
+        {
+            GameNode g = Load(Scenario(false));
+            g.theApp.PlayAs = sides.Japan;
+            Location midway = g.GetLocationList().GetLocationByName("Midway");
+            AirStrikePanel asp = new AirStrikePanel(g.theApp);
+            asp.location = midway;
+            midway._battleBoard = asp;
+            AirSquadron cap = new AirSquadron(g, sides.Allies, nationality.USN, 3, AirSquadron.type.LandFighter, 10);
+            cap._attack = 100;                               // every shot kills
+            AirSquadron kates = new AirSquadron(g, sides.Japan, nationality.IJN, 3, AirSquadron.type.TorpedoBomber, 6);
+            asp.UpperBase = new AircraftGrid(g.theApp, AircraftGrid.type.Base);
+            asp.UpperBase.SquadronList = new List<AirSquadron>(new AirSquadron[] { cap });
+            asp.LowerStrike = new AircraftGrid(g.theApp, AircraftGrid.type.Strike);
+            asp.LowerStrike.SquadronList = new List<AirSquadron>(new AirSquadron[] { kates });
+            ResolveAirtoAir strike = new ResolveAirtoAir(g, midway, 1, false);
+
+            typeof(ResolveAirtoAir).GetMethod("CalcResults", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(strike, null);
+            Assert.Equal(6u, kates.PendingLosses);           // three rounds, six planes lost once
+            Assert.Null(g.PeekNextStep());                   // no strike on Midway follows
+        }
     }
 
     /// <summary>Whole turns through the real steps, on the started game.</summary>

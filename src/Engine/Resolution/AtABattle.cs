@@ -150,6 +150,8 @@ namespace WPPXNA.Engine.Resolution
             uint defensePlanes = Defender.NumEffectivePlanes;
             if (attackerPlanes > 0 && defensePlanes > 0)
             {
+                uint attackersBefore = AttackersDestroyed;
+                uint defendersBefore = DefendersDestroyed;
                 // The kill chance is the ratio of attack to defense, and at 1 or more every roll
                 // succeeds. A _defense of 0 gives infinity or NaN; infinity always kills, while
                 // NaN never does.
@@ -165,11 +167,10 @@ namespace WPPXNA.Engine.Resolution
                     if (rand.NextDouble() <= defenderPortion)
                         if (AttackersDestroyed < attackerPlanes)
                             AttackersDestroyed++;
-                // The total so far is added in each round, so earlier losses are counted again.
-                // For example, 2 kills in round 1 and 1 more in round 2 add 2 + 3 = 5 pending
-                // losses.
-                Attacker.PendingLosses += AttackersDestroyed;
-                Defender.PendingLosses += DefendersDestroyed;
+                // Only this round's kills are added, so 2 kills in round 1 and 1 more in round 2
+                // add 3 pending losses.
+                Attacker.PendingLosses += AttackersDestroyed - attackersBefore;
+                Defender.PendingLosses += DefendersDestroyed - defendersBefore;
             }
         }
     }

@@ -193,10 +193,10 @@ namespace WPPXNA.Engine.Resolution
             }
 
 
-            // Any bomber that still has effective planes lets the strike through. This again
-            // ignores the pending losses from the interceptions above.
+            // Any bomber with effective planes left after the pending losses from the
+            // interceptions above lets the strike through.
             foreach (AirSquadron strikeSquad in strikeBombers)
-                if (strikeSquad.NumEffectivePlanes > 0)
+                if (strikeSquad.NumEffectivePlanes > strikeSquad.PendingLosses)
                     bStrikeGetsThrough = true;
 
             bBattleListSet = true;

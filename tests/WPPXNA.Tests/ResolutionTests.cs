@@ -149,6 +149,23 @@ namespace WPPXNA.Tests
             Assert.Equal(6u, kates.PendingLosses);           // three rounds, six planes lost once
             Assert.Null(g.PeekNextStep());                   // no strike on Midway follows
         }
+
+        [Fact]
+        public void GunfireFromAShipThatIsNotFoundDoesNothing()
+        {
+            GameNode g = Load(Scenario(false));
+            Ship aoba = (Ship)g.GetOOB(sides.Japan).children[0];
+            aoba._battleLink = new BattleParticipant(aoba);
+            // FiringShip stays null, as when PostProcess does not find its ID.
+            StSBattle gunfire = new StSBattle();
+            gunfire.TargetShip = aoba;
+            gunfire.damage = 5;
+            gunfire.numMainGunHits = 1;
+
+            gunfire.ApplyDamageToShip();
+            Assert.Equal(0u, aoba.ShellHits);
+            Assert.False(gunfire.bDamageApplied);
+        }
     }
 
     /// <summary>Whole turns through the real steps, on the started game.</summary>

@@ -240,7 +240,7 @@ namespace WPPXNA.Engine.Resolution
         /// </summary>
         public virtual void ApplyDamageToShip()
         {
-            if (TargetShip != null && !bDamageApplied)
+            if (FiringShip != null && TargetShip != null && !bDamageApplied)
             {
                 TargetShip.AddPendingDamage(damage);
                 TargetShip.ShellHits += numMainGunHits;

@@ -346,6 +346,12 @@ namespace WPPXNA.Tests
             Assert.Equal(sides.Japan, midway.side);
             Assert.Contains(midway, g._basesChangedHands);
             Assert.Equal(4u, g.turn);
+
+            // A major base falls too, once enough troops are ashore.
+            g = Start(ResolutionTests.Scenario(true));
+            midway = g.GetLocationList().GetLocationByName("Midway");
+            PlayTurn(g);
+            Assert.Equal(sides.Japan, midway.side);
         }
 
         [Fact]
@@ -356,7 +362,8 @@ namespace WPPXNA.Tests
 
         void FailedInvasionLeavesTheBaseAndTurnsIntoARaidOnGameThread()
         {
-            GameNode g = Start(ResolutionTests.Scenario(true));   // a major base cannot be taken
+            // A major base this large holds against all four LSTs' troops.
+            GameNode g = Start(ResolutionTests.Scenario(true).Replace("PortValue='5'", "PortValue='500'"));
             Location midway = g.GetLocationList().GetLocationByName("Midway");
             PlayTurn(g);
             Assert.Equal(sides.Allies, midway.side);

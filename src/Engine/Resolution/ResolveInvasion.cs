@@ -188,7 +188,7 @@ namespace WPPXNA.Engine.Resolution
             double chance = _location.InvasionProgress / (50 + 2.0 * _location.PortValue);
             if (_location.IsMajorBase)
             {
-                chance -= 40;
+                chance -= 0.4;
             }
             _bInvasionSuccessful = _invasionCheck < chance;
 

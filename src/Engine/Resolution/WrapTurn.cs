@@ -651,8 +651,8 @@ namespace WPPXNA.Engine.Resolution
                     // HasCripples reports true for.
                     brokenTF = oob.CreateTF(tf.location, null);
                     brokenTF.destination = tf.destination;
-                    // Crippled ships are added to the new task force, but nothing here removes
-                    // them from the old one.
+                    // Adding a crippled ship to the new task force takes it out of the old one
+                    // (ShipGroup's Add leaves the ship's current group).
                     brokenTFlist = brokenTF as TaskForce as IList<Ship>;
                 }
                 brokenTFlist.Add(s);

@@ -322,7 +322,7 @@ namespace WPPXNA.Engine.Resolution
                                 airOdds2 = 0;
                                 mult = 1000;
                             }
-                            else if (_location.DaysOfAction > 2)
+                            else
                                 mult *= 10;
                         }
                     }

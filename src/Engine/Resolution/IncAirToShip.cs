@@ -143,7 +143,9 @@ namespace WPPXNA.Engine.Resolution
                     string strHits;
                     // Bomb hits take precedence; torpedo counts are shown only when no bombs hit,
                     // and the text shows at most nine, matching the explosion cap.
-                    if (_battle.BombHits > 1)
+                    if (_battle.BombHits > 9)
+                        strHits = "9 bomb hits";
+                    else if (_battle.BombHits > 1)
                         strHits = _battle.BombHits.ToString() + " bomb hits";
                     else if (_battle.BombHits == 1)
                         strHits = _battle.BombHits.ToString() + " bomb hit";

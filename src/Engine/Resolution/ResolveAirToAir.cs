@@ -102,7 +102,7 @@ namespace WPPXNA.Engine.Resolution
                 foreach (AirSquadron sq in Bombers)
                 {
                     rand -= (int) sq._numPlanes;
-                    if (rand <= 0)
+                    if (rand < 0)
                     {
                         target = sq;
                         break;

@@ -125,6 +125,47 @@ namespace WPPXNA.Tests
             Assert.False(wake.ShipsSunkThisRound);
             Assert.Null(wake._battleBoard);                  // squadrons returned, board let go
         }
+
+        [Fact]
+        public void InterceptionCountsEachKillOnceAndACapThatDownsEveryBomberStopsTheStrike()
+        {
+            GameNode g = Load(Scenario(false));
+            g.theApp.PlayAs = sides.Japan;
+            Location midway = g.GetLocationList().GetLocationByName("Midway");
+            AirStrikePanel asp = new AirStrikePanel(g.theApp);
+            asp.location = midway;
+            midway._battleBoard = asp;
+            AirSquadron cap = new AirSquadron(g, sides.Allies, nationality.USN, 3, AirSquadron.type.LandFighter, 10);
+            cap._attack = 100;                               // every shot kills
+            AirSquadron kates = new AirSquadron(g, sides.Japan, nationality.IJN, 3, AirSquadron.type.TorpedoBomber, 6);
+            asp.UpperBase = new AircraftGrid(g.theApp, AircraftGrid.type.Base);
+            asp.UpperBase.SquadronList = new List<AirSquadron>(new AirSquadron[] { cap });
+            asp.LowerStrike = new AircraftGrid(g.theApp, AircraftGrid.type.Strike);
+            asp.LowerStrike.SquadronList = new List<AirSquadron>(new AirSquadron[] { kates });
+            ResolveAirtoAir strike = new ResolveAirtoAir(g, midway, 1, false);
+
+            typeof(ResolveAirtoAir).GetMethod("CalcResults", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(strike, null);
+            Assert.Equal(6u, kates.PendingLosses);           // three rounds, six planes lost once
+            Assert.Null(g.PeekNextStep());                   // no strike on Midway follows
+        }
+
+        [Fact]
+        public void GunfireFromAShipThatIsNotFoundDoesNothing()
+        {
+            GameNode g = Load(Scenario(false));
+            Ship aoba = (Ship)g.GetOOB(sides.Japan).children[0];
+            aoba._battleLink = new BattleParticipant(aoba);
+            // FiringShip stays null, as when PostProcess does not find its ID.
+            StSBattle gunfire = new StSBattle();
+            gunfire.TargetShip = aoba;
+            gunfire.damage = 5;
+            gunfire.numMainGunHits = 1;
+
+            gunfire.ApplyDamageToShip();
+            Assert.Equal(0u, aoba.ShellHits);
+            Assert.False(gunfire.bDamageApplied);
+        }
     }
 
     /// <summary>Whole turns through the real steps, on the started game.</summary>
@@ -305,6 +346,12 @@ namespace WPPXNA.Tests
             Assert.Equal(sides.Japan, midway.side);
             Assert.Contains(midway, g._basesChangedHands);
             Assert.Equal(4u, g.turn);
+
+            // A major base falls too, once enough troops are ashore.
+            g = Start(ResolutionTests.Scenario(true));
+            midway = g.GetLocationList().GetLocationByName("Midway");
+            PlayTurn(g);
+            Assert.Equal(sides.Japan, midway.side);
         }
 
         [Fact]
@@ -315,7 +362,8 @@ namespace WPPXNA.Tests
 
         void FailedInvasionLeavesTheBaseAndTurnsIntoARaidOnGameThread()
         {
-            GameNode g = Start(ResolutionTests.Scenario(true));   // a major base cannot be taken
+            // A major base this large holds against all four LSTs' troops.
+            GameNode g = Start(ResolutionTests.Scenario(true).Replace("PortValue='5'", "PortValue='500'"));
             Location midway = g.GetLocationList().GetLocationByName("Midway");
             PlayTurn(g);
             Assert.Equal(sides.Allies, midway.side);

@@ -549,7 +549,10 @@ namespace WPPXNA.Elements
             if (_reactionDestination != null && reactingTF != null)
             {
                 uint arrivalDay = _reactionDestination.CurrentDayOfAction + 1;
-                _dest.RemoveTFFromArrivals(reactingTF);
+                if (_dest != null)
+                {
+                    _dest.RemoveTFFromArrivals(reactingTF);
+                }
                 _reactionDestination.AddTFToArrivalsForDay(reactingTF, arrivalDay);
                 _dest = _reactionDestination;
                 _reactionDestination = null;

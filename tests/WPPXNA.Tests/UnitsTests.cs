@@ -174,6 +174,17 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
+        public void ReactionMoveSendsTheTaskForceToPatrolTheReactionBase()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            tf.ReactionDestination = Loc(g, "Midway");
+            tf.DoReactionMove();
+            Assert.Same(Loc(g, "Midway"), tf.destination);
+            Assert.Equal(ShipGroup.MissionType.Patrol, tf.Mission);
+        }
+
+        [Fact]
         public void CripplesGoToTheNearestPortThatMayBaseThem()
         {
             GameNode g = LoadGame();

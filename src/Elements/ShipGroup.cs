@@ -554,9 +554,12 @@ namespace WPPXNA.Elements
                     _dest.RemoveTFFromArrivals(reactingTF);
                 }
                 _reactionDestination.AddTFToArrivalsForDay(reactingTF, arrivalDay);
-                _dest = _reactionDestination;
-                _reactionDestination = null;
+                // The old destination's claim is released under the old mission, and the
+                // reaction base takes a patrol claim, as the destination setter does.
+                destination = null;
                 mission = MissionType.Patrol;
+                destination = _reactionDestination;
+                _reactionDestination = null;
                 // A reaction move costs each ship 10% of its combat efficiency.
                 foreach (Ship cs in ships)
                 {

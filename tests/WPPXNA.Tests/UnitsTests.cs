@@ -182,6 +182,16 @@ namespace WPPXNA.Tests
             tf.DoReactionMove();
             Assert.Same(Loc(g, "Midway"), tf.destination);
             Assert.Equal(ShipGroup.MissionType.Patrol, tf.Mission);
+            tf.destination = Loc(g, "Wake");
+            tf.Mission = ShipGroup.MissionType.Raid;
+            Assert.Equal(0, Loc(g, "Midway").PatrolTarget);
+            Assert.Equal(1u, Loc(g, "Wake").RaidTarget);
+            tf.ReactionDestination = Loc(g, "Pearl");
+            tf.DoReactionMove();
+            Assert.Equal(0u, Loc(g, "Wake").RaidTarget);
+            Assert.DoesNotContain(tf, Loc(g, "Wake")._tfsComingHere);
+            Assert.Equal((ushort)tf.AIShipValue(), Loc(g, "Pearl").PatrolTarget);
+            Assert.Contains(tf, Loc(g, "Pearl")._tfsComingHere);
         }
 
         [Fact]

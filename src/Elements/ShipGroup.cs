@@ -479,7 +479,7 @@ namespace WPPXNA.Elements
             set 
             {
                 bool bEnabled = false;
-                if (destination != null)
+                if (_dest != null)
                 {
                     switch (value)
                     {
@@ -487,11 +487,11 @@ namespace WPPXNA.Elements
                             // An invasion needs an enemy destination, at least one LST, and
                             // offensive missions to be allowed. If any of these is not met, the
                             // mission falls back to None.
-                            if (destination.side != side && IsInvasionForce && DissallowOffensiveMissions == false)
+                            if (_dest.side != side && IsInvasionForce && DissallowOffensiveMissions == false)
                                 bEnabled = true;
                             break;
                         case MissionType.Raid:
-                            if (destination.side != side && DissallowOffensiveMissions == false)
+                            if (_dest.side != side && DissallowOffensiveMissions == false)
                                 bEnabled = true;
                             break;
                         case MissionType.Patrol:
@@ -501,11 +501,11 @@ namespace WPPXNA.Elements
                     // The claim for the current mission is removed before the new one is added, so
                     // reassigning the same mission does not count it twice.
                     if (mission == MissionType.Invade)
-                        destination.DecrementInvasionTarget();
+                        _dest.DecrementInvasionTarget();
                     else if (mission == MissionType.Raid) 
-                        destination.DecrementRaidTarget();
+                        _dest.DecrementRaidTarget();
                     else if (mission == MissionType.Patrol) 
-                        destination.PatrolTarget -= (ushort)AIShipValue();
+                        _dest.PatrolTarget -= (ushort)AIShipValue();
                 }
                 if (bEnabled) {
                     mission = value;
@@ -518,11 +518,11 @@ namespace WPPXNA.Elements
                 // With no destination, the mission is always None, so the null destination is
                 // never dereferenced.
                 if (mission == MissionType.Invade)
-                    destination.InvasionTarget++;
+                    _dest.InvasionTarget++;
                 else if (mission == MissionType.Raid)
-                    destination.RaidTarget ++;
+                    _dest.RaidTarget ++;
                 else if (mission == MissionType.Patrol)
-                    destination.PatrolTarget += (ushort)AIShipValue();
+                    _dest.PatrolTarget += (ushort)AIShipValue();
             }
         }
         protected Location _reactionDestination = null;

@@ -192,6 +192,11 @@ namespace WPPXNA.Tests
             Assert.DoesNotContain(tf, Loc(g, "Wake")._tfsComingHere);
             Assert.Equal((ushort)tf.AIShipValue(), Loc(g, "Pearl").PatrolTarget);
             Assert.Contains(tf, Loc(g, "Pearl")._tfsComingHere);
+            // a mission set while a reaction is pending claims the real destination
+            tf.ReactionDestination = Loc(g, "Midway");
+            tf.Mission = ShipGroup.MissionType.None;
+            Assert.Equal(0, Loc(g, "Pearl").PatrolTarget);
+            Assert.Equal(0, Loc(g, "Midway").PatrolTarget);
         }
 
         [Fact]

@@ -411,14 +411,14 @@ namespace WPPXNA.Elements
             set
             {
                 // When the location is set to null, the group is removed from its old location's
-                // list but TFloc keeps the old value.
+                // list and keeps only the old location's name.
                 if (value != TFloc)
                 {
                     if (TFloc != null)
                         TFloc.shipGroupsForces.Remove(this);
+                    TFloc = value;
                     if (value != null)
                     {
-                        TFloc = value;
                         TFloc.shipGroupsForces.Add(this);
                         locName = TFloc.name;
                         if (IsInPortList())

@@ -200,6 +200,17 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
+        public void TaskForceTakenFromItsBaseRejoinsItWhenPutBack()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            tf.location = null;
+            Assert.DoesNotContain(tf, Loc(g, "Pearl").shipGroupsForces);
+            tf.location = Loc(g, "Pearl");
+            Assert.Contains(tf, Loc(g, "Pearl").shipGroupsForces);
+        }
+
+        [Fact]
         public void CripplesGoToTheNearestPortThatMayBaseThem()
         {
             GameNode g = LoadGame();

@@ -128,17 +128,17 @@ namespace WPPXNA.Elements
             {
                 return _musicVolume > 0;
             }
-            // Turning music on sets the volume to full (1.0) and loses any custom level, and it
-            // does not mark the settings dirty.
+            // Turning music on sets the volume to full (1.0) and loses any custom level; a change
+            // marks the settings dirty, as MusicVolume does.
             set
             {
                 if (value)
                 {
-                    _musicVolume = 1.0f;
+                    MusicVolume = 1.0f;
                 }
                 else
                 {
-                    _musicVolume = 0.0f;
+                    MusicVolume = 0.0f;
                 }
             }
         }
@@ -153,11 +153,11 @@ namespace WPPXNA.Elements
             {
                 if (value)
                 {
-                    _soundVolume = 1.0f;
+                    SoundVolume = 1.0f;
                 }
                 else
                 {
-                    _soundVolume = 0f;
+                    SoundVolume = 0f;
                 }
             }
         }
@@ -188,6 +188,10 @@ namespace WPPXNA.Elements
             set
             {
                 // we will allow a user to clear their choice by setting it to 0.0.0.0
+                if (!object.Equals(_ipaToUse, value))
+                {
+                    _bDirty = true;
+                }
                 _ipaToUse = value;
             }
         }
@@ -209,6 +213,10 @@ namespace WPPXNA.Elements
             }
             set
             {
+                if (_netGamePort != value)
+                {
+                    _bDirty = true;
+                }
                 _netGamePort = value;
             }
         }

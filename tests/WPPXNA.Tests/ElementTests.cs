@@ -36,6 +36,24 @@ namespace WPPXNA.Tests
             Assert.Equal(new[] { IPAddress.Parse("192.168.1.1") }, back._ipaToIgnore);
         }
 
+        [Fact]
+        public void UserSettingsChangedByTheUserAreMarkedForSaving()
+        {
+            UserSettings us = new UserSettings();
+            us._bDirty = false;
+            us.IsMusicOn = false;
+            Assert.True(us._bDirty);
+            us._bDirty = false;
+            us.IsSoundOn = false;
+            Assert.True(us._bDirty);
+            us._bDirty = false;
+            us.IPAToUse = IPAddress.Parse("10.0.0.7");
+            Assert.True(us._bDirty);
+            us._bDirty = false;
+            us.NetGamePort = 2042;
+            Assert.True(us._bDirty);
+        }
+
         private static Route MakeRoute(string from, string to, string distance)
         {
             Route r = new Route();

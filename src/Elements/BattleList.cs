@@ -81,8 +81,7 @@ namespace WPPXNA.Elements
         }
 
         /// <summary>
-        /// Reading by index always returns null, and setting by index appends the value instead of
-        /// replacing an entry.
+        /// Reading by index always returns null; setting by index replaces the entry there.
         /// </summary>
         Battle IList<Battle>.this[int index]
         {
@@ -92,7 +91,7 @@ namespace WPPXNA.Elements
             }
             set
             {
-                battles.Add(value);
+                battles[index] = value;
             }
         }
 

@@ -90,10 +90,15 @@ namespace WPPXNA.Elements
                 }
                 return shipAtIndex;
             }
-            // The setter ignores index and always appends the value to the end.
+            // The setter walks the list the same way and replaces the location at index.
             set
             {
-                locations.AddLast(value);
+                LinkedListNode<Location> node = locations.First;
+                for (int i = 0; i != index && node != null; i++)
+                {
+                    node = node.Next;
+                }
+                node.Value = value;
             }
         }
 

@@ -6,6 +6,7 @@ using System.Xml;
 using Microsoft.Xna.Framework;
 using static WPPXNA.WPP;
 using System.Net;
+using System.Globalization;
 
 namespace WPPXNA.Elements
 {
@@ -234,11 +235,11 @@ namespace WPPXNA.Elements
             }
             else if (ciCompare.Compare(AttrName, "_musicVolume") == 0)
             {
-                _musicVolume = float.Parse(AttrValue);
+                _musicVolume = float.Parse(AttrValue, CultureInfo.InvariantCulture);
             }
             else if (ciCompare.Compare(AttrName, "_soundVolume") == 0)
             {
-                _soundVolume = float.Parse(AttrValue);
+                _soundVolume = float.Parse(AttrValue, CultureInfo.InvariantCulture);
             }
             else if (ciCompare.Compare(AttrName, "WriteNetLog") == 0)
             {
@@ -282,10 +283,9 @@ namespace WPPXNA.Elements
             base.WriteAttributes(writer);
             WriteAttributeNameValue(writer, "_persistedDisplaySize", _persistedDisplaySize.ToString());
             WriteAttributeNameValue(writer, "_isFullScreen", _isFullScreen.ToString());
-            // The volumes are written with the current culture's float format, and float.Parse
-            // reads them back the same way.
-            WriteAttributeNameValue(writer, "_musicVolume", _musicVolume.ToString());
-            WriteAttributeNameValue(writer, "_soundVolume", _soundVolume.ToString());
+            // The volumes are written and read back in the invariant culture's float format.
+            WriteAttributeNameValue(writer, "_musicVolume", _musicVolume.ToString(CultureInfo.InvariantCulture));
+            WriteAttributeNameValue(writer, "_soundVolume", _soundVolume.ToString(CultureInfo.InvariantCulture));
             if (_writeNetLog) // don't want anyone using this for too long so only writing people out if they have already set this
             {
                 WriteAttributeNameValue(writer, "WriteNetLog", _writeNetLog.ToString());

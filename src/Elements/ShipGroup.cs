@@ -411,14 +411,14 @@ namespace WPPXNA.Elements
             set
             {
                 // When the location is set to null, the group is removed from its old location's
-                // list but TFloc keeps the old value.
+                // list and keeps only the old location's name.
                 if (value != TFloc)
                 {
                     if (TFloc != null)
                         TFloc.shipGroupsForces.Remove(this);
+                    TFloc = value;
                     if (value != null)
                     {
-                        TFloc = value;
                         TFloc.shipGroupsForces.Add(this);
                         locName = TFloc.name;
                         if (IsInPortList())
@@ -479,7 +479,7 @@ namespace WPPXNA.Elements
             set 
             {
                 bool bEnabled = false;
-                if (destination != null)
+                if (_dest != null)
                 {
                     switch (value)
                     {
@@ -487,11 +487,11 @@ namespace WPPXNA.Elements
                             // An invasion needs an enemy destination, at least one LST, and
                             // offensive missions to be allowed. If any of these is not met, the
                             // mission falls back to None.
-                            if (destination.side != side && IsInvasionForce && DissallowOffensiveMissions == false)
+                            if (_dest.side != side && IsInvasionForce && DissallowOffensiveMissions == false)
                                 bEnabled = true;
                             break;
                         case MissionType.Raid:
-                            if (destination.side != side && DissallowOffensiveMissions == false)
+                            if (_dest.side != side && DissallowOffensiveMissions == false)
                                 bEnabled = true;
                             break;
                         case MissionType.Patrol:
@@ -501,11 +501,11 @@ namespace WPPXNA.Elements
                     // The claim for the current mission is removed before the new one is added, so
                     // reassigning the same mission does not count it twice.
                     if (mission == MissionType.Invade)
-                        destination.DecrementInvasionTarget();
+                        _dest.DecrementInvasionTarget();
                     else if (mission == MissionType.Raid) 
-                        destination.DecrementRaidTarget();
+                        _dest.DecrementRaidTarget();
                     else if (mission == MissionType.Patrol) 
-                        destination.PatrolTarget -= (ushort)AIShipValue();
+                        _dest.PatrolTarget -= (ushort)AIShipValue();
                 }
                 if (bEnabled) {
                     mission = value;
@@ -518,11 +518,11 @@ namespace WPPXNA.Elements
                 // With no destination, the mission is always None, so the null destination is
                 // never dereferenced.
                 if (mission == MissionType.Invade)
-                    destination.InvasionTarget++;
+                    _dest.InvasionTarget++;
                 else if (mission == MissionType.Raid)
-                    destination.RaidTarget ++;
+                    _dest.RaidTarget ++;
                 else if (mission == MissionType.Patrol)
-                    destination.PatrolTarget += (ushort)AIShipValue();
+                    _dest.PatrolTarget += (ushort)AIShipValue();
             }
         }
         protected Location _reactionDestination = null;
@@ -549,11 +549,17 @@ namespace WPPXNA.Elements
             if (_reactionDestination != null && reactingTF != null)
             {
                 uint arrivalDay = _reactionDestination.CurrentDayOfAction + 1;
-                _dest.RemoveTFFromArrivals(reactingTF);
+                if (_dest != null)
+                {
+                    _dest.RemoveTFFromArrivals(reactingTF);
+                }
                 _reactionDestination.AddTFToArrivalsForDay(reactingTF, arrivalDay);
-                _dest = _reactionDestination;
-                _reactionDestination = null;
+                // The old destination's claim is released under the old mission, and the
+                // reaction base takes a patrol claim, as the destination setter does.
+                destination = null;
                 mission = MissionType.Patrol;
+                destination = _reactionDestination;
+                _reactionDestination = null;
                 // A reaction move costs each ship 10% of its combat efficiency.
                 foreach (Ship cs in ships)
                 {

@@ -6,6 +6,7 @@ using System.Xml;
 using Microsoft.Xna.Framework;
 using static WPPXNA.WPP;
 using System.Net;
+using System.Globalization;
 
 namespace WPPXNA.Elements
 {
@@ -128,17 +129,17 @@ namespace WPPXNA.Elements
             {
                 return _musicVolume > 0;
             }
-            // Turning music on sets the volume to full (1.0) and loses any custom level, and it
-            // does not mark the settings dirty.
+            // Turning music on sets the volume to full (1.0) and loses any custom level; a change
+            // marks the settings dirty, as MusicVolume does.
             set
             {
                 if (value)
                 {
-                    _musicVolume = 1.0f;
+                    MusicVolume = 1.0f;
                 }
                 else
                 {
-                    _musicVolume = 0.0f;
+                    MusicVolume = 0.0f;
                 }
             }
         }
@@ -153,11 +154,11 @@ namespace WPPXNA.Elements
             {
                 if (value)
                 {
-                    _soundVolume = 1.0f;
+                    SoundVolume = 1.0f;
                 }
                 else
                 {
-                    _soundVolume = 0f;
+                    SoundVolume = 0f;
                 }
             }
         }
@@ -188,6 +189,10 @@ namespace WPPXNA.Elements
             set
             {
                 // we will allow a user to clear their choice by setting it to 0.0.0.0
+                if (!object.Equals(_ipaToUse, value))
+                {
+                    _bDirty = true;
+                }
                 _ipaToUse = value;
             }
         }
@@ -209,6 +214,10 @@ namespace WPPXNA.Elements
             }
             set
             {
+                if (_netGamePort != value)
+                {
+                    _bDirty = true;
+                }
                 _netGamePort = value;
             }
         }
@@ -226,11 +235,11 @@ namespace WPPXNA.Elements
             }
             else if (ciCompare.Compare(AttrName, "_musicVolume") == 0)
             {
-                _musicVolume = float.Parse(AttrValue);
+                _musicVolume = float.Parse(AttrValue, CultureInfo.InvariantCulture);
             }
             else if (ciCompare.Compare(AttrName, "_soundVolume") == 0)
             {
-                _soundVolume = float.Parse(AttrValue);
+                _soundVolume = float.Parse(AttrValue, CultureInfo.InvariantCulture);
             }
             else if (ciCompare.Compare(AttrName, "WriteNetLog") == 0)
             {
@@ -274,10 +283,9 @@ namespace WPPXNA.Elements
             base.WriteAttributes(writer);
             WriteAttributeNameValue(writer, "_persistedDisplaySize", _persistedDisplaySize.ToString());
             WriteAttributeNameValue(writer, "_isFullScreen", _isFullScreen.ToString());
-            // The volumes are written with the current culture's float format, and float.Parse
-            // reads them back the same way.
-            WriteAttributeNameValue(writer, "_musicVolume", _musicVolume.ToString());
-            WriteAttributeNameValue(writer, "_soundVolume", _soundVolume.ToString());
+            // The volumes are written and read back in the invariant culture's float format.
+            WriteAttributeNameValue(writer, "_musicVolume", _musicVolume.ToString(CultureInfo.InvariantCulture));
+            WriteAttributeNameValue(writer, "_soundVolume", _soundVolume.ToString(CultureInfo.InvariantCulture));
             if (_writeNetLog) // don't want anyone using this for too long so only writing people out if they have already set this
             {
                 WriteAttributeNameValue(writer, "WriteNetLog", _writeNetLog.ToString());

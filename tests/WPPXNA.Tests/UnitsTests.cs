@@ -174,6 +174,43 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
+        public void ReactionMoveSendsTheTaskForceToPatrolTheReactionBase()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            tf.ReactionDestination = Loc(g, "Midway");
+            tf.DoReactionMove();
+            Assert.Same(Loc(g, "Midway"), tf.destination);
+            Assert.Equal(ShipGroup.MissionType.Patrol, tf.Mission);
+            tf.destination = Loc(g, "Wake");
+            tf.Mission = ShipGroup.MissionType.Raid;
+            Assert.Equal(0, Loc(g, "Midway").PatrolTarget);
+            Assert.Equal(1u, Loc(g, "Wake").RaidTarget);
+            tf.ReactionDestination = Loc(g, "Pearl");
+            tf.DoReactionMove();
+            Assert.Equal(0u, Loc(g, "Wake").RaidTarget);
+            Assert.DoesNotContain(tf, Loc(g, "Wake")._tfsComingHere);
+            Assert.Equal((ushort)tf.AIShipValue(), Loc(g, "Pearl").PatrolTarget);
+            Assert.Contains(tf, Loc(g, "Pearl")._tfsComingHere);
+            // a mission set while a reaction is pending claims the real destination
+            tf.ReactionDestination = Loc(g, "Midway");
+            tf.Mission = ShipGroup.MissionType.None;
+            Assert.Equal(0, Loc(g, "Pearl").PatrolTarget);
+            Assert.Equal(0, Loc(g, "Midway").PatrolTarget);
+        }
+
+        [Fact]
+        public void TaskForceTakenFromItsBaseRejoinsItWhenPutBack()
+        {
+            GameNode g = LoadGame();
+            TaskForce tf = g.GetOOB(sides.Allies).taskForces[0];
+            tf.location = null;
+            Assert.DoesNotContain(tf, Loc(g, "Pearl").shipGroupsForces);
+            tf.location = Loc(g, "Pearl");
+            Assert.Contains(tf, Loc(g, "Pearl").shipGroupsForces);
+        }
+
+        [Fact]
         public void CripplesGoToTheNearestPortThatMayBaseThem()
         {
             GameNode g = LoadGame();

@@ -2173,6 +2173,9 @@ namespace WPPXNA
                 curState.ClosePanelStack();
             }
             _activeGame = null;
+            // With no game left, a resolution in progress must not run on; _curMode is written
+            // directly, as SetModeFromActiveGame does, so no begin-turn message is shown.
+            _curMode = Mode.Orders;
 
             if (null == splash)
             {

@@ -378,5 +378,21 @@ namespace WPPXNA.Tests
             Assert.Same(below, Top(map));
             map.Draw(new GameTime());
         }
+
+        [Fact]
+        public void BackToTheMainMenuDuringAResolutionEndsIt()
+        {
+            _fixture.Run(BackToTheMainMenuDuringAResolutionEndsItOnGameThread);
+        }
+
+        void BackToTheMainMenuDuringAResolutionEndsItOnGameThread()
+        {
+            WPP app = _fixture.Game;
+            app.StartNewLocalGame(sides.Japan, app.LoadGameFromStream(new MemoryStream(Encoding.UTF8.GetBytes(ResolutionTests.Scenario(false)))));
+            app.StartResolutionMode();
+            // BuyFullGame's way back drops the game, so no resolution may run on without it
+            SplashWithMainMenu(app);
+            Assert.True(app.IsOrdersMode);
+        }
     }
 }

@@ -1805,8 +1805,7 @@ namespace WPPXNA
         }
         /// <summary>
         /// Scenario files skip PrepForPlay and IniializeLSTs; StartNewLocalGame does those steps
-        /// once a side is chosen. The result must be a GameNode, because PostProcess is called on
-        /// the cast result.
+        /// once a side is chosen. A document whose root is not a GameNode loads as null.
         /// </summary>
         public Elements.GameNode LoadGameFromStream(Stream stream)
         {
@@ -1815,7 +1814,7 @@ namespace WPPXNA
             Elements.Element elem = tf.Parse(stream);
             stream.Close();
             stream.Dispose();
-            if(null != elem )
+            if(null != (elem as Elements.GameNode))
             {
                 gn = elem as Elements.GameNode;
                 gn.PostProcess();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using Microsoft.Xna.Framework;
 using WPPXNA.Disp;
 using WPPXNA.Engine;
@@ -330,6 +331,18 @@ namespace WPPXNA.Tests
                 }
             }
             Assert.True(gn.IJNControlVectorSequenceNum > 0 && gn.IJNControlRect.Width > 0);
+        }
+
+        [Fact]
+        public void FileWhoseRootIsNotAGameLoadsNoGame()
+        {
+            _fixture.Run(FileWhoseRootIsNotAGameLoadsNoGameOnGameThread);
+        }
+
+        void FileWhoseRootIsNotAGameLoadsNoGameOnGameThread()
+        {
+            // a settings file opened as a game
+            Assert.Null(_fixture.Game.LoadGameFromStream(new MemoryStream(Encoding.UTF8.GetBytes("<UserSettings/>"))));
         }
     }
 }

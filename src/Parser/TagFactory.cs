@@ -360,11 +360,11 @@ namespace WPPXNA.Parser
 
         /// <summary>
         /// Pops only when the end tag names the open element. End tags of skipped, unrecognized
-        /// elements leave the stack as it is.
+        /// elements leave the stack as it is, also when it is empty.
         /// </summary>
         private void HandleEndElement()
         {
-            WPPXNA.Elements.Element e = tagStack.Peek();
+            WPPXNA.Elements.Element e = currentElement;
             if (e != null)
             {
                 if (ciC.Compare(reader.Name.ToString(), e.tag) == 0)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
 using WPPXNA.Elements;
 using WPPXNA.Parser;
 using Xunit;
@@ -121,6 +122,15 @@ namespace WPPXNA.Tests
                 Assert.NotNull(e);
                 Assert.Equal(t, Element.LookupTag(e.tag));
             }
+        }
+
+        [Fact]
+        public void UnknownWrapperAroundTheRootKeepsTheTree()
+        {
+            string xml = "<save><locationlist><location name='Truk'/></locationlist></save>";
+            LocationList back = new TagFactory().Parse(new MemoryStream(Encoding.UTF8.GetBytes(xml))) as LocationList;
+            Assert.NotNull(back);
+            Assert.NotNull(back.GetLocationByName("Truk"));
         }
     }
 }

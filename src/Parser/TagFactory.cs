@@ -471,12 +471,15 @@ namespace WPPXNA.Parser
                         case System.Xml.XmlNodeType.Element:
                             {
                                 // Unrecognized leading elements are passed over until a known tag
-                                // appears.
+                                // appears. The reader is closed before the root is returned, so the
+                                // file is let go.
                                 WPPXNA.Elements.Element e = MakeElement(reader.Name.ToString());
                                 if (e != null)
                                 {
                                     HandleAttributes(e);
                                     AddToTree(e);
+                                    reader.Close();
+                                    reader = null;
                                     return e;
 
                                 }

@@ -132,5 +132,17 @@ namespace WPPXNA.Tests
             Assert.NotNull(back);
             Assert.NotNull(back.GetLocationByName("Truk"));
         }
+
+        [Fact]
+        public void RootOnlyParseLetsTheFileGo()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<UserSettings/>");
+            TagFactory tf = new TagFactory();
+            Assert.IsType<UserSettings>(tf.PartialParseRootOnly(path));
+            // the file opens for this reader alone, as a scenario file is opened
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            File.Delete(path);
+        }
     }
 }

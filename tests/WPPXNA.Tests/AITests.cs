@@ -111,6 +111,10 @@ namespace WPPXNA.Tests
             locs.GetLocationByName("Okinawa").side = sides.Japan;
             locs.GetLocationByName("Guadalcanal").side = sides.Japan;
             Assert.False(pearl.IsAppropriate());
+            // a map without Leyte never fits the oil drive
+            locs.GetLocationByName("Formosa").side = sides.Japan;
+            locs.GetLocationByName("Leyte").name = "Leyte Gulf";
+            Assert.False(new WPPXNA.AI.AStar.AIIJNOilDrive(gn).IsAppropriate());
         }
 
         [Fact]

@@ -53,6 +53,11 @@ namespace WPPXNA.AI.AStar
             // reads _isOilCritical and the location fields.
             UpdateSituationFlags();
             GetLocs();
+            // A map without one of the islands read below never fits the oil drive.
+            if (locFormosa == null || locLuzon == null || locLeyte == null || locBorneo == null || locSingapore == null)
+            {
+                return false;
+            }
             // Formosa must be Japanese in every case. The turn thresholds differ by trigger:
             // oil-critical after turn 6, Luzon and Leyte both Allied after turn 2, Borneo and
             // Singapore both Allied after turn 4. The single & evaluates both sides, so every

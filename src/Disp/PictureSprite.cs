@@ -40,7 +40,7 @@ namespace WPPXNA.Disp
             _frameWidth = frameWidth;
 
             // If the texture is too small for the strip, it is dropped and the sprite has zero
-            // frames. CurrentFrame then returns an empty rectangle.
+            // frames. CurrentFrame then returns an empty rectangle, and Draw draws nothing.
             if (_picture.Height < frameHeight || _picture.Width < frameWidth * numFrames)
             {
                 _picture = null;
@@ -105,7 +105,7 @@ namespace WPPXNA.Disp
         protected Rectangle PhasedFrame(int phaseShift)
         {
             int currentFrame = _currentFrameNo + phaseShift;
-            if (Loop)
+            if (Loop && _numFrames > 0)
             {
                 // The phase shift lets several copies of the sprite run out of step. For example,
                 // frame 3 plus a shift of 2 with 4 frames gives frame 1. A negative sum stays
@@ -143,7 +143,7 @@ namespace WPPXNA.Disp
 
         public void Draw(SpriteBatch spriteBatch, int phase, Rectangle screenRect, Color pictureColor, float rot)
         {
-            if (spriteBatch != null)
+            if (spriteBatch != null && _picture != null)
             {
                 SpriteEffects effects = SpriteEffects.None;
                 if (bFlip)

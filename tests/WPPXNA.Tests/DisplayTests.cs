@@ -7,6 +7,7 @@ using System.Text;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using WPPXNA.Disp;
 using WPPXNA.Elements;
@@ -393,6 +394,26 @@ namespace WPPXNA.Tests
             // BuyFullGame's way back drops the game, so no resolution may run on without it
             SplashWithMainMenu(app);
             Assert.True(app.IsOrdersMode);
+        }
+
+        [Fact]
+        public void SpriteWithoutFramesDrawsNothing()
+        {
+            _fixture.Run(SpriteWithoutFramesDrawsNothingOnGameThread);
+        }
+
+        void SpriteWithoutFramesDrawsNothingOnGameThread()
+        {
+            Texture2D picture = new Texture2D(_fixture.Game.GraphicsDevice, 32, 32);
+            SpriteBatch batch = new SpriteBatch(_fixture.Game.GraphicsDevice);
+            Rectangle rect = new Rectangle(0, 0, 32, 32);
+            batch.Begin();
+            // a picture too small for its strip is dropped; a strip of no frames has no phases
+            new PictureSprite(picture, 32, 32, 2).Draw(batch, 0, rect, Color.White);
+            new PictureSprite(picture, 32, 32, 0).Draw(batch, 1, rect, Color.White);
+            batch.End();
+            batch.Dispose();
+            picture.Dispose();
         }
     }
 }

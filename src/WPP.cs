@@ -1051,13 +1051,16 @@ namespace WPPXNA
 
         /// <summary>
         /// content.Unload frees every asset loaded through this manager, including the cached
-        /// map-text and aircraft textures. The hashtables still hold references to them afterwards.
+        /// map-text, aircraft and blue gradient textures, so those caches are emptied with it.
         /// </summary>
         protected void UnloadGraphicsContent(bool unloadAllContent)
         {
             if (unloadAllContent)
             {
                 content.Unload();
+                MapText = null;
+                AircraftTextures = null;
+                _blueGradient1Texture = null;
             }
             if (null != curState)
             {

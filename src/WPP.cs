@@ -961,7 +961,7 @@ namespace WPPXNA
                 }
 
                 // Any exception in this method, including one from base.Initialize, is logged
-                // rather than rethrown.
+                // and rethrown, so the game does not run on without a device or content.
                 base.Initialize();
             }
             catch (Exception e)
@@ -969,6 +969,7 @@ namespace WPPXNA
                 string s = "Graphics Initialization Error:  ";
                 s += e.Message;
                 logErrorWriteEvent(s, e);
+                throw;
             }
         }    
 

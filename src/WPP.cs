@@ -961,7 +961,7 @@ namespace WPPXNA
                 }
 
                 // Any exception in this method, including one from base.Initialize, is logged
-                // rather than rethrown.
+                // and rethrown, so the game does not run on without a device or content.
                 base.Initialize();
             }
             catch (Exception e)
@@ -969,6 +969,7 @@ namespace WPPXNA
                 string s = "Graphics Initialization Error:  ";
                 s += e.Message;
                 logErrorWriteEvent(s, e);
+                throw;
             }
         }    
 
@@ -1051,13 +1052,16 @@ namespace WPPXNA
 
         /// <summary>
         /// content.Unload frees every asset loaded through this manager, including the cached
-        /// map-text and aircraft textures. The hashtables still hold references to them afterwards.
+        /// map-text, aircraft and blue gradient textures, so those caches are emptied with it.
         /// </summary>
         protected void UnloadGraphicsContent(bool unloadAllContent)
         {
             if (unloadAllContent)
             {
                 content.Unload();
+                MapText = null;
+                AircraftTextures = null;
+                _blueGradient1Texture = null;
             }
             if (null != curState)
             {
@@ -1805,8 +1809,7 @@ namespace WPPXNA
         }
         /// <summary>
         /// Scenario files skip PrepForPlay and IniializeLSTs; StartNewLocalGame does those steps
-        /// once a side is chosen. The result must be a GameNode, because PostProcess is called on
-        /// the cast result.
+        /// once a side is chosen. A document whose root is not a GameNode loads as null.
         /// </summary>
         public Elements.GameNode LoadGameFromStream(Stream stream)
         {
@@ -1815,7 +1818,7 @@ namespace WPPXNA
             Elements.Element elem = tf.Parse(stream);
             stream.Close();
             stream.Dispose();
-            if(null != elem )
+            if(null != (elem as Elements.GameNode))
             {
                 gn = elem as Elements.GameNode;
                 gn.PostProcess();
@@ -2173,6 +2176,9 @@ namespace WPPXNA
                 curState.ClosePanelStack();
             }
             _activeGame = null;
+            // With no game left, a resolution in progress must not run on; _curMode is written
+            // directly, as SetModeFromActiveGame does, so no begin-turn message is shown.
+            _curMode = Mode.Orders;
 
             if (null == splash)
             {

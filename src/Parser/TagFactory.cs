@@ -360,11 +360,11 @@ namespace WPPXNA.Parser
 
         /// <summary>
         /// Pops only when the end tag names the open element. End tags of skipped, unrecognized
-        /// elements leave the stack as it is.
+        /// elements leave the stack as it is, also when it is empty.
         /// </summary>
         private void HandleEndElement()
         {
-            WPPXNA.Elements.Element e = tagStack.Peek();
+            WPPXNA.Elements.Element e = currentElement;
             if (e != null)
             {
                 if (ciC.Compare(reader.Name.ToString(), e.tag) == 0)
@@ -471,12 +471,15 @@ namespace WPPXNA.Parser
                         case System.Xml.XmlNodeType.Element:
                             {
                                 // Unrecognized leading elements are passed over until a known tag
-                                // appears.
+                                // appears. The reader is closed before the root is returned, so the
+                                // file is let go.
                                 WPPXNA.Elements.Element e = MakeElement(reader.Name.ToString());
                                 if (e != null)
                                 {
                                     HandleAttributes(e);
                                     AddToTree(e);
+                                    reader.Close();
+                                    reader = null;
                                     return e;
 
                                 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
 using WPPXNA.Elements;
 using WPPXNA.Parser;
 using Xunit;
@@ -139,6 +140,27 @@ namespace WPPXNA.Tests
                 Assert.NotNull(e);
                 Assert.Equal(t, Element.LookupTag(e.tag));
             }
+        }
+
+        [Fact]
+        public void UnknownWrapperAroundTheRootKeepsTheTree()
+        {
+            string xml = "<save><locationlist><location name='Truk'/></locationlist></save>";
+            LocationList back = new TagFactory().Parse(new MemoryStream(Encoding.UTF8.GetBytes(xml))) as LocationList;
+            Assert.NotNull(back);
+            Assert.NotNull(back.GetLocationByName("Truk"));
+        }
+
+        [Fact]
+        public void RootOnlyParseLetsTheFileGo()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<UserSettings/>");
+            TagFactory tf = new TagFactory();
+            Assert.IsType<UserSettings>(tf.PartialParseRootOnly(path));
+            // the file opens for this reader alone, as a scenario file is opened
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            File.Delete(path);
         }
     }
 }

@@ -79,10 +79,10 @@ namespace WPPXNA.Engine
                 else
                     range = _location.CurrentDistanceOfAttackers;
 
-                // Squadrons whose maximum range is at most the current action distance are pulled
-                // back from the strike box to base. The distance used depends on whether the
+                // Squadrons whose maximum range is shorter than the current action distance are
+                // pulled back from the strike box to base. The distance used depends on whether the
                 // squadron belongs to the location's owner or to the attackers.
-                if (eachSqd._maxRange <= range)
+                if (eachSqd._maxRange < range)
                     squadronsToMove.Add(eachSqd);
             }
 
@@ -849,12 +849,14 @@ namespace WPPXNA.Engine
 
             uint remAF = availAF, remDB = availDB, remTB = availTB;
 
+            if (shipList != null)
             {
 
                 // split the remaining aircraft types back among individual carriers
+                // Carriers in port launched nothing, so they keep their own planes.
                 foreach (Ship ship in shipList)
                 {
-                    if (ship.IsCarrier)
+                    if (ship.IsCarrier && !ship.IsInPort)
                     {
                         if (ship.IsFunctionalCarrier)
                         {

@@ -149,6 +149,31 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
+        public void CarrierPlanesGoBackToTheCarriersAtSeaOnly()
+        {
+            Location loc = NewLocation(sides.Allies);
+            Ship atSea = NewShip("Enterprise", Ship.type.CV, sides.Allies);
+            atSea.NumFighters = 10;
+            Ship inPort = NewShip("Saratoga", Ship.type.CV, sides.Allies);
+            inPort.NumFighters = 20;
+            ((ICollection<Ship>)loc.ShipsInPort).Add(inPort);
+            AirSquadron sqd = new AirSquadron();
+            sqd._type = AirSquadron.type.CarrierFighter;
+            sqd._numPlanes = 8;
+            loc.AlliedCarrierSquadrons.Add(sqd);
+            AirStrikePanel asp = new AirStrikePanel(App(sides.Allies));
+            asp.location = loc;
+            asp._AlliedShips = new List<Ship>(new Ship[] { inPort, atSea });
+            asp.SumUpCarrierSquadrons();
+
+            // The Japanese side brought no ships.
+            asp.ReturnSquadrons();
+            Assert.Equal(8u, atSea.NumFighters);
+            Assert.Equal(20u, inPort.NumFighters);
+            Assert.Empty(loc.AlliedCarrierSquadrons);
+        }
+
+        [Fact]
         public void StrikeBoxTakesOnlyOwnSquadronsInRangeAndClaimsThem()
         {
             AircraftGrid baseBox = new AircraftGrid(null, AircraftGrid.type.Base);

@@ -262,9 +262,9 @@ namespace WPPXNA.Engine
             switch (keyDown)
             {
                 case Keys.Escape:
-                    // Escape closes the main menu only when there is a game to return to;
-                    // otherwise the key falls through and is reported as not handled.
-                    if (theApp.ActiveGame != null)
+                    // Escape closes the main menu only when there is a game to return to, as
+                    // Resume does; otherwise the key falls through and is reported as not handled.
+                    if (theApp.ActiveGame != null && !bActiveGameBogus)
                     {
                         OnMenuOut();
                         TellOwnerToCloseUs();

@@ -374,6 +374,12 @@ namespace WPPXNA.Tests
             DisplayTests.Click(map, Center(Field<DispButton>(ask, "noButton")));
             Assert.Same(menu, Top(map));
 
+            // A game flagged bogus may not be resumed by Escape, as by Resume.
+            menu.bActiveGameBogus = true;
+            DisplayTests.Press(map, Keys.Escape);
+            Assert.Same(menu, Top(map));
+            menu.bActiveGameBogus = false;
+
             DisplayTests.Press(map, Keys.Escape);
             Assert.Same(below, Top(map));
             map.Draw(new GameTime());

@@ -197,12 +197,12 @@ namespace WPPXNA.Engine {
             }
             if (lowrightMsg != null) {
                 lowrightMsg.Reposition(
-                    XFromRight(MapDispNode, 324),
+                    iXOffMap + XFromRight(MapDispNode, 324),
                     YFromBottom(138));
             }
             if (StartOfTurnMsg != null) {
-                // This message is placed with iXOffMap added to the XFromRight result, while
-                // lowrightMsg above is placed without it.
+                // Both messages are placed with iXOffMap added to the XFromRight result, as
+                // when they were created.
                 StartOfTurnMsg.Reposition(
                     iXOffMap + XFromRight(MapDispNode, 324),
                     YFromBottom(138));
@@ -771,7 +771,10 @@ namespace WPPXNA.Engine {
                             }
                             // The size bar is 50 pixels wide and centred under the name image:
                             // start = name X + half the image width - 25.
-                            int iSizeUnderlineWidth = l.MapNamePoint.X + l.MapTextNode.Picture.Width / 2 - 25;
+                            int iSizeUnderlineWidth = 0;
+                            if (l.MapTextNode.Picture != null) {
+                                iSizeUnderlineWidth = l.MapNamePoint.X + l.MapTextNode.Picture.Width / 2 - 25;
+                            }
                             if (l.MapSizeUnderNode == null && l.MapTextNode.Picture != null) {
                                 l.MapSizeUnderNode = new DispNode();
                                 l.MapSizeUnderNode.DispRect = new Rectangle(iSizeUnderlineWidth, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
@@ -783,9 +786,9 @@ namespace WPPXNA.Engine {
                             }
                             if (l.MapSizeNode == null && l.MapTextNode.Picture != null) {
                                 l.MapSizeNode = new DispNode();
-                                // Only the position is scaled here. The 50x3 bar size stays in
-                                // pixels.
-                                l.MapSizeNode.DispRect = ScaleRectangle(new Rectangle(iSizeUnderlineWidth, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3), false);
+                                // The bar lies on its underlay, in the same map coordinates as the
+                                // name image.
+                                l.MapSizeNode.DispRect = new Rectangle(iSizeUnderlineWidth, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
                                 l.MapSizeNode.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\RouteWhite");
                                 l.MapSizeNode.DontScalePicture = false;
                                 l.MapSizeNode.TextColor = Color.Gray;
@@ -1846,6 +1849,9 @@ namespace WPPXNA.Engine {
                     IsMissionPathValid = false;
                     _missionPath = null;
                 } else {
+                    // Each search starts without the leave to pass enemy bases that an earlier
+                    // fallback search gave.
+                    _selectedTF.SetAllowTravelThroughEnemyBase(false);
                     _missionPath = _aStar.FindPath(_selectedTF.location, locDest, _selectedTF);
                     if (_missionPath != null) {
                         IsMissionPathValid = true;

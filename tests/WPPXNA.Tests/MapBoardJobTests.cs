@@ -258,6 +258,39 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
+        public void RouteAfterAFallbackThroughEnemyBasesStaysFriendly()
+        {
+            _fixture.Run(RouteAfterAFallbackThroughEnemyBasesStaysFriendlyOnGameThread);
+        }
+
+        void RouteAfterAFallbackThroughEnemyBasesStaysFriendlyOnGameThread()
+        {
+            StartDemo();
+            TaskForce tf61 = TF("TF 61");
+            Cmd(WPP.CommandID.SelectTF, tf61);
+            // Ceylon lies past Japanese bases only, so its search falls back to passing them.
+            Cmd(WPP.CommandID.HoverBase, Loc("Ceylon"));
+            // Port Moresby is nearer past Guadalcanal and Rabaul, but a friendly route runs by Brisbane.
+            Cmd(WPP.CommandID.SelectBase, Loc("Port Moresby"));
+            Assert.Equal("Patrol at Port Moresby", tf61.MissionText(false));
+            Assert.Contains(Loc("Brisbane"), tf61.MissionPath);
+        }
+
+        [Fact]
+        public void BaseWithoutANamePictureLetsTheMapInitialize()
+        {
+            _fixture.Run(BaseWithoutANamePictureLetsTheMapInitializeOnGameThread);
+        }
+
+        void BaseWithoutANamePictureLetsTheMapInitializeOnGameThread()
+        {
+            StartDemo();
+            Loc("Fiji").MapTextNode.Picture = null;
+            _map.Initialize();
+            _map.Draw(new GameTime());
+        }
+
+        [Fact]
         public void TaskForceListsAllTaskForcesAndActiveForces()
         {
             _fixture.Run(TaskForceListsAllTaskForcesAndActiveForcesOnGameThread);

@@ -260,6 +260,12 @@ namespace WPPXNA.Engine
 
             CreateButtons();
 
+            // Before Initialize there are no buttons or scroll arrows to lay out.
+            if (_menuBack == null)
+            {
+                return;
+            }
+
             HideButtons();
 
             int numItems = NumListItems();

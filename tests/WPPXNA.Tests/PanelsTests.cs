@@ -75,6 +75,16 @@ namespace WPPXNA.Tests
         }
 
         [Fact]
+        public void ShipListGivenBeforeInitializeWaitsForIt()
+        {
+            WPP app = App(sides.Allies, null);
+            app.ScreenRect = new Rectangle(0, 0, 1024, 768);
+            ShipReportList list = new ShipReportList(app);
+            // Before Initialize the list only keeps the ships; Initialize lays them out.
+            list.ShipList = new List<Ship>();
+        }
+
+        [Fact]
         public void LBAConcentrateMessageIsGainingBaseThenPairsThenZero()
         {
             WPP app = App(sides.Allies, null);

@@ -97,9 +97,11 @@ namespace WPPXNA.Engine
                     _NumberDispNode.IsVisible = true;
                 }
                 _AircraftGraphicDispNode.Picture = theApp.GetAircraftTexture2D(aircraftImage);
-                // Rotation is only ever set here, never reset when bRotate is false.
+                // The picture is turned upside down while bRotate is set, and upright otherwise.
                 if (bRotate)
                     _AircraftGraphicDispNode.PictureRotation = (float)Math.PI;
+                else
+                    _AircraftGraphicDispNode.PictureRotation = 0f;
 
                 // Background: Japan green land-based, red carrier; Allies tan land-based, blue
                 // carrier; other sides none.
@@ -157,6 +159,7 @@ namespace WPPXNA.Engine
             else
             {
                 _NameDispNode.Text = _squadron._Name;
+                _NumberDispNode.Text = "";
             }
         }
 

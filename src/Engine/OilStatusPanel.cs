@@ -29,15 +29,15 @@ namespace WPPXNA.Engine
             // written out with an explicit "+".
             if (netChange < 0)
             {
-                status = string.Format("Current Supply: {0:##} months, {1:#} per month", score, netChange);
+                status = string.Format("Current Supply: {0} months, {1:#} per month", score, netChange);
             }
             else if (netChange == 0)
             {
-                status = string.Format("Current Supply: {0:##} months, +0 per month", score);
+                status = string.Format("Current Supply: {0} months, +0 per month", score);
             }
             else
             {
-                status = string.Format("Current Supply: {0:##} months, +{1:#} per month", score, netChange);
+                status = string.Format("Current Supply: {0} months, +{1:#} per month", score, netChange);
             }
             return(status);
         }

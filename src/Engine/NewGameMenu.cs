@@ -70,7 +70,7 @@ namespace WPPXNA.Engine
         /// </summary>
         protected void PlayJapan41()
         {
-            Stream stream = System.IO.File.Open("Content/Scenarios/Japan41.xml", System.IO.FileMode.Open);
+            Stream stream = System.IO.File.Open("Content/Scenarios/Japan41.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
             GameNode lGameNode = theApp.LoadGameFromStream(stream);
             theApp.StartNewLocalGame(sides.Japan, lGameNode);
         }
@@ -80,7 +80,7 @@ namespace WPPXNA.Engine
         /// </summary>
         protected void PlayAllies42()
         {
-            Stream stream = System.IO.File.Open("Content/Scenarios/Allied42.xml", System.IO.FileMode.Open);
+            Stream stream = System.IO.File.Open("Content/Scenarios/Allied42.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
             GameNode lGameNode = theApp.LoadGameFromStream(stream);
             theApp.StartNewLocalGame(sides.Allies, lGameNode);
         }

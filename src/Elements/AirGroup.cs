@@ -1,4 +1,3 @@
-using Microsoft.Xna.Framework;
 using WPPXNA.Engine;
 
 namespace WPPXNA.Elements 

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Xml;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework;
 
 namespace WPPXNA.Elements
 {

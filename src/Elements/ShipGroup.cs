@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using WPPXNA;
-using WPPXNA.Elements;
-using WPPXNA.AI;
 
 namespace WPPXNA.Elements
 {

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
-using Microsoft.Xna.Framework;
 using static WPPXNA.WPP;
 using System.Net;
 using System.Globalization;

@@ -73,20 +73,20 @@ namespace WPPXNA.Elements
         {
             get
             {
-                Location shipAtIndex = null;
+                Location locationAtIndex = null;
                 int i = 0;
                 LinkedListNode<Location> node = locations.First;
                 while (node != null)
                 {
                     if (i == index)
                     {
-                        shipAtIndex = node.Value;
+                        locationAtIndex = node.Value;
                         break;
                     }
                     node = node.Next;
                     i += 1;
                 }
-                return shipAtIndex;
+                return locationAtIndex;
             }
             // The setter walks the list the same way and replaces the location at index.
             set

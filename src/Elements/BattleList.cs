@@ -65,12 +65,12 @@ namespace WPPXNA.Elements
             get { return battles.Count; }
         }
 
-        int IList<Battle>.IndexOf(Battle loc)
+        int IList<Battle>.IndexOf(Battle battle)
         {
             throw new System.NotImplementedException("ShipGroup doesnt implement IndexOf");
         }
 
-        void IList<Battle>.Insert(int index, Battle loc)
+        void IList<Battle>.Insert(int index, Battle battle)
         {
             throw new System.NotImplementedException("ShipGroup doesnt implement Insert");
         }

@@ -131,8 +131,7 @@ namespace WPPXNA.Elements
 
         bool ICollection<Location>.Remove(Location item)
         {
-            bool retVal = locations.Remove(item);
-            return retVal;
+            return locations.Remove(item);
         }
 
         int ICollection<Location>.Count

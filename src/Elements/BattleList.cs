@@ -120,8 +120,7 @@ namespace WPPXNA.Elements
 
         bool ICollection<Battle>.Remove(Battle item)
         {
-            bool ret = battles.Remove(item);
-            return ret;
+            return battles.Remove(item);
         }
 
         int ICollection<Battle>.Count

@@ -325,7 +325,6 @@ namespace WPPXNA.Elements
                 }
                 item.currentGroup = this;   // point this ship back to us
                 bool bInserted = false;
-                int count = 0;
                 LinkedListNode<Ship> node = ships.First;
                 while (node != null)
                 {
@@ -338,7 +337,6 @@ namespace WPPXNA.Elements
                         break;
                     }
                     node = node.Next;
-                    count++;
                 }
                 if (!bInserted)
                     ships.AddLast(item);

@@ -215,7 +215,7 @@ namespace WPPXNA.Elements
         /// </summary>
         public int AIShipValueAsShipEquivalent
         {
-            get { return (int)Math.Round(oldAIShipValue / (double)2, 0); }
+            get { return (int)Math.Round(oldAIShipValue / 2, 0); }
         }
 
         public double AvgCombatEfficiency()
@@ -226,7 +226,7 @@ namespace WPPXNA.Elements
                 pct += s.CombatEfficiency;
             }
             if (ships.Count > 0)
-                return pct / (double)ships.Count;
+                return pct / ships.Count;
             return 0;
         }
 

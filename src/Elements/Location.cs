@@ -1038,7 +1038,7 @@ namespace WPPXNA.Elements
             {
                 if (!sq.IsFighter && sq._numPlanes > 0)
                 {
-                    range = Math.Max(range, (double)sq._maxRange);
+                    range = Math.Max(range, sq._maxRange);
                 }
             }
 

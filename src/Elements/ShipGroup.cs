@@ -119,10 +119,10 @@ namespace WPPXNA.Elements
             // This adjusts the patrol target by the difference between the new AI value and the
             // previous one. AIShipValue also updates oldAIShipValue, so the old value must be read
             // first, as it is here. For example, going from 10 to 7 takes 3 off PatrolTarget.
-            double cachedOldAIShipValue = -oldAIShipValue;
-            cachedOldAIShipValue += AIShipValue();
+            double aiShipValueChange = -oldAIShipValue;
+            aiShipValueChange += AIShipValue();
             if (mission == MissionType.Patrol && _dest != null)
-                _dest.PatrolTarget = (ushort)Math.Max(0, _dest.PatrolTarget + cachedOldAIShipValue);
+                _dest.PatrolTarget = (ushort)Math.Max(0, _dest.PatrolTarget + aiShipValueChange);
         }
 
         public uint NumShips

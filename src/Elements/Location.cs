@@ -542,7 +542,7 @@ namespace WPPXNA.Elements
 
             _tfsPresent.Add(tf);
             SortedShipList list = ShipsPresentForSide(tf.side);
-            foreach (Ship s in (IList<Ship>)tf)
+            foreach (Ship s in tf)
             {
                 if (!list.Contains(s))
                 {
@@ -625,7 +625,7 @@ namespace WPPXNA.Elements
         public void AddShipsInPortToArrivals()
         {
             SortedShipList list = ShipsPresentForSide(side);
-            foreach (Ship s in (IList<Ship>)ShipsInPort)
+            foreach (Ship s in ShipsInPort)
             {
                 if (!s.IsSunk && !list.Contains(s))
                 {
@@ -1100,7 +1100,7 @@ namespace WPPXNA.Elements
         /// <summary>Ships in port are repaired by the port's size (Ship.Repair: bigger base, more repair and higher CE).</summary>
         public void RepairShipsInPort()
         {
-            foreach (Ship s in (IList<Ship>)ShipsInPort)
+            foreach (Ship s in ShipsInPort)
             {
                 s.Repair(PortValue);
             }

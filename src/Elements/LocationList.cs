@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework;
 
 namespace WPPXNA.Elements
 {
@@ -75,20 +73,20 @@ namespace WPPXNA.Elements
         {
             get
             {
-                Location shipAtIndex = null;
+                Location locationAtIndex = null;
                 int i = 0;
                 LinkedListNode<Location> node = locations.First;
                 while (node != null)
                 {
                     if (i == index)
                     {
-                        shipAtIndex = node.Value;
+                        locationAtIndex = node.Value;
                         break;
                     }
                     node = node.Next;
                     i += 1;
                 }
-                return shipAtIndex;
+                return locationAtIndex;
             }
             // The setter walks the list the same way and replaces the location at index.
             set
@@ -133,8 +131,7 @@ namespace WPPXNA.Elements
 
         bool ICollection<Location>.Remove(Location item)
         {
-            bool retVal = locations.Remove(item);
-            return retVal;
+            return locations.Remove(item);
         }
 
         int ICollection<Location>.Count

@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using WPPXNA;
-using WPPXNA.Elements;
-using WPPXNA.AI;
 
 namespace WPPXNA.Elements
 {
@@ -124,10 +119,10 @@ namespace WPPXNA.Elements
             // This adjusts the patrol target by the difference between the new AI value and the
             // previous one. AIShipValue also updates oldAIShipValue, so the old value must be read
             // first, as it is here. For example, going from 10 to 7 takes 3 off PatrolTarget.
-            double cachedOldAIShipValue = -oldAIShipValue;
-            cachedOldAIShipValue += AIShipValue();
+            double aiShipValueChange = -oldAIShipValue;
+            aiShipValueChange += AIShipValue();
             if (mission == MissionType.Patrol && _dest != null)
-                _dest.PatrolTarget = (ushort)Math.Max(0, _dest.PatrolTarget + cachedOldAIShipValue);
+                _dest.PatrolTarget = (ushort)Math.Max(0, _dest.PatrolTarget + aiShipValueChange);
         }
 
         public uint NumShips
@@ -220,7 +215,7 @@ namespace WPPXNA.Elements
         /// </summary>
         public int AIShipValueAsShipEquivalent
         {
-            get { return (int)Math.Round(oldAIShipValue / (double)2, 0); }
+            get { return (int)Math.Round(oldAIShipValue / 2, 0); }
         }
 
         public double AvgCombatEfficiency()
@@ -231,7 +226,7 @@ namespace WPPXNA.Elements
                 pct += s.CombatEfficiency;
             }
             if (ships.Count > 0)
-                return pct / (double)ships.Count;
+                return pct / ships.Count;
             return 0;
         }
 
@@ -330,7 +325,6 @@ namespace WPPXNA.Elements
                 }
                 item.currentGroup = this;   // point this ship back to us
                 bool bInserted = false;
-                int count = 0;
                 LinkedListNode<Ship> node = ships.First;
                 while (node != null)
                 {
@@ -343,7 +337,6 @@ namespace WPPXNA.Elements
                         break;
                     }
                     node = node.Next;
-                    count++;
                 }
                 if (!bInserted)
                     ships.AddLast(item);

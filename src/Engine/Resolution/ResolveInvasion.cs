@@ -73,13 +73,13 @@ namespace WPPXNA.Engine.Resolution
         protected override void WriteAttributes(BinaryWriter writer)
         {
             base.WriteAttributes(writer);
-            writer.Write((double)_invasionCheck); 
-            writer.Write((double)_portReductionFromInvasion); 
-            writer.Write((double)_raidDurationCheck);
-            writer.Write((bool)_bResultsToDisplay);
-            writer.Write((bool)_bMoreCombatTomorrow);
-            writer.Write((bool)_bInvasionSuccessful);
-            writer.Write((UInt32)_bombardmentDamage);
+            writer.Write(_invasionCheck); 
+            writer.Write(_portReductionFromInvasion); 
+            writer.Write(_raidDurationCheck);
+            writer.Write(_bResultsToDisplay);
+            writer.Write(_bMoreCombatTomorrow);
+            writer.Write(_bInvasionSuccessful);
+            writer.Write(_bombardmentDamage);
         }
         /// <summary>
         /// Fields must be read in exactly the order WriteAttributes(BinaryWriter) writes them:
@@ -121,7 +121,7 @@ namespace WPPXNA.Engine.Resolution
                         // everything and drop to zero.
                         if (bGetAll || (s.TroopStrength < 15))
                         {
-                            totalTroops += (UInt32)((double)s.TroopStrength * s.CombatEfficiency);
+                            totalTroops += (UInt32)(s.TroopStrength * s.CombatEfficiency);
                             s.TroopStrength = 0;
                         }
                         else

@@ -61,7 +61,7 @@ namespace WPPXNA.Engine.Resolution
                 {
                     // With port value 5 and defense 2 this gives 0.5, so about half the effective
                     // planes are hit; a result of 1 or more hits every plane.
-                    AAModifier = portShipMod / (double)battle.Attacker._defense;
+                    AAModifier = portShipMod / battle.Attacker._defense;
                 }
                 battle.AttackerLoses = 0;
                 // Each effective plane gets one independent roll, and each hit is counted both on

@@ -653,7 +653,7 @@ namespace WPPXNA.Engine.Resolution
                     brokenTF.destination = tf.destination;
                     // Adding a crippled ship to the new task force takes it out of the old one
                     // (ShipGroup's Add leaves the ship's current group).
-                    brokenTFlist = brokenTF as TaskForce as IList<Ship>;
+                    brokenTFlist = brokenTF;
                 }
                 brokenTFlist.Add(s);
             }

@@ -131,13 +131,13 @@ namespace WPPXNA.Engine.Resolution
             List<AirSquadron> defBombers = new List<AirSquadron>();
             SortExistingSquadrons(defFighters, defBombers, ASP.UpperBase.SquadronList);
             SortExistingSquadrons(defFighters, defBombers, ASP.UpperStrike.SquadronList);
-            bool bAnyOutofRange = false;
+            bool bAnyBomberStriking = false;
             foreach (AirSquadron sq in defBombers)
             {
                 // Bombers that can reach the attackers strike; the rest stay at base.
                 if (sq._maxRange >= _location.CurrentDistanceOfAttackers) // we add it if we have safe strike ranges, otherwise send it for home defense.
                 {
-                    bAnyOutofRange = true;
+                    bAnyBomberStriking = true;
                     ASP.UpperStrike.AddSquadron(sq);
                 }
                 else
@@ -147,7 +147,7 @@ namespace WPPXNA.Engine.Resolution
             {
                 // Fighters escort only when some bomber strikes and they can reach the attackers.
                 // Even then, with probability capAt they stay home.
-                if (!bAnyOutofRange || sq._maxRange < _location.CurrentDistanceOfAttackers || _gameNode.rand.NextDouble() < capAt)
+                if (!bAnyBomberStriking || sq._maxRange < _location.CurrentDistanceOfAttackers || _gameNode.rand.NextDouble() < capAt)
                     ASP.UpperBase.AddSquadron(sq);
                 else 
                     ASP.UpperStrike.AddSquadron(sq);

@@ -124,7 +124,6 @@ namespace WPPXNA.Engine.Resolution
         {
             bool bIsDefenderStep = (_location.side == _gameNode.PlayingSide) ? false : true;
             SortedShipList AIShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
-            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
             bool bPlayerCarriersPresent = AIShips.NumCarriers > 0;
             double capAt = CapOdds(bIsDefenderStep, bPlayerCarriersPresent);
             List<AirSquadron> defFighters = new List<AirSquadron>();

@@ -123,8 +123,8 @@ namespace WPPXNA.Engine.Resolution
         protected virtual void PlanAirAllocation( )
         {
             bool bIsDefenderStep = (_location.side == _gameNode.PlayingSide) ? false : true;
-            SortedShipList AIShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
-            bool bPlayerCarriersPresent = AIShips.NumCarriers > 0;
+            SortedShipList playerShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
+            bool bPlayerCarriersPresent = playerShips.NumCarriers > 0;
             double capAt = CapOdds(bIsDefenderStep, bPlayerCarriersPresent);
             List<AirSquadron> defFighters = new List<AirSquadron>();
             List<AirSquadron> defBombers = new List<AirSquadron>();
@@ -188,9 +188,9 @@ namespace WPPXNA.Engine.Resolution
             _PlayerHasShipsToScreen = false;
             _AIHasShipsToScreen = false;
 
-            SortedShipList AIShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
+            SortedShipList playerShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
             SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
-            foreach (Ship s in AIShips)
+            foreach (Ship s in playerShips)
             {
                 if (s.IsCarrier && !s.IsSunk)
                     _uPlayerStrikeAC += s.NumDiveBombers + s.NumTorpBombers;     // AI should be able to figure out VERYCLOSE air odds and AC Ready

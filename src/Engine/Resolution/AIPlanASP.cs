@@ -157,9 +157,9 @@ namespace WPPXNA.Engine.Resolution
 
         protected bool IsCriticalForAI()
         {
-            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
+            SortedShipList aiShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
 
-            foreach (Ship s in defShips)
+            foreach (Ship s in aiShips)
             {
                 if (s.currentGroup != null && s.currentGroup.IsMissionCritical())
                     return true;
@@ -189,7 +189,7 @@ namespace WPPXNA.Engine.Resolution
             _AIHasShipsToScreen = false;
 
             SortedShipList playerShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
-            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
+            SortedShipList aiShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
             foreach (Ship s in playerShips)
             {
                 if (s.IsCarrier && !s.IsSunk)
@@ -205,7 +205,7 @@ namespace WPPXNA.Engine.Resolution
                     if (!s.IsSunk)
                         _PlayerHasShipsToScreen = true;
             }
-            foreach (Ship s in defShips)
+            foreach (Ship s in aiShips)
             {
                 if (s.IsCarrier && !s.IsSunk)
                     _uAIStrikeAC += s.NumDiveBombers + s.NumTorpBombers;      // AI should be able to figure out VERYCLOSE air odds and AC Ready

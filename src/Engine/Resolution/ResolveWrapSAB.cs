@@ -322,9 +322,9 @@ namespace WPPXNA.Engine.Resolution
 
                             _gameNode.PushResolutionStep(wrapStep);
                             _IJNTorpedoesFired = true;
-                            bool attacker = (_gameNode.PlayingSide == sides.Allies);
+                            bool bUpperFiring = (_gameNode.PlayingSide == sides.Allies);
                             ResolveSurfaceTorpedoAttack torpStep =
-                                new ResolveSurfaceTorpedoAttack(_gameNode, _location, _dayOfAction, attacker);
+                                new ResolveSurfaceTorpedoAttack(_gameNode, _location, _dayOfAction, bUpperFiring);
 
                             _gameNode.PushResolutionStep(torpStep);
                         }

@@ -2,12 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Graphics;
-using WPPXNA.Disp;
 using WPPXNA.Elements;
-using WPPXNA;
-using WPPXNA.AI;
 
 #endregion
 

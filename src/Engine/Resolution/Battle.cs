@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml;
-using Microsoft.Xna.Framework;
 
 using WPPXNA.Disp;
 using WPPXNA.Elements;

@@ -1,11 +1,4 @@
-using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Audio;
-using WPPXNA.Engine.Resolution;
 using WPPXNA.Disp;
 using WPPXNA.Elements;
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
@@ -7,7 +6,6 @@ using ForcesPresent = WPPXNA.Elements.Location.ForcesPresent;
 using ActionOptions = WPPXNA.Elements.Location.ActionOptions;
 using ActionDecision = WPPXNA.Elements.Location.ActionDecision;
 using System.Xml;
-using WPPXNA.Disp;
 
 namespace WPPXNA.Engine.Resolution
 {

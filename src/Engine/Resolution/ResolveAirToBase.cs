@@ -1,11 +1,4 @@
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Audio;
 using WPPXNA.Elements;
-using WPPXNA.Engine.Resolution;
 
 namespace WPPXNA.Engine.Resolution
 {

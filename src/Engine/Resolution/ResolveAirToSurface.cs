@@ -1,6 +1,4 @@
-using Microsoft.Xna.Framework;
 using WPPXNA.Elements;
-using WPPXNA.Disp;
 
 
 namespace WPPXNA.Engine.Resolution

@@ -1,10 +1,8 @@
 using System;
-using System.Threading.Tasks;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using System.Xml;
 using System.IO;
-using WPPXNA.Engine;
 using static WPPXNA.WPP;
 using WPPXNA.Disp;
 using WPPXNA.Elements;

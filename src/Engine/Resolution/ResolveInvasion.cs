@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using WPPXNA.Elements;
-using WPPXNA.Disp;
-using Microsoft.Xna.Framework;
 
 namespace WPPXNA.Engine.Resolution
 {

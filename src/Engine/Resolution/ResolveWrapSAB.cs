@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using WPPXNA.Elements;
-using WPPXNA.Engine.Resolution;
 
 namespace WPPXNA.Engine.Resolution
 {

@@ -121,10 +121,10 @@ namespace WPPXNA.Engine.Resolution
             SortedShipList playerShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
             bool bPlayerCarriersPresent = playerShips.NumCarriers > 0;
             double capAt = CapOdds(bIsDefenderStep, bPlayerCarriersPresent);
-            List<AirSquadron> defFighters = new List<AirSquadron>();
+            List<AirSquadron> aiFighters = new List<AirSquadron>();
             List<AirSquadron> defBombers = new List<AirSquadron>();
-            SortExistingSquadrons(defFighters, defBombers, ASP.UpperBase.SquadronList);
-            SortExistingSquadrons(defFighters, defBombers, ASP.UpperStrike.SquadronList);
+            SortExistingSquadrons(aiFighters, defBombers, ASP.UpperBase.SquadronList);
+            SortExistingSquadrons(aiFighters, defBombers, ASP.UpperStrike.SquadronList);
             bool bAnyBomberStriking = false;
             foreach (AirSquadron sq in defBombers)
             {
@@ -137,7 +137,7 @@ namespace WPPXNA.Engine.Resolution
                 else
                     ASP.UpperBase.AddSquadron(sq);
             }
-            foreach (AirSquadron sq in defFighters)
+            foreach (AirSquadron sq in aiFighters)
             {
                 // Fighters escort only when some bomber strikes and they can reach the attackers.
                 // Even then, with probability capAt they stay home.

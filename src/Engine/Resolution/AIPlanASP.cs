@@ -122,11 +122,11 @@ namespace WPPXNA.Engine.Resolution
             bool bPlayerCarriersPresent = playerShips.NumCarriers > 0;
             double capAt = CapOdds(bIsDefenderStep, bPlayerCarriersPresent);
             List<AirSquadron> aiFighters = new List<AirSquadron>();
-            List<AirSquadron> defBombers = new List<AirSquadron>();
-            SortExistingSquadrons(aiFighters, defBombers, ASP.UpperBase.SquadronList);
-            SortExistingSquadrons(aiFighters, defBombers, ASP.UpperStrike.SquadronList);
+            List<AirSquadron> aiBombers = new List<AirSquadron>();
+            SortExistingSquadrons(aiFighters, aiBombers, ASP.UpperBase.SquadronList);
+            SortExistingSquadrons(aiFighters, aiBombers, ASP.UpperStrike.SquadronList);
             bool bAnyBomberStriking = false;
-            foreach (AirSquadron sq in defBombers)
+            foreach (AirSquadron sq in aiBombers)
             {
                 // Bombers that can reach the attackers strike; the rest stay at base.
                 if (sq._maxRange >= _location.CurrentDistanceOfAttackers) // we add it if we have safe strike ranges, otherwise send it for home defense.

@@ -2,12 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Graphics;
-using WPPXNA.Disp;
 using WPPXNA.Elements;
-using WPPXNA;
-using WPPXNA.AI;
 
 #endregion
 
@@ -123,31 +118,30 @@ namespace WPPXNA.Engine.Resolution
         protected virtual void PlanAirAllocation( )
         {
             bool bIsDefenderStep = (_location.side == _gameNode.PlayingSide) ? false : true;
-            SortedShipList AIShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
-            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
-            bool bPlayerCarriersPresent = AIShips.NumCarriers > 0;
+            SortedShipList playerShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
+            bool bPlayerCarriersPresent = playerShips.NumCarriers > 0;
             double capAt = CapOdds(bIsDefenderStep, bPlayerCarriersPresent);
-            List<AirSquadron> defFighters = new List<AirSquadron>();
-            List<AirSquadron> defBombers = new List<AirSquadron>();
-            SortExistingSquadrons(defFighters, defBombers, ASP.UpperBase.SquadronList);
-            SortExistingSquadrons(defFighters, defBombers, ASP.UpperStrike.SquadronList);
-            bool bAnyOutofRange = false;
-            foreach (AirSquadron sq in defBombers)
+            List<AirSquadron> aiFighters = new List<AirSquadron>();
+            List<AirSquadron> aiBombers = new List<AirSquadron>();
+            SortExistingSquadrons(aiFighters, aiBombers, ASP.UpperBase.SquadronList);
+            SortExistingSquadrons(aiFighters, aiBombers, ASP.UpperStrike.SquadronList);
+            bool bAnyBomberStriking = false;
+            foreach (AirSquadron sq in aiBombers)
             {
                 // Bombers that can reach the attackers strike; the rest stay at base.
                 if (sq._maxRange >= _location.CurrentDistanceOfAttackers) // we add it if we have safe strike ranges, otherwise send it for home defense.
                 {
-                    bAnyOutofRange = true;
+                    bAnyBomberStriking = true;
                     ASP.UpperStrike.AddSquadron(sq);
                 }
                 else
                     ASP.UpperBase.AddSquadron(sq);
             }
-            foreach (AirSquadron sq in defFighters)
+            foreach (AirSquadron sq in aiFighters)
             {
                 // Fighters escort only when some bomber strikes and they can reach the attackers.
                 // Even then, with probability capAt they stay home.
-                if (!bAnyOutofRange || sq._maxRange < _location.CurrentDistanceOfAttackers || _gameNode.rand.NextDouble() < capAt)
+                if (!bAnyBomberStriking || sq._maxRange < _location.CurrentDistanceOfAttackers || _gameNode.rand.NextDouble() < capAt)
                     ASP.UpperBase.AddSquadron(sq);
                 else 
                     ASP.UpperStrike.AddSquadron(sq);
@@ -158,9 +152,9 @@ namespace WPPXNA.Engine.Resolution
 
         protected bool IsCriticalForAI()
         {
-            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
+            SortedShipList aiShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
 
-            foreach (Ship s in defShips)
+            foreach (Ship s in aiShips)
             {
                 if (s.currentGroup != null && s.currentGroup.IsMissionCritical())
                     return true;
@@ -189,9 +183,9 @@ namespace WPPXNA.Engine.Resolution
             _PlayerHasShipsToScreen = false;
             _AIHasShipsToScreen = false;
 
-            SortedShipList AIShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
-            SortedShipList defShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
-            foreach (Ship s in AIShips)
+            SortedShipList playerShips = _location.ShipsPresentForSide(_gameNode.PlayingSide);
+            SortedShipList aiShips = _location.ShipsPresentForSide(_gameNode.OtherSide);
+            foreach (Ship s in playerShips)
             {
                 if (s.IsCarrier && !s.IsSunk)
                     _uPlayerStrikeAC += s.NumDiveBombers + s.NumTorpBombers;     // AI should be able to figure out VERYCLOSE air odds and AC Ready
@@ -206,7 +200,7 @@ namespace WPPXNA.Engine.Resolution
                     if (!s.IsSunk)
                         _PlayerHasShipsToScreen = true;
             }
-            foreach (Ship s in defShips)
+            foreach (Ship s in aiShips)
             {
                 if (s.IsCarrier && !s.IsSunk)
                     _uAIStrikeAC += s.NumDiveBombers + s.NumTorpBombers;      // AI should be able to figure out VERYCLOSE air odds and AC Ready

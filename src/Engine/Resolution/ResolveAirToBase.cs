@@ -1,11 +1,4 @@
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Audio;
 using WPPXNA.Elements;
-using WPPXNA.Engine.Resolution;
 
 namespace WPPXNA.Engine.Resolution
 {
@@ -61,7 +54,7 @@ namespace WPPXNA.Engine.Resolution
                 {
                     // With port value 5 and defense 2 this gives 0.5, so about half the effective
                     // planes are hit; a result of 1 or more hits every plane.
-                    AAModifier = portShipMod / (double)battle.Attacker._defense;
+                    AAModifier = portShipMod / battle.Attacker._defense;
                 }
                 battle.AttackerLoses = 0;
                 // Each effective plane gets one independent roll, and each hit is counted both on

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using WPPXNA.Elements;
-using WPPXNA.Engine.Resolution;
 
 namespace WPPXNA.Engine.Resolution
 {
@@ -322,9 +320,9 @@ namespace WPPXNA.Engine.Resolution
 
                             _gameNode.PushResolutionStep(wrapStep);
                             _IJNTorpedoesFired = true;
-                            bool attacker = (_gameNode.PlayingSide == sides.Allies);
+                            bool bUpperFiring = (_gameNode.PlayingSide == sides.Allies);
                             ResolveSurfaceTorpedoAttack torpStep =
-                                new ResolveSurfaceTorpedoAttack(_gameNode, _location, _dayOfAction, attacker);
+                                new ResolveSurfaceTorpedoAttack(_gameNode, _location, _dayOfAction, bUpperFiring);
 
                             _gameNode.PushResolutionStep(torpStep);
                         }

@@ -1,10 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using WPPXNA.Disp;
-using Microsoft.Xna.Framework.Media;
 using WPPXNA.Elements;
 
 namespace WPPXNA.Engine

@@ -1,10 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 
 using WPPXNA.Disp;
-using WPPXNA.Engine.Resolution;
 using WPPXNA.Elements;
 
 namespace WPPXNA.Engine

@@ -1,7 +1,5 @@
 using System;
-using WPPXNA.Engine;
 using WPPXNA.Elements;
-using WPPXNA.Disp;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

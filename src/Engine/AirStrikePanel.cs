@@ -867,7 +867,7 @@ namespace WPPXNA.Engine
                             // A zero total would divide by zero, so the share is taken as 0 and
                             // those planes are left to the overflow pass.
                             if (totalAF > 0)
-                                pct = (double)ship.NumFunctionalFighters / (double)totalAF;
+                                pct = (double)ship.NumFunctionalFighters / totalAF;
                             else
                                 pct = 0;
                             // Each functional carrier gets back its share of the surviving
@@ -875,23 +875,23 @@ namespace WPPXNA.Engine
                             // launched. Example: a carrier that launched 12 of 30, with 20
                             // returning, gets (uint)(20 * 0.4) = 8. The Min with remAF keeps the
                             // uint subtraction below from wrapping.
-                            num = Math.Min(remAF, (uint)((double)availAF * pct));
+                            num = Math.Min(remAF, (uint)(availAF * pct));
                             ship.NumFighters = num;
                             remAF -= num;
 
                             if (totalDB > 0)
-                                pct = (double)ship.NumFunctionalDiveBombers / (double)totalDB;
+                                pct = (double)ship.NumFunctionalDiveBombers / totalDB;
                             else
                                 pct = 0;
-                            num = Math.Min(remDB, (uint)((double)availDB * pct));
+                            num = Math.Min(remDB, (uint)(availDB * pct));
                             ship.NumDiveBombers = num;
                             remDB -= num;
 
                             if (totalTB > 0)
-                                pct = (double)ship.NumFunctionalTorpBombers / (double)totalTB;
+                                pct = (double)ship.NumFunctionalTorpBombers / totalTB;
                             else
                                 pct = 0;
-                            num = Math.Min(remTB, (uint)((double)availTB * pct));
+                            num = Math.Min(remTB, (uint)(availTB * pct));
                             ship.NumTorpBombers = num;
                             remTB -= num;
                         }

@@ -62,7 +62,7 @@ namespace WPPXNA.Engine
                     nextButton.cmdTarget = this;
 
                     _menuBack.AddChild(nextButton);
-                    _buttons.Add((DispButton)nextButton);
+                    _buttons.Add(nextButton);
 
                     ypos += ButtonHeight;
                 }

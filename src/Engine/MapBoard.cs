@@ -506,7 +506,7 @@ namespace WPPXNA.Engine {
             uint Level = Math.Min(gameNode.AdjustedIJNSurvivalPct, 18);
             if(Level > 0) {
                 Green = (byte) (194 - 3 * Level);
-                Blue = (byte)((double) 107 - 5.5 * Level);
+                Blue = (byte)(107 - 5.5 * Level);
             }
             Color rv = new Color(Red, Green, Blue);
             return rv;
@@ -1490,7 +1490,7 @@ namespace WPPXNA.Engine {
                     _tfList.Initialize();
                     List<ShipGroup> curTFList = new List<ShipGroup>();
                     foreach (TaskForce tf in playerOOB.taskForces) {
-                        curTFList.Add(tf as ShipGroup);
+                        curTFList.Add(tf);
                     }
                     _tfList.TFList = curTFList;
                     _tfList.OwningScreen = this;

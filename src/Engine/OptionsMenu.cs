@@ -188,7 +188,7 @@ namespace WPPXNA.Engine
             // the same.
             menu.DimBackground = DimBackground;
             menu.Initialize();
-            TellOwnerToTransitionTo((Menu)menu);
+            TellOwnerToTransitionTo(menu);
         } // HandleSetScreenSize
 
         public override void OnCommand(Point mousePt, WPP.CommandID CommandID, Element eSubject, Element eObject)

@@ -203,7 +203,7 @@ namespace WPPXNA.Engine
         protected void ShowBases(sides side)
         {
             List<Location> bases = new List<Location>();
-            foreach (Location loc in (IEnumerable<Location>)theApp.ActiveGame.GetLocationList())
+            foreach (Location loc in theApp.ActiveGame.GetLocationList())
             {
                 if (loc.side == side)
                 {
@@ -266,7 +266,7 @@ namespace WPPXNA.Engine
             }
             int bases = 0;
             uint aircraft = 0;
-            foreach (Location loc in (IEnumerable<Location>)game.GetLocationList())
+            foreach (Location loc in game.GetLocationList())
             {
                 if (loc.side == side)
                 {

@@ -205,43 +205,43 @@ namespace WPPXNA.Engine
         }
 
         /// <summary>Shows the ship firing.</summary>
-        public void FireShells(int num)
+        public void FireShells(int count)
         {
             ShowEffect("FIRE", Color.Orange);
         }
 
         /// <summary>Shows shells missing the ship.</summary>
-        public void SplashShells(int num)
+        public void SplashShells(int count)
         {
-            ShowEffect(num.ToString() + " splashes", Color.LightBlue);
+            ShowEffect(count.ToString() + " splashes", Color.LightBlue);
         }
 
         /// <summary>Shows shell hits on the ship.</summary>
-        public void ExplodeHits(int num)
+        public void ExplodeHits(int count)
         {
             UpdateDisplay();
-            ShowEffect(num == 1 ? "HIT" : num.ToString() + " HITS", Color.Red);
+            ShowEffect(count == 1 ? "HIT" : count.ToString() + " HITS", Color.Red);
         }
 
         /// <summary>Shows a torpedo missing the ship.</summary>
-        public void MissTorpedo(int num)
+        public void MissTorpedo(int count)
         {
             theApp.PlayCue(WPP.AudioCues.TorpedoMiss);
             ShowEffect("torpedo missed", Color.LightBlue);
         }
 
         /// <summary>Shows torpedo hits on the ship.</summary>
-        public void HitTorpedo(int num)
+        public void HitTorpedo(int count)
         {
             theApp.PlayCue(WPP.AudioCues.TorpedoHit);
             UpdateDisplay();
-            ShowEffect(num == 1 ? "TORPEDO HIT" : num.ToString() + " TORPEDO HITS", Color.Red);
+            ShowEffect(count == 1 ? "TORPEDO HIT" : count.ToString() + " TORPEDO HITS", Color.Red);
         }
 
         /// <summary>Shows bombs missing the ship.</summary>
-        public void SplashBombs(int num)
+        public void SplashBombs(int count)
         {
-            ShowEffect(num == 1 ? "near miss" : num.ToString() + " near misses", Color.LightBlue);
+            ShowEffect(count == 1 ? "near miss" : count.ToString() + " near misses", Color.LightBlue);
         }
     }
 }

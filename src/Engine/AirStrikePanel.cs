@@ -862,7 +862,7 @@ namespace WPPXNA.Engine
                         {
                             //calc # of each type to return
                             double pct;
-                            uint num;
+                            uint planes;
 
                             // A zero total would divide by zero, so the share is taken as 0 and
                             // those planes are left to the overflow pass.
@@ -875,25 +875,25 @@ namespace WPPXNA.Engine
                             // launched. Example: a carrier that launched 12 of 30, with 20
                             // returning, gets (uint)(20 * 0.4) = 8. The Min with remAF keeps the
                             // uint subtraction below from wrapping.
-                            num = Math.Min(remAF, (uint)(availAF * pct));
-                            ship.NumFighters = num;
-                            remAF -= num;
+                            planes = Math.Min(remAF, (uint)(availAF * pct));
+                            ship.NumFighters = planes;
+                            remAF -= planes;
 
                             if (totalDB > 0)
                                 pct = (double)ship.NumFunctionalDiveBombers / totalDB;
                             else
                                 pct = 0;
-                            num = Math.Min(remDB, (uint)(availDB * pct));
-                            ship.NumDiveBombers = num;
-                            remDB -= num;
+                            planes = Math.Min(remDB, (uint)(availDB * pct));
+                            ship.NumDiveBombers = planes;
+                            remDB -= planes;
 
                             if (totalTB > 0)
                                 pct = (double)ship.NumFunctionalTorpBombers / totalTB;
                             else
                                 pct = 0;
-                            num = Math.Min(remTB, (uint)(availTB * pct));
-                            ship.NumTorpBombers = num;
-                            remTB -= num;
+                            planes = Math.Min(remTB, (uint)(availTB * pct));
+                            ship.NumTorpBombers = planes;
+                            remTB -= planes;
                         }
                         else
                         {
@@ -914,19 +914,19 @@ namespace WPPXNA.Engine
                     {
                         if (ship.IsCarrier && !ship.IsSunk)
                         {
-                            uint num;
+                            uint planes;
                             // The free space is read again before each type because the line
                             // before it changed NumAircraft. This assumes MaxAircraft is at least
                             // NumAircraft, since the uint subtraction would otherwise wrap.
-                            num = Math.Min(remAF, ship.MaxAircraft - ship.NumAircraft);
-                            ship.NumFighters += num;
-                            remAF -= num;
-                            num = Math.Min(remDB, ship.MaxAircraft - ship.NumAircraft);
-                            ship.NumDiveBombers += num;
-                            remDB -= num;
-                            num = Math.Min(remTB, ship.MaxAircraft - ship.NumAircraft);
-                            ship.NumTorpBombers += num;
-                            remTB -= num;
+                            planes = Math.Min(remAF, ship.MaxAircraft - ship.NumAircraft);
+                            ship.NumFighters += planes;
+                            remAF -= planes;
+                            planes = Math.Min(remDB, ship.MaxAircraft - ship.NumAircraft);
+                            ship.NumDiveBombers += planes;
+                            remDB -= planes;
+                            planes = Math.Min(remTB, ship.MaxAircraft - ship.NumAircraft);
+                            ship.NumTorpBombers += planes;
+                            remTB -= planes;
                         }
                     }
                 }

@@ -54,8 +54,8 @@ namespace WPPXNA.Engine
 
             PositionAirBaseBox(UpperStrike, xCenter + xOffset, yOffset);
             PositionAirBaseBox(UpperBase, xCenter + 514, yOffset);
-            PositionAirBaseBox(LowerBase, xCenter + xOffset, _yMenuBarTop + 224);
-            PositionAirBaseBox(LowerStrike, xCenter + 514, _yMenuBarTop + 224);
+            PositionAirBaseBox(LowerBase, xCenter + xOffset, _yMenuBarTop + MenuBarHeight);
+            PositionAirBaseBox(LowerStrike, xCenter + 514, _yMenuBarTop + MenuBarHeight);
 
         }
 

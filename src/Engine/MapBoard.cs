@@ -464,7 +464,7 @@ namespace WPPXNA.Engine {
         /// </summary>
         string B29Display() {
             StringBuilder sbDisp = new StringBuilder("B-29s: ");
-            if (gameNode.turn < 24) {
+            if (gameNode.turn < GameNode.FirstB29Turn) {
                 sbDisp.Append("unavailable");
             } else {
                 // The "#" custom format prints nothing for zero, so zero values take their own
@@ -1241,7 +1241,7 @@ namespace WPPXNA.Engine {
             ClearAllRouteHightlights();
             ClearAllTargetAnims();
             foreach (TaskForce tf in oob.taskForces) {
-                if (tf.Mission != 0) {
+                if (tf.Mission != ShipGroup.MissionType.None) {
                     // A missing path is computed only when the TF is actually going somewhere. A
                     // TF whose destination is its own location keeps a null path, and
                     // TogglePathHighlight ignores a null path.

@@ -2297,8 +2297,8 @@ namespace WPPXNA.Engine {
                 }
 
                 // Zero or negative means the survival victory turn has been reached.
-                int iRaidsAllowedTurn = (int) (gameNode._JapaneseSurvivalVictoryTurn - gameNode.turn);
-                if ( iRaidsAllowedTurn <= 0) {
+                int iTurnsToSurvivalVictory = (int) (gameNode._JapaneseSurvivalVictoryTurn - gameNode.turn);
+                if ( iTurnsToSurvivalVictory <= 0) {
                     msg.AddMessage("Japanese victory possible");
                 }
             }

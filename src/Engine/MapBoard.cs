@@ -771,13 +771,13 @@ namespace WPPXNA.Engine {
                             }
                             // The size bar is 50 pixels wide and centred under the name image:
                             // start = name X + half the image width - 25.
-                            int iSizeUnderlineWidth = 0;
+                            int iSizeUnderlineX = 0;
                             if (l.MapTextNode.Picture != null) {
-                                iSizeUnderlineWidth = l.MapNamePoint.X + l.MapTextNode.Picture.Width / 2 - 25;
+                                iSizeUnderlineX = l.MapNamePoint.X + l.MapTextNode.Picture.Width / 2 - 25;
                             }
                             if (l.MapSizeUnderNode == null && l.MapTextNode.Picture != null) {
                                 l.MapSizeUnderNode = new DispNode();
-                                l.MapSizeUnderNode.DispRect = new Rectangle(iSizeUnderlineWidth, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
+                                l.MapSizeUnderNode.DispRect = new Rectangle(iSizeUnderlineX, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
                                 l.MapSizeUnderNode.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\SizeBar");
                                 l.MapSizeUnderNode.DontScalePicture = false;
                                 l.MapSizeUnderNode.TextColor = Color.Gray;
@@ -788,7 +788,7 @@ namespace WPPXNA.Engine {
                                 l.MapSizeNode = new DispNode();
                                 // The bar lies on its underlay, in the same map coordinates as the
                                 // name image.
-                                l.MapSizeNode.DispRect = new Rectangle(iSizeUnderlineWidth, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
+                                l.MapSizeNode.DispRect = new Rectangle(iSizeUnderlineX, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
                                 l.MapSizeNode.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\RouteWhite");
                                 l.MapSizeNode.DontScalePicture = false;
                                 l.MapSizeNode.TextColor = Color.Gray;

@@ -800,43 +800,43 @@ namespace WPPXNA.Engine {
                             // together, so a location that has TFDisplay also has LSTDisplay and
                             // AnchorIcon.
                             if(l.TFDisplay == null) {
-                                DropTarget dt1 = new DropTarget();
-                                dt1.DispRect = l.MapTFRectangle;
-                                dt1.TextColor = Color.White;
-                                l.TFDisplay = dt1;
+                                DropTarget tfTarget = new DropTarget();
+                                tfTarget.DispRect = l.MapTFRectangle;
+                                tfTarget.TextColor = Color.White;
+                                l.TFDisplay = tfTarget;
 
-                                dt1.cmdTarget = this;
-                                dt1.cmdID = WPP.CommandID.InvokeTFList;
-                                dt1.CmdID_B = WPP.CommandID.InvokeTFList;
-                                dt1.hoverCmdID = WPP.CommandID.HoverBase;
-                                dt1.SubjectElement = l;
-                                dt1.DisabledColor = Color.White;
-                                dt1.HighlightColor = Color.White;
-                                dt1.NormalColor = Color.White;
+                                tfTarget.cmdTarget = this;
+                                tfTarget.cmdID = WPP.CommandID.InvokeTFList;
+                                tfTarget.CmdID_B = WPP.CommandID.InvokeTFList;
+                                tfTarget.hoverCmdID = WPP.CommandID.HoverBase;
+                                tfTarget.SubjectElement = l;
+                                tfTarget.DisabledColor = Color.White;
+                                tfTarget.HighlightColor = Color.White;
+                                tfTarget.NormalColor = Color.White;
                                 // The TF target goes into _baseClickTargets so that Resize can
                                 // detach it with the other targets.
-                                _baseClickTargets.Add(dt1);
-                                MapDispNode.AddChild(dt1);
+                                _baseClickTargets.Add(tfTarget);
+                                MapDispNode.AddChild(tfTarget);
 
-                                DispNode dn1 = new DispNode();
-                                dn1.DispRect = new Rectangle(l.MapNamePoint.X, l.MapNamePoint.Y, 16, 16);
-                                dn1.TextColor = Color.White;
-                                dn1.Alpha = 160;
-                                dn1.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\troops");
-                                dn1.IgnoreHitTest = true;
-                                l.LSTDisplay = dn1;
-                                MapDispNode.AddChild(dn1);
+                                DispNode lstIcon = new DispNode();
+                                lstIcon.DispRect = new Rectangle(l.MapNamePoint.X, l.MapNamePoint.Y, 16, 16);
+                                lstIcon.TextColor = Color.White;
+                                lstIcon.Alpha = 160;
+                                lstIcon.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\troops");
+                                lstIcon.IgnoreHitTest = true;
+                                l.LSTDisplay = lstIcon;
+                                MapDispNode.AddChild(lstIcon);
 
-                                DispNode dn2 = new DispNode();
-                                ShipsInPortIcon = dn2;
-                                dn2.DispRect = new Rectangle(l.MapNamePoint.X, l.MapNamePoint.Y, 16, 16);
-                                dn2.TextColor = Color.White;
-                                dn2.Alpha = 160;
-                                dn2.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\anchor");
-                                dn2.DontScalePicture = true;
-                                dn2.IgnoreHitTest = true;
-                                l.AnchorIcon = dn2;
-                                MapDispNode.AddChild(dn2);
+                                DispNode anchorIcon = new DispNode();
+                                ShipsInPortIcon = anchorIcon;
+                                anchorIcon.DispRect = new Rectangle(l.MapNamePoint.X, l.MapNamePoint.Y, 16, 16);
+                                anchorIcon.TextColor = Color.White;
+                                anchorIcon.Alpha = 160;
+                                anchorIcon.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\anchor");
+                                anchorIcon.DontScalePicture = true;
+                                anchorIcon.IgnoreHitTest = true;
+                                l.AnchorIcon = anchorIcon;
+                                MapDispNode.AddChild(anchorIcon);
                             }
                             // The name-area target is only added on the first-time path, which
                             // keeps repeated calls from stacking duplicate SelectBase targets.

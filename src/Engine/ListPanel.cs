@@ -444,8 +444,7 @@ namespace WPPXNA.Engine
                 width += ((2 * ButtonXMargin) + 4) + titleXOff;
             }
 
-            Rectangle _menuBackRect = new Rectangle(_position.X, _position.Y, width, PanelBottom);
-            _menuBack.DispRect = _menuBackRect;
+            _menuBack.DispRect = new Rectangle(_position.X, _position.Y, width, PanelBottom);
 
             if (_isStandalone)
             {

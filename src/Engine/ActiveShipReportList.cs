@@ -49,14 +49,14 @@ namespace WPPXNA.Engine
         {
             if (s != null && s.currentGroup != null)
             {
-                State newState = theApp.CurrentState();
+                State currentState = theApp.CurrentState();
 
                 // Selecting a ship only has an effect while the map board is the current state.
-                if (newState is MapBoard)
+                if (currentState is MapBoard)
                 {
                     OnMenuOut();
                     TellOwnerToCloseUs();
-                    MapBoard mb = newState as MapBoard;
+                    MapBoard mb = currentState as MapBoard;
                     mb.InvokeLocationPanelForShipGroup(s.currentGroup, this);
                 }
             }
@@ -64,13 +64,13 @@ namespace WPPXNA.Engine
 
         protected override void HandleDismiss()
         {
-            State newState = theApp.CurrentState();
+            State currentState = theApp.CurrentState();
 
             // Clears the map's sticky list panel before closing, but only while the map board is
             // the current state.
-            if (newState is MapBoard)
+            if (currentState is MapBoard)
             {
-                MapBoard mb = newState as MapBoard;
+                MapBoard mb = currentState as MapBoard;
                 mb.ClearStickyListPanel();
             }
             OnMenuOut();

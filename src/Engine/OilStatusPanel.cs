@@ -68,28 +68,28 @@ namespace WPPXNA.Engine
             Height = 350;
 
             base.Initialize();
-            DispNode overviewNameNode;
+            DispNode iconNode;
 
             // The right-hand icon is placed relative to the panel width, so it tracks panel
             // resizing.
             int rightMargin = _menuBack.DispRect.Width;
 
-            overviewNameNode = new DispNode();
-            overviewNameNode.DispRect = new Rectangle(28, 16, 32, 32);
+            iconNode = new DispNode();
+            iconNode.DispRect = new Rectangle(28, 16, 32, 32);
             // Both icons reuse one node variable; each new node is added to the panel before the
             // variable is reassigned.
-            overviewNameNode.Picture = theApp.GameContent.Load<Texture2D>(@"Content\Graphics\OilIcon");
-            overviewNameNode.PictureColor = Color.White;
-            overviewNameNode.IsVisible = true;
-            _menuBack.AddChild(overviewNameNode);
+            iconNode.Picture = theApp.GameContent.Load<Texture2D>(@"Content\Graphics\OilIcon");
+            iconNode.PictureColor = Color.White;
+            iconNode.IsVisible = true;
+            _menuBack.AddChild(iconNode);
 
 
-            overviewNameNode = new DispNode();
-            overviewNameNode.DispRect = new Rectangle(rightMargin - 60, 16, 32, 32);
-            overviewNameNode.Picture = theApp.GameContent.Load<Texture2D>(@"Content\Graphics\OilInterdiction");
-            overviewNameNode.PictureColor = Color.White;
-            overviewNameNode.IsVisible = true;
-            _menuBack.AddChild(overviewNameNode);
+            iconNode = new DispNode();
+            iconNode.DispRect = new Rectangle(rightMargin - 60, 16, 32, 32);
+            iconNode.Picture = theApp.GameContent.Load<Texture2D>(@"Content\Graphics\OilInterdiction");
+            iconNode.PictureColor = Color.White;
+            iconNode.IsVisible = true;
+            _menuBack.AddChild(iconNode);
         }
     }
 }

@@ -236,18 +236,18 @@ namespace WPPXNA.Engine
             float angle3 = rcl2._angleFromOrigin;
             float angle1 = rcl1._angleFromOrigin;
             float delatD = rcl2._controlDistance - rcl1._controlDistance;
-            float _angle2;
+            float endAngle;
             // A straight edge is used if either the fan-wide flag or the starting control asks for
             // one.
             if (_UseStrightLines || rcl1._bStraightLine)
             {
-                _angle2 = Spline0(angle1, angle3, rcl1._controlDistance, delatD);
+                endAngle = Spline0(angle1, angle3, rcl1._controlDistance, delatD);
             }
             else
             {
-                _angle2 = Spline1(angle1, angle3, rcl1._controlDistance, delatD);
+                endAngle = Spline1(angle1, angle3, rcl1._controlDistance, delatD);
             }
-            return _angle2;
+            return endAngle;
         }
 
         public void AddOrigin(float xPos, float yPos)

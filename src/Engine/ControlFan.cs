@@ -233,7 +233,7 @@ namespace WPPXNA.Engine
 
         public float VPTFromRCL(ref GameNode.RadialControl rcl1, ref GameNode.RadialControl rcl2)
         {
-            float angle3 = rcl2._angleFromOrigin;
+            float angle2 = rcl2._angleFromOrigin;
             float angle1 = rcl1._angleFromOrigin;
             float delatD = rcl2._controlDistance - rcl1._controlDistance;
             float endAngle;
@@ -241,11 +241,11 @@ namespace WPPXNA.Engine
             // one.
             if (_UseStrightLines || rcl1._bStraightLine)
             {
-                endAngle = Spline0(angle1, angle3, rcl1._controlDistance, delatD);
+                endAngle = Spline0(angle1, angle2, rcl1._controlDistance, delatD);
             }
             else
             {
-                endAngle = Spline1(angle1, angle3, rcl1._controlDistance, delatD);
+                endAngle = Spline1(angle1, angle2, rcl1._controlDistance, delatD);
             }
             return endAngle;
         }

@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 
-using WPPXNA.Disp;
 using WPPXNA.Elements;
 
 namespace WPPXNA.Engine

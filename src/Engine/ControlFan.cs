@@ -1,6 +1,5 @@
 using System;
 using WPPXNA.Elements;
-using WPPXNA.Disp;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 
 using WPPXNA.Disp;
-using WPPXNA.Elements;
 
 namespace WPPXNA.Engine
 {

@@ -1,6 +1,4 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using WPPXNA.Disp;
 
 namespace WPPXNA.Engine
 {

@@ -1,8 +1,3 @@
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content; 
-using WPPXNA.Disp;
-
 namespace WPPXNA.Engine
 {
     public class ShipGridBattleReport : ShipGrid5x3

@@ -408,7 +408,7 @@ namespace WPPXNA.Engine
 
             if (shipList != null)
             {
-                nationality tempNationality = nationality.None;
+                nationality forceNationality = nationality.None;
                 uint cbaFighters = 0, cbaDB = 0, cbaTB = 0;
 
                 // first sum the aircraft up
@@ -421,7 +421,7 @@ namespace WPPXNA.Engine
                         cbaDB += ship.NumFunctionalDiveBombers;
                         cbaTB += ship.NumFunctionalTorpBombers;
                         // Carriers of different nationalities make the combined force MIXED.
-                        tempNationality = CalcForceNationality(tempNationality, ship.Nationality);
+                        forceNationality = CalcForceNationality(forceNationality, ship.Nationality);
                         avgEff += ship.CombatEfficiency;
                         numShips++;
                     }
@@ -451,7 +451,7 @@ namespace WPPXNA.Engine
                 //first dive bombers
                 if (cbaDB > 0)
                 {
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.DiveBomber, cbaDB);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
@@ -459,7 +459,7 @@ namespace WPPXNA.Engine
                 //next torpedo bomber
                 if (cbaTB > 0)
                 {
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.TorpedoBomber, cbaTB);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
@@ -471,26 +471,26 @@ namespace WPPXNA.Engine
                     // taking the remainder, so no plane is lost to integer division. Example: 14
                     // fighters give 4, 4 and 6.
                     uint cbafPerSdq = cbaFighters / 3;
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbafPerSdq);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
-                    newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbafPerSdq);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
-                    newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbaFighters - 2 * cbafPerSdq);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
                 }
                 else if (cbaFighters > 2)
                 {
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, 2);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
-                    newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbaFighters - 2);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
@@ -498,7 +498,7 @@ namespace WPPXNA.Engine
                 }
                 else if (cbaFighters > 0)
                 {
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbaFighters);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);

@@ -141,9 +141,9 @@ namespace WPPXNA.Engine
                 }
 
                 // rel 768 pix ht display
-                double diffY = ((yRelativePos) / 768.0);
+                double yFraction = ((yRelativePos) / 768.0);
 
-                posy = (int)(diffY * theApp.ScreenRect.Height);
+                posy = (int)(yFraction * theApp.ScreenRect.Height);
             }
 
             Position = new Point(posx, posy);

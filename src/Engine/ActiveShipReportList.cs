@@ -1,8 +1,5 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Input;
 
-using WPPXNA.Disp;
 using WPPXNA.Elements;
 
 namespace WPPXNA.Engine
@@ -50,14 +47,14 @@ namespace WPPXNA.Engine
         {
             if (s != null && s.currentGroup != null)
             {
-                State newState = theApp.CurrentState();
+                State currentState = theApp.CurrentState();
 
                 // Selecting a ship only has an effect while the map board is the current state.
-                if (newState is MapBoard)
+                if (currentState is MapBoard)
                 {
                     OnMenuOut();
                     TellOwnerToCloseUs();
-                    MapBoard mb = newState as MapBoard;
+                    MapBoard mb = currentState as MapBoard;
                     mb.InvokeLocationPanelForShipGroup(s.currentGroup, this);
                 }
             }
@@ -65,13 +62,13 @@ namespace WPPXNA.Engine
 
         protected override void HandleDismiss()
         {
-            State newState = theApp.CurrentState();
+            State currentState = theApp.CurrentState();
 
             // Clears the map's sticky list panel before closing, but only while the map board is
             // the current state.
-            if (newState is MapBoard)
+            if (currentState is MapBoard)
             {
-                MapBoard mb = newState as MapBoard;
+                MapBoard mb = currentState as MapBoard;
                 mb.ClearStickyListPanel();
             }
             OnMenuOut();

@@ -54,8 +54,8 @@ namespace WPPXNA.Engine
 
             PositionAirBaseBox(UpperStrike, xCenter + xOffset, yOffset);
             PositionAirBaseBox(UpperBase, xCenter + 514, yOffset);
-            PositionAirBaseBox(LowerBase, xCenter + xOffset, _yMenuBarTop + 224);
-            PositionAirBaseBox(LowerStrike, xCenter + 514, _yMenuBarTop + 224);
+            PositionAirBaseBox(LowerBase, xCenter + xOffset, _yMenuBarTop + MenuBarHeight);
+            PositionAirBaseBox(LowerStrike, xCenter + 514, _yMenuBarTop + MenuBarHeight);
 
         }
 
@@ -408,7 +408,7 @@ namespace WPPXNA.Engine
 
             if (shipList != null)
             {
-                nationality tempNationality = nationality.None;
+                nationality forceNationality = nationality.None;
                 uint cbaFighters = 0, cbaDB = 0, cbaTB = 0;
 
                 // first sum the aircraft up
@@ -421,7 +421,7 @@ namespace WPPXNA.Engine
                         cbaDB += ship.NumFunctionalDiveBombers;
                         cbaTB += ship.NumFunctionalTorpBombers;
                         // Carriers of different nationalities make the combined force MIXED.
-                        tempNationality = CalcForceNationality(tempNationality, ship.Nationality);
+                        forceNationality = CalcForceNationality(forceNationality, ship.Nationality);
                         avgEff += ship.CombatEfficiency;
                         numShips++;
                     }
@@ -451,7 +451,7 @@ namespace WPPXNA.Engine
                 //first dive bombers
                 if (cbaDB > 0)
                 {
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.DiveBomber, cbaDB);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
@@ -459,7 +459,7 @@ namespace WPPXNA.Engine
                 //next torpedo bomber
                 if (cbaTB > 0)
                 {
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.TorpedoBomber, cbaTB);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
@@ -471,26 +471,26 @@ namespace WPPXNA.Engine
                     // taking the remainder, so no plane is lost to integer division. Example: 14
                     // fighters give 4, 4 and 6.
                     uint cbafPerSdq = cbaFighters / 3;
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbafPerSdq);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
-                    newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbafPerSdq);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
-                    newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbaFighters - 2 * cbafPerSdq);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
                 }
                 else if (cbaFighters > 2)
                 {
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, 2);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
-                    newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbaFighters - 2);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
@@ -498,7 +498,7 @@ namespace WPPXNA.Engine
                 }
                 else if (cbaFighters > 0)
                 {
-                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, tempNationality,
+                    AirSquadron newSdq = new AirSquadron(theApp.ActiveGame, side, forceNationality,
                         currTurn, AirSquadron.type.CarrierFighter, cbaFighters);
                     newSdq._CombatEfficiency = avgEff;
                     sqdList.Add(newSdq);
@@ -862,12 +862,12 @@ namespace WPPXNA.Engine
                         {
                             //calc # of each type to return
                             double pct;
-                            uint num;
+                            uint planes;
 
                             // A zero total would divide by zero, so the share is taken as 0 and
                             // those planes are left to the overflow pass.
                             if (totalAF > 0)
-                                pct = (double)ship.NumFunctionalFighters / (double)totalAF;
+                                pct = (double)ship.NumFunctionalFighters / totalAF;
                             else
                                 pct = 0;
                             // Each functional carrier gets back its share of the surviving
@@ -875,25 +875,25 @@ namespace WPPXNA.Engine
                             // launched. Example: a carrier that launched 12 of 30, with 20
                             // returning, gets (uint)(20 * 0.4) = 8. The Min with remAF keeps the
                             // uint subtraction below from wrapping.
-                            num = Math.Min(remAF, (uint)((double)availAF * pct));
-                            ship.NumFighters = num;
-                            remAF -= num;
+                            planes = Math.Min(remAF, (uint)(availAF * pct));
+                            ship.NumFighters = planes;
+                            remAF -= planes;
 
                             if (totalDB > 0)
-                                pct = (double)ship.NumFunctionalDiveBombers / (double)totalDB;
+                                pct = (double)ship.NumFunctionalDiveBombers / totalDB;
                             else
                                 pct = 0;
-                            num = Math.Min(remDB, (uint)((double)availDB * pct));
-                            ship.NumDiveBombers = num;
-                            remDB -= num;
+                            planes = Math.Min(remDB, (uint)(availDB * pct));
+                            ship.NumDiveBombers = planes;
+                            remDB -= planes;
 
                             if (totalTB > 0)
-                                pct = (double)ship.NumFunctionalTorpBombers / (double)totalTB;
+                                pct = (double)ship.NumFunctionalTorpBombers / totalTB;
                             else
                                 pct = 0;
-                            num = Math.Min(remTB, (uint)((double)availTB * pct));
-                            ship.NumTorpBombers = num;
-                            remTB -= num;
+                            planes = Math.Min(remTB, (uint)(availTB * pct));
+                            ship.NumTorpBombers = planes;
+                            remTB -= planes;
                         }
                         else
                         {
@@ -914,19 +914,19 @@ namespace WPPXNA.Engine
                     {
                         if (ship.IsCarrier && !ship.IsSunk)
                         {
-                            uint num;
+                            uint planes;
                             // The free space is read again before each type because the line
                             // before it changed NumAircraft. This assumes MaxAircraft is at least
                             // NumAircraft, since the uint subtraction would otherwise wrap.
-                            num = Math.Min(remAF, ship.MaxAircraft - ship.NumAircraft);
-                            ship.NumFighters += num;
-                            remAF -= num;
-                            num = Math.Min(remDB, ship.MaxAircraft - ship.NumAircraft);
-                            ship.NumDiveBombers += num;
-                            remDB -= num;
-                            num = Math.Min(remTB, ship.MaxAircraft - ship.NumAircraft);
-                            ship.NumTorpBombers += num;
-                            remTB -= num;
+                            planes = Math.Min(remAF, ship.MaxAircraft - ship.NumAircraft);
+                            ship.NumFighters += planes;
+                            remAF -= planes;
+                            planes = Math.Min(remDB, ship.MaxAircraft - ship.NumAircraft);
+                            ship.NumDiveBombers += planes;
+                            remDB -= planes;
+                            planes = Math.Min(remTB, ship.MaxAircraft - ship.NumAircraft);
+                            ship.NumTorpBombers += planes;
+                            remTB -= planes;
                         }
                     }
                 }

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 
 using System.Collections.Generic;
 using WPPXNA.Elements;
@@ -63,7 +62,7 @@ namespace WPPXNA.Engine
                     nextButton.cmdTarget = this;
 
                     _menuBack.AddChild(nextButton);
-                    _buttons.Add((DispButton)nextButton);
+                    _buttons.Add(nextButton);
 
                     ypos += ButtonHeight;
                 }
@@ -142,9 +141,9 @@ namespace WPPXNA.Engine
                 }
 
                 // rel 768 pix ht display
-                double diffY = ((yRelativePos) / 768.0);
+                double yFraction = ((yRelativePos) / 768.0);
 
-                posy = (int)(diffY * theApp.ScreenRect.Height);
+                posy = (int)(yFraction * theApp.ScreenRect.Height);
             }
 
             Position = new Point(posx, posy);

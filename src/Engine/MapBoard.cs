@@ -464,7 +464,7 @@ namespace WPPXNA.Engine {
         /// </summary>
         string B29Display() {
             StringBuilder sbDisp = new StringBuilder("B-29s: ");
-            if (gameNode.turn < 24) {
+            if (gameNode.turn < GameNode.FirstB29Turn) {
                 sbDisp.Append("unavailable");
             } else {
                 // The "#" custom format prints nothing for zero, so zero values take their own
@@ -506,7 +506,7 @@ namespace WPPXNA.Engine {
             uint Level = Math.Min(gameNode.AdjustedIJNSurvivalPct, 18);
             if(Level > 0) {
                 Green = (byte) (194 - 3 * Level);
-                Blue = (byte)((double) 107 - 5.5 * Level);
+                Blue = (byte)(107 - 5.5 * Level);
             }
             Color rv = new Color(Red, Green, Blue);
             return rv;
@@ -771,13 +771,13 @@ namespace WPPXNA.Engine {
                             }
                             // The size bar is 50 pixels wide and centred under the name image:
                             // start = name X + half the image width - 25.
-                            int iSizeUnderlineWidth = 0;
+                            int iSizeUnderlineX = 0;
                             if (l.MapTextNode.Picture != null) {
-                                iSizeUnderlineWidth = l.MapNamePoint.X + l.MapTextNode.Picture.Width / 2 - 25;
+                                iSizeUnderlineX = l.MapNamePoint.X + l.MapTextNode.Picture.Width / 2 - 25;
                             }
                             if (l.MapSizeUnderNode == null && l.MapTextNode.Picture != null) {
                                 l.MapSizeUnderNode = new DispNode();
-                                l.MapSizeUnderNode.DispRect = new Rectangle(iSizeUnderlineWidth, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
+                                l.MapSizeUnderNode.DispRect = new Rectangle(iSizeUnderlineX, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
                                 l.MapSizeUnderNode.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\SizeBar");
                                 l.MapSizeUnderNode.DontScalePicture = false;
                                 l.MapSizeUnderNode.TextColor = Color.Gray;
@@ -788,7 +788,7 @@ namespace WPPXNA.Engine {
                                 l.MapSizeNode = new DispNode();
                                 // The bar lies on its underlay, in the same map coordinates as the
                                 // name image.
-                                l.MapSizeNode.DispRect = new Rectangle(iSizeUnderlineWidth, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
+                                l.MapSizeNode.DispRect = new Rectangle(iSizeUnderlineX, l.MapNamePoint.Y + l.MapTextNode.Picture.Height, 50, 3);
                                 l.MapSizeNode.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\RouteWhite");
                                 l.MapSizeNode.DontScalePicture = false;
                                 l.MapSizeNode.TextColor = Color.Gray;
@@ -800,43 +800,43 @@ namespace WPPXNA.Engine {
                             // together, so a location that has TFDisplay also has LSTDisplay and
                             // AnchorIcon.
                             if(l.TFDisplay == null) {
-                                DropTarget dt1 = new DropTarget();
-                                dt1.DispRect = l.MapTFRectangle;
-                                dt1.TextColor = Color.White;
-                                l.TFDisplay = dt1;
+                                DropTarget tfTarget = new DropTarget();
+                                tfTarget.DispRect = l.MapTFRectangle;
+                                tfTarget.TextColor = Color.White;
+                                l.TFDisplay = tfTarget;
 
-                                dt1.cmdTarget = this;
-                                dt1.cmdID = WPP.CommandID.InvokeTFList;
-                                dt1.CmdID_B = WPP.CommandID.InvokeTFList;
-                                dt1.hoverCmdID = WPP.CommandID.HoverBase;
-                                dt1.SubjectElement = l;
-                                dt1.DisabledColor = Color.White;
-                                dt1.HighlightColor = Color.White;
-                                dt1.NormalColor = Color.White;
+                                tfTarget.cmdTarget = this;
+                                tfTarget.cmdID = WPP.CommandID.InvokeTFList;
+                                tfTarget.CmdID_B = WPP.CommandID.InvokeTFList;
+                                tfTarget.hoverCmdID = WPP.CommandID.HoverBase;
+                                tfTarget.SubjectElement = l;
+                                tfTarget.DisabledColor = Color.White;
+                                tfTarget.HighlightColor = Color.White;
+                                tfTarget.NormalColor = Color.White;
                                 // The TF target goes into _baseClickTargets so that Resize can
                                 // detach it with the other targets.
-                                _baseClickTargets.Add(dt1);
-                                MapDispNode.AddChild(dt1);
+                                _baseClickTargets.Add(tfTarget);
+                                MapDispNode.AddChild(tfTarget);
 
-                                DispNode dn1 = new DispNode();
-                                dn1.DispRect = new Rectangle(l.MapNamePoint.X, l.MapNamePoint.Y, 16, 16);
-                                dn1.TextColor = Color.White;
-                                dn1.Alpha = 160;
-                                dn1.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\troops");
-                                dn1.IgnoreHitTest = true;
-                                l.LSTDisplay = dn1;
-                                MapDispNode.AddChild(dn1);
+                                DispNode lstIcon = new DispNode();
+                                lstIcon.DispRect = new Rectangle(l.MapNamePoint.X, l.MapNamePoint.Y, 16, 16);
+                                lstIcon.TextColor = Color.White;
+                                lstIcon.Alpha = 160;
+                                lstIcon.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\troops");
+                                lstIcon.IgnoreHitTest = true;
+                                l.LSTDisplay = lstIcon;
+                                MapDispNode.AddChild(lstIcon);
 
-                                DispNode dn2 = new DispNode();
-                                ShipsInPortIcon = dn2;
-                                dn2.DispRect = new Rectangle(l.MapNamePoint.X, l.MapNamePoint.Y, 16, 16);
-                                dn2.TextColor = Color.White;
-                                dn2.Alpha = 160;
-                                dn2.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\anchor");
-                                dn2.DontScalePicture = true;
-                                dn2.IgnoreHitTest = true;
-                                l.AnchorIcon = dn2;
-                                MapDispNode.AddChild(dn2);
+                                DispNode anchorIcon = new DispNode();
+                                ShipsInPortIcon = anchorIcon;
+                                anchorIcon.DispRect = new Rectangle(l.MapNamePoint.X, l.MapNamePoint.Y, 16, 16);
+                                anchorIcon.TextColor = Color.White;
+                                anchorIcon.Alpha = 160;
+                                anchorIcon.Picture = theApp.GameContent.Load<Texture2D>("Content\\Graphics\\anchor");
+                                anchorIcon.DontScalePicture = true;
+                                anchorIcon.IgnoreHitTest = true;
+                                l.AnchorIcon = anchorIcon;
+                                MapDispNode.AddChild(anchorIcon);
                             }
                             // The name-area target is only added on the first-time path, which
                             // keeps repeated calls from stacking duplicate SelectBase targets.
@@ -1241,7 +1241,7 @@ namespace WPPXNA.Engine {
             ClearAllRouteHightlights();
             ClearAllTargetAnims();
             foreach (TaskForce tf in oob.taskForces) {
-                if (tf.Mission != 0) {
+                if (tf.Mission != ShipGroup.MissionType.None) {
                     // A missing path is computed only when the TF is actually going somewhere. A
                     // TF whose destination is its own location keeps a null path, and
                     // TogglePathHighlight ignores a null path.
@@ -1490,7 +1490,7 @@ namespace WPPXNA.Engine {
                     _tfList.Initialize();
                     List<ShipGroup> curTFList = new List<ShipGroup>();
                     foreach (TaskForce tf in playerOOB.taskForces) {
-                        curTFList.Add(tf as ShipGroup);
+                        curTFList.Add(tf);
                     }
                     _tfList.TFList = curTFList;
                     _tfList.OwningScreen = this;
@@ -2297,8 +2297,8 @@ namespace WPPXNA.Engine {
                 }
 
                 // Zero or negative means the survival victory turn has been reached.
-                int iRaidsAllowedTurn = (int) (gameNode._JapaneseSurvivalVictoryTurn - gameNode.turn);
-                if ( iRaidsAllowedTurn <= 0) {
+                int iTurnsToSurvivalVictory = (int) (gameNode._JapaneseSurvivalVictoryTurn - gameNode.turn);
+                if ( iTurnsToSurvivalVictory <= 0) {
                     msg.AddMessage("Japanese victory possible");
                 }
             }

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 
 
-using WPPXNA.Engine;
-using WPPXNA.Disp;
 using WPPXNA.Elements;
-using Microsoft.Xna.Framework;
 
 
 

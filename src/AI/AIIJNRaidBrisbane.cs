@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using WPPXNA.Elements;
-using WPPXNA.AI.AStar;
 
 namespace WPPXNA.AI
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using WPPXNA.Elements;
 using WPPXNA.AI.AStar;
 

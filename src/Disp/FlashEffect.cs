@@ -1,8 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.GamerServices;
-using WPPXNA.Elements;
 
 
 namespace WPPXNA.Disp

@@ -1,8 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using WPPXNA;
-using WPPXNA.Elements;
-using WPPXNA.AI;
 
 namespace WPPXNA.Disp
 {

@@ -56,7 +56,6 @@ namespace WPPXNA.Disp
 
             foreach (string word in words)
             {
-                string smallText = "";
                 if (word == "\n")
                 {
                     // paragraph break;

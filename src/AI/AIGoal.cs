@@ -235,7 +235,7 @@ namespace WPPXNA.AI
 
                 if (loc.B29Base > 0)
                 {
-                    if (((StrategicAI)_stratAI)._sideToPlanFor == sides.Allies)
+                    if (_stratAI._sideToPlanFor == sides.Allies)
                         loc.dCriticallityForAI = Math.Max(loc.dCriticallityForAI, _gameNode.BombingCriticallityForAllies());
                     else
                         loc.dCriticallityForAI = Math.Max(loc.dCriticallityForAI, _gameNode.BombingCriticallityForJapan());
@@ -244,7 +244,7 @@ namespace WPPXNA.AI
 				// -- Ports --
                 // Make ports higher priority targets, AI always loves a trap
                 //
-                if (loc.side != ((StrategicAI)_stratAI)._sideToPlanFor && loc.PortValue > 60)
+                if (loc.side != _stratAI._sideToPlanFor && loc.PortValue > 60)
                 {
                     // Example: a port value of 80 adds 80 / 5.0 = 16 for the planning side's
                     // enemies; ports of 60 or less add nothing.

@@ -513,7 +513,7 @@ namespace WPPXNA.AI
             double need = (totalScore > 0 ? score / totalScore * forces : 0) - assigned;
             if (loc.side == _sideToPlanFor && loc.PatrolRequired > 0)
             {
-                need += Math.Max(0, (double)loc.RequiredPatrolSize - loc.PatrolTarget);
+                need += Math.Max(0, loc.RequiredPatrolSize - loc.PatrolTarget);
             }
 
             return need;

@@ -54,7 +54,7 @@ namespace WPPXNA.Disp
 
         protected void CalcAlphaRange()
         {
-            alphaRange = (Single)(this._endAlpha - this._startAlpha);
+            alphaRange = this._endAlpha - this._startAlpha;
         }
 
         public TimeSpan EffectStartTime

@@ -64,14 +64,14 @@ namespace WPPXNA.Disp
                         lines.Add(new Line(curLine, curPos, curSize));
                         // Moves down 110% of the line height; a 20 pixel line moves the next one
                         // down by 22.
-                        curPos.Y += (int)((float)curSize.Y * 1.100);
+                        curPos.Y += (int)(curSize.Y * 1.100);
                         curLine = "";
                     }
                     else
                     {
                         // Blank paragraph: nothing is drawn, but the next line still moves down by
                         // 150% of a space's height.
-                        curPos.Y += (int)((float)spaceSize.Y * 1.500);
+                        curPos.Y += (int)(spaceSize.Y * 1.500);
                     }
                     curSize = Vector2.Zero;
                 }
@@ -88,7 +88,7 @@ namespace WPPXNA.Disp
                     else if (curSize.X + spaceSize.X + sizeOfWord.X > DispRect.Width)
                     {
                         lines.Add(new Line(curLine, curPos, curSize));
-                        curPos.Y += (int)((float)curSize.Y * 1.100);
+                        curPos.Y += (int)(curSize.Y * 1.100);
                         curLine = word;
                         curSize = sizeOfWord;
                     }

@@ -250,7 +250,7 @@ namespace WPPXNA.AI
 			        AStar.AStar astar = new AStar.AStar();
 			        // Path is checked with range 4600 from the current forward base; a null,
 			        // out-of-range or blocked result favours moving the base.
-			        PathChecker pathCheck = new PathChecker(_sideToPlanFor, _locForwardBase, 4600);
+			        PathChecker pathCheck = new PathChecker(_sideToPlanFor, _locForwardBase, TaskForce.Range);
 			        List<IPathable> list = astar.FindPath(_locForwardBase, _locFirstEnemyBase, pathCheck);
 			
 			        if (list!=null)  {

@@ -132,21 +132,21 @@ namespace WPPXNA.Disp
         /// </summary>
         protected void DrawLine(SpriteBatch spriteBatch, Line l)
         {
-            Vector2 theChosenOne = l.pos;
+            Vector2 drawPos = l.pos;
             switch (_textAlign)
             {
                 case Alignment.Center:
-                    theChosenOne.X = _screenRect.Left + _screenRect.Width / 2;
-                    theChosenOne.X -= l.size.X / 2.0f;
+                    drawPos.X = _screenRect.Left + _screenRect.Width / 2;
+                    drawPos.X -= l.size.X / 2.0f;
                     break;
                 case Alignment.Left:
-                    theChosenOne.X = _screenRect.Left;
+                    drawPos.X = _screenRect.Left;
                     break;
                 case Alignment.Right:
-                    theChosenOne.X = _screenRect.Right - l.size.X;
+                    drawPos.X = _screenRect.Right - l.size.X;
                     break;
             }
-            spriteBatch.DrawString(Font, l.text, theChosenOne, TextColor);
+            spriteBatch.DrawString(Font, l.text, drawPos, TextColor);
         }
 
         public override void Draw(SpriteBatch spriteBatch, uint zOrder)

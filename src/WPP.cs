@@ -646,7 +646,7 @@ namespace WPPXNA
 
             ScreenRect = new Rectangle(0, 0, 1024, 768);
             bool bUseBest = FindBestGraphicMode(false);
-            // After line 619, IsFullScreen is always false here. The best-mode size is used when
+            // Cleared above, IsFullScreen is always false here. The best-mode size is used when
             // the window would not fit or the settings ask for the default resolution; otherwise
             // the persisted size is used.
             if ( bUseBest || _currentUserSettings.IsFullScreen || _currentUserSettings.UseDefaultScreenResolution )

@@ -1,8 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.GamerServices;
-using WPPXNA.Elements;
 
 
 namespace WPPXNA.Disp
@@ -57,7 +54,7 @@ namespace WPPXNA.Disp
 
         protected void CalcAlphaRange()
         {
-            alphaRange = (Single)(this._endAlpha - this._startAlpha);
+            alphaRange = this._endAlpha - this._startAlpha;
         }
 
         public TimeSpan EffectStartTime

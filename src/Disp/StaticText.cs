@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
 
 namespace WPPXNA.Disp
 {
@@ -58,7 +56,6 @@ namespace WPPXNA.Disp
 
             foreach (string word in words)
             {
-                string smallText = "";
                 if (word == "\n")
                 {
                     // paragraph break;
@@ -67,14 +64,14 @@ namespace WPPXNA.Disp
                         lines.Add(new Line(curLine, curPos, curSize));
                         // Moves down 110% of the line height; a 20 pixel line moves the next one
                         // down by 22.
-                        curPos.Y += (int)((float)curSize.Y * 1.100);
+                        curPos.Y += (int)(curSize.Y * 1.100);
                         curLine = "";
                     }
                     else
                     {
                         // Blank paragraph: nothing is drawn, but the next line still moves down by
                         // 150% of a space's height.
-                        curPos.Y += (int)((float)spaceSize.Y * 1.500);
+                        curPos.Y += (int)(spaceSize.Y * 1.500);
                     }
                     curSize = Vector2.Zero;
                 }
@@ -91,7 +88,7 @@ namespace WPPXNA.Disp
                     else if (curSize.X + spaceSize.X + sizeOfWord.X > DispRect.Width)
                     {
                         lines.Add(new Line(curLine, curPos, curSize));
-                        curPos.Y += (int)((float)curSize.Y * 1.100);
+                        curPos.Y += (int)(curSize.Y * 1.100);
                         curLine = word;
                         curSize = sizeOfWord;
                     }
@@ -135,21 +132,21 @@ namespace WPPXNA.Disp
         /// </summary>
         protected void DrawLine(SpriteBatch spriteBatch, Line l)
         {
-            Vector2 theChosenOne = l.pos;
+            Vector2 drawPos = l.pos;
             switch (_textAlign)
             {
                 case Alignment.Center:
-                    theChosenOne.X = _screenRect.Left + _screenRect.Width / 2;
-                    theChosenOne.X -= l.size.X / 2.0f;
+                    drawPos.X = _screenRect.Left + _screenRect.Width / 2;
+                    drawPos.X -= l.size.X / 2.0f;
                     break;
                 case Alignment.Left:
-                    theChosenOne.X = _screenRect.Left;
+                    drawPos.X = _screenRect.Left;
                     break;
                 case Alignment.Right:
-                    theChosenOne.X = _screenRect.Right - l.size.X;
+                    drawPos.X = _screenRect.Right - l.size.X;
                     break;
             }
-            spriteBatch.DrawString(Font, l.text, theChosenOne, TextColor);
+            spriteBatch.DrawString(Font, l.text, drawPos, TextColor);
         }
 
         public override void Draw(SpriteBatch spriteBatch, uint zOrder)

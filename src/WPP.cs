@@ -1674,8 +1674,7 @@ namespace WPPXNA
         public bool AddNewTaskForceFromStream(Stream stream)
         {
             Elements.TaskForce newTF = new Elements.TaskForce();
-            bool bResult = newTF.ReadContainedFromStream(stream, ActiveGame);
-            return bResult;
+            return newTF.ReadContainedFromStream(stream, ActiveGame);
         }
         public Elements.BattleList ReadBattleListFromStream(Stream stream)
         {

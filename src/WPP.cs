@@ -1802,9 +1802,7 @@ namespace WPPXNA
         }
         public bool AddClientResolutionStep(Stream stream)
         {
-            bool bResult = false;
-
-            return bResult;
+            return false;
         }
         /// <summary>
         /// Scenario files skip PrepForPlay and IniializeLSTs; StartNewLocalGame does those steps

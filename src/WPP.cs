@@ -1339,9 +1339,8 @@ namespace WPPXNA
         protected override void Draw(GameTime gameTime)
         {
             LastRealTime = gameTime.TotalGameTime;
-            Color bgColor = Color.CornflowerBlue;
             // Clears every frame, so a frame with no state shows plain background.
-            graphics.GraphicsDevice.Clear(bgColor);
+            graphics.GraphicsDevice.Clear(Color.CornflowerBlue);
             if (null != curState)
             {
                 try

@@ -1407,30 +1407,30 @@ namespace WPPXNA
         /// </summary>
         public void ShowMainMap(bool bOnLoad)
         {
-            Engine.MapBoard tmpMapState = null;
+            Engine.MapBoard mapBoard = null;
 
             if ( !(curState is Engine.MapBoard ))
             {
-                tmpMapState = MapState;
-                if (null != tmpMapState)
+                mapBoard = MapState;
+                if (null != mapBoard)
                 {
-                    tmpMapState.gameNode = _activeGame;
-                    SetCurrentState(tmpMapState);
-                    tmpMapState.Initialize();
-                    tmpMapState.UpdateTaskForceIcons();
+                    mapBoard.gameNode = _activeGame;
+                    SetCurrentState(mapBoard);
+                    mapBoard.Initialize();
+                    mapBoard.UpdateTaskForceIcons();
                 }
             }
             else
             {
-                tmpMapState = curState as Engine.MapBoard;
-                if (_activeGame != tmpMapState.gameNode)
+                mapBoard = curState as Engine.MapBoard;
+                if (_activeGame != mapBoard.gameNode)
                 {
-                    tmpMapState.gameNode = _activeGame;
+                    mapBoard.gameNode = _activeGame;
                 }
-                tmpMapState.Refresh();
-                tmpMapState.UpdateTaskForceIcons();
+                mapBoard.Refresh();
+                mapBoard.UpdateTaskForceIcons();
             }
-            tmpMapState.ShowBeginTurnMessage(true);
+            mapBoard.ShowBeginTurnMessage(true);
         }
 
         /// <summary>

@@ -827,7 +827,7 @@ namespace WPPXNA
                         break;
                     case AudioCues.Dogfight:
                         // rand.NextDouble() is in [0,1), so 100*r is in [0,100) and its remainder
-                        // mod 3 truncates to 0, 1 or 2. Example: r=0.57 gives 57 % 3 = 0, which
+                        // mod 3 truncates to 0, 1 or 2. Example: r=0.75 gives 75 % 3 = 0, which
                         // plays Dogfight1.
                         nextDogfight = (uint)(100 * rand.NextDouble() % 3);
                         switch (nextDogfight)
@@ -870,7 +870,7 @@ namespace WPPXNA
                         break;
 
                      case AudioCues.ShellFire:
-                        // Same 0..2 selection as the dogfight sound. Example: r=0.58 gives 58 % 3
+                        // Same 0..2 selection as the dogfight sound. Example: r=0.25 gives 25 % 3
                         // = 1, which plays Shellfire2.
                         nextShellFire = (uint)(100 * rand.NextDouble() % 3);
                         switch (nextShellFire)

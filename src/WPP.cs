@@ -827,7 +827,7 @@ namespace WPPXNA
                         break;
                     case AudioCues.Dogfight:
                         // rand.NextDouble() is in [0,1), so 100*r is in [0,100) and its remainder
-                        // mod 3 truncates to 0, 1 or 2. Example: r=0.57 gives 57 % 3 = 0, which
+                        // mod 3 truncates to 0, 1 or 2. Example: r=0.75 gives 75 % 3 = 0, which
                         // plays Dogfight1.
                         nextDogfight = (uint)(100 * rand.NextDouble() % 3);
                         switch (nextDogfight)
@@ -870,7 +870,7 @@ namespace WPPXNA
                         break;
 
                      case AudioCues.ShellFire:
-                        // Same 0..2 selection as the dogfight sound. Example: r=0.58 gives 58 % 3
+                        // Same 0..2 selection as the dogfight sound. Example: r=0.25 gives 25 % 3
                         // = 1, which plays Shellfire2.
                         nextShellFire = (uint)(100 * rand.NextDouble() % 3);
                         switch (nextShellFire)
@@ -1339,9 +1339,8 @@ namespace WPPXNA
         protected override void Draw(GameTime gameTime)
         {
             LastRealTime = gameTime.TotalGameTime;
-            Color bgColor = Color.CornflowerBlue;
             // Clears every frame, so a frame with no state shows plain background.
-            graphics.GraphicsDevice.Clear(bgColor);
+            graphics.GraphicsDevice.Clear(Color.CornflowerBlue);
             if (null != curState)
             {
                 try
@@ -1408,30 +1407,30 @@ namespace WPPXNA
         /// </summary>
         public void ShowMainMap(bool bOnLoad)
         {
-            Engine.MapBoard tmpMapState = null;
+            Engine.MapBoard mapBoard = null;
 
             if ( !(curState is Engine.MapBoard ))
             {
-                tmpMapState = MapState;
-                if (null != tmpMapState)
+                mapBoard = MapState;
+                if (null != mapBoard)
                 {
-                    tmpMapState.gameNode = _activeGame;
-                    SetCurrentState(tmpMapState);
-                    tmpMapState.Initialize();
-                    tmpMapState.UpdateTaskForceIcons();
+                    mapBoard.gameNode = _activeGame;
+                    SetCurrentState(mapBoard);
+                    mapBoard.Initialize();
+                    mapBoard.UpdateTaskForceIcons();
                 }
             }
             else
             {
-                tmpMapState = curState as Engine.MapBoard;
-                if (_activeGame != tmpMapState.gameNode)
+                mapBoard = curState as Engine.MapBoard;
+                if (_activeGame != mapBoard.gameNode)
                 {
-                    tmpMapState.gameNode = _activeGame;
+                    mapBoard.gameNode = _activeGame;
                 }
-                tmpMapState.Refresh();
-                tmpMapState.UpdateTaskForceIcons();
+                mapBoard.Refresh();
+                mapBoard.UpdateTaskForceIcons();
             }
-            tmpMapState.ShowBeginTurnMessage(true);
+            mapBoard.ShowBeginTurnMessage(true);
         }
 
         /// <summary>
@@ -1674,8 +1673,7 @@ namespace WPPXNA
         public bool AddNewTaskForceFromStream(Stream stream)
         {
             Elements.TaskForce newTF = new Elements.TaskForce();
-            bool bResult = newTF.ReadContainedFromStream(stream, ActiveGame);
-            return bResult;
+            return newTF.ReadContainedFromStream(stream, ActiveGame);
         }
         public Elements.BattleList ReadBattleListFromStream(Stream stream)
         {
@@ -1803,9 +1801,7 @@ namespace WPPXNA
         }
         public bool AddClientResolutionStep(Stream stream)
         {
-            bool bResult = false;
-
-            return bResult;
+            return false;
         }
         /// <summary>
         /// Scenario files skip PrepForPlay and IniializeLSTs; StartNewLocalGame does those steps

@@ -395,7 +395,7 @@ namespace WPPXNA.AI
 
                 List<Ship> warships = new List<Ship>();
                 List<Ship> lsts = new List<Ship>();
-                foreach (Ship s in (IList<Ship>)loc.ShipsInPort)
+                foreach (Ship s in loc.ShipsInPort)
                 {
                     if (s.IsSunk || s.DamagePct >= 0.3 || s.Type == Ship.type.AK)
                     {

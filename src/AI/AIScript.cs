@@ -94,7 +94,7 @@ namespace WPPXNA.AI
         {
             double dAttack, dDefend;
 
-            // Keeps only our attack score on our locations and the defend score on others, then
+            // Keeps only the attack score on our locations and the defend score on others, then
             // adds a base defence score.
             foreach (Location loc in _locList)  {
                 dAttack = 0;

@@ -69,8 +69,8 @@ namespace WPPXNA.AI.AStar
         // AI defaults - compute location weighting for the entire OOB
         public override void ScoreLocations()
         {
-            // The base scoring runs first, and its location scores are then wiped by
-            // ClearLocScores. Only the oil targets chosen below get scored by ScoreTargetList.
+            // The base call counts the active turn, and ClearLocScores then wipes the location
+            // scores. Only the oil targets chosen below get scored by ScoreTargetList.
             base.ScoreLocations();
             if (_locList != null)
             {

@@ -246,8 +246,8 @@ namespace WPPXNA.AI
                 //
                 if (loc.side != _stratAI._sideToPlanFor && loc.PortValue > 60)
                 {
-                    // Example: a port value of 80 adds 80 / 5.0 = 16 for the planning side's
-                    // enemies; ports of 60 or less add nothing.
+                    // Example: a port value of 80 adds 80 / 5.0 = 16 at a port the planning
+                    // side's enemies hold; ports of 60 or less add nothing.
                     loc.AddAIScore(_side, loc.PortValue / 5.0 );
                 }
 				

@@ -133,7 +133,7 @@ namespace WPPXNA.Elements
             }
         }
 
-        /// <summary>Guns knocked out in proportion to damage.</summary>
+        /// <summary>Main guns still working: damage knocks them out in proportion.</summary>
         public uint FunctionalMainGuns { get { return (uint)Math.Round(NumMainGuns * (1 - DamagePct)); } }
         /// <summary>Secondary guns still working after damage.</summary>
         public uint FunctionalSecGuns { get { return (uint)Math.Round(NumSecGuns * (1 - DamagePct)); } }

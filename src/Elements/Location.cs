@@ -726,7 +726,7 @@ namespace WPPXNA.Elements
             return ShipsPresentForSide(GameNode.Enemy(side));
         }
 
-        /// <summary>Carriers with planes → CBA; other afloat ships → Surface; otherwise none (attackers have no LBA).</summary>
+        /// <summary>Functional carriers at sea → CBA; other afloat ships → Surface; otherwise none (attackers have no LBA).</summary>
         protected static ForcesPresent ShipForces(IList<Ship> ships)
         {
             ForcesPresent fp = ForcesPresent.none;

@@ -417,7 +417,7 @@ namespace WPPXNA.Elements
             return OilInterdictionBaseText().Length > 0;
         }
 
-        /// <summary>Critical when the reserve is falling and below a year.</summary>
+        /// <summary>Critical below four months, or when the reserve is falling and below a year.</summary>
         public bool IsOilSupplyCritical()
         {
             return OilScore < 4 || (OilSupplyChange(false) < 0 && OilScore < 12);

@@ -505,7 +505,8 @@ namespace WPPXNA.Parser
         }
 
         /// <summary>
-        /// Same as the file-name overload, for an already open file stream.
+        /// Same as the file-name overload, for an already open file stream, except that the reader
+        /// is left open when the root is found.
         /// </summary>
         public WPPXNA.Elements.Element PartialParseRootOnly(System.IO.FileStream stream)
         {

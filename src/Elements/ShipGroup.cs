@@ -220,13 +220,13 @@ namespace WPPXNA.Elements
 
         public double AvgCombatEfficiency()
         {
-            double pct = 0;
+            double total = 0;
             foreach (Ship s in ships)
             {
-                pct += s.CombatEfficiency;
+                total += s.CombatEfficiency;
             }
             if (ships.Count > 0)
-                return pct / ships.Count;
+                return total / ships.Count;
             return 0;
         }
 

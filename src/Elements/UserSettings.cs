@@ -263,8 +263,7 @@ namespace WPPXNA.Elements
             {
                 try
                 {
-                    IPAddress ipa = IPAddress.Parse(AttrValue);
-                    AddIPAToIgnore(ipa);
+                    AddIPAToIgnore(IPAddress.Parse(AttrValue));
                 }
                 catch
                 {
@@ -294,11 +293,9 @@ namespace WPPXNA.Elements
             if (_ipaToIgnore.Count > 0)
             {
                 uint i = 1;
-                string IPAToIgnoreString;
                 foreach (IPAddress ipaToIgnore in _ipaToIgnore)
                 {
-                    IPAToIgnoreString = "IPAToIgnore" + i.ToString();
-                    WriteAttributeNameValue(writer, IPAToIgnoreString, ipaToIgnore.ToString());
+                    WriteAttributeNameValue(writer, "IPAToIgnore" + i.ToString(), ipaToIgnore.ToString());
                     i++;
                 }
             }

@@ -848,7 +848,7 @@ namespace WPPXNA.Elements
         /// <summary>
         /// Builds a fan from its rim controls sorted by angle, closing the loop. Gaps wider than
         /// an eighth of a turn, and a fan with fewer than three controls, are filled with points at
-        /// the margin distance so the region stays round its origin.
+        /// twice the margin distance so the region stays round its origin.
         /// </summary>
         private void BuildFan(ControlFan fan, Point origin, List<RadialControl> rim)
         {

@@ -417,7 +417,7 @@ namespace WPPXNA.Elements
             return OilInterdictionBaseText().Length > 0;
         }
 
-        /// <summary>Critical when the reserve is falling and below a year.</summary>
+        /// <summary>Critical below four months, or when the reserve is falling and below a year.</summary>
         public bool IsOilSupplyCritical()
         {
             return OilScore < 4 || (OilSupplyChange(false) < 0 && OilScore < 12);
@@ -848,7 +848,7 @@ namespace WPPXNA.Elements
         /// <summary>
         /// Builds a fan from its rim controls sorted by angle, closing the loop. Gaps wider than
         /// an eighth of a turn, and a fan with fewer than three controls, are filled with points at
-        /// the margin distance so the region stays round its origin.
+        /// twice the margin distance so the region stays round its origin.
         /// </summary>
         private void BuildFan(ControlFan fan, Point origin, List<RadialControl> rim)
         {

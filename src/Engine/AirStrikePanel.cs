@@ -760,50 +760,49 @@ namespace WPPXNA.Engine
             if (!theApp.IsNetClient)
                 AllocateCarrierSquadrons();
 
-            IList<AirSquadron> defSquadronsInBase, defSquadronsCarrier, attackSquadronsInBase,
-                attackSquadronsCarrier;
+            IList<AirSquadron> opponentSquadronsInBase, opponentSquadronsCarrier, playerSquadronsInBase,
+                playerSquadronsCarrier;
             // The player's side always fills the lower, manipulable grids and the opponent fills
-            // the upper ones. The def and attack names follow the player's view, not the
-            // location's owner.
+            // the upper ones, whoever owns the location.
             if (theApp.PlayAs == sides.Japan)
             {
-                defSquadronsInBase = _location.AlliedLBASquadronsPresent;
-                defSquadronsCarrier = _location.AlliedCarrierSquadrons;
-                attackSquadronsInBase = _location.JapaneseLBASquadronsPresent;
-                attackSquadronsCarrier = _location.JapaneseCarrierSquadrons;
+                opponentSquadronsInBase = _location.AlliedLBASquadronsPresent;
+                opponentSquadronsCarrier = _location.AlliedCarrierSquadrons;
+                playerSquadronsInBase = _location.JapaneseLBASquadronsPresent;
+                playerSquadronsCarrier = _location.JapaneseCarrierSquadrons;
 
             }
             else
             {
-                defSquadronsInBase = _location.JapaneseLBASquadronsPresent;
-                defSquadronsCarrier = _location.JapaneseCarrierSquadrons;
-                attackSquadronsInBase = _location.AlliedLBASquadronsPresent;
-                attackSquadronsCarrier = _location.AlliedCarrierSquadrons;
+                opponentSquadronsInBase = _location.JapaneseLBASquadronsPresent;
+                opponentSquadronsCarrier = _location.JapaneseCarrierSquadrons;
+                playerSquadronsInBase = _location.AlliedLBASquadronsPresent;
+                playerSquadronsCarrier = _location.AlliedCarrierSquadrons;
             }
 
 
-            List<AirSquadron> defBase = new List<AirSquadron>();
-            List<AirSquadron> defStrike = new List<AirSquadron>();
-            List<AirSquadron> attackBase = new List<AirSquadron>();
-            List<AirSquadron> attackStrike = new List<AirSquadron>();
+            List<AirSquadron> opponentBase = new List<AirSquadron>();
+            List<AirSquadron> opponentStrike = new List<AirSquadron>();
+            List<AirSquadron> playerBase = new List<AirSquadron>();
+            List<AirSquadron> playerStrike = new List<AirSquadron>();
 
             // The grids get their list objects before the lists are filled.
             // AllocateSpecificSquadrons adds to these same instances, and they are assigned again
             // afterwards.
-            UpperBase.SquadronList = defBase;
-            UpperStrike.SquadronList = defStrike;
-            LowerBase.SquadronList = attackBase;
-            LowerStrike.SquadronList = attackStrike;
+            UpperBase.SquadronList = opponentBase;
+            UpperStrike.SquadronList = opponentStrike;
+            LowerBase.SquadronList = playerBase;
+            LowerStrike.SquadronList = playerStrike;
 
-            AllocateSpecificSquadrons(defSquadronsInBase, defStrike, null, defBase);
-            AllocateSpecificSquadrons(defSquadronsCarrier, defStrike, null, defBase);
-            UpperBase.SquadronList = defBase;
-            UpperStrike.SquadronList = defStrike;
+            AllocateSpecificSquadrons(opponentSquadronsInBase, opponentStrike, null, opponentBase);
+            AllocateSpecificSquadrons(opponentSquadronsCarrier, opponentStrike, null, opponentBase);
+            UpperBase.SquadronList = opponentBase;
+            UpperStrike.SquadronList = opponentStrike;
 
-            AllocateSpecificSquadrons(attackSquadronsInBase, attackStrike, null, attackBase);
-            AllocateSpecificSquadrons(attackSquadronsCarrier, attackStrike, null, attackBase);
-            LowerBase.SquadronList = attackBase;
-            LowerStrike.SquadronList = attackStrike;
+            AllocateSpecificSquadrons(playerSquadronsInBase, playerStrike, null, playerBase);
+            AllocateSpecificSquadrons(playerSquadronsCarrier, playerStrike, null, playerBase);
+            LowerBase.SquadronList = playerBase;
+            LowerStrike.SquadronList = playerStrike;
             
         }
 

@@ -70,7 +70,7 @@ namespace WPPXNA.Engine
 
             // The right-hand icon is placed relative to the panel width, so it tracks panel
             // resizing.
-            int rightMargin = _menuBack.DispRect.Width;
+            int panelWidth = _menuBack.DispRect.Width;
 
             iconNode = new DispNode();
             iconNode.DispRect = new Rectangle(28, 16, 32, 32);
@@ -83,7 +83,7 @@ namespace WPPXNA.Engine
 
 
             iconNode = new DispNode();
-            iconNode.DispRect = new Rectangle(rightMargin - 60, 16, 32, 32);
+            iconNode.DispRect = new Rectangle(panelWidth - 60, 16, 32, 32);
             iconNode.Picture = theApp.GameContent.Load<Texture2D>(@"Content\Graphics\OilInterdiction");
             iconNode.PictureColor = Color.White;
             iconNode.IsVisible = true;

@@ -1824,7 +1824,7 @@ namespace WPPXNA.Engine {
             if (_selectedTF != null && _missionPath != null && IsMissionPathValid) {
                 _missionDistance = MissionPathDistance();
                 _missionDays = DaysForTFToDestination();
-                double dTotEfficiency = (double) _selectedTF.CalcCombatEfficiency(gameNode.turn, _missionPath);
+                double dTotEfficiency = _selectedTF.CalcCombatEfficiency(gameNode.turn, _missionPath);
                 // Efficiency is rounded to twentieths and shown in steps of 5%. For example, 0.87
                 // becomes round(17.4) = 17, then 17 * 5 = 85.
                 _missionCE = (uint) Math.Round(dTotEfficiency * 20.0);

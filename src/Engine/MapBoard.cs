@@ -490,8 +490,7 @@ namespace WPPXNA.Engine {
         }
 
         string DateDisplay() {
-            string sDisp = "Date: " + gameNode.DateDisplay();
-            return sDisp;
+            return "Date: " + gameNode.DateDisplay();
         }
 
         /// <summary>
@@ -508,8 +507,7 @@ namespace WPPXNA.Engine {
                 Green = (byte) (194 - 3 * Level);
                 Blue = (byte)(107 - 5.5 * Level);
             }
-            Color rv = new Color(Red, Green, Blue);
-            return rv;
+            return new Color(Red, Green, Blue);
         }
         void CreateDateButton() {
             if(DateButton == null) {

@@ -1663,7 +1663,6 @@ namespace WPPXNA.Engine {
 
             if (theApp.ActiveGame != null) {
                 SortedShipList ships = new SortedShipList();
-                IList<Ship> curList = ships;
                 if (theApp.ActiveGame != null) {
                     OOB playerOOB = theApp.ActiveGame.GetOOB(theApp.PlayAs);
                     if (playerOOB != null) {
@@ -1671,7 +1670,7 @@ namespace WPPXNA.Engine {
                             if (e is Ship) {
                                 Ship s = e as Ship;
                                 if (s.IsInPlay(theApp.ActiveGame.turn)) {
-                                    curList.Add(s);
+                                    ships.Add(s);
                                 }
                             }
                         }
@@ -1679,7 +1678,7 @@ namespace WPPXNA.Engine {
                 }
 
                 // No panel opens when the player has no ships in play this turn.
-                if (curList.Count > 0) {
+                if (ships.Count > 0) {
                     Point panelPos = new Point((theApp.ScreenRect.Width - 324) / 2, 10);
                     activeShipReportList.ShowTitle = false;
                     if (theApp.PlayAs == sides.Allies) {
@@ -1690,7 +1689,7 @@ namespace WPPXNA.Engine {
                     activeShipReportList.Position = panelPos;
                     activeShipReportList.IsModal = true;
                     activeShipReportList.Initialize();
-                    activeShipReportList.ShipList = curList;
+                    activeShipReportList.ShipList = ships;
                     OpenStackedPanel(activeShipReportList);
                 }
             }

@@ -176,12 +176,11 @@ namespace WPPXNA.Engine
         {
             uint turn = theApp.ActiveGame.turn;
             SortedShipList ships = new SortedShipList();
-            IList<Ship> list = ships;
             foreach (Ship s in ShipsOfSide(side))
             {
                 if (s.IsInPlay(turn))
                 {
-                    list.Add(s);
+                    ships.Add(s);
                 }
             }
             OpenShipReport(new ActiveShipReportList(theApp), (side == sides.Allies) ? "Allied Active Ships" : "Japanese Active Ships", ships);

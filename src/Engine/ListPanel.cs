@@ -414,13 +414,13 @@ namespace WPPXNA.Engine
         {
             if (_isModal)
             {
-                DropTarget dummy = new DropTarget();
-                dummy.BackgroundButton = true;
-                dummy.cmdID = WPP.CommandID.Dismiss;
-                dummy.DispRect = theApp.ScreenRect;
-                dummy.cmdTarget = this;
+                DropTarget backgroundTarget = new DropTarget();
+                backgroundTarget.BackgroundButton = true;
+                backgroundTarget.cmdID = WPP.CommandID.Dismiss;
+                backgroundTarget.DispRect = theApp.ScreenRect;
+                backgroundTarget.cmdTarget = this;
 
-                _rootDispNode = dummy;
+                _rootDispNode = backgroundTarget;
 
                 _menuBack = new DispNode();
                 _rootDispNode.AddChild(_menuBack);

@@ -2315,8 +2315,8 @@ namespace WPPXNA.Engine {
             // includes them.
             gameNode._StatusMessages.Clear();
 
-            foreach (string sz_Msg in gameNode.reinforcementLocsThisTurn) {
-                msg.AddMessage("Reinforcements at " + sz_Msg);
+            foreach (string sz_LocName in gameNode.reinforcementLocsThisTurn) {
+                msg.AddMessage("Reinforcements at " + sz_LocName);
             }
 
             if(gameNode._lastTurnWithBritishWithdrawls == gameNode.turn) {

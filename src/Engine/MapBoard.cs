@@ -490,8 +490,7 @@ namespace WPPXNA.Engine {
         }
 
         string DateDisplay() {
-            string sDisp = "Date: " + gameNode.DateDisplay();
-            return sDisp;
+            return "Date: " + gameNode.DateDisplay();
         }
 
         /// <summary>
@@ -508,8 +507,7 @@ namespace WPPXNA.Engine {
                 Green = (byte) (194 - 3 * Level);
                 Blue = (byte)(107 - 5.5 * Level);
             }
-            Color rv = new Color(Red, Green, Blue);
-            return rv;
+            return new Color(Red, Green, Blue);
         }
         void CreateDateButton() {
             if(DateButton == null) {
@@ -1665,7 +1663,6 @@ namespace WPPXNA.Engine {
 
             if (theApp.ActiveGame != null) {
                 SortedShipList ships = new SortedShipList();
-                IList<Ship> curList = ships;
                 if (theApp.ActiveGame != null) {
                     OOB playerOOB = theApp.ActiveGame.GetOOB(theApp.PlayAs);
                     if (playerOOB != null) {
@@ -1673,7 +1670,7 @@ namespace WPPXNA.Engine {
                             if (e is Ship) {
                                 Ship s = e as Ship;
                                 if (s.IsInPlay(theApp.ActiveGame.turn)) {
-                                    curList.Add(s);
+                                    ships.Add(s);
                                 }
                             }
                         }
@@ -1681,7 +1678,7 @@ namespace WPPXNA.Engine {
                 }
 
                 // No panel opens when the player has no ships in play this turn.
-                if (curList.Count > 0) {
+                if (ships.Count > 0) {
                     Point panelPos = new Point((theApp.ScreenRect.Width - 324) / 2, 10);
                     activeShipReportList.ShowTitle = false;
                     if (theApp.PlayAs == sides.Allies) {
@@ -1692,7 +1689,7 @@ namespace WPPXNA.Engine {
                     activeShipReportList.Position = panelPos;
                     activeShipReportList.IsModal = true;
                     activeShipReportList.Initialize();
-                    activeShipReportList.ShipList = curList;
+                    activeShipReportList.ShipList = ships;
                     OpenStackedPanel(activeShipReportList);
                 }
             }
@@ -1824,7 +1821,7 @@ namespace WPPXNA.Engine {
             if (_selectedTF != null && _missionPath != null && IsMissionPathValid) {
                 _missionDistance = MissionPathDistance();
                 _missionDays = DaysForTFToDestination();
-                double dTotEfficiency = (double) _selectedTF.CalcCombatEfficiency(gameNode.turn, _missionPath);
+                double dTotEfficiency = _selectedTF.CalcCombatEfficiency(gameNode.turn, _missionPath);
                 // Efficiency is rounded to twentieths and shown in steps of 5%. For example, 0.87
                 // becomes round(17.4) = 17, then 17 * 5 = 85.
                 _missionCE = (uint) Math.Round(dTotEfficiency * 20.0);
@@ -2318,8 +2315,8 @@ namespace WPPXNA.Engine {
             // includes them.
             gameNode._StatusMessages.Clear();
 
-            foreach (string sz_Msg in gameNode.reinforcementLocsThisTurn) {
-                msg.AddMessage("Reinforcements at " + sz_Msg);
+            foreach (string sz_LocName in gameNode.reinforcementLocsThisTurn) {
+                msg.AddMessage("Reinforcements at " + sz_LocName);
             }
 
             if(gameNode._lastTurnWithBritishWithdrawls == gameNode.turn) {

@@ -64,11 +64,11 @@ namespace WPPXNA.Engine.Resolution
                 if (!IsNetGame)
                     PlanAirAllocation();
                 // The step pushed last probably runs first if the step list is a stack, so the
-                // attacker's air-to-air step would resolve before the defender's.
-                ResolveAirtoAir ra2aDefender = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, true);
-                _gameNode.PushResolutionStep(ra2aDefender);
-                ResolveAirtoAir ra2aAttacker = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, false);
-                _gameNode.PushResolutionStep(ra2aAttacker);
+                // player's air-to-air step would resolve before the AI's.
+                ResolveAirtoAir ra2aAI = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, true);
+                _gameNode.PushResolutionStep(ra2aAI);
+                ResolveAirtoAir ra2aPlayer = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, false);
+                _gameNode.PushResolutionStep(ra2aPlayer);
                 ASP.ValidateStrikeRanges();
                 ASP.UpdateLocationInfoBox();    // help the player see tactical info (not counted in CPU savings)
                 UnfreezeBattleBoardInput();

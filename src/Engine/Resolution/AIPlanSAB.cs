@@ -49,12 +49,12 @@ namespace WPPXNA.Engine.Resolution
                 {
                     ValidateScreenedShips();
                     // push resolution steps
-                    ResolveShipToShip shipToShipForDefender = new ResolveShipToShip(_gameNode, _location, _dayOfAction, true);
-                    // The defender's step is pushed first, so if the resolution steps run as a
-                    // stack, the attacker's step runs first.
-                    _gameNode.PushResolutionStep(shipToShipForDefender);
-                    ResolveShipToShip shipToShipForAttacker = new ResolveShipToShip(_gameNode, _location, _dayOfAction, false);
-                    _gameNode.PushResolutionStep(shipToShipForAttacker);
+                    ResolveShipToShip shipToShipForAI = new ResolveShipToShip(_gameNode, _location, _dayOfAction, true);
+                    // The AI's step is pushed first, so if the resolution steps run as a
+                    // stack, the player's step runs first.
+                    _gameNode.PushResolutionStep(shipToShipForAI);
+                    ResolveShipToShip shipToShipForPlayer = new ResolveShipToShip(_gameNode, _location, _dayOfAction, false);
+                    _gameNode.PushResolutionStep(shipToShipForPlayer);
                 }
                 UnfreezeBattleBoardInput();
                 bFirstUpdate = false;

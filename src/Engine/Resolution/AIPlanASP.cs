@@ -35,12 +35,9 @@ namespace WPPXNA.Engine.Resolution
         }
 
         /// <summary>
-        /// UpdatePhysics is called when the game has determined that game logic
-        /// needs to be processed.  Since this is the only place where the 
-        /// game's logic is processed, it is the only place where we need to 
-        /// check to see if the game should be exited.
+        /// Runs once, on the first update: outside a net game the AI decides and allocates its
+        /// planes; then the two air-to-air steps are queued and the step completes.
         /// </summary>
-        /// <param name="gameTime">Time passed since the last call to ProcessInput</param>
         public override void Update(GameTime gameTime)
         {
             TimerUpdate();
@@ -72,8 +69,8 @@ namespace WPPXNA.Engine.Resolution
                 ASP.ValidateStrikeRanges();
                 ASP.UpdateLocationInfoBox();    // help the player see tactical info (not counted in CPU savings)
                 UnfreezeBattleBoardInput();
-                bFirstUpdate = false;           // next update is the final one
-                MarkComplete();                 // quit after second update
+                bFirstUpdate = false;
+                MarkComplete();
             }
         }
 

@@ -86,7 +86,7 @@ namespace WPPXNA.Engine.Resolution
             attacker = (_location.AttackerForcesPresent() == Location.ForcesPresent.CBA || _location.AttackerForcesPresent() == Location.ForcesPresent.Surface);
 
 
-            if (defender && attacker)         // both sides have subs or surface ships; we can set new battleBoard
+            if (defender && attacker)         // both sides have carriers or surface ships; we can set new battleBoard
                 return true;
             return false;
         }

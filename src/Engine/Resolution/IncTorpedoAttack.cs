@@ -102,11 +102,11 @@ namespace WPPXNA.Engine.Resolution
                     scrHit.X += 100;
                     scrHit.Y += 25;
                     string tHit = "Torpedo Hit ";
-                    SelfDeletingTextEffect splash = new SelfDeletingTextEffect(tHit,
+                    SelfDeletingTextEffect hitTextEffect = new SelfDeletingTextEffect(tHit,
                         _gameNode.theApp.NormalFont, _gameNode.theApp.BlueGradient1Texture, scrHit, _battle.DefenderTop, 500);
                     // The result stays for one second, twice the 500 passed to the text effect.
                     _milliEnd = gameTime.TotalGameTime.TotalMilliseconds + 1000;
-                    _SAB.AddDispEffect(splash);
+                    _SAB.AddDispEffect(hitTextEffect);
 
                     // The damage itself is applied once, by ExitStep (StSTorpedoAttack has no guard).
                     if (_battle.TargetShip != null && _battle.TargetShip.IsSunk && _parentStep != null)

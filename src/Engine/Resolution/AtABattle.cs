@@ -100,30 +100,30 @@ namespace WPPXNA.Engine.Resolution
             if (resStep is ResolveAirtoAir)
             {
                 ResolveAirtoAir raa = resStep as ResolveAirtoAir;
-                IList<AirSquadron> Strike;
-                IList<AirSquadron> CAP;
+                IList<AirSquadron> attackerList;
+                IList<AirSquadron> defenderList;
                 // When the CAP defends, the attacker is in the strike list; when the CAP
                 // intercepts, the attacker comes from the CAP and the defender from the strike.
                 if (_defenderIsCAP)
                 {
-                    Strike = raa._Strike;
-                    CAP = raa._CAP;
+                    attackerList = raa._Strike;
+                    defenderList = raa._CAP;
                 }
                 else
                 {
-                    Strike = raa._CAP;
-                    CAP = raa._Strike;
+                    attackerList = raa._CAP;
+                    defenderList = raa._Strike;
                 }
 
-                if (Strike != null && AttackerID != 0)
-                    foreach (AirSquadron attacker in Strike)
+                if (attackerList != null && AttackerID != 0)
+                    foreach (AirSquadron attacker in attackerList)
                         if (attacker.ID == AttackerID)
                         {
                             Attacker = attacker;
                             break;
                         }
-                if (CAP != null && DefenderID != 0)
-                    foreach (AirSquadron defender in CAP)
+                if (defenderList != null && DefenderID != 0)
+                    foreach (AirSquadron defender in defenderList)
                         if (defender.ID == DefenderID)
                         {
                             Defender = defender;

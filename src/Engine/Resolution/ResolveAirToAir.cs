@@ -180,10 +180,10 @@ namespace WPPXNA.Engine.Resolution
             {
                 if (CAPFighter.NumEffectivePlanes > 0 && strikeBombers.Count > 0)
                 {
-                    AirSquadron entry = BomberSquadronToIntercept(strikeBombers);
-                    if (entry != null)
+                    AirSquadron bomber = BomberSquadronToIntercept(strikeBombers);
+                    if (bomber != null)
                     {
-                        AtABattle battle = new AtABattle(CAPFighter, entry, false, ASP.TheApp);
+                        AtABattle battle = new AtABattle(CAPFighter, bomber, false, ASP.TheApp);
                         battle.CalcResults(_gameNode.rand);
                         _BattleList.Add(battle);
                         whichBomber++;

@@ -247,15 +247,13 @@ namespace WPPXNA.Engine.Resolution
                 // Ships take priority over the base; if neither is present, the strike is dropped.
                 if (TargetShipsPresent())
                 {
-                    ResolveAirToShip ra2s = new ResolveAirToShip(
+                    response = new ResolveAirToShip(
                         _gameNode, _location, _dayOfAction, _bUpperStrike);
-                    response = ra2s;
                 }
                 else if (TargetBasePresent())
                 {
-                    ResolveAirToBase ra2b = new ResolveAirToBase(_gameNode,
-                                                                 _location, _dayOfAction, _bUpperStrike);
-                    response = ra2b;
+                    response = new ResolveAirToBase(_gameNode,
+                                                    _location, _dayOfAction, _bUpperStrike);
                 }
                 if (response != null)
                     _gameNode.PushResolutionStep(response);

@@ -203,7 +203,7 @@ namespace WPPXNA.Engine.Resolution
         }
 
         /// <summary>
-        /// A battle list from the client stops CalcStrikeResults from rolling again, so both sides
+        /// A battle list from the host stops CalcStrikeResults from rolling again, so both sides
         /// use the same battles.
         /// </summary>
         protected override bool InternalSetClientBattleList(BattleList battleList)

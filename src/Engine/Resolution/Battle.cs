@@ -110,7 +110,7 @@ namespace WPPXNA.Engine.Resolution
         public uint BombHits;
 
 
-        // IDs to be read in from the network so we can lookup the corresponding data on the server
+        // IDs to be read in from the network so we can lookup the corresponding data on the client
         protected uint AttackerID;
         protected uint NumAttackerAC;
         protected uint DefenderID;

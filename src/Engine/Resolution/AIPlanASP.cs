@@ -275,7 +275,7 @@ namespace WPPXNA.Engine.Resolution
             double airOdds = AirOdds() * stratBias;
             double surfaceOdds = SurfaceOdds() * stratBias;
 
-            double airOverSurface = 1;  // start out at failing thresholds
+            double higherOdds = 1;  // start out at failing thresholds
             if (options == Location.ActionOptions.hold)
             {
                 double airOdds2 = 0 ;
@@ -353,8 +353,8 @@ namespace WPPXNA.Engine.Resolution
             {   // so fight it out!
                 // When the AI cannot withdraw freely, it fights if its better set of odds clears
                 // the threshold.
-                airOverSurface = Math.Max(airOdds, surfaceOdds);
-                if (bCritical || _location._AIOptionValue2 + 0.4 < airOverSurface)
+                higherOdds = Math.Max(airOdds, surfaceOdds);
+                if (bCritical || _location._AIOptionValue2 + 0.4 < higherOdds)
                     retVal = Location.ActionDecision.close;
                 else
                     retVal = Location.ActionDecision.withdraw;

@@ -278,7 +278,7 @@ namespace WPPXNA.Engine.Resolution
             double higherOdds = 1;  // start out at failing thresholds
             if (options == Location.ActionOptions.hold)
             {
-                double airOdds2 = 0 ;
+                double airToSurfaceOdds = 0 ;
                 if (surfaceOdds > 5 && airOdds > 0.8)
                     retVal = Location.ActionDecision.close;
                 else if (surfaceOdds < 0.5)
@@ -291,9 +291,9 @@ namespace WPPXNA.Engine.Resolution
                 else
                 {
                     if (surfaceOdds > 0)
-                        airOdds2 = airOdds / surfaceOdds;
+                        airToSurfaceOdds = airOdds / surfaceOdds;
                     else
-                        airOdds2 = 9.9;
+                        airToSurfaceOdds = 9.9;
                     double mult = 1;
                     if (_location.InvadingTFPresent()) mult = 2;
                     // When the AI is outnumbered in line ships but has screens, the multiplier
@@ -310,14 +310,14 @@ namespace WPPXNA.Engine.Resolution
                         {
                             if (_location.DaysOfAction > 2)
                             {
-                                airOdds2 = 0;
+                                airToSurfaceOdds = 0;
                                 mult = 1000;
                             }
                             else
                                 mult *= 10;
                         }
                     }
-                    if (_location._AIOptionValue1 * mult < airOdds2)
+                    if (_location._AIOptionValue1 * mult < airToSurfaceOdds)
                     {
                         // surface odds are poor, but air odds are very good
                         // this is a calculated risk!

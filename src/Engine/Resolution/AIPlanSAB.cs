@@ -209,7 +209,7 @@ namespace WPPXNA.Engine.Resolution
             _battleBoard.UpdateShipGrids();
         }
         /// <summary>
-        /// Each group moves in when a random draw exceeds the chance, so a higher dReactChance
+        /// Each group moves in when a random draw exceeds the chance, so a higher dStayChance
         /// makes a move less likely.
         /// </summary>
         private void AIMakeReactionDecision()
@@ -231,8 +231,8 @@ namespace WPPXNA.Engine.Resolution
                         double dDestScore = Math.Max(1.0, shg.destination.AIScoreForSide(_gameNode.theApp.OtherSide));
                         // For example, odds of 0.5 with a score of 10 against a destination score
                         // of 10 give a chance of 1.0, so the group never moves.
-                        double dReactChance = ( 0.5 / dAIOdds) * (dAIScore / dDestScore);
-                        if (_gameNode.rand.NextDouble() > dReactChance)
+                        double dStayChance = ( 0.5 / dAIOdds) * (dAIScore / dDestScore);
+                        if (_gameNode.rand.NextDouble() > dStayChance)
                         {
                             shg.ReactionDestination = _location;
                             shg.DoReactionMove();

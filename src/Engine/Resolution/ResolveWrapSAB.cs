@@ -297,8 +297,8 @@ namespace WPPXNA.Engine.Resolution
         public override void MarkComplete()
         {
 	        if (!IsComplete)  {
-                // Same round cap and presence test as MoreCombat, so at most three further rounds
-                // are queued.
+                // Same round cap and presence test as MoreCombat, so a battle has at most three
+                // rounds.
                 if (_roundNumber < 3 && AreShipsStillPresent())  {
                     //insert another SAB round
                     ResolveSurfaceAction newStep = new ResolveSurfaceAction(
@@ -311,8 +311,8 @@ namespace WPPXNA.Engine.Resolution
 
                     // maybe fire IJN TP's if haven't as yet
                     if (!_IJNTorpedoesFired && _location.SAB!=null) {
-                        // Torpedo chance rises with the round: round 0 gives 40%, round 1 80%,
-                        // round 2 and later always.
+                        // Torpedo chance rises with the round: round 1 gives 80%, round 2 and
+                        // later always.
                         if (_gameNode.rand.NextDouble() < (_roundNumber + 1) * 0.4) {  // maybe add new TP's
                             //push TP bombardment
                             ResolveWrapSAB wrapStep = new ResolveWrapSAB(

@@ -27,8 +27,7 @@ namespace WPPXNA.Engine.Resolution
         protected override void WriteAttributes(XmlWriter writer)
         {
             base.WriteAttributes(writer);
-            // This is written after the base attributes, and ReadAttributes reads it back in the
-            // same position.
+            // This is written after the base attributes, and SetAttribute reads it back by name.
             WriteAttributeNameValue(writer, "DoesTorpedoHit", DoesTorpedoHit.ToString());
         }
 

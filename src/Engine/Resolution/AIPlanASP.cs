@@ -35,12 +35,9 @@ namespace WPPXNA.Engine.Resolution
         }
 
         /// <summary>
-        /// UpdatePhysics is called when the game has determined that game logic
-        /// needs to be processed.  Since this is the only place where the 
-        /// game's logic is processed, it is the only place where we need to 
-        /// check to see if the game should be exited.
+        /// Runs once, on the first update: outside a net game the AI decides and allocates its
+        /// planes; then the two air-to-air steps are queued and the step completes.
         /// </summary>
-        /// <param name="gameTime">Time passed since the last call to ProcessInput</param>
         public override void Update(GameTime gameTime)
         {
             TimerUpdate();
@@ -64,16 +61,16 @@ namespace WPPXNA.Engine.Resolution
                 if (!IsNetGame)
                     PlanAirAllocation();
                 // The step pushed last probably runs first if the step list is a stack, so the
-                // attacker's air-to-air step would resolve before the defender's.
-                ResolveAirtoAir ra2aDefender = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, true);
-                _gameNode.PushResolutionStep(ra2aDefender);
-                ResolveAirtoAir ra2aAttacker = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, false);
-                _gameNode.PushResolutionStep(ra2aAttacker);
+                // player's air-to-air step would resolve before the AI's.
+                ResolveAirtoAir ra2aAI = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, true);
+                _gameNode.PushResolutionStep(ra2aAI);
+                ResolveAirtoAir ra2aPlayer = new ResolveAirtoAir(_gameNode, _location, _dayOfAction, false);
+                _gameNode.PushResolutionStep(ra2aPlayer);
                 ASP.ValidateStrikeRanges();
                 ASP.UpdateLocationInfoBox();    // help the player see tactical info (not counted in CPU savings)
                 UnfreezeBattleBoardInput();
-                bFirstUpdate = false;           // next update is the final one
-                MarkComplete();                 // quit after second update
+                bFirstUpdate = false;
+                MarkComplete();
             }
         }
 
@@ -278,10 +275,10 @@ namespace WPPXNA.Engine.Resolution
             double airOdds = AirOdds() * stratBias;
             double surfaceOdds = SurfaceOdds() * stratBias;
 
-            double airOverSurface = 1;  // start out at failing thresholds
+            double higherOdds = 1;  // start out at failing thresholds
             if (options == Location.ActionOptions.hold)
             {
-                double airOdds2 = 0 ;
+                double airToSurfaceOdds = 0 ;
                 if (surfaceOdds > 5 && airOdds > 0.8)
                     retVal = Location.ActionDecision.close;
                 else if (surfaceOdds < 0.5)
@@ -294,9 +291,9 @@ namespace WPPXNA.Engine.Resolution
                 else
                 {
                     if (surfaceOdds > 0)
-                        airOdds2 = airOdds / surfaceOdds;
+                        airToSurfaceOdds = airOdds / surfaceOdds;
                     else
-                        airOdds2 = 9.9;
+                        airToSurfaceOdds = 9.9;
                     double mult = 1;
                     if (_location.InvadingTFPresent()) mult = 2;
                     // When the AI is outnumbered in line ships but has screens, the multiplier
@@ -313,14 +310,14 @@ namespace WPPXNA.Engine.Resolution
                         {
                             if (_location.DaysOfAction > 2)
                             {
-                                airOdds2 = 0;
+                                airToSurfaceOdds = 0;
                                 mult = 1000;
                             }
                             else
                                 mult *= 10;
                         }
                     }
-                    if (_location._AIOptionValue1 * mult < airOdds2)
+                    if (_location._AIOptionValue1 * mult < airToSurfaceOdds)
                     {
                         // surface odds are poor, but air odds are very good
                         // this is a calculated risk!
@@ -356,8 +353,8 @@ namespace WPPXNA.Engine.Resolution
             {   // so fight it out!
                 // When the AI cannot withdraw freely, it fights if its better set of odds clears
                 // the threshold.
-                airOverSurface = Math.Max(airOdds, surfaceOdds);
-                if (bCritical || _location._AIOptionValue2 + 0.4 < airOverSurface)
+                higherOdds = Math.Max(airOdds, surfaceOdds);
+                if (bCritical || _location._AIOptionValue2 + 0.4 < higherOdds)
                     retVal = Location.ActionDecision.close;
                 else
                     retVal = Location.ActionDecision.withdraw;

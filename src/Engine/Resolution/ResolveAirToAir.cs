@@ -180,10 +180,10 @@ namespace WPPXNA.Engine.Resolution
             {
                 if (CAPFighter.NumEffectivePlanes > 0 && strikeBombers.Count > 0)
                 {
-                    AirSquadron entry = BomberSquadronToIntercept(strikeBombers);
-                    if (entry != null)
+                    AirSquadron bomber = BomberSquadronToIntercept(strikeBombers);
+                    if (bomber != null)
                     {
-                        AtABattle battle = new AtABattle(CAPFighter, entry, false, ASP.TheApp);
+                        AtABattle battle = new AtABattle(CAPFighter, bomber, false, ASP.TheApp);
                         battle.CalcResults(_gameNode.rand);
                         _BattleList.Add(battle);
                         whichBomber++;
@@ -203,7 +203,7 @@ namespace WPPXNA.Engine.Resolution
         }
 
         /// <summary>
-        /// A battle list from the client stops CalcStrikeResults from rolling again, so both sides
+        /// A battle list from the host stops CalcStrikeResults from rolling again, so both sides
         /// use the same battles.
         /// </summary>
         protected override bool InternalSetClientBattleList(BattleList battleList)
@@ -247,15 +247,13 @@ namespace WPPXNA.Engine.Resolution
                 // Ships take priority over the base; if neither is present, the strike is dropped.
                 if (TargetShipsPresent())
                 {
-                    ResolveAirToShip ra2s = new ResolveAirToShip(
+                    response = new ResolveAirToShip(
                         _gameNode, _location, _dayOfAction, _bUpperStrike);
-                    response = ra2s;
                 }
                 else if (TargetBasePresent())
                 {
-                    ResolveAirToBase ra2b = new ResolveAirToBase(_gameNode,
-                                                                 _location, _dayOfAction, _bUpperStrike);
-                    response = ra2b;
+                    response = new ResolveAirToBase(_gameNode,
+                                                    _location, _dayOfAction, _bUpperStrike);
                 }
                 if (response != null)
                     _gameNode.PushResolutionStep(response);
